@@ -1,0 +1,54 @@
+using ZenbeLio.MatterControl.VersionManagement;
+
+namespace ZenbeLio.MatterControl.Plugins.AuthenticationPlugin
+{
+	public class AuthenticationWebRequestBase: WebRequestBase
+	{
+		protected string errorCode;
+		protected static string baseUrl = "https://accounts.service.example/api/v1/client/";
+
+		public AuthenticationWebRequestBase() : base()
+		{
+		}
+
+		public string ErrorCode { get { return errorCode; } }
+
+		public override void Request()
+		{
+			errorCode = null;
+
+			if (ApplicationSettings.Instance.GetClientToken() == null)
+			{
+				var clientTokenRequest = new ClientTokenRequest();
+				clientTokenRequest.RequestSucceeded += (s, e) => {
+					onClientTokenReady();
+				};
+				clientTokenRequest.Request();
+			}
+			else
+			{
+				onClientTokenReady();
+			}
+		}
+
+		public void onClientTokenReady()
+		{
+			var clientToken = ApplicationSettings.Instance.GetClientToken();
+			requestValues["ClientToken"] = clientToken;
+
+			if (clientToken != null)
+			{
+				base.Request();
+			}
+		}
+
+		public override void ProcessSuccessResponse(JsonResponseDictionary responseValues)
+		{
+		}
+
+		public override void ProcessErrorResponse(JsonResponseDictionary responseValues)
+		{
+			errorCode = responseValues.get("ErrorCode");
+		}
+	}
+}

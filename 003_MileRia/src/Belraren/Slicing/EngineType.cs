@@ -1,0 +1,8 @@
+namespace Belraren.Slicing
+{
+    public enum EngineType
+    {
+        PrusaSlicer,
+        CuraEngine
+    }
+}

@@ -1,0 +1,80 @@
+using ZenbeLio.MatterControl.SlicerConfiguration;
+using Newtonsoft.Json.Linq;
+
+namespace MileRia.Util
+{
+    public class SettingHelper
+    {
+        /// <summary>
+        /// 把 ui setting 转化为可供UI所用的 SliceSettingData
+        /// </summary>
+        /// <param name="jp"></param>
+        /// <returns></returns>
+        public static SliceSettingData UiSettingToSettingData(JProperty jp) 
+        {
+            // A missing unit, label or description becomes an empty string.
+            var unit = (string)(jp.Value["unit"] ?? "");
+            var label = (string)(jp.Value["label"] ?? "");
+            var description = (string)(jp.Value["description"] ?? ""); 
+            SliceSettingData setting = new SliceSettingData
+            {
+                SlicerConfigName = jp.Name,
+                PresentationName = label,
+                ShowAsOverride = false,
+                HelpText = description,
+                Units = unit
+            };
+            // An unknown or missing type returns null, so callers must skip such entries.
+            switch ((string)jp.Value["type"])
+            {
+                case "enum":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.DROPLIST;
+                    SetSettingOptions(setting, jp, "");
+                    break;
+                case "float":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.FLOAT;
+                    setting.DefaultValue = (string)jp.Value["default_value"];
+                    break;
+                case "int":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.INT;
+                    setting.DefaultValue = (string)jp.Value["default_value"];
+                    break;
+                case "bool":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.CHECK_BOX;
+                    // Checkbox defaults are stored as "1" or "0"; default_value must be present
+                    // here.
+                    setting.DefaultValue = (bool)jp.Value["default_value"] ? "1" : "0";
+                    break;
+                case "optional_extruder":
+                case "extruder":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.EXTRUDER_NUMBER;
+                    // Extruder lists fall back to "0" when the default is not among the options;
+                    // enums fall back to empty.
+                    SetSettingOptions(setting, jp, "0");
+                    break;
+                case "[int]":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.ARRAY_INT_STRING;
+                    setting.DefaultValue = "[ ]";
+                    break;
+                default:
+                    setting = null;
+                    break;
+            }
+            return setting;
+        }
+        static void SetSettingOptions(SliceSettingData setting, JProperty jp,string defaulValue) 
+        {
+            // options must be a JSON object; each property becomes a (name, display text) entry.
+            foreach (var item in jp.Value["options"])
+            {
+                var p = (JProperty)item;
+                setting.DropDownListValue.Add((p.Name, (string)p.Value));
+            }
+            // The default is the matched option's value, not its name: options {"a":"A"} with
+            // default "a" gives "A".
+            var defaul = setting.DropDownListValue.Find(v => v.Name == (string)jp.Value["default_value"]).Value;
+            setting.DefaultValue = defaul ?? defaulValue;
+
+        }
+    }
+}
