@@ -1,0 +1,198 @@
+// Stand-in for the product's web services (a server that can't be had): a small in-memory
+// service on 127.0.0.1 that answers the calls the plug-ins make, in the shapes their code reads.
+//
+// Usage from a test:
+//   using var server = WebServicesStandIn.Start(0);          // 0 = any free port
+//   Environment.SetEnvironmentVariable("MCWS_BASE_URL", server.BaseUrl);   // "http://127.0.0.1:PORT/"
+//   server.Data.AddFirmware("Acme", "Mk1", "1.2.0", hexText);  // seed the store (lock it for other changes)
+//   ... run the code; read server.Data (e.g. Data.LastResetCode, Data.DeviceStatusUpdates) ...
+// As a program: dotnet run --project stubs/WebServices -- --port 5100
+//
+// Every route is also reached with a doubled slash ("http://127.0.0.1:PORT//api/1/..."), as
+// callers join a base that ends in '/' with a path that starts with one.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace WebServices
+{
+	public partial class WebServicesStandIn : IDisposable
+	{
+		private WebApplication app;
+
+		private static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions();
+
+		public StandInData Data { get; } = new StandInData();
+
+		/// <summary>Like "http://127.0.0.1:5100/": what MCWS_BASE_URL is set to.</summary>
+		public string BaseUrl { get; private set; }
+
+		public int Port { get; private set; }
+
+		public static WebServicesStandIn Start(int port)
+		{
+			var server = new WebServicesStandIn();
+			var builder = WebApplication.CreateSlimBuilder();
+			builder.Logging.SetMinimumLevel(LogLevel.Warning);
+			builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+			builder.WebHost.ConfigureKestrel(k => k.Limits.MaxRequestBodySize = null);
+			server.app = builder.Build();
+			server.app.Use((context, next) =>
+			{
+				if (context.Request.Path.Value.Contains("//"))
+				{
+					context.Request.Path = new PathString(System.Text.RegularExpressions.Regex.Replace(context.Request.Path.Value, "/{2,}", "/"));
+				}
+
+				return next(context);
+			});
+			server.app.UseRouting();
+			server.MapRoutes();
+			server.app.StartAsync().GetAwaiter().GetResult();
+			string address = server.app.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>()
+				.Features.Get<IServerAddressesFeature>().Addresses.First();
+			server.Port = new Uri(address).Port;
+			server.BaseUrl = $"http://127.0.0.1:{server.Port}/";
+			return server;
+		}
+
+		public void WaitForShutdown() => app.WaitForShutdown();
+
+		public void Dispose()
+		{
+			app?.StopAsync().GetAwaiter().GetResult();
+			app = null;
+		}
+
+		public static void Log(string message) => Console.WriteLine("[web-services] " + message);
+
+		private static Dictionary<string, string> Ok(params string[] pairs) => Reply("success", pairs);
+
+		private static Dictionary<string, string> Error(string code, string message) => Reply("error", "ErrorCode", code, "ErrorMessage", message);
+
+		private static Dictionary<string, string> Reply(string status, params string[] pairs)
+		{
+			var reply = new Dictionary<string, string> { ["Status"] = status };
+			for (int i = 0; i < pairs.Length; i += 2)
+			{
+				reply[pairs[i]] = pairs[i + 1];
+			}
+
+			return reply;
+		}
+
+		/// <summary>The posted values: a JSON object's members as strings, or the fields of a form.</summary>
+		private static async Task<(Dictionary<string, string> values, IFormFile file)> ReadValues(HttpRequest request)
+		{
+			var values = new Dictionary<string, string>();
+			if (request.HasFormContentType)
+			{
+				var form = await request.ReadFormAsync();
+				foreach (var field in form)
+				{
+					values[field.Key.Trim('"')] = field.Value.ToString();
+				}
+
+				return (values, form.Files.FirstOrDefault());
+			}
+
+			string body = await new StreamReader(request.Body, Encoding.UTF8).ReadToEndAsync();
+			if (body.TrimStart().StartsWith("{"))
+			{
+				foreach (var property in JsonDocument.Parse(body).RootElement.EnumerateObject())
+				{
+					values[property.Name] = property.Value.ValueKind switch
+					{
+						JsonValueKind.String => property.Value.GetString(),
+						JsonValueKind.Null => null,
+						_ => property.Value.GetRawText()
+					};
+				}
+			}
+
+			return (values, null);
+		}
+
+		/// <summary>
+		/// Maps a POST (or GET) route whose handler runs under the store's lock. A handler returns a
+		/// reply object (sent as JSON), a string (sent as it is), a byte[] or an IResult.
+		/// </summary>
+		private void Map(string method, string path, Func<Dictionary<string, string>, IFormFile, HttpContext, object> handler)
+		{
+			app.MapMethods(path, new[] { method }, async (HttpContext context) =>
+			{
+				var (values, file) = await ReadValues(context.Request);
+				object result;
+				lock (Data)
+				{
+					result = handler(values, file, context);
+				}
+
+				switch (result)
+				{
+					case IResult r:
+						await r.ExecuteAsync(context);
+						break;
+					case string text:
+						context.Response.ContentType = "application/json";
+						await context.Response.WriteAsync(text);
+						break;
+					case byte[] bytes:
+						context.Response.ContentType = "application/octet-stream";
+						await context.Response.Body.WriteAsync(bytes);
+						break;
+					default:
+						context.Response.ContentType = "application/json";
+						await context.Response.WriteAsync(JsonSerializer.Serialize(result, result.GetType(), jsonOptions));
+						break;
+				}
+			});
+		}
+
+		private void Post(string path, Func<Dictionary<string, string>, object> handler) => Map("POST", path, (v, f, c) => handler(v));
+
+		private static string Get(Dictionary<string, string> values, string key) => values.TryGetValue(key, out string value) ? value : null;
+
+		private void MapRoutes()
+		{
+			Post("/api/1/get-client-consumer-token", v =>
+			{
+				string token = Data.NewKey("ct");
+				Data.ClientTokens.Add(token);
+				return Ok("ClientToken", token);
+			});
+
+			// Firmware: the current version for the printer's make and model, and its .hex file.
+			Post("/api/1/get-current-firmware-version", v =>
+			{
+				var firmware = Data.CurrentFirmware(Get(v, "DeviceMake"), Get(v, "DeviceModel"));
+				if (firmware == null)
+				{
+					return Error("", "No firmware is known for this printer");
+				}
+
+				return Ok(
+					"CurrentFirmwareKey", firmware.Key,
+					"CurrentFirmwareUrl", BaseUrl + "firmware/" + firmware.Key + ".hex",
+					"CurrentFirmwareReference", firmware.Version,
+					"CurrentFirmwareReleaseDate", firmware.ReleaseDate);
+			});
+			Map("GET", "/firmware/{key}.hex", (v, f, c) =>
+			{
+				var firmware = Data.Firmware.LastOrDefault(x => x.Key == (string)c.Request.RouteValues["key"]);
+				return firmware == null ? Results.NotFound() : Results.Text(firmware.HexText, "text/plain");
+			});
+		}
+	}
+}
