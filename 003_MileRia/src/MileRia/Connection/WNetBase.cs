@@ -81,8 +81,8 @@ namespace MileRia.Connection
         /// <summary>
         /// Runs on the writer thread. After each sent payload it waits up to 5 s for a response
         /// handler to call WriteEventSet, so the next command follows the reply or the timeout. Any
-        /// exception other than a thread abort is logged and the loop restarts. Only an abort ends
-        /// it.
+        /// exception is logged and the loop restarts. It ends once writeThread no longer names this
+        /// thread (Disconnect clears it).
         /// </summary>
         public virtual void WriteLoop()
         {
@@ -92,7 +92,7 @@ namespace MileRia.Connection
             {
                 try
                 {
-                    while (true)
+                    while (writeThread == Thread.CurrentThread)
                     {
                         if (TrySendNextLine())
                         {
@@ -108,7 +108,7 @@ namespace MileRia.Connection
                 {
                     Console.WriteLine(ex);
                 }
-            } while (!abortTheThread);
+            } while (!abortTheThread && writeThread == Thread.CurrentThread);
         }
 
         public void WriteEventSet()
@@ -337,7 +337,7 @@ namespace MileRia.Connection
         }
 
         /// <summary>
-        /// Each item is added at the front in turn, so the last item of cmds is sent first.
+        /// The items go to the front of the queue in their order, so the first item of cmds is sent first.
         /// </summary>
         public void InjectImmediateCommands(List<PayloadStruct> cmds, bool preInject = false)
         {
@@ -347,7 +347,7 @@ namespace MileRia.Connection
             }
             lock (InjectCommands)
             {
-                foreach (var cmd in cmds)
+                foreach (var cmd in Enumerable.Reverse(cmds))
                 {
                     InjectCommands.AddFirst(cmd);
                 }

@@ -59,8 +59,8 @@ namespace MileRia.Connection
         private bool abortRead;
 
         /// <summary>
-        /// The read flag is cleared and the queue emptied before the socket closes. The writer is
-        /// aborted here, and the reader is aborted on a pool task.
+        /// The read flag is set and the queue emptied before the socket closes. Clearing writeThread
+        /// ends the writer, and the read flag ends the reader.
         /// </summary>
         public override void Disconnect()
         {
@@ -69,7 +69,6 @@ namespace MileRia.Connection
             TcpDisconnect();
             try
             {
-                writeThread?.Abort();
                 writeThread = null;
             }
             catch (System.Threading.ThreadAbortException)
@@ -81,7 +80,6 @@ namespace MileRia.Connection
             {
                 try
                 {
-                    readThread?.Abort();
                     readThread = null;
                 }
                 catch (System.Threading.ThreadAbortException)

@@ -74,9 +74,7 @@ namespace MileRia.Connection
         {
             try
             {
-                writeThread?.Abort();
                 writeThread = null;
-                readThread?.Abort();
                 readThread = null;
                 udpReceive?.Close();
                 Connected = WNetStatus.Disconnected;
@@ -117,7 +115,7 @@ namespace MileRia.Connection
                 {
                     Console.WriteLine(ex);
                 }
-            } while (!abortTheThread);
+            } while (!abortTheThread && readThread == Thread.CurrentThread);
         }
 
         /// <summary>

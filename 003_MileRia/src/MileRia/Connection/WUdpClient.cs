@@ -73,9 +73,10 @@ namespace MileRia.Connection
 
             udpSend.Connect(remoteEP);
             // The receiver binds to the local endpoint the sender was given, so it gets the
-            // replies sent to that port. On macOS, ReadLoop reads from udpSend instead.
+            // replies sent to that port. On macOS, ReadLoop reads from udpSend instead; on Linux,
+            // where that port cannot be bound twice, the sender is the receiver.
             localEP = (IPEndPoint)udpSend.Client.LocalEndPoint;
-            udpReceive = new UdpClient(localEP);
+            udpReceive = AggContext.OperatingSystem == OSType.X11 ? udpSend : new UdpClient(localEP);
             try
             {
                 if (writeThread == null)
@@ -113,9 +114,7 @@ namespace MileRia.Connection
         {
             try
             {
-                writeThread?.Abort();
                 writeThread = null;
-                readThread?.Abort();
                 readThread = null;
 
                 udpReceive?.Close();
