@@ -1,0 +1,21 @@
+// Plain stand-in for the host application's Color (an RGBA value; nothing is drawn).
+namespace ZenbeLio.Agg
+{
+	public struct Color
+	{
+		public byte red;
+		public byte green;
+		public byte blue;
+		public byte alpha;
+
+		public Color(int red, int green, int blue, int alpha = 255)
+		{
+			this.red = (byte)red;
+			this.green = (byte)green;
+			this.blue = (byte)blue;
+			this.alpha = (byte)alpha;
+		}
+
+		public override string ToString() => $"#{red:X2}{green:X2}{blue:X2}{alpha:X2}";
+	}
+}

@@ -1,0 +1,10 @@
+// Plain stand-in for the host application's ApplicationController (the one application object).
+namespace ZenbeLio.MatterControl
+{
+	public class ApplicationController
+	{
+		public static ApplicationController Instance { get; } = new ApplicationController();
+
+		public ThemeConfig Theme { get; set; } = new ThemeConfig();
+	}
+}

@@ -1,0 +1,28 @@
+// Plain stand-in for the host application's PrinterConfig: one printer, its settings and its connection.
+using System;
+using ZenbeLio.MatterControl.PrinterCommunication;
+using ZenbeLio.MatterControl.SlicerConfiguration;
+
+namespace ZenbeLio.MatterControl
+{
+	public class PrinterConfig : IDisposable
+	{
+		public PrinterConfig(PrinterSettings settings)
+		{
+			Settings = settings;
+			Connection = new PrinterConnection(this);
+		}
+
+		public PrinterSettings Settings { get; }
+
+		public PrinterConnection Connection { get; }
+
+		public event EventHandler Disposed;
+
+		public void Dispose()
+		{
+			Connection.Disable();
+			Disposed?.Invoke(this, EventArgs.Empty);
+		}
+	}
+}
