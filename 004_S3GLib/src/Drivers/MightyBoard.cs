@@ -12,6 +12,7 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using S3GLib.Except;
+using S3GLib.Packets;
 
 namespace S3GLib.Drivers
 {

@@ -259,6 +259,7 @@ namespace S3GLib.Machine
 							else
 							{
 								machineBuilder = toDisk;
+								x3gFinished = false;
 
 								if ( state.canPrint() )
 									setState( new MachineState( MachineState.State.BUILDING ), buildingMessage() );
@@ -353,7 +354,7 @@ namespace S3GLib.Machine
 
 		public override void run()
 		{
-			while ( true )
+			while ( !isStopRequested() )
 			{
 				if ( driver.hasError() )
 				{

@@ -25,9 +25,21 @@ namespace S3GLib.Machine
 			mThread.Start();
 		}
 
+		private volatile bool stopRequested = false;
+
+		/// <summary>Asks run() to return and waits a while for the thread to end.</summary>
 		public void stop()
 		{
-			mThread.Abort();
+			stopRequested = true;
+			if ( mThread != null && mThread != Thread.CurrentThread )
+			{
+				mThread.Join( 5000 );
+			}
+		}
+
+		protected bool isStopRequested()
+		{
+			return stopRequested;
 		}
 
 		public bool isAlive()

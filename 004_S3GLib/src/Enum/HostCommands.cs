@@ -1,0 +1,55 @@
+namespace S3GLib.Enum
+{
+	/// <summary>
+	/// Command codes of the host (motherboard) packets. Codes below 0x80 are queries
+	/// answered at once; codes from 0x80 are actions that the board queues, and only
+	/// those are written to an .x3g file.
+	/// </summary>
+	public enum HostCommands
+	{
+		GET_VERSION = 0,
+		INIT = 1,
+		ABORT = 7,
+		PAUSE_RESUME = 8,
+		TOOL_QUERY = 10,
+		IS_FINISHED = 11,
+		READ_FROM_EEPROM = 12,
+		WRITE_TO_EEPROM = 13,
+		CAPTURE_TO_FILE = 14,
+		END_CAPTURE = 15,
+		PLAYBACK_CAPTURE = 16,
+		RESET = 17,
+		LIST_FILES = 18,
+		GET_BUILD_NAME = 20,
+		GET_POSITION = 21,
+		GET_COMMUNICATIONS_STATS = 25,
+
+		FIND_AXES_MINIMUM = 131,
+		FIND_AXES_MAXIMUM = 132,
+		DELAY = 133,
+		CHANGE_TOOL = 134,
+		WAIT_FOR_TOOL = 135,
+		TOOL_COMMAND = 136,
+		ENABLE_AXES = 137,
+		QUEUE_ABSOLUTE_POINT_NEW = 139,
+		SET_POSITION = 140,
+		PLATFORM_RESET = 141,
+		QUEUE_POINT_NEW = 142,
+		STORE_HOME_POSITIONS = 143,
+		RECALL_HOME_POSITIONS = 144,
+		SET_RGB_LED = 146,
+		BUZZER_REPEATS = 147,
+		USER_INPUT = 148,
+		DISPLAY_MESSAGE = 149,
+		UPDATE_BUILD_PROGRESS = 150,
+		PLAY_SONG = 151,
+		LEGACY_RESET_TO_FACTORY = 152,
+		STORE_HOST_ACTION = 153,
+		SEND_HOST_NOTIFICATION = 154,
+		QUEUE_EXTENDED_POINT_NEW = 155,
+		QUEUE_AND_SET_ACCELERATION_TOGGLE = 156,
+		ADVANCED_VERSION_INFO = 157,
+		PAUSE_AT_ZPOS = 158,
+		RECALL_HOST_ACTION = 159
+	}
+}
