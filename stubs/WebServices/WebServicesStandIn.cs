@@ -96,7 +96,7 @@ namespace WebServices
 		private static async Task<(Dictionary<string, string> values, IFormFile file)> ReadValues(HttpRequest request)
 		{
 			var values = new Dictionary<string, string>();
-			if (request.HasFormContentType)
+			if (request.ContentType?.StartsWith("multipart/") == true)
 			{
 				var form = await request.ReadFormAsync();
 				foreach (var field in form)
@@ -118,6 +118,13 @@ namespace WebServices
 						JsonValueKind.Null => null,
 						_ => property.Value.GetRawText()
 					};
+				}
+			}
+			else
+			{
+				foreach (var field in Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(body))
+				{
+					values[field.Key] = field.Value.ToString();
 				}
 			}
 
@@ -166,6 +173,7 @@ namespace WebServices
 
 		private void MapRoutes()
 		{
+			MapAccountRoutes();
 			Post("/api/1/get-client-consumer-token", v =>
 			{
 				string token = Data.NewKey("ct");
