@@ -53,6 +53,12 @@ namespace S3GBoard
             Eeprom[Map.ACCELERATION_STATE] = 1;
             Array.Fill(Eeprom, (byte)118, Map.DIGI_POT_SETTINGS, Axes);
             Array.Clear(Eeprom, Map.AXIS_HOME_POSITIONS, Axes * 4);
+            int[] lengths = { 250, 250, 200, 0, 0 }, stepsPerMM = { 94139704, 94139704, 400000000, 0, 0 }; // mm, x 1,000,000
+            for (int i = 0; i < Axes; i++)
+            {
+                BitConverter.GetBytes(lengths[i]).CopyTo(Eeprom, Map.AXIS_LENGTHS + i * 4);
+                BitConverter.GetBytes(stepsPerMM[i]).CopyTo(Eeprom, Map.AXIS_STEPS_PER_MM + i * 4);
+            }
         }
 
         public byte[] Handle(byte[] request)

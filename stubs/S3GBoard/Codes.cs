@@ -17,7 +17,7 @@ namespace S3GBoard
             SEND_HOST_NOTIFICATION = 154, QUEUE_EXTENDED_POINT_NEW = 155, QUEUE_AND_SET_ACCELERATION_TOGGLE = 156,
             ADVANCED_VERSION_INFO = 157, PAUSE_AT_ZPOS = 158, RECALL_HOST_ACTION = 159;
         // DISPLAY_MESSAGE option bit: add the text to the message shown
-        public const int APPEND_TO_MESSAGE = 1;
+        public const int APPEND_TO_MESSAGE = 4;
     }
 
     static class Slave
@@ -25,9 +25,9 @@ namespace S3GBoard
         // tool queries (inside TOOL_QUERY) and tool actions (inside TOOL_COMMAND, which carry a length byte)
         public const byte GET_TEMP = 2, SET_TEMP = 3, SET_MOTOR_1_PWM = 4, SET_MOTOR_2_PWM = 5, SET_MOTOR_2_RPM = 7,
             TOGGLE_MOTOR_2 = 11, TOGGLE_FAN = 12, TOGGLE_VALVE = 13, SET_SERVO_1_POS = 14, SET_SERVO_2_POS = 15,
-            GET_MOTOR_1_RPM = 17, GET_MOTOR_1_PWM = 19, GET_MOTOR_2_RPM = 20, GET_MOTOR_2_PWM = 21,
+            GET_MOTOR_1_RPM = 17, GET_MOTOR_1_PWM = 18, GET_MOTOR_2_RPM = 19, GET_MOTOR_2_PWM = 20, SET_COOLING_FAN = 22,
             WRITE_TO_EEPROM = 26, AMB_ENABLE = 27, GET_PLATFORM_TEMP = 30, SET_PLATFORM_TEMP = 31, GET_SP = 32,
-            GET_PLATFORM_SP = 33, GET_TOOL_STATUS = 36, GET_PID_STATE = 37, SET_COOLING_FAN = 38;
+            GET_PLATFORM_SP = 33, GET_TOOL_STATUS = 36, GET_PID_STATE = 37;
     }
 
     static class Reply
@@ -41,7 +41,7 @@ namespace S3GBoard
     {
         // EEPROM addresses the driver reads at connect and the board itself uses
         public const int SIZE = 4096, MACHINE_NAME = 0x22, TOOL_COUNT = 0x42, DIGI_POT_SETTINGS = 0x06,
-            AXIS_HOME_POSITIONS = 0x0C, ACCELERATION_STATE = 0x0200, AXIS_STEPS_PER_MM = 0x0600, AXIS_LENGTHS = 0x0614,
+            AXIS_HOME_POSITIONS = 0x0C, ACCELERATION_STATE = 0x0180, AXIS_STEPS_PER_MM = 0x01B0, AXIS_LENGTHS = 0x01D8,
             T0_DATA_BASE = 0x100, T1_DATA_BASE = 0x11C;
     }
 }
