@@ -174,6 +174,7 @@ namespace WebServices
 		private void MapRoutes()
 		{
 			MapAccountRoutes();
+			MapLibraryRoutes();
 			Post("/api/1/get-client-consumer-token", v =>
 			{
 				string token = Data.NewKey("ct");
