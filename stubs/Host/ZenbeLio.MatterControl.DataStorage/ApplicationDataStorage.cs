@@ -14,6 +14,9 @@ namespace ZenbeLio.MatterControl.DataStorage
 		public string ApplicationPath { get; set; } =
 			Environment.GetEnvironmentVariable("ZENBELIO_APPLICATION_PATH") ?? AppContext.BaseDirectory;
 
+		/// <summary>Temporary files, inside the user data folder.</summary>
+		public string CacheDirectory => Path.Combine(ApplicationUserDataPath, "data", "temp", "cache");
+
 		public static string ApplicationUserDataPath { get; set; } =
 			Environment.GetEnvironmentVariable("ZENBELIO_USER_DATA_PATH")
 			?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZenbeLio");

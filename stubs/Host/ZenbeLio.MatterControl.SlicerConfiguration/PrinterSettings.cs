@@ -11,6 +11,10 @@ namespace ZenbeLio.MatterControl.SlicerConfiguration
 
 		public string ID { get; set; }
 
+		public string PrinterName { get; set; }
+
+		public int ExtruderCount { get; set; } = 1;
+
 		public bool PrinterSelected => !string.IsNullOrEmpty(ID);
 
 		/// <summary>The value of a setting; "" when it is not set.</summary>

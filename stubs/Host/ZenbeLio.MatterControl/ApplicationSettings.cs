@@ -9,6 +9,9 @@ namespace ZenbeLio.MatterControl
 
 		public static ApplicationSettings Instance { get; } = new ApplicationSettings();
 
+		/// <summary>The model file types the library shows.</summary>
+		public static string LibraryFilterFileExtensions { get; } = "stl,amf,obj,3mf,mcx";
+
 		public static string OpenPrintableFileParams { get; } = "STL, AMF, ZIP, GCODE|*.stl;*.amf;*.zip;*.gcode";
 
 		public string get(string key)

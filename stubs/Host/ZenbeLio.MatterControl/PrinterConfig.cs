@@ -11,7 +11,12 @@ namespace ZenbeLio.MatterControl
 		{
 			Settings = settings;
 			Connection = new PrinterConnection(this);
+			Bed = new BedConfig(this);
 		}
+
+		public BedConfig Bed { get; }
+
+		public PrinterViewState ViewState { get; } = new PrinterViewState();
 
 		public PrinterSettings Settings { get; }
 

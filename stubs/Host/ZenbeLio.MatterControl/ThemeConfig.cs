@@ -7,6 +7,8 @@ namespace ZenbeLio.MatterControl
 	{
 		public double FontSize10 { get; set; } = 10;
 
+		public bool InvertIcons { get; set; }
+
 		public Color TextColor { get; set; } = new Color(0, 0, 0);
 
 		public Color MinimalShade { get; set; } = new Color(0, 0, 0, 15);

@@ -217,7 +217,7 @@ namespace Belraren.Slicing
             }, cancellationToken);
         }
 
-        public string GetPrintTime(bool loadAfterSlice, GCodeFile gCodeMemoryFile, XmlMachine currentPrinter, InfoFromSlicer infoFromSlicer)
+        public string GetPrintTime(bool loadAfterSlice, GCodeFile gCodeMemoryFile, XmlMachine currentPrinter, MileRia.InfoFromSlicer infoFromSlicer)
         {
             string printTime = "";
             if (loadAfterSlice && Current == EngineType.CuraEngine && infoFromSlicer != null && infoFromSlicer.TimeD > 0.0)

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using MileRia.Setting;
+using Color = ZenbeLio.Agg.Color;
 
 namespace MileRia.Render
 {

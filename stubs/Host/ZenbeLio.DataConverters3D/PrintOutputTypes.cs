@@ -1,0 +1,11 @@
+// Plain stand-in for the host application's PrintOutputTypes: what an object prints as.
+namespace ZenbeLio.DataConverters3D
+{
+	public enum PrintOutputTypes
+	{
+		Default,
+		Solid,
+		Support,
+		Hole
+	}
+}

@@ -1,0 +1,10 @@
+// Plain stand-in for the host application's ILibraryItem: an item the library can put on the bed.
+namespace ZenbeLio.MatterControl.Library
+{
+	public interface ILibraryItem
+	{
+		string ID { get; }
+
+		string Name { get; }
+	}
+}
