@@ -17,9 +17,6 @@ namespace S3GLib.Command
 			this.feedrate = feedrate;
 		}
 
-		public Point5d getDestination() { return destination; }
-		public double getFeedrate() { return feedrate; }
-
 		public void run(Driver driver) { driver.queuePoint(destination, feedrate); }
 	}
 
@@ -56,8 +53,6 @@ namespace S3GLib.Command
 		private long millis;
 
 		public Delay(long millis) { this.millis = millis; }
-
-		public long getMillis() { return millis; }
 
 		public void run(Driver driver) { driver.delay(millis); }
 	}

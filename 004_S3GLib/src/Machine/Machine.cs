@@ -187,6 +187,7 @@ namespace S3GLib.Machine
         /// <param name="path">The local file to put the constructed file to</param>
         public void buildToFile(GCodeSource source, string path)
         {
+            this.machineThread.x3gFinished = false;
             this.machineThread.scheduleRequest(new MachineCommand(RequestType.BUILD_TO_FILE, source, path));
         }
 

@@ -259,7 +259,6 @@ namespace S3GLib.Machine
 							else
 							{
 								machineBuilder = toDisk;
-								x3gFinished = false;
 
 								if ( state.canPrint() )
 									setState( new MachineState( MachineState.State.BUILDING ), buildingMessage() );
