@@ -59,6 +59,13 @@ namespace S3GBoard
                 BitConverter.GetBytes(lengths[i]).CopyTo(Eeprom, Map.AXIS_LENGTHS + i * 4);
                 BitConverter.GetBytes(stepsPerMM[i]).CopyTo(Eeprom, Map.AXIS_STEPS_PER_MM + i * 4);
             }
+            for (int sensor = 0; sensor < 2; sensor++) // a 100 kOhm thermistor at 25 C, beta 4067
+            {
+                int at = Map.THERM_TABLE + sensor * 16;
+                BitConverter.GetBytes(100000).CopyTo(Eeprom, at);
+                BitConverter.GetBytes(25).CopyTo(Eeprom, at + 4);
+                BitConverter.GetBytes(4067).CopyTo(Eeprom, at + 8);
+            }
         }
 
         public byte[] Handle(byte[] request)

@@ -42,6 +42,7 @@ namespace S3GBoard
         // EEPROM addresses the driver reads at connect and the board itself uses
         public const int SIZE = 4096, MACHINE_NAME = 0x22, TOOL_COUNT = 0x42, DIGI_POT_SETTINGS = 0x06,
             AXIS_HOME_POSITIONS = 0x0C, ACCELERATION_STATE = 0x0180, AXIS_STEPS_PER_MM = 0x01B0, AXIS_LENGTHS = 0x01D8,
-            T0_DATA_BASE = 0x100, T1_DATA_BASE = 0x11C;
+            T0_DATA_BASE = 0x100, T1_DATA_BASE = 0x11C,
+            THERM_TABLE = 0x74; // per sensor 16 bytes: r0, t0, beta (4 bytes each)
     }
 }
