@@ -10,8 +10,7 @@ namespace MileRia.Connection
         private static Dictionary<string, string> fileNameHistory = new Dictionary<string, string>();
         /// <summary>
         /// Strips the extension, then truncates to 7 characters if any character is non-ASCII or to
-        /// 14 otherwise, and adds ".gcode". Truncation cuts the full source name, not the stripped
-        /// one.
+        /// 14 otherwise, and adds ".gcode".
         /// </summary>
         public static string GetFileNameToWifiCam(string srcName)
         {
@@ -22,13 +21,13 @@ namespace MileRia.Connection
 
             string fileName = Path.GetFileNameWithoutExtension(srcName);
 
-            if (hasUnicode && srcName.Length > 7)
+            if (hasUnicode && fileName.Length > 7)
             {
-                fileName = srcName.Substring(0, 7);
+                fileName = fileName.Substring(0, 7);
             }
-            else if (!hasUnicode && srcName.Length > 14)
+            else if (!hasUnicode && fileName.Length > 14)
             {
-                fileName = srcName.Substring(0, 14);
+                fileName = fileName.Substring(0, 14);
             }
             fileName = fileName + ".gcode";
 
@@ -37,7 +36,7 @@ namespace MileRia.Connection
 
         /// <summary>
         /// Builds an 8.3-style name. Empty input or any non-ASCII character gives the fixed
-        /// fallback. Names of 8 characters or fewer are kept. Longer names take 6 characters, with
+        /// fallback. Names of 8 characters or fewer keep their stem. Longer names take 6 characters, with
         /// spaces and dots turned into underscores, plus "~n", where n counts earlier stems with
         /// the same text, capped at 9. Example: "my print.gcode" becomes "MY_PRI~1.GCO". A long
         /// name keeps its short name for the process lifetime.
@@ -47,7 +46,7 @@ namespace MileRia.Connection
             if (string.IsNullOrEmpty(longName))
                 return "MELTAVO.GCO";
 
-            var name = longName;
+            var name = Path.GetFileNameWithoutExtension(longName);
             int count = 0;
             foreach (var c in longName)
             {
