@@ -253,8 +253,13 @@ namespace S3GBoard
                         }
                         break;
                     }
-                case Host.SET_RGB_LED: r.Bytes(5); break;
-                case Host.BUZZER_REPEATS: r.U16(); r.U16(); r.U8(); break;
+                case Host.SET_RGB_LED:
+                    {
+                        byte[] led = r.Bytes(5); // red, green, blue, blink, effect
+                        Show($"led {led[0]} {led[1]} {led[2]}");
+                        break;
+                    }
+                case Host.BUZZER_REPEATS: Show($"beep {r.U16()} Hz {r.U16()} ms"); r.U8(); break;
                 case Host.USER_INPUT: r.U8(); r.U16(); r.U8(); break;
                 case Host.DISPLAY_MESSAGE:
                     {
@@ -262,13 +267,17 @@ namespace S3GBoard
                         r.U8(); r.U8(); r.U8(); // position, seconds
                         string text = r.CString();
                         lcdMessage = (options & Host.APPEND_TO_MESSAGE) != 0 ? lcdMessage + text : text;
+                        if ((options & Host.LAST_MESSAGE) != 0)
+                        {
+                            Show("lcd " + lcdMessage);
+                        }
                         break;
                     }
                 case Host.UPDATE_BUILD_PROGRESS: buildPercent = r.U8(); r.U8(); break;
-                case Host.PLAY_SONG: r.U8(); break;
+                case Host.PLAY_SONG: Show("song " + r.U8()); break;
                 case Host.LEGACY_RESET_TO_FACTORY: r.U8(); r.U8(); Factory(); break;
-                case Host.STORE_HOST_ACTION: r.U32(); buildName = r.CString(); break;
-                case Host.SEND_HOST_NOTIFICATION: r.U8(); break;
+                case Host.STORE_HOST_ACTION: r.U32(); buildName = r.CString(); Show("build start " + buildName); break;
+                case Host.SEND_HOST_NOTIFICATION: Show("build end " + r.U8()); break;
                 case Host.QUEUE_AND_SET_ACCELERATION_TOGGLE: accelerationOn = r.U8(); break;
                 case Host.ADVANCED_VERSION_INFO: r.Bytes(20); break;
                 case Host.PAUSE_AT_ZPOS: r.U32(); break;
@@ -285,8 +294,12 @@ namespace S3GBoard
                 case Slave.SET_TEMP: case Slave.SET_PLATFORM_TEMP:
                     Heater(tool, sub == Slave.SET_PLATFORM_TEMP).Target = data[0] | data[1] << 8;
                     return true;
+                case Slave.TOGGLE_FAN:
+                    Show($"fan {tool} " + (data[0] != 0 ? "on" : "off"));
+                    toolSettings[(tool, sub)] = data;
+                    return true;
                 case Slave.SET_MOTOR_1_PWM: case Slave.SET_MOTOR_2_PWM: case Slave.SET_MOTOR_2_RPM: case Slave.TOGGLE_MOTOR_2:
-                case Slave.TOGGLE_FAN: case Slave.TOGGLE_VALVE: case Slave.SET_SERVO_1_POS: case Slave.SET_SERVO_2_POS:
+                case Slave.TOGGLE_VALVE: case Slave.SET_SERVO_1_POS: case Slave.SET_SERVO_2_POS:
                 case Slave.AMB_ENABLE: case Slave.SET_COOLING_FAN:
                     toolSettings[(tool, sub)] = data;
                     return true;
@@ -327,6 +340,12 @@ namespace S3GBoard
                 default: return false;
             }
             return true;
+        }
+
+        // What a user would see or hear at the board (display, LEDs, buzzer, fan) goes to the standard output.
+        static void Show(string text)
+        {
+            Console.WriteLine(text);
         }
 
         byte[] Setting(int tool, byte sub, int size)

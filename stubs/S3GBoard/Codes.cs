@@ -16,8 +16,8 @@ namespace S3GBoard
             UPDATE_BUILD_PROGRESS = 150, PLAY_SONG = 151, LEGACY_RESET_TO_FACTORY = 152, STORE_HOST_ACTION = 153,
             SEND_HOST_NOTIFICATION = 154, QUEUE_EXTENDED_POINT_NEW = 155, QUEUE_AND_SET_ACCELERATION_TOGGLE = 156,
             ADVANCED_VERSION_INFO = 157, PAUSE_AT_ZPOS = 158, RECALL_HOST_ACTION = 159;
-        // DISPLAY_MESSAGE option bit: add the text to the message shown
-        public const int APPEND_TO_MESSAGE = 4;
+        // DISPLAY_MESSAGE option bits: the last part of the message; add the text to the message shown
+        public const int LAST_MESSAGE = 1, APPEND_TO_MESSAGE = 4;
     }
 
     static class Slave

@@ -1,9 +1,11 @@
-// Test helper: starts the S3G board stand-in (stubs/S3GBoard) on one end of a socat pseudo-terminal pair and
-// gives the other end's path as Port; Dispose stops both. The stand-in is built once per test run with
-// `dotnet build` (a no-op after the solution build), then its dll runs with `dotnet`. Needs socat.
+// Test helper: runs the S3G board stand-in (stubs/S3GBoard, built once by `dotnet build`, a no-op after the
+// solution build) on one end of a socat pty pair; Port is the other end. Dispose stops both.
+// Saw(text) waits for a line the board shows (lcd, beep, led, fan, build).
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace S3GLib.Tests
@@ -13,60 +15,61 @@ namespace S3GLib.Tests
         static readonly Lazy<string> Dll = new Lazy<string>(Build);
         readonly Process socat, board;
         readonly string dir;
-
+        public readonly ConcurrentQueue<string> Output = new();
         public string Port { get; }
 
         public BoardStandIn(string eepromImage = null)
         {
             string dll = Dll.Value;
             dir = Directory.CreateTempSubdirectory("s3gboard").FullName;
-            Port = Path.Combine(dir, "a");
+            Port = dir + "/a";
             socat = Run("socat", $"pty,raw,echo=0,link={Port} pty,raw,echo=0,link={dir}/b");
-            for (int i = 0; i < 100 && !(File.Exists(Port) && File.Exists(dir + "/b")); i++)
-            {
-                Thread.Sleep(50);
-            }
-            board = Run("dotnet", $"\"{dll}\" {dir}/b" + (eepromImage == null ? "" : $" \"{eepromImage}\""));
-            var ready = board.StandardOutput.ReadLineAsync();
-            if (!ready.Wait(20000) || ready.Result == null || !ready.Result.Contains("ready"))
+            SpinWait.SpinUntil(() => File.Exists(dir + "/b"), 5000);
+            board = Run("dotnet", $"\"{dll}\" {dir}/b \"{eepromImage}\"");
+            board.OutputDataReceived += (sender, line) => Output.Enqueue(line.Data ?? "");
+            board.BeginOutputReadLine();
+            if (!Saw("ready", 20000))
             {
                 Dispose();
-                throw new TimeoutException("the S3G board stand-in did not start");
+                throw new TimeoutException("S3GBoard did not start");
             }
-            board.StandardOutput.ReadToEndAsync();
         }
 
-        static Process Run(string file, string arguments, string workDir = null)
+        public bool Saw(string text, int timeoutMs = 5000)
         {
-            return Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, WorkingDirectory = workDir ?? "" });
+            return SpinWait.SpinUntil(() => Output.Any(line => line.Contains(text)), timeoutMs);
+        }
+
+        static Process Run(string file, string arguments, string workDir = "")
+        {
+            return Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, WorkingDirectory = workDir });
         }
 
         static string Build()
         {
             string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "stubs/S3GBoard/S3GBoard.csproj")))
+            while (!File.Exists(root + "/stubs/S3GBoard/S3GBoard.csproj"))
             {
                 root = Path.GetDirectoryName(root.TrimEnd('/')) ?? throw new FileNotFoundException("stubs/S3GBoard");
             }
-            using Process build = Run("dotnet", "build stubs/S3GBoard/S3GBoard.csproj -nologo -v q", root);
+            using Process build = Run("dotnet", "build stubs/S3GBoard/S3GBoard.csproj -v q", root);
             build.StandardOutput.ReadToEndAsync();
             if (!build.WaitForExit(180000) || build.ExitCode != 0)
             {
-                throw new InvalidOperationException("building stubs/S3GBoard failed");
+                throw new InvalidOperationException("S3GBoard build failed");
             }
-            return Path.Combine(root, "stubs/S3GBoard/bin/Debug/net10.0/S3GBoard.dll");
+            return root + "/stubs/S3GBoard/bin/Debug/net10.0/S3GBoard.dll";
         }
 
         public void Dispose()
         {
             foreach (Process process in new[] { board, socat })
             {
-                if (process != null && !process.HasExited)
+                if (process?.HasExited == false)
                 {
                     process.Kill();
                     process.WaitForExit(5000);
                 }
-                process?.Dispose();
             }
             Directory.Delete(dir, true);
         }
