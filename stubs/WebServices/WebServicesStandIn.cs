@@ -6,7 +6,8 @@
 //   Environment.SetEnvironmentVariable("MCWS_BASE_URL", server.BaseUrl);   // "http://127.0.0.1:PORT/"
 //   server.Data.AddFirmware("Acme", "Mk1", "1.2.0", hexText);  // seed the store (lock it for other changes)
 //   ... run the code; read server.Data (e.g. Data.LastResetCode, Data.DeviceStatusUpdates) ...
-// As a program: dotnet run --project stubs/WebServices -- --port 5100
+// As a program: dotnet run --project stubs/WebServices -- --port 5100 [--socket-port 3000]
+// server.StartSocket(3000) starts the socket.io push (see StatusRoutes.cs).
 //
 // Every route is also reached with a doubled slash ("http://127.0.0.1:PORT//api/1/..."), as
 // callers join a base that ends in '/' with a path that starts with one.
@@ -71,6 +72,7 @@ namespace WebServices
 
 		public void Dispose()
 		{
+			StopSocket();
 			app?.StopAsync().GetAwaiter().GetResult();
 			app = null;
 		}
@@ -175,6 +177,7 @@ namespace WebServices
 		{
 			MapAccountRoutes();
 			MapLibraryRoutes();
+			MapStatusRoutes();
 			Post("/api/1/get-client-consumer-token", v =>
 			{
 				string token = Data.NewKey("ct");

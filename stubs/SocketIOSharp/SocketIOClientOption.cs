@@ -1,0 +1,25 @@
+// Replacement for the SocketIOSharp library (no registry serves it): where the client connects.
+using EngineIOSharp.Common.Enum;
+
+namespace SocketIOSharp.Client
+{
+	public class SocketIOClientOption
+	{
+		public SocketIOClientOption(EngineIOScheme scheme, string host, int port, int policyPort)
+		{
+			Scheme = scheme;
+			Host = host;
+			Port = port;
+			PolicyPort = policyPort;
+		}
+
+		public EngineIOScheme Scheme { get; }
+
+		public string Host { get; }
+
+		public int Port { get; }
+
+		/// <summary>Kept as given; the served client needs no policy server.</summary>
+		public int PolicyPort { get; }
+	}
+}
