@@ -43,6 +43,12 @@ namespace WebServices
 			public string Key, Name, Owner, FileKey, FileName, Created;
 		}
 
+		public class Transfer
+		{
+			public string Token, Key, DeviceToken;
+			public Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+		}
+
 		public class ShareCode
 		{
 			public string Code, ItemKey, Owner, Email;
@@ -68,6 +74,10 @@ namespace WebServices
 		public List<Dictionary<string, string>> DeviceStatusUpdates = new List<Dictionary<string, string>>();
 		public List<Dictionary<string, string>> PrintHistory = new List<Dictionary<string, string>>();
 		public Dictionary<string, byte[]> PrintImages = new Dictionary<string, byte[]>();
+
+		// File transfers to a device (events/get-file-transfer) by transfer token; a test adds one
+		// and pushes a DeviceEvent naming its token.
+		public Dictionary<string, Transfer> Transfers = new Dictionary<string, Transfer>();
 
 		// Library: collections, items and stored files by key; assets per user by lower-case sha1.
 		public Dictionary<string, Collection> Collections = new Dictionary<string, Collection>();

@@ -69,6 +69,27 @@ namespace WebServices
 				return Data.PublicProfileContents.TryGetValue((string)context.Request.RouteValues["token"], out string profile) ? profile : Results.NotFound();
 			});
 
+			// File transfers: the packages of a transfer, then each package's file.
+			Post("/api/1/events/get-file-transfer", v =>
+			{
+				if (!Data.Transfers.TryGetValue(Get(v, "TransferToken") ?? "", out var transfer) || transfer.DeviceToken != Get(v, "device_token"))
+				{
+					return Error("", "Unknown transfer");
+				}
+
+				return new Dictionary<string, object>
+				{
+					["Status"] = "success",
+					["TransferEvent"] = new Dictionary<string, object> { ["TransferKey"] = transfer.Key, ["RemotePackages"] = transfer.Files.Keys.ToList() }
+				};
+			});
+			Map("GET", "/api/1/events/file/{key}/{package}", (v, file, context) =>
+			{
+				var transfer = Data.Transfers.Values.FirstOrDefault(t => t.Key == (string)context.Request.RouteValues["key"]);
+				string package = (string)context.Request.RouteValues["package"];
+				return transfer?.Files.GetValueOrDefault(package) is byte[] bytes ? Results.File(bytes, "application/octet-stream", package) : Results.NotFound();
+			});
+
 			// The socket server asks here whether a channel may be joined, and under which room.
 			Post("/socket/channel", v =>
 			{
