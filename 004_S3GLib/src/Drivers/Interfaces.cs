@@ -75,11 +75,15 @@ namespace S3GLib.Drivers
 		String getMachineName();
 	}
 
-	/// <summary>A driver that can capture its packets to a local file instead of sending them.</summary>
+	/// <summary>A driver that can capture its packets to a local file, or to a file on the machine's SD card, and play those back.</summary>
 	public interface SDCardCapture
 	{
 		void beginFileCapture(String path);
 		void endFileCapture();
+		SDResponseCode beginCapture(String filename);
+		int endCapture();
+		SDResponseCode playback(String filename);
+		List<String> getFileList();
 	}
 
 	/// <summary>A machine with a display and buttons.</summary>

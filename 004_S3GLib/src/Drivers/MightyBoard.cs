@@ -1178,7 +1178,7 @@ namespace S3GLib.Drivers
             pb.add8((byte)(128 + (31 & 31))); //128 = enable, allow all 5 motors
             runCommand(pb.getPacket());
 
-            base.disableDrives();
+            base.enableDrives();
         }
 
         public override void disableDrives()
@@ -1672,8 +1672,9 @@ namespace S3GLib.Drivers
             {
                 machineName = machineName.Substring(0, max);
             }
-            byte[] writ = Encoding.ASCII.GetBytes(machineName);
+            byte[] writ = Encoding.ASCII.GetBytes(machineName.PadRight(max, new Char()));
             writeToEEPROM(S3GLib.EEPROM.MightyBoard5XEEPROM.MACHINE_NAME, writ);
+            botName = null;
         }
 
         public double getAxisHomeOffset(int axis)
@@ -2591,6 +2592,7 @@ namespace S3GLib.Drivers
                 onData[0] = (Byte)i;
             }
             writeToEEPROM(MightyBoard5XEEPROM.TOOL_COUNT, onData);
+            mtoolCountOnboard = -1;
         }
 
 
@@ -3678,7 +3680,7 @@ namespace S3GLib.Drivers
 
         protected Single byte16LEToFloat(byte[] r, int offset)
         {
-            return (byteToInt(r[offset + 1]) | (byteToInt(r[offset]) << 8)) / 255.0f;
+            return byteToInt(r[offset]) + byteToInt(r[offset + 1]) / 256.0f;
         }
 
         protected Single byte16LEToFloat(byte[] r)
@@ -3796,7 +3798,7 @@ namespace S3GLib.Drivers
                     return retval;
                 }
 
-                String file = Encoding.ASCII.GetString(pr.getPayload()).TrimEnd(new Char());
+                String file = Encoding.ASCII.GetString(pr.getPayload(), 2, pr.getPayload().Length - 2).TrimEnd(new Char());
                 if (file.Length == 0)
                 {
                     break;

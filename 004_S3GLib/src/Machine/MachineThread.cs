@@ -156,7 +156,11 @@ namespace S3GLib.Machine
 						if ( state.getState() == MachineState.State.NOT_ATTACHED )
 						{
 							setState( new MachineState( MachineState.State.CONNECTING ), "Connecting to " + getMachineName() + " on " + command.remoteName );
-							bool connected = false;
+							if ( serial == null )
+							{
+								MJSerial = new MJSerialObj();
+							}
+							bool connected = serial.Open( command.remoteName, command.baud );
 
 							if ( !connected )
 							{
@@ -193,6 +197,7 @@ namespace S3GLib.Machine
 						if ( state.isConnected() )
 						{
 							driver.uninitialize();
+							serial?.Close();
 							setState( new MachineState( MachineState.State.NOT_ATTACHED ), notConnectedMessage() );
 
 						}
@@ -269,6 +274,48 @@ namespace S3GLib.Machine
 
 						break;
 					}
+				case RequestType.BUILD_TO_REMOTE_FILE:
+					{
+						if ( state.canPrint() )
+						{
+							startTimeMillis = DateTime.Now.Ticks;
+							ToRemoteFile toCard = new ToRemoteFile( driver, buildGCodeJob( command.source ), command.remoteName );
+							if ( toCard.setupFailed )
+							{
+								setState( new MachineState( MachineState.State.ERROR ), "Could not write " + command.remoteName + " to the SD card" );
+								setState( new MachineState( MachineState.State.READY ), readyMessage() );
+							}
+							else
+							{
+								machineBuilder = toCard;
+								setState( new MachineState( MachineState.State.BUILDING ), "Uploading " + command.remoteName + "..." );
+							}
+						}
+
+						break;
+					}
+
+				case RequestType.BUILD_REMOTE:
+					{
+						if ( state.canPrint() )
+						{
+							startTimeMillis = DateTime.Now.Ticks;
+							SDResponseCode code = ( (SDCardCapture)driver ).playback( command.remoteName );
+							if ( code == SDResponseCode.SUCCESS )
+							{
+								machineBuilder = new UsingRemoteFile( driver );
+								setState( new MachineState( MachineState.State.BUILDING ), "Building " + command.remoteName + " from the SD card..." );
+							}
+							else
+							{
+								setState( new MachineState( MachineState.State.ERROR ), "Could not build " + command.remoteName + ": " + code );
+								setState( new MachineState( MachineState.State.READY ), readyMessage() );
+							}
+						}
+
+						break;
+					}
+
 				case RequestType.PAUSE:
 				{
 						if(state.getState() == MachineState.State.BUILDING)
