@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using LanPrinter;
+using MileRia.Connection;
+using Xunit;
+
+namespace MileRia.Tests
+{
+    // The LAN printer protocol uses fixed ports, so these tests never run side by side.
+    [CollectionDefinition("LanPrinter", DisableParallelization = true)]
+    public class LanPrinterCollection
+    {
+    }
+
+    [Collection("LanPrinter")]
+    public class LanPrinterTests : IDisposable
+    {
+        readonly string folder = Directory.CreateTempSubdirectory("lan-printer").FullName;
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        static void WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(20);
+            }
+        }
+
+        // Shortens one of the code's fixed waits (100 s, 15 s) to test time.
+        static void SetField(object target, string name, int value) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+        [Fact]
+        public void M8_DiscoveredPrinterShowsUpAndGoesAwayWhenItStopsAnnouncing()
+        {
+            using var printer = LanPrinterStandIn.Start(folder);
+            var server = new WUdpBroadcastServer();
+            SetField(server, "cycleTime", 1);
+            Dictionary<string, UdpBrocastMessage> seen = new();
+            server.ReceivePrintersChanged += (s, printers) => seen = new(printers);
+            server.Connect("127.0.0.1");
+            try
+            {
+                WaitFor(() => seen.ContainsKey("127.0.0.1"));
+                var found = seen["127.0.0.1"];
+                Assert.Equal(("LanPrinter", "StandIn", "1"), (found.Name, found.Type, found.WTID));
+
+                // Another printer keeps announcing; the first broadcast after the window drops the silent one.
+                printer.StopAnnouncing();
+                using var other = new UdpClient();
+                var text = Encoding.UTF8.GetBytes("WTIP:127.0.0.2 WTNAME:Other WTTYPE:StandIn WTID:2");
+                WaitFor(() =>
+                {
+                    other.Send(text, text.Length, new IPEndPoint(IPAddress.Loopback, server.udpPort));
+                    Thread.Sleep(100);
+                    return !seen.ContainsKey("127.0.0.1") && seen.ContainsKey("127.0.0.2");
+                });
+            }
+            finally
+            {
+                server.Disconnect();
+            }
+            Assert.Equal(WNetStatus.Disconnected, server.Connected);
+        }
+
+        [Fact]
+        public void M9_ConnectReadStateHomeJogCancelAndDisconnect()
+        {
+            using var printer = LanPrinterStandIn.Start(folder);
+            printer.Print("PART.GCO");
+            var client = new WUdpClient();
+            var states = new List<WNetStatus>();
+            client.ConnectionChanged += (s, state) => { lock (states) states.Add(state); };
+            client.Connect("127.0.0.1");
+            try
+            {
+                var udp = client.UdpPrinter;
+                WaitFor(() => udp.UdpPrinterStatus == UdpPrinterStatus.Printing && udp.BedTemperature == 60 && udp.Version != "" && udp.PrintFileName != "");
+                lock (states) Assert.Equal(new[] { WNetStatus.Connecting, WNetStatus.Connected }, states);
+                Assert.Equal("1.0.0", printer.Version);
+                Assert.Equal(printer.Version, udp.Version);
+                Assert.Equal((200f, 200f, 25f, 60f), (udp.Extruder0Temperature, udp.Extruder0TargetTemperature, udp.Extruder1Temperature, udp.BedTargetTemperature));
+                Assert.Equal("PART.GCO", udp.PrintFileName);
+
+                client.Home();
+                WaitFor(() => printer.GcodeLines.Count == 1);
+                client.JogX(10);
+                WaitFor(() => printer.GcodeLines.Count == 3);
+                client.JogZ(-2.5f);
+                WaitFor(() => printer.GcodeLines.Count == 5);
+                Assert.Equal((10f, 0f, -2.5f), printer.Position);
+                // The axis is zeroed before each move.
+                Assert.Equal(new[] { "G28 X Y Z", "G92 X0", "G1 X10 F1000", "G92 Z0", "G1 Z-2.5 F1000" }, printer.GcodeLines);
+
+                client.CancelPrint();
+                WaitFor(() => udp.UdpPrinterStatus == UdpPrinterStatus.Idle);
+                Assert.Null(printer.PrintFile);
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+            Assert.Equal(WNetStatus.Disconnected, client.Connected);
+        }
+
+        [Fact]
+        public void M9_SilentPrinterTimesOut()
+        {
+            using var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, LanPrinterStandIn.ControlPort));
+            var client = new WUdpClient();
+            SetField(client, "timeout", 1);
+            SetField(client, "maxRetryTimes", 1);
+            client.Connect("127.0.0.1");
+            try
+            {
+                WaitFor(() => client.Connected == WNetStatus.Timeout);
+                Assert.True(silent.Available > 0);
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void M10_UploadGcodeUnderItsShortNameWithProgress()
+        {
+            using var printer = LanPrinterStandIn.Start(folder);
+            var bytes = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Range(0, 100).Select(i => $"G1 X{i} Y{i % 7} E{i}\r\n")));
+            var lines = Encoding.ASCII.GetString(bytes).Split("\r\n").SkipLast(1).ToList();
+            var client = new WTcpClient();
+            var events = new List<(FileSendingState state, double percentage)>();
+            client.FileSendingChanged += (s, e) => { lock (events) events.Add(e); };
+            client.Connect("127.0.0.1");
+            try
+            {
+                WaitFor(() => client.Connected == WNetStatus.Connected);
+                client.SendFile(lines, "lan upload test.gcode");
+                WaitFor(() => { lock (events) return events.Any(e => e.state == FileSendingState.End); });
+            }
+            finally
+            {
+                client.Disconnect();
+            }
+            Assert.Equal("LAN_UP~1.GCO", client.LastShortName);
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(folder, "LAN_UP~1.GCO")));
+            var percentages = events.Where(e => e.state == FileSendingState.Process).Select(e => e.percentage).ToList();
+            Assert.Equal(FileSendingState.Start, events[0].state);
+            Assert.True(percentages.Count > 2 && percentages.SequenceEqual(percentages.Order()) && percentages.Last() < 100, string.Join(" ", percentages));
+            Assert.Equal((FileSendingState.End, 100.0), events.Last());
+        }
+    }
+}
