@@ -109,7 +109,9 @@ namespace WebServices
 				return (values, form.Files.FirstOrDefault());
 			}
 
-			string body = await new StreamReader(request.Body, Encoding.UTF8).ReadToEndAsync();
+			request.EnableBuffering();
+			string body = await new StreamReader(request.Body, Encoding.UTF8, false, 1024, true).ReadToEndAsync();
+			request.Body.Position = 0;
 			if (body.TrimStart().StartsWith("{"))
 			{
 				foreach (var property in JsonDocument.Parse(body).RootElement.EnumerateObject())
