@@ -2,15 +2,22 @@
 // service on 127.0.0.1 that answers the calls the plug-ins make, in the shapes their code reads.
 //
 // Usage from a test:
-//   using var server = WebServicesStandIn.Start(0);          // 0 = any free port
+//   using var server = WebServicesStandIn.Start(0);          // 0 = any free port; server.Port tells it
 //   Environment.SetEnvironmentVariable("MCWS_BASE_URL", server.BaseUrl);   // "http://127.0.0.1:PORT/"
-//   server.Data.AddFirmware("Acme", "Mk1", "1.2.0", hexText);  // seed the store (lock it for other changes)
-//   ... run the code; read server.Data (e.g. Data.LastResetCode, Data.DeviceStatusUpdates) ...
+//   server.Data.AddFirmware("Acme", "Mk1", "1.2.0", hexText);  // firmware the version check names
+//   server.AddUser("alice", "alice@example.org", "secret");    // a registered user with a root collection
+//   lock (server.Data) { server.Data.Permissions["alice"] = new() { "permission-key" }; }
+//   ... run the code; read server.Data under lock (Sessions, LastResetCode, Devices,
+//   DeviceStatusUpdates, PrintHistory, Items, SharedWith ...); removing a token from
+//   Data.Sessions expires that session (error 32) ...
+//   server.StartSocket(3000); server.PushDeviceEvent("alice", null, type, key, text);  // socket push
+//   server.Dispose() stops it (and the socket server).
 // As a program: dotnet run --project stubs/WebServices -- --port 5100 [--socket-port 3000]
-// server.StartSocket(3000) starts the socket.io push (see StatusRoutes.cs).
 //
 // Every route is also reached with a doubled slash ("http://127.0.0.1:PORT//api/1/..."), as
-// callers join a base that ends in '/' with a path that starts with one.
+// callers join a base that ends in '/' with a path that starts with one. Routes: /api/1/...
+// (app and, under /api/1/client/, the library), /api/v1/client/... (accounts), /api/v1/device/...
+// (the monitor), and the URLs the answers hand out (/firmware, /upload, /download).
 using System;
 using System.Collections.Generic;
 using System.IO;
