@@ -61,6 +61,7 @@ namespace MileRia
                     {
                         if (slicer == null)
                         {
+                            controller.Copydata(false);
                             slicer = new Slicer();
                             machines.PrinterChanged += slicer.OnPrinterChanged;
                             slicer.OnPrinterChanged(machines, machines.CurrentPrinter);

@@ -276,8 +276,8 @@ namespace MileRia
 			{
 				try
 				{
-					procConvert.Kill();
 					manualKill = true;
+					procConvert.Kill();
 					this.procConvert = null;
 					this.SliceProgress?.Invoke(null, new WProgress(ProgressAction.Cancel,0 , ""));
 				}
@@ -295,7 +295,7 @@ namespace MileRia
 			{
 				var strValue = outLine.Data.ToString();
 
-				double.TryParse(strValue.Substring(strValue.Length - 9, 8), out var progress);
+				double.TryParse(strValue.Substring(strValue.Length - 9, 8), NumberStyles.Float, CultureInfo.InvariantCulture, out var progress);
 				this.SliceProgress?.Invoke(null, new WProgress(ProgressAction.Processing, progress, ""));
 			}
 		}
@@ -362,7 +362,7 @@ namespace MileRia
 
                     for (int col = 0; col < 4; col++)
                     {
-                        rotationTransform += transform[col, row].ToString("0.######");
+                        rotationTransform += transform[col, row].ToString("0.######", CultureInfo.InvariantCulture);
 
                         if (col < 3)
                         {
@@ -381,11 +381,11 @@ namespace MileRia
                 command.Append($" -e{materialIndex} -s mesh_rotation_matrix=\"{rotationTransform}\"");
                 if (extruderCount > 1 && materialIndex > 0)
                 {
-                    command.Append(@" -s material_print_temperature=").Append(this.secondTemperature);
-                    command.Append(@" -s material_initial_print_temperature=").Append(this.secondTemperature);
-					command.Append(@" -s material_final_print_temperature=").Append(this.secondTemperature);
-					command.Append(@" -s material_print_temperature_layer_0=").Append(this.secondTemperature+this.layer0TemperatureDalta);
-                    command.Append(@" -s machine_nozzle_size=").Append(this.nozze1Size);
+                    command.Append(@" -s material_print_temperature=").Append(this.secondTemperature.ToString(CultureInfo.InvariantCulture));
+                    command.Append(@" -s material_initial_print_temperature=").Append(this.secondTemperature.ToString(CultureInfo.InvariantCulture));
+					command.Append(@" -s material_final_print_temperature=").Append(this.secondTemperature.ToString(CultureInfo.InvariantCulture));
+					command.Append(@" -s material_print_temperature_layer_0=").Append((this.secondTemperature+this.layer0TemperatureDalta).ToString(CultureInfo.InvariantCulture));
+                    command.Append(@" -s machine_nozzle_size=").Append(this.nozze1Size.ToString(CultureInfo.InvariantCulture));
 
                 }
                 command.Append(" -l \"" + meshPath + "\"");
@@ -408,11 +408,11 @@ namespace MileRia
 				if (this.UseDualInSetting)
 				{
 					command.Append(@" -e1");
-					command.Append(@" -s material_print_temperature=").Append(this.secondTemperature);
-					command.Append(@" -s material_initial_print_temperature=").Append(this.secondTemperature);
-					command.Append(@" -s material_final_print_temperature=").Append(this.secondTemperature);
-					command.Append(@" -s material_print_temperature_layer_0=").Append(this.secondTemperature + this.layer0TemperatureDalta);
-					command.Append(@" -s machine_nozzle_size=").Append(this.nozze1Size);
+					command.Append(@" -s material_print_temperature=").Append(this.secondTemperature.ToString(CultureInfo.InvariantCulture));
+					command.Append(@" -s material_initial_print_temperature=").Append(this.secondTemperature.ToString(CultureInfo.InvariantCulture));
+					command.Append(@" -s material_final_print_temperature=").Append(this.secondTemperature.ToString(CultureInfo.InvariantCulture));
+					command.Append(@" -s material_print_temperature_layer_0=").Append((this.secondTemperature + this.layer0TemperatureDalta).ToString(CultureInfo.InvariantCulture));
+					command.Append(@" -s machine_nozzle_size=").Append(this.nozze1Size.ToString(CultureInfo.InvariantCulture));
 				}
 				else
                 {
@@ -535,11 +535,11 @@ namespace MileRia
 			var temp = this.JsonFile.GetDefaultSettingNumberValue("material_print_temperature_layer_0");
 			var bedtemp = this.JsonFile.GetDefaultSettingNumberValue("material_bed_temperature_layer_0");
 
-			startCode = startCode.Replace("{material_print_temperature_layer_0}", temp.ToString());
+			startCode = startCode.Replace("{material_print_temperature_layer_0}", temp.ToString(CultureInfo.InvariantCulture));
 
 			if (this.JsonFile.GetDefaultSettingBoolValue("machine_heated_bed"))
 			{
-				startCode = startCode.Replace("{material_bed_temperature_layer_0}", bedtemp.ToString());
+				startCode = startCode.Replace("{material_bed_temperature_layer_0}", bedtemp.ToString(CultureInfo.InvariantCulture));
 			}
 			else
 				startCode = startCode.Replace("M140 S{material_bed_temperature_layer_0}", "").Replace("M190 S{material_bed_temperature_layer_0}", "");

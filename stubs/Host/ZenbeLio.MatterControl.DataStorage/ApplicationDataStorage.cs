@@ -12,10 +12,10 @@ namespace ZenbeLio.MatterControl.DataStorage
 
 		/// <summary>The install folder, where the host's helper programs (avrdude, CuraEngine) lie.</summary>
 		public string ApplicationPath { get; set; } =
-			Environment.GetEnvironmentVariable("ZENBELIO_APPLICATION_PATH") ?? AppContext.BaseDirectory;
+			Environment.GetEnvironmentVariable("ZENBELIO_APPLICATION_PATH") ?? System.AppContext.BaseDirectory;
 
-		/// <summary>Temporary files, inside the user data folder.</summary>
-		public string CacheDirectory => Path.Combine(ApplicationUserDataPath, "data", "temp", "cache");
+		/// <summary>Temporary files, inside the user data folder (made when first asked for).</summary>
+		public string CacheDirectory => Directory.CreateDirectory(Path.Combine(ApplicationUserDataPath, "data", "temp", "cache")).FullName;
 
 		public static string ApplicationUserDataPath { get; set; } =
 			Environment.GetEnvironmentVariable("ZENBELIO_USER_DATA_PATH")

@@ -80,6 +80,7 @@ namespace Belraren.Slicing
             {
                 SliceProgress?.Invoke(s, e);
             };
+            PrusaSlicer.RegisterErrorEvent((string msg) => SlicingError?.Invoke(msg));
             PrusaSlicer.ProcessExited += (object s, EventArgs e) =>
             {
                 SliceProgress?.Invoke(null, new WProgress(ProgressAction.Exit, 0));

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Belraren.Slicing;
+using MileRia.Setting;
+using Xunit;
+using ZenbeLio.DataConverters3D;
+using ZenbeLio.MatterControl;
+using ZenbeLio.MatterControl.DataStorage;
+using ZenbeLio.VectorMath;
+using static MileRia.Tests.MileRiaTestData;
+
+namespace MileRia.Tests
+{
+    [Collection("MileRia")]
+    public class MileRiaSlicingTests
+    {
+        static MileRiaSlicingTests()
+        {
+            // The engines from Debian's packages, laid in the install folder where the code looks.
+            Link("CuraEngine", "CuraEngine", "/usr/bin/CuraEngine");
+            Link("PrusaSlicer", "prusa-slicer", "/usr/bin/prusa-slicer");
+            if (Environment.GetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH") == null)
+            {
+                Environment.SetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH", "/opt/cura/usr/share/cura/resources/definitions");
+            }
+        }
+
+        static void Link(string folder, string name, string target)
+        {
+            var path = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, folder, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            if (!File.Exists(path))
+            {
+                File.CreateSymbolicLink(path, target);
+            }
+        }
+
+        static PrinterConfig PrinterWithTwoBoxes(string printerName)
+        {
+            var machines = ApplicationController.Instance.WMachine;
+            machines.SetCurrentPrinter(printerName);
+            var printer = new PrinterConfig(PrinterSettingHelper.CreatPrinterSettingsFromXml(machines.machines[printerName]));
+            var a = Object3D.Load(WriteBox("slice-a.stl", 0, 0, 0, 10, 10, 10), default);
+            var b = Object3D.Load(WriteBox("slice-b.stl", 0, 0, 0, 8, 8, 6), default);
+            a.Matrix = Matrix4X4.CreateTranslation(90, 100, 0);
+            b.Matrix = Matrix4X4.CreateTranslation(120, 100, 0);
+            printer.Bed.Scene.Children.Modify(list => list.AddRange(new[] { a, b }));
+            return printer;
+        }
+
+        [Fact]
+        public async Task M6_CuraEngineSlicesThePlateAndCancels()
+        {
+            var slicer = ApplicationController.Instance.Slicer;
+            slicer.Current = EngineType.CuraEngine;
+            var printer = PrinterWithTwoBoxes("Belraren One");
+            slicer.JsonFile.ReadAllSettingJsonFile("Belraren One", "s_normal", "m_pla", null, null);
+            var events = new ConcurrentQueue<WProgress>();
+            slicer.SliceProgress += (s, e) => events.Enqueue(e);
+
+            var gcodePath = Path.Combine(Folder, "plate.gcode");
+            await slicer.RunSlicing(gcodePath, printer, null, CancellationToken.None);
+            WaitFor(() => events.Any(e => e.Action == ProgressAction.Exit));
+            Assert.Equal(ProgressAction.StartSlicing, events.First().Action);
+            Assert.Contains(events, e => e.Action == ProgressAction.Processing && e.Progress > 0 && e.Progress <= 1);
+            var gcode = File.ReadAllText(gcodePath);
+            Assert.Contains("G28\nM104 S215\n\nM109 S215\nT0", gcode);
+            Assert.DoesNotContain("M140", gcode);
+            Assert.Contains("G28 X Y\nM84", gcode);
+            Assert.Contains(";LAYER:10", gcode);
+
+            events.Clear();
+            await slicer.RunSlicing(Path.Combine(Folder, "cancelled.gcode"), printer, null, CancellationToken.None);
+            slicer.KillSlice();
+            WaitFor(() => events.Any(e => e.Action == ProgressAction.Cancel));
+            Thread.Sleep(500);
+            Assert.DoesNotContain(events, e => e.Action == ProgressAction.Exit);
+        }
+    }
+}
