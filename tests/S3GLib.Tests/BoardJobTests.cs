@@ -45,10 +45,19 @@ namespace S3GLib.Tests
 				Assert.Fail("no " + wanted + " state within " + seconds + " s");
 			}
 
+			bool unplugged;
+
+			/// <summary>Stops the stand-in and socat: the port goes away.</summary>
+			public void Unplug()
+			{
+				unplugged = true;
+				Board.Dispose();
+			}
+
 			public void Dispose()
 			{
 				Machine.dispose();
-				Board.Dispose();
+				if (!unplugged) Board.Dispose();
 			}
 		}
 
@@ -87,6 +96,11 @@ namespace S3GLib.Tests
 			c.Machine.connect(c.Board.Port, 115200);
 			c.WaitFor(MachineState.State.CONNECTING);
 			c.WaitFor(MachineState.State.READY);
+
+			c.Unplug();
+			Assert.Null(c.Driver.getCurrentPosition(true));
+			c.WaitFor(MachineState.State.NOT_ATTACHED, 5);
+			Assert.False(c.Machine.isConnected());
 		}
 
 		[Fact]

@@ -97,7 +97,7 @@ namespace S3GLib.Tests
 			Assert.Equal(0x1234, pr.get16());
 			Assert.Equal(-2L, pr.get32());
 			Assert.Equal(7, pr.get8());
-			Assert.Equal(0, pr.get8());                      // past the end
+			Assert.Throws<IndexOutOfRangeException>(() => pr.get8());
 			Assert.Equal(0x81, pr.getPayload()[0]);
 
 			PacketResponse overflow = Process(Reply(0x82));

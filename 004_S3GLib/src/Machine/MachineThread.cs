@@ -46,6 +46,7 @@ namespace S3GLib.Machine
 
 		public void OnDeviceDisconnected(object sender, EventArgs e)
 		{
+			driver.uninitialize();
 			setState( new MachineState( MachineState.State.NOT_ATTACHED ), notConnectedMessage() );
 		}
 

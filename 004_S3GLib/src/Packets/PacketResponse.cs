@@ -5,7 +5,7 @@ namespace S3GLib.Packets
 {
 	/// <summary>
 	/// A reply payload: the response code byte at [0], then the data, read in order by get8/get16/get32.
-	/// Reading past the end gives 0.
+	/// Reading past the end throws IndexOutOfRangeException.
 	/// </summary>
 	public class PacketResponse
 	{
@@ -45,7 +45,7 @@ namespace S3GLib.Packets
 
 		public int get8()
 		{
-			return readIndex < payload.Length ? payload[readIndex++] : 0;
+			return payload[readIndex++];
 		}
 
 		public int get16()
