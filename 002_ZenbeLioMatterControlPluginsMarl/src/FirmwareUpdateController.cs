@@ -90,10 +90,11 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 			if (resetBoard())
 			{
 				AddOutputMessage("Reverting firmware to previous version...".Localize());
-				await Task.Run(() =>
+				if (!await Task.Run(() => RunAvrDude(printerConnection, GetFlashCommand(printerConnection, backupFirmwareLocation, TransferType.w))))
 				{
-					RunAvrDude(printerConnection, GetFlashCommand(printerConnection, backupFirmwareLocation, TransferType.w));
-				});
+					SetAvrDudeError();
+					return;
+				}
 
 				AddOutputMessage("Firmware restored successfully. Please reconnect.".Localize());
 				ModificationInProgress = false;
@@ -120,11 +121,15 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 				&& resetBoard())
 			{
 				AddOutputMessage("Creating firmware backup...".Localize());
-				await Task.Run(() =>
+				if (!await Task.Run(() =>
 				{
 					Directory.CreateDirectory(FirmwareDirectory);
-					RunAvrDude(printerConnection, GetFlashCommand(printerConnection, backupFirmwareLocation, TransferType.r));
-				});
+					return RunAvrDude(printerConnection, GetFlashCommand(printerConnection, backupFirmwareLocation, TransferType.r));
+				}))
+				{
+					SetAvrDudeError();
+					return;
+				}
 			}
 
 			if (string.IsNullOrEmpty(firmwarePath)
@@ -151,6 +156,7 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 					// download the firmware
 					try
 					{
+						Directory.CreateDirectory(FirmwareDirectory);
 						System.Net.WebClient client = new System.Net.WebClient();
 						client.DownloadFile(firmwareUpdateInfo.Get("CurrentFirmwareUrl"), firmwarePath);
 					}
@@ -159,16 +165,19 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 						AddOutputMessage("Firmware download failed".Localize() + ": " + ex.Message);
 					}
 				});
+
+				downloadingFirmware = false;
 			}
 
 			if (resetBoard())
 			{
 				AddOutputMessage("Updating firmware...".Localize());
 
-				await Task.Run(() =>
+				if (!await Task.Run(() => RunAvrDude(printerConnection, GetFlashCommand(printerConnection, firmwarePath, TransferType.w))))
 				{
-					RunAvrDude(printerConnection, GetFlashCommand(printerConnection, firmwarePath, TransferType.w));
-				});
+					SetAvrDudeError();
+					return;
+				}
 
 				AddOutputMessage("Firmware updated successfully. Please reconnect.".Localize());
 				ModificationInProgress = false;
@@ -201,6 +210,14 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 
 				return false;
 			}
+		}
+
+		private void SetAvrDudeError()
+		{
+			ModificationErrorFlag = true;
+			ModificationErrorMessage = "Oops! Could not complete update.".Localize();
+			AddOutputMessage(ModificationErrorMessage);
+			ModificationInProgress = false;
 		}
 
 		public void AddOutputMessage(string message)
@@ -251,7 +268,7 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 			return Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, "avrdude-mac.conf");
 		}
 
-		private static void RunAvrDude(PrinterConnection printerConnection, string processArguments)
+		private static bool RunAvrDude(PrinterConnection printerConnection, string processArguments)
 		{
 			string restore_exe_path;
 
@@ -312,6 +329,8 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 
 			avrdude.WaitForExit();
 			printerConnection.TerminalLog.WriteLine("Stopping AVRDude:");
+
+			return avrdude.ExitCode == 0;
 		}
 	}
 }

@@ -106,7 +106,9 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 			{
 				try
 				{
-					await firmwareUpdateInfo.FirmwareUpdater.UpdateFirmwareAsync();
+					await firmwareUpdateInfo.FirmwareUpdater.UpdateFirmwareAsync(
+						null,
+						printer.Settings.GetValue<bool>(SettingsKey.backup_firmware_before_update));
 				}
 				catch (System.Exception ex)
 				{
