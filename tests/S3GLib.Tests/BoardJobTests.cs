@@ -203,6 +203,13 @@ namespace S3GLib.Tests
 			Assert.Equal((100000, 25, 4067), (driver.getR0(0, 0), driver.getT0(0, 0), driver.getBeta(0, 0)));
 			driver.setToolCountOnboard(2);
 			Assert.Equal(2, driver.toolCountOnboard());
+			driver.setCoolingFanParameters(true, 45, 0);
+			Assert.True(driver.getCoolingFanEnabled(0));
+			Assert.Equal(45, driver.getCoolingFanSetpoint(0));
+
+			driver.resetSettingsToFactory();
+			Assert.Equal("S3GBoard", driver.getMachineName());
+			Assert.Equal(1, driver.toolCountOnboard());
 		}
 	}
 }

@@ -2358,6 +2358,8 @@ namespace S3GLib.Drivers
             pb.add8((byte)255);
             pb.add8(33);
             runCommand(pb.getPacket());
+            botName = null;
+            mtoolCountOnboard = -1;
         }
         public void resetToolToFactory(int toolIndex)
         {
