@@ -168,6 +168,7 @@ namespace WebServices
 						break;
 					case byte[] bytes:
 						context.Response.ContentType = "application/octet-stream";
+						context.Response.ContentLength = bytes.Length;
 						await context.Response.Body.WriteAsync(bytes);
 						break;
 					default:
