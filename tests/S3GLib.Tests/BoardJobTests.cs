@@ -159,6 +159,9 @@ namespace S3GLib.Tests
 			AssertAt(driver, 0, 0, 0);
 			driver.queuePoint(new Point5d(12, 8, 2, 0, 0), 1200);
 			AssertAt(driver, 12, 8, 2);
+			c.Machine.runCommand(new S3GLib.Command.QueuePoint(new Point5d(3, 4, 2, 0, 0), 1200));
+			for (int i = 0; i < 50 && Math.Abs(driver.getCurrentPosition(true).x() - 3) > 0.1; i++) Thread.Sleep(100);
+			AssertAt(driver, 3, 4, 2);
 
 			driver.setTemperature(215, 0);
 			driver.setPlatformTemperature(70, 0);
@@ -167,6 +170,9 @@ namespace S3GLib.Tests
 			driver.readTemperature(0);
 			Assert.InRange(driver.getMachine().getTool(0).CurrentTemperature, 1, 215);
 
+			driver.setMotorSpeedPWM(180, 0);
+			Assert.Equal(180, driver.getMotorSpeedPWM(0));
+			driver.openValve(0);
 			driver.enableFan(0);
 			driver.setLedStrip(Color.FromArgb(255, 0, 0), 0);
 			driver.sendBeep(1000, 100, 0);
