@@ -7,6 +7,6 @@ namespace ZenbeLio.MatterControl.VersionManagement
 	{
 		/// <summary>The web services' base address, without a trailing '/'; MCWS_BASE_URL points it at this machine.</summary>
 		public static string MCWSBaseUri =>
-			(Environment.GetEnvironmentVariable("MCWS_BASE_URL") ?? "https://mattercontrol.zenbelio.example").TrimEnd('/');
+			(Environment.GetEnvironmentVariable("MCWS_BASE_URL") ?? "https://services.zenbelio.example").TrimEnd('/');
 	}
 }
