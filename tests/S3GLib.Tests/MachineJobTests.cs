@@ -77,7 +77,6 @@ namespace S3GLib.Tests
 				Assert.Equal(96, model.getStepsPerMM().a());
 				Assert.True(model.getTool(0).hasHeatedPlatform);
 				Assert.Equal(AxisId.A, model.getTool(0).MotorStepperAxis);
-				Assert.Equal(150, model.getBuildVolume().getY());
 				Assert.Contains("Axis Z: Length = 120mm", machine.GetAxisInfo());
 				Assert.Contains("Left", machine.GetToolInfo());
 				Assert.Equal("Build Volume: 200 x 150 x 120 mm\r\n", machine.GetVolumeInfo());

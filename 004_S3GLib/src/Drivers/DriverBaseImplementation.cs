@@ -86,8 +86,6 @@ namespace S3GLib.Drivers
 
 		/// <summary>The .x3g version a build to file targets (see BotToFileVersionInfo); 0 lets the connected bot decide.</summary>
 		public int getBuildToFileVersion() { return buildToFileVersion; }
-
-		public void setBuildToFileVersion(int v) { buildToFileVersion = v; }
 		#endregion
 
 		#region Position and motion

@@ -14,16 +14,12 @@ namespace S3GLib.Drivers
 	{
 		void loadXML(XmlNode node);
 		MachineModel getMachine();
-		void setMachine(MachineModel m);
-		String getDriverName();
 
 		void initialize();
 		void uninitialize();
 		bool isInitialized();
 		void reset();
 		void stop(bool abort);
-		void pause();
-		void unpause();
 		void dispose();
 		bool hasError();
 		DriverError getError();

@@ -17,21 +17,11 @@ namespace S3GLib.Drivers
 
 		public event EventHandler DeviceDisconnected;
 
-		public MJSerialObj() { }
-
-		public MJSerialObj(String portName, int baud = 115200)
-		{
-			port = new SerialPort(portName, baud);
-		}
-
 		public bool IsOpen { get { return port != null && port.IsOpen; } }
 
-		public String PortName { get { return port == null ? null : port.PortName; } }
-
-		/// <summary>Opens the named port (null: the port this link was made for) at the given baud rate; false when it can't be opened.</summary>
+		/// <summary>Opens the named port at the given baud rate (closing any other first); false when it can't be opened.</summary>
 		public bool Open(String portName, int baud)
 		{
-			portName = portName ?? PortName;
 			if (IsOpen && port.PortName == portName && port.BaudRate == baud)
 			{
 				return true;

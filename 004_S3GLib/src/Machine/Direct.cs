@@ -13,7 +13,6 @@ namespace S3GLib.Machine
 	public class Direct : MachineBuilder
 	{
 		private Driver driver;
-		private GCodeSource source;
 		private GCodeParser parser = new GCodeParser();
 		private Queue<DriverCommand> pending = new Queue<DriverCommand>();
 		private IEnumerator<string> lines;
@@ -24,7 +23,6 @@ namespace S3GLib.Machine
 		public Direct(Driver driver, GCodeSource source)
 		{
 			this.driver = driver;
-			this.source = source;
 			linesTotal = source.getLineCount();
 			lines = source.GetEnumerator();
 			parser.init(driver);
