@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Belraren.Slicing;
 using MileRia.Setting;
 using Xunit;
+using ZenbeLio.Agg.Platform;
 using ZenbeLio.DataConverters3D;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.DataStorage;
@@ -79,6 +80,68 @@ namespace MileRia.Tests
             WaitFor(() => events.Any(e => e.Action == ProgressAction.Cancel));
             Thread.Sleep(500);
             Assert.DoesNotContain(events, e => e.Action == ProgressAction.Exit);
+        }
+
+        [Fact]
+        public async Task M7_PrusaSlicerSlicesWithTheChosenProfilesAndCancels()
+        {
+            var slicer = ApplicationController.Instance.Slicer;
+            slicer.Current = EngineType.PrusaSlicer;
+            var printer = PrinterWithTwoBoxes("Belraren One");
+            var profileFolder = ApplicationController.Instance.WMachine.CurrentPrinter.Name.Replace(" ", "");
+            PSlicingSettingsManager OpenSettings()
+            {
+                var manager = new PSlicingSettingsManager();
+                manager.ReadUiLayoutData(Path.Combine(StaticData.RootPath, "Belraren"));
+                manager.OnPrinterChanged(ApplicationDataStorage.UserProfilePath, profileFolder);
+                return manager;
+            }
+
+            var settings = OpenSettings();
+            Assert.Equal(new[] { "0.20mm NORMAL", "0.30mm DRAFT" }, settings.GeneralPrintFiles.Keys);
+            Assert.Equal(("0.20mm NORMAL", "PLA", "BelrarenOne"), (settings.CurrentPrintKey, settings.CurrentFilamentKey, settings.CurrentPrinterKey));
+            settings.CurrentPrintKey = "0.30mm DRAFT";
+            settings.SaveSelection("current_print", settings.CurrentPrintKey);
+            var fill = settings.UiLayoutSetting.Print.PageSettings.SelectMany(p => p.GroupSettings).SelectMany(g => g.RowSettings).Single(r => r.Name == "fill_density");
+            settings.GetCurrentPrintSettings().SetValue(fill, "35%");
+            settings.GetCurrentPrintSettings().SaveIniFile();
+
+            settings = OpenSettings();
+            Assert.Equal("0.30mm DRAFT", settings.CurrentPrintKey);
+            Assert.Equal("35%", settings.GetCurrentPrintSettings().GetPercentStr("fill_density"));
+            var iniPath = Path.Combine(Folder, "temp_slicing.ini");
+            settings.SaveTempSlicingIni(iniPath);
+            var ini = File.ReadAllText(iniPath);
+            Assert.Contains("fill_density = 35%\n", ini);
+            Assert.Contains("filament_colour = #29B2B2\n", ini);
+            Assert.Contains("start_gcode = G28 ; home all\\nM104", ini);
+            Assert.DoesNotContain("compatible_printers", ini);
+            Assert.DoesNotContain("brim_enable", ini);
+
+            var events = new ConcurrentQueue<WProgress>();
+            var errors = new ConcurrentQueue<string>();
+            slicer.SliceProgress += (s, e) => events.Enqueue(e);
+            slicer.SlicingError += errors.Enqueue;
+            var gcodePath = Path.Combine(Folder, "prusa.gcode");
+            await slicer.RunSlicing(gcodePath, printer, iniPath, CancellationToken.None);
+            WaitFor(() => events.Any(e => e.Action == ProgressAction.Exit));
+            Assert.Contains(events, e => e.Action == ProgressAction.Processing && e.Progress > 0 && e.Progress <= 1);
+            var gcode = File.ReadAllText(gcodePath);
+            Assert.Contains("G28 ; home all\nM104 S215\n", gcode);
+            Assert.Contains("; fill_density = 35%", gcode);
+            Assert.Contains("; layer_height = 0.3", gcode);
+
+            events.Clear();
+            await slicer.RunSlicing(Path.Combine(Folder, "prusa-cancelled.gcode"), printer, iniPath, CancellationToken.None);
+            slicer.KillSlice();
+            WaitFor(() => events.Any(e => e.Action == ProgressAction.Cancel));
+            Thread.Sleep(500);
+            Assert.DoesNotContain(events, e => e.Action == ProgressAction.Exit);
+
+            File.WriteAllText(iniPath, "layer_height = abc\n");
+            await slicer.RunSlicing(gcodePath, printer, iniPath, CancellationToken.None);
+            WaitFor(() => errors.Any());
+            Assert.Contains("layer_height", errors.Single());
         }
     }
 }

@@ -9,6 +9,7 @@ namespace Belraren.Common
         {
             try
             {
+                Directory.CreateDirectory(destPath);
                 DirectoryInfo dir = new DirectoryInfo(srcPath);
                 FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();
                 foreach (FileSystemInfo fsys in fileinfo)

@@ -13,7 +13,7 @@ namespace Belraren.Slicing
     {
         private static readonly Regex ProgressLine = new Regex(@"(\d+(?:\.\d+)?)%?\s*=>\s*(.*)$");
         private Process process;
-        private bool manualKill;
+        private Process killed;
         private string lastError = "";
         private Action<string> onError;
 
@@ -38,7 +38,6 @@ namespace Belraren.Slicing
                 return false;
             }
 
-            manualKill = false;
             lastError = "";
             SlicingStateChanged?.Invoke(this, new WProgress(ProgressAction.StartSlicing, 0));
             var startInfo = new ProcessStartInfo(ExecutablePath)
@@ -82,7 +81,7 @@ namespace Belraren.Slicing
                 process = null;
             }
 
-            if (manualKill)
+            if (exited == killed)
             {
                 return;
             }
@@ -126,7 +125,7 @@ namespace Belraren.Slicing
                 return;
             }
 
-            manualKill = true;
+            killed = running;
             try
             {
                 running.Kill(true);
