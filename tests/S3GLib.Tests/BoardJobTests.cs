@@ -121,6 +121,7 @@ namespace S3GLib.Tests
 			MachineProgressEvent last = c.Progress.Last();
 			Assert.Equal(38, last.getTotalLines());
 			Assert.Equal(38, last.getLines());
+			Assert.InRange(last.getElapsed(), 0.5, 60);      // seconds
 			AssertAt(c.Driver, 5, 7, 1);
 			Assert.Equal(200, c.Driver.getTemperatureSetting(0));
 

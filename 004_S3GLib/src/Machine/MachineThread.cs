@@ -17,7 +17,7 @@ namespace S3GLib.Machine
 		private MachineState state = new MachineState( MachineState.State.NOT_ATTACHED );
 		private AssessStatusThread statusThread;
 		private MachineTimer pollingTimer;
-		private Queue<MachineCommand> pendingQueue;
+		private System.Collections.Concurrent.ConcurrentQueue<MachineCommand> pendingQueue;
 		private String machineNode;
 		private Machine controller;
 		private List<string> warmupCommands;
@@ -55,7 +55,7 @@ namespace S3GLib.Machine
 			pollingTimer = new MachineTimer();
 			pollingTimer.start( 1000 );
 			driver = new MightyBoard();
-			pendingQueue = new Queue<MachineCommand>();
+			pendingQueue = new System.Collections.Concurrent.ConcurrentQueue<MachineCommand>();
 			this.machineNode = machineNode;
 			this.controller = controller;
 			parseName();
@@ -417,16 +417,16 @@ namespace S3GLib.Machine
 					}
 				}
 
-				while ( pendingQueue.Count > 0 )
+				while ( pendingQueue.TryDequeue( out MachineCommand next ) )
 				{
-					runCommand( pendingQueue.Dequeue() );
+					runCommand( next );
 				}
 
 				if ( state.isBuilding() && !state.isPaused() )
 				{
 					machineBuilder.runNext();
 
-					MachineProgressEvent progress = new MachineProgressEvent( DateTime.Now.Ticks - startTimeMillis, estimatedBuildTime, machineBuilder.getLinesProcessed(), machineBuilder.getLinesTotal() );
+					MachineProgressEvent progress = new MachineProgressEvent( ( DateTime.Now.Ticks - startTimeMillis ) / TimeSpan.TicksPerSecond, estimatedBuildTime, machineBuilder.getLinesProcessed(), machineBuilder.getLinesTotal() );
 					controller.emitProgress( progress );
 
 					if ( machineBuilder.finished() )
