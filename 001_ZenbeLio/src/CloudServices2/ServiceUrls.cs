@@ -1,6 +1,5 @@
 using System;
 using ZenbeLio.MatterControl;
-using ZenbeLio.MatterControl.ConfigurationPage.PrintLeveling;
 using ZenbeLio.MatterControl.SlicerConfiguration;
 using Newtonsoft.Json;
 
@@ -20,6 +19,8 @@ namespace CloudServices2
 
 		public static string DfsRootUrl { get; }
 
+		public static string Accounts { get; } = "https://accounts.service.example/api/v1/client/";
+
 		static ServiceUrls()
 		{
 			if (ZenbeLio.MatterControl.AppContext.Options.McwsTestEnvironment)
@@ -37,6 +38,18 @@ namespace CloudServices2
 				Dfs = "https://dfs-prod.example/api/1/";
 				SyncSite = "http://sync-prod.example";
 				DfsRootUrl = "https://dfs-prod.example/";
+			}
+
+			// MCWS_BASE_URL (for example "http://127.0.0.1:5100/") points every service at one origin.
+			string baseUrl = Environment.GetEnvironmentVariable("MCWS_BASE_URL");
+			if (!string.IsNullOrEmpty(baseUrl))
+			{
+				baseUrl = baseUrl.TrimEnd('/') + "/";
+				Appspot = Ofs = Dfs = baseUrl + "api/1/";
+				SyncSite = baseUrl.TrimEnd('/');
+				DfsRootUrl = baseUrl;
+				BruhaAuth = baseUrl + "api/v1/";
+				Accounts = baseUrl + "api/v1/client/";
 			}
 		}
 	}

@@ -14,6 +14,12 @@ namespace ZenbeLio.Agg.Image
 			pixels = new Color[width * height];
 		}
 
+		public ImageBuffer(ImageBuffer sourceImage)
+			: this(sourceImage.Width, sourceImage.Height)
+		{
+			sourceImage.pixels.CopyTo(pixels, 0);
+		}
+
 		public int Width { get; }
 
 		public int Height { get; }
@@ -21,5 +27,25 @@ namespace ZenbeLio.Agg.Image
 		public Color GetPixel(int x, int y) => pixels[y * Width + x];
 
 		public void SetPixel(int x, int y, Color color) => pixels[y * Width + x] = color;
+
+		public Graphics2D NewGraphics2D() => new Graphics2D(this);
+
+		public void SetPreMultiply()
+		{
+		}
+
+		/// <summary>Gives every pixel that is not transparent the color; returns this image.</summary>
+		public ImageBuffer SetToColor(Color color)
+		{
+			for (int i = 0; i < pixels.Length; i++)
+			{
+				if (pixels[i].alpha > 0)
+				{
+					pixels[i] = color;
+				}
+			}
+
+			return this;
+		}
 	}
 }

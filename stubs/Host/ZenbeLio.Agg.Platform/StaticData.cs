@@ -12,6 +12,8 @@ namespace ZenbeLio.Agg.Platform
 		public static string RootPath { get; set; } =
 			Environment.GetEnvironmentVariable("ZENBELIO_STATIC_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "StaticData");
 
+		public System.IO.Stream OpenStream(string path) => File.OpenRead(Path.Combine(RootPath, path));
+
 		/// <summary>Icons are blank placeholders of the asked size.</summary>
 		public ImageBuffer LoadIcon(string path, int width, int height, bool invertIcons = false) => new ImageBuffer(width, height);
 	}

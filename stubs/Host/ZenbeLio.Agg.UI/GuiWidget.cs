@@ -128,6 +128,14 @@ namespace ZenbeLio.Agg.UI
 			OnClick(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
 		}
 
+		public VectorMath.Vector2 MinimumSize { get; set; }
+
+		public void AnchorAll()
+		{
+			HAnchor = HAnchor.Stretch;
+			VAnchor = VAnchor.Stretch;
+		}
+
 		public void Invalidate()
 		{
 		}

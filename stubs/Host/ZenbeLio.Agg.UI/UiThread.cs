@@ -27,7 +27,7 @@ namespace ZenbeLio.Agg.UI
 		private static readonly List<(double dueMs, Action action)> idleActions = new List<(double, Action)>();
 		private static readonly List<RunningInterval> intervals = new List<RunningInterval>();
 
-		public static double CurrentTimerMs => timer.Elapsed.TotalMilliseconds;
+		public static long CurrentTimerMs => (long)timer.Elapsed.TotalMilliseconds;
 
 		public static void RunOnIdle(Action action, double delayInSeconds = 0)
 		{

@@ -16,6 +16,10 @@ namespace ZenbeLio.Agg
 			this.alpha = (byte)alpha;
 		}
 
+		public static Color Red => new Color(255, 0, 0);
+
+		public static Color Cyan => new Color(0, 255, 255);
+
 		public override string ToString() => $"#{red:X2}{green:X2}{blue:X2}{alpha:X2}";
 	}
 }

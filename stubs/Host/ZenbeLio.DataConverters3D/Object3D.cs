@@ -10,7 +10,7 @@ using ZenbeLio.VectorMath;
 
 namespace ZenbeLio.DataConverters3D
 {
-	public class Object3D : IObject3D
+	public partial class Object3D : IObject3D
 	{
 		public Object3D()
 		{

@@ -40,6 +40,8 @@ namespace ZenbeLio.DataConverters3D
 			ItemsModified?.Invoke(this, EventArgs.Empty);
 		}
 
+		public int IndexOf(T item) => items.IndexOf(item);
+
 		public void Add(T item) => Modify(list => list.Add(item));
 
 		public bool Remove(T item)

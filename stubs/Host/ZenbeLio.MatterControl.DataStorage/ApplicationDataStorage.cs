@@ -17,6 +17,12 @@ namespace ZenbeLio.MatterControl.DataStorage
 		/// <summary>Temporary files, inside the user data folder (made when first asked for).</summary>
 		public string CacheDirectory => Directory.CreateDirectory(Path.Combine(ApplicationUserDataPath, "data", "temp", "cache")).FullName;
 
+		/// <summary>The library's files, inside the user data folder.</summary>
+		public string ApplicationLibraryDataPath => Path.Combine(ApplicationUserDataPath, "Library");
+
+		/// <summary>The scene assets (meshes by their SHA1), inside the library folder.</summary>
+		public string LibraryAssetsPath => Path.Combine(ApplicationLibraryDataPath, "Assets");
+
 		public static string ApplicationUserDataPath { get; set; } =
 			Environment.GetEnvironmentVariable("ZENBELIO_USER_DATA_PATH")
 			?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZenbeLio");

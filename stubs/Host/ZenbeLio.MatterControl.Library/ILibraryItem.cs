@@ -6,5 +6,8 @@ namespace ZenbeLio.MatterControl.Library
 		string ID { get; }
 
 		string Name { get; }
+
+		/// <summary>A protected item cannot be changed or removed.</summary>
+		bool IsProtected => false;
 	}
 }

@@ -9,6 +9,12 @@ namespace ZenbeLio.MatterControl.PartPreviewWindow
 	{
 		public const double Spacing = 5;
 
+		public static System.Threading.Tasks.Task AutoArrangeChildren(InteractiveScene scene, Vector3 bedCenter)
+		{
+			AutoArrangeChildrenSync(scene, bedCenter);
+			return System.Threading.Tasks.Task.CompletedTask;
+		}
+
 		/// <summary>Puts the items in a row along X, on the bed, the row centred on bedCenter.</summary>
 		public static void AutoArrangeChildrenSync(InteractiveScene scene, Vector3 bedCenter)
 		{

@@ -12,7 +12,7 @@ namespace ZenbeLio.MatterControl.PrinterCommunication
 		Disconnected, FailedToConnect, Connected, PreparingToPrint, Printing, PrintingFromSd, Paused, FinishedPrint
 	}
 
-	public class PrinterConnection
+	public partial class PrinterConnection
 	{
 		private readonly PrinterConfig printer;
 		private CommunicationStates communicationState = CommunicationStates.Disconnected;

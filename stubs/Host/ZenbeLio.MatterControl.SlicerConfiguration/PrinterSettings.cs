@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace ZenbeLio.MatterControl.SlicerConfiguration
 {
-	public class PrinterSettings
+	public partial class PrinterSettings
 	{
 		private readonly Dictionary<string, string> values = new Dictionary<string, string>();
 

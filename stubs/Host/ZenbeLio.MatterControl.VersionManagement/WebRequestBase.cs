@@ -23,6 +23,23 @@ namespace ZenbeLio.MatterControl.VersionManagement
 
 		public event EventHandler RequestComplete;
 
+		/// <summary>Posts the name/value pairs to url; onSuccess runs when the answer is not an error.</summary>
+		public static void Request(string url, string[] requestStringPairs, Action onSuccess)
+		{
+			var request = new WebRequestBase { uri = url };
+			for (int i = 0; i + 1 < requestStringPairs.Length; i += 2)
+			{
+				request.requestValues[requestStringPairs[i]] = requestStringPairs[i + 1];
+			}
+
+			if (onSuccess != null)
+			{
+				request.RequestSucceeded += (s, e) => onSuccess();
+			}
+
+			request.Request();
+		}
+
 		public virtual void Request()
 		{
 			var worker = new BackgroundWorker();

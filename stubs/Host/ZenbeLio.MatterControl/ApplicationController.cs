@@ -1,7 +1,7 @@
 // Plain stand-in for the host application's ApplicationController (the one application object).
 namespace ZenbeLio.MatterControl
 {
-	public class ApplicationController
+	public partial class ApplicationController
 	{
 		public static ApplicationController Instance { get; } = new ApplicationController();
 

@@ -11,7 +11,7 @@ using ZenbeLio.VectorMath;
 
 namespace ZenbeLio.MatterControl
 {
-	public class BedConfig
+	public partial class BedConfig
 	{
 		public BedConfig(PrinterConfig printer)
 		{

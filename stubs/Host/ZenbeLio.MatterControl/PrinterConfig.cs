@@ -5,7 +5,7 @@ using ZenbeLio.MatterControl.SlicerConfiguration;
 
 namespace ZenbeLio.MatterControl
 {
-	public class PrinterConfig : IDisposable
+	public partial class PrinterConfig : IDisposable
 	{
 		public PrinterConfig(PrinterSettings settings)
 		{
@@ -18,7 +18,7 @@ namespace ZenbeLio.MatterControl
 
 		public PrinterViewState ViewState { get; } = new PrinterViewState();
 
-		public PrinterSettings Settings { get; }
+		public PrinterSettings Settings { get; private set; }
 
 		public PrinterConnection Connection { get; }
 

@@ -47,6 +47,11 @@ namespace ZenbeLio.MatterControl
 		public T GetValue<T>(string key, T defaultValue = default)
 		{
 			var value = get(key);
+			if (typeof(T) == typeof(bool) && (value == "1" || value == "0"))
+			{
+				return (T)(object)(value == "1");
+			}
+
 			return value == null ? defaultValue : (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}

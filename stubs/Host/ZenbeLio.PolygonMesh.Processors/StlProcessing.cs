@@ -10,6 +10,19 @@ namespace ZenbeLio.PolygonMesh.Processors
 {
 	public static class StlProcessing
 	{
+		public static Mesh Load(Stream stream, System.Threading.CancellationToken cancellationToken)
+		{
+			string path = Path.GetTempFileName();
+			using (var file = File.Create(path))
+			{
+				stream.CopyTo(file);
+			}
+
+			var mesh = Load(path);
+			File.Delete(path);
+			return mesh;
+		}
+
 		public static Mesh Load(string path)
 		{
 			var bytes = File.ReadAllBytes(path);

@@ -45,5 +45,13 @@ namespace ZenbeLio.PolygonMesh
 		}
 
 		public AxisAlignedBoundingBox GetAxisAlignedBoundingBox() => GetAxisAlignedBoundingBox(Matrix4X4.Identity);
+
+		public void Transform(Matrix4X4 matrix)
+		{
+			for (int i = 0; i < Vertices.Count; i++)
+			{
+				Vertices[i] = new Vector3Float(Vector3.Transform(Vertices[i].AsVector3(), matrix));
+			}
+		}
 	}
 }

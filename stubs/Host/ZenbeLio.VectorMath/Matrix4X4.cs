@@ -35,6 +35,8 @@ namespace ZenbeLio.VectorMath
 
 		public static Matrix4X4 CreateTranslation(Vector3 offset) => CreateTranslation(offset.X, offset.Y, offset.Z);
 
+		public static Matrix4X4 CreateScale(double scale) => CreateScale(scale, scale, scale);
+
 		public static Matrix4X4 CreateScale(double x, double y, double z)
 		{
 			var m = Identity;

@@ -58,7 +58,7 @@ namespace CloudServices.Socketeer
 			public DeviceEvent DeviceEvent { get; set; }
 		}
 
-		private static readonly string apiBaseUrl = "https://app-prod.example/api/1/";
+		private static readonly string apiBaseUrl = CloudServices2.ServiceUrls.Appspot;
 
 		internal static RootedObjectEventHandler LibraryCollectionNotice = new RootedObjectEventHandler();
 
@@ -96,18 +96,6 @@ namespace CloudServices.Socketeer
 			SessionInfo = sessionInfo;
 			StartServer();
 			runningInterval = UiThread.SetInterval(UpdateConnectionStatus, 5.0);
-		}
-
-		static SocketeerClient()
-		{
-			if (ZenbeLio.MatterControl.AppContext.Options.McwsTestEnvironment)
-			{
-				apiBaseUrl = "https://app-test.example/api/1/";
-			}
-			else
-			{
-				apiBaseUrl = "https://app-prod.example/api/1/";
-			}
 		}
 
 		private void UpdateConnectionStatus()

@@ -5,7 +5,7 @@ namespace ZenbeLio.MatterControl.Plugins.AuthenticationPlugin
 	public class AuthenticationWebRequestBase: WebRequestBase
 	{
 		protected string errorCode;
-		protected static string baseUrl = "https://accounts.service.example/api/v1/client/";
+		protected static string baseUrl = CloudServices2.ServiceUrls.Accounts;
 
 		public AuthenticationWebRequestBase() : base()
 		{

@@ -6,7 +6,6 @@ using ZenbeLio.MatterControl.CustomWidgets;
 using ZenbeLio.MatterControl.FieldValidation;
 using ZenbeLio.MatterControl.Library;
 using ZenbeLio.MatterControl.Plugins;
-using ZenbeLio.MatterControl.SetupWizard;
 using ZenbeLio.MatterControl.SlicerConfiguration;
 using ZenbeLio.MatterControl.VersionManagement;
 

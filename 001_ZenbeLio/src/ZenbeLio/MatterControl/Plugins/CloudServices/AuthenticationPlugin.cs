@@ -5,7 +5,6 @@ using ZenbeLio.Agg;
 using ZenbeLio.Agg.Image;
 using ZenbeLio.Agg.Platform;
 using ZenbeLio.Agg.UI;
-using ZenbeLio.ImageProcessing;
 using ZenbeLio.Localizations;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.CustomWidgets;

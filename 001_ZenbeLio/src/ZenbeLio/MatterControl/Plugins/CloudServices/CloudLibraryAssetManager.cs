@@ -1,4 +1,4 @@
-using ZenbeLio.CloudServices2;
+using CloudServices2;
 using ZenbeLio.DataConverters3D;
 using ZenbeLio.MatterControl.CloudServices;
 using ZenbeLio.MatterControl.DataStorage;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ZenbeLio.Agg;
 using ZenbeLio.Agg.UI;
-using ZenbeLio.ImageProcessing;
 using ZenbeLio.Localizations;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.Plugins.CloudServices.CloudLibrary;

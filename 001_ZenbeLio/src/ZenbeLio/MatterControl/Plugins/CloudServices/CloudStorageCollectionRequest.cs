@@ -1,7 +1,7 @@
 using ZenbeLio.MatterControl.CloudServices;
 using ZenbeLio.MatterControl.Plugins.CloudServices.CloudLibrary;
 using ZenbeLio.MatterControl.VersionManagement;
-using ZenbeLio.CloudServices2;
+using CloudServices2;
 using ZenbeLio.Agg;
 
 namespace ZenbeLio.MatterControl.Plugins.CloudServices

@@ -1,0 +1,48 @@
+using System.ComponentModel;
+using System.IO;
+using System.Net.Http;
+using Newtonsoft.Json;
+using ZenbeLio.MatterControl.Plugins.CloudServices;
+
+namespace ZenbeLio.MatterControl.Plugins.PrintNotifications
+{
+	/// <summary>
+	/// Uploads a print image to the address RequestImageUploadUrl gave, as the file of a form.
+	/// </summary>
+	public class RequestImageUpload : CloudMonitorWebRequestBase
+	{
+		private readonly string filePath;
+
+		public RequestImageUpload(string imageToken, string uploadUrl, string filePath)
+		{
+			this.filePath = filePath;
+			requestValues["ImageToken"] = imageToken;
+			uri = uploadUrl;
+		}
+
+		protected override void SendRequest(object sender, DoWorkEventArgs e)
+		{
+			JsonResponseDictionary responseValues = null;
+			try
+			{
+				using (var client = new HttpClient())
+				using (var form = new MultipartFormDataContent())
+				{
+					foreach (var pair in requestValues)
+					{
+						form.Add(new StringContent(pair.Value ?? ""), pair.Key);
+					}
+
+					form.Add(new ByteArrayContent(File.ReadAllBytes(filePath)), "file", Path.GetFileName(filePath));
+					var response = client.PostAsync(uri, form).GetAwaiter().GetResult();
+					responseValues = JsonConvert.DeserializeObject<JsonResponseDictionary>(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+				}
+			}
+			catch
+			{
+			}
+
+			e.Result = responseValues ?? new JsonResponseDictionary { ["Status"] = "error", ["ErrorCode"] = "00" };
+		}
+	}
+}

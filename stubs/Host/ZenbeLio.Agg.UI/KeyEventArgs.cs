@@ -1,0 +1,17 @@
+// Plain stand-in for the host application's KeyEventArgs (a key press).
+using System;
+
+namespace ZenbeLio.Agg.UI
+{
+	public class KeyEventArgs : EventArgs
+	{
+		public KeyEventArgs(int keyCode)
+		{
+			KeyCode = keyCode;
+		}
+
+		public int KeyCode { get; }
+
+		public bool Handled { get; set; }
+	}
+}

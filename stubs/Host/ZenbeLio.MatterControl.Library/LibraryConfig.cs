@@ -1,0 +1,58 @@
+// Plain stand-in for the host application's LibraryConfig: the library's root folder, the folder shown and the folders plug-ins add at the root.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ZenbeLio.MatterControl.Library
+{
+	public class LibraryConfig
+	{
+		private ILibraryContainer activeContainer;
+
+		public LibraryConfig()
+		{
+			RootLibaryContainer = new RootLibraryContainer(this);
+			activeContainer = RootLibaryContainer;
+		}
+
+		public ILibraryContainer RootLibaryContainer { get; }
+
+		/// <summary>The folders at the root, each shown while its condition holds.</summary>
+		public List<(ILibraryContainerLink Link, Func<bool> Visible)> RootItems { get; } = new List<(ILibraryContainerLink, Func<bool>)>();
+
+		public event EventHandler ContainerChanged;
+
+		public ILibraryContainer ActiveContainer
+		{
+			get => activeContainer;
+			set
+			{
+				activeContainer = value;
+				ContainerChanged?.Invoke(this, EventArgs.Empty);
+			}
+		}
+
+		public void RegisterContainer(ILibraryContainerLink containerLink, Func<bool> visible = null)
+		{
+			RootItems.Add((containerLink, visible ?? (() => true)));
+		}
+
+		private class RootLibraryContainer : LibraryContainer
+		{
+			private readonly LibraryConfig library;
+
+			public RootLibraryContainer(LibraryConfig library)
+			{
+				this.library = library;
+				ID = "root";
+				Name = "Home";
+			}
+
+			public override void Load()
+			{
+				ChildContainers = library.RootItems.Where(r => r.Visible()).Select(r => r.Link).ToList();
+				OnContentChanged();
+			}
+		}
+	}
+}

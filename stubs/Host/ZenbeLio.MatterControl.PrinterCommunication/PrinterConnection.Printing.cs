@@ -1,0 +1,84 @@
+// Plain stand-in for the host application's PrinterConnection: the state of a print (the host sets it; no printer is driven) and the heater commands, logged.
+using System;
+
+namespace ZenbeLio.MatterControl.PrinterCommunication
+{
+	public enum DetailedPrintingState
+	{
+		HomingAxis, HeatingBed, HeatingExtruder, Printing
+	}
+
+	public enum TurnOff
+	{
+		Now, AfterDelay
+	}
+
+	public partial class PrinterConnection
+	{
+		private DetailedPrintingState detailedPrintingState = DetailedPrintingState.Printing;
+
+		public event EventHandler DetailedPrintingStateChanged;
+
+		public DetailedPrintingState DetailedPrintingState
+		{
+			get => detailedPrintingState;
+			set
+			{
+				if (detailedPrintingState != value)
+				{
+					detailedPrintingState = value;
+					DetailedPrintingStateChanged?.Invoke(this, EventArgs.Empty);
+				}
+			}
+		}
+
+		public bool Printing => CommunicationState == CommunicationStates.Printing
+			|| CommunicationState == CommunicationStates.PreparingToPrint
+			|| CommunicationState == CommunicationStates.PrintingFromSd;
+
+		public bool Paused => CommunicationState == CommunicationStates.Paused;
+
+		public string PrintingItemName { get; set; } = "";
+
+		public string LastPrintedItemName { get; set; } = "";
+
+		public int CurrentlyPrintingLayer { get; set; }
+
+		public int TotalLayersInPrint { get; set; }
+
+		public double PercentComplete { get; set; }
+
+		public bool PrintWasCanceled { get; set; }
+
+		/// <summary>What the printer answers, line by line.</summary>
+		public event EventHandler<string> LineReceived;
+
+		/// <summary>Sends a G-code line to the printer (logged in the terminal).</summary>
+		public void QueueLine(string line)
+		{
+			TerminalLog.WriteLine(line);
+		}
+
+		/// <summary>What the connection does with a line the printer sends.</summary>
+		public void ReceiveLine(string line)
+		{
+			TerminalLog.WriteLine("<- " + line);
+			LineReceived?.Invoke(this, line);
+		}
+
+		public void SetTargetHotendTemperature(int hotendIndex, double temperature)
+		{
+			TerminalLog.WriteLine($"M104 T{hotendIndex} S{temperature}");
+		}
+
+		public void TurnOffBedAndExtruders(TurnOff turnOffTime)
+		{
+			TerminalLog.WriteLine($"Turn off heaters ({turnOffTime})");
+		}
+
+		public void HaltConnectionThread()
+		{
+			CommunicationState = CommunicationStates.Disconnected;
+		}
+	}
+}

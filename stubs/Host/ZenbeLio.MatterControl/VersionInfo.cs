@@ -1,0 +1,14 @@
+// Plain stand-in for the host application's VersionInfo (the build's version and project token).
+namespace ZenbeLio.MatterControl
+{
+	public class VersionInfo
+	{
+		public static VersionInfo Instance { get; } = new VersionInfo();
+
+		public string ReleaseVersion { get; set; } = "2.0.0";
+
+		public string ProjectToken { get; set; } = "standin-project";
+
+		public string GetProjectToken() => ProjectToken;
+	}
+}
