@@ -147,7 +147,7 @@ namespace S3GLib.Tests
 				"platform 60", "wait 0 120",
 				"delay 2000", "delay 250",
 				"wait 1 30" },
-				Run("G92 X5", "G91", "G1 Z1", "G92", "G162 Z", "G28", "M999", "G17", "; just a comment", "",
+				Run("G92 X5", "G91", "G1 Z1", "G92", "G162 Z", "G28", "M999", "G17", "; just a comment", "", "M117 Going up",
 					"M109 S210", "M190 S60", "G4 S2", "G4 P250", "M6 T1 P30"));
 		}
 

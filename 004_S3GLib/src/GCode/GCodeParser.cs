@@ -38,13 +38,14 @@ namespace S3GLib.GCode
 		public void parse(string line, Queue<DriverCommand> commands)
 		{
 			GCodeCommand gcode = new GCodeCommand(line);
-			if (gcode.hasCode('G'))
-			{
-				parseG(gcode, commands);
-			}
-			else if (gcode.hasCode('M'))
+			int g = gcode.getCommand().IndexOf('G'), m = gcode.getCommand().IndexOf('M');
+			if (m >= 0 && (g < 0 || m < g))   // the first of G and M is the code; the other may stand in a message
 			{
 				parseM(gcode, commands);
+			}
+			else if (g >= 0)
+			{
+				parseG(gcode, commands);
 			}
 			else if (gcode.hasCode('T'))
 			{
