@@ -2440,7 +2440,7 @@ namespace S3GLib.Drivers
 
         public void sendBuildStartNotification(ref string buildName, int stepCount)
         {
-            buildName = buildingFileName;
+            buildingFileName = buildName;
             int maxSegmentSize = 25;
 
             PacketBuilder pb = new PacketBuilder((byte)HostCommands.STORE_HOST_ACTION);
