@@ -104,6 +104,21 @@ namespace S3GLib.Tests
 		}
 
 		[Fact]
+		public void Connect_ToAMissingPortEndsNotAttached()
+		{
+			var machine = new S3GLib.Machine.Machine(new MJSerialObj());
+			var states = new BlockingCollection<MachineState.State>();
+			machine.MachineStateChanged += (s, e) => states.Add(e.getState().getState());
+			machine.connect("/nonexistent/tty", 115200);
+			var seen = new List<MachineState.State>();
+			while (seen.LastOrDefault() != MachineState.State.CONNECTING && states.TryTake(out var state, 5000)) seen.Add(state);
+			Assert.True(states.TryTake(out var after, 5000));
+			Assert.Equal(MachineState.State.NOT_ATTACHED, after);
+			Assert.False(machine.isConnected());
+			machine.dispose();
+		}
+
+		[Fact]
 		public void S6_BuildDirectWithProgressPauseUnpauseAndStop()
 		{
 			using var c = new Connected();

@@ -73,8 +73,6 @@ namespace S3GLib.Drivers
 			return e;
 		}
 
-		protected void setError(DriverError e) { error = e; }
-
 		public virtual void reset() { }
 		public virtual void stop(bool abort) { }
 		public virtual void pause() { }
