@@ -12,7 +12,7 @@ namespace ZenbeLio.MatterControl.SlicerConfiguration
 		/// <summary>The values the printer's maker set (its OEM profile).</summary>
 		public Dictionary<string, string> OemLayer { get; set; } = new Dictionary<string, string>();
 
-		[JsonProperty("UserLayer")]
+		[JsonProperty("UserLayer", ObjectCreationHandling = ObjectCreationHandling.Replace)]
 		private Dictionary<string, string> UserLayer
 		{
 			get

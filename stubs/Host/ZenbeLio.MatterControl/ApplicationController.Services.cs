@@ -69,9 +69,13 @@ namespace ZenbeLio.MatterControl
 			return Path.Combine(scopeDirectory, cacheFileName);
 		}
 
-		/// <summary>Raises ApplicationTopBarCreated, as the host does once its top bar is built.</summary>
+		/// <summary>The top bar the host built last.</summary>
+		public Agg.UI.GuiWidget TopBar { get; private set; }
+
+		/// <summary>Raises ApplicationTopBarCreated, as the host does each time it builds its top bar.</summary>
 		public void OnApplicationTopBarCreated(Agg.UI.GuiWidget topBar)
 		{
+			TopBar = topBar;
 			ApplicationTopBarCreated?.Invoke(this, new ApplicationTopBarCreatedEventArgs(topBar));
 		}
 
@@ -80,10 +84,19 @@ namespace ZenbeLio.MatterControl
 			CloudSyncStatus = (userAuthenticated, reason);
 		}
 
-		/// <summary>Loads the profiles of the signed-in user (or the guest's) again.</summary>
+		/// <summary>Loads the profiles of the signed-in user (or the guest's) again and builds the top bar anew.</summary>
 		public Task ReloadAll()
 		{
 			ProfileManager.ReloadActiveUser();
+			if (TopBar != null)
+			{
+				Agg.UI.UiThread.RunOnIdle(() =>
+				{
+					TopBar.RemoveChildren();
+					OnApplicationTopBarCreated(TopBar);
+				});
+			}
+
 			return Task.CompletedTask;
 		}
 

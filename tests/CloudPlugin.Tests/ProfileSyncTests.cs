@@ -1,0 +1,58 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using WebServices;
+using Xunit;
+using ZenbeLio.MatterControl.SlicerConfiguration;
+using static CloudPlugin.Tests.CloudHost;
+
+namespace CloudPlugin.Tests
+{
+	public class ProfileSyncTests
+	{
+		private static StandInData.Device AddDevice(string user, string shortId, bool deleted, string profileJson = null)
+		{
+			var device = new StandInData.Device { Token = "token-" + shortId, ShortID = shortId, Owner = user, Name = "Printer " + shortId, Make = "Acme", Model = "Mk1", IsDeleted = deleted };
+			if (profileJson != null)
+			{
+				var version = new StandInData.ProfileVersion { Token = "version-" + shortId, DeviceToken = device.Token, Sha1 = "sha-" + shortId, Content = profileJson, Date = StandInData.Now() };
+				device.Versions.Add(version);
+				device.ActiveProfileSha1 = version.Sha1;
+				Server.Data.ProfileVersions[version.Token] = version;
+			}
+
+			Server.Data.Devices[device.Token] = device;
+			return device;
+		}
+
+		[Fact]
+		public void C13_AfterSignInThePrintersAreSyncedBothWays()
+		{
+			var user = Start();
+			var store = ProfileManager.Load(user.Name);
+			Directory.CreateDirectory(store.ProfilesDirectory);
+			var localSettings = new PrinterSettings { ID = "local-1", PrinterName = "Local One" };
+			localSettings.SetValue("temperature", "205");
+			File.WriteAllText(Path.Combine(store.ProfilesDirectory, "local-1.printer"), JsonConvert.SerializeObject(localSettings));
+			store.Profiles.Add(new PrinterInfo { ID = "local-1", Name = "Local One", Make = "Acme", Model = "Mk1", ContentSHA1 = "sha-local" });
+			var gone = AddDevice(user.Name, "gone-" + user.Name, true);
+			store.Profiles.Add(new PrinterInfo { ID = gone.ShortID, Name = gone.Name, DeviceToken = gone.Token });
+			store.Save();
+			var remoteSettings = new PrinterSettings { ID = "remote", PrinterName = "Remote Two" };
+			remoteSettings.SetValue("temperature", "215");
+			var remote = AddDevice(user.Name, "remote-" + user.Name, false, JsonConvert.SerializeObject(remoteSettings));
+
+			SignIn(user.Name, user.Password);
+
+			var profiles = ProfileManager.Instance;
+			Assert.Null(profiles[gone.ShortID]);
+			Assert.Equal("215", profiles.LoadSettingsWithoutRecovery(remote.ShortID).GetValue("temperature"));
+
+			var uploaded = profiles.Profiles.Single(p => p.Name == "Local One");
+			var device = Server.Data.Devices[uploaded.DeviceToken];
+			Assert.Equal(uploaded.ID, device.ShortID);
+			Assert.Equal("205", JsonConvert.DeserializeObject<PrinterSettings>(device.Versions.Single().Content).GetValue("temperature"));
+			Assert.Equal("sha-local", device.ActiveProfileSha1);
+		}
+	}
+}
