@@ -8,6 +8,7 @@ using System.Diagnostics;
 using ZenbeLio.Agg.UI;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.Extensibility;
+using ZenbeLio.MatterControl.Plugins.CloudServices;
 using ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin;
 using ZenbeLio.MatterControl.PrinterCommunication;
 using ZenbeLio.MatterControl.SlicerConfiguration;
@@ -26,7 +27,7 @@ namespace PluginHost
 			settings.SetValue(SettingsKey.com_port, "/dev/ttyUSB0");
 			var printer = new PrinterConfig(settings);
 
-			IApplicationPlugin[] plugins = { new MarlinFirmwareUpdatePlugin() };
+			IApplicationPlugin[] plugins = { new MarlinFirmwareUpdatePlugin(), new AuthenticationPlugin(), new CloudServicesPlugin() };
 			foreach (var plugin in plugins)
 			{
 				plugin.Initialize();
@@ -34,6 +35,8 @@ namespace PluginHost
 			}
 
 			var manualControls = new ManualPrinterControls(printer, application.Theme);
+			var topBar = new GuiWidget { Name = "Top Bar" };
+			application.OnApplicationTopBarCreated(topBar);
 
 			printer.Connection.CommunicationState = CommunicationStates.Connected;
 			printer.Connection.OnFirmwareVersionRead(args.Length > 2 ? args[2] : "1.0.0");
@@ -45,6 +48,7 @@ namespace PluginHost
 				System.Threading.Thread.Sleep(20);
 			}
 
+			PrintTree(topBar, 0);
 			PrintTree(manualControls, 0);
 			foreach (var line in printer.Connection.TerminalLog.Lines)
 			{
