@@ -13,10 +13,10 @@ namespace MileRia.Setting
     /// CuraEngine reads with -j: default.def.json (the printer, inherits fdmprinter), profile.def.json
     /// (speed and quality), material.def.json (material and the user's changes) and nozzle.def.json.
     /// The printer, profile and material sets they are filled from lie in the machines, profiles and
-    /// materials folders beside them. The user's choices are kept in ui_values.json; the UI settings
-    /// file gives each setting's type and default.
+    /// materials folders beside them, with the printers' extruder definitions. The user's choices are
+    /// kept in ui_values.json; the UI settings file gives each setting's type and default.
     /// </summary>
-    public class SettingJsonFile
+    public partial class SettingJsonFile
     {
         private const string Overrides = "overrides";
         private readonly string setPath;
@@ -95,19 +95,23 @@ namespace MileRia.Setting
         {
             CopyOverrides("profile", Path.Combine("profiles", profile + ".json"));
             SaveIfAuto();
+            AnyJChanged?.Invoke();
         }
 
         public void UpdateMaterialJson(string material, string profile)
         {
             CopyOverrides("material", Path.Combine("materials", material + ".json"));
             SaveIfAuto();
+            AnyJChanged?.Invoke();
         }
 
         private void CopyOverrides(string id, string setFile)
         {
             var path = setFile == null ? null : Path.Combine(setPath, setFile);
-            var values = path != null && File.Exists(path) ? JObject.Parse(File.ReadAllText(path))[Overrides] as JObject : null;
-            jsonFiles[id][Overrides] = values ?? new JObject();
+            var set = path != null && File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+            jsonFiles[id][Overrides] = set[Overrides] as JObject ?? new JObject();
+            // A printer's metadata names its extruder definitions.
+            jsonFiles[id]["metadata"] = set["metadata"] as JObject ?? new JObject();
         }
 
         /// <summary>
@@ -204,6 +208,10 @@ namespace MileRia.Setting
             uiValues[key] = value;
             ((JObject)jsonFiles["material"][Overrides])[key] = new JObject { ["default_value"] = value };
             SaveIfAuto();
+            if (SpecialKeys.Contains(key))
+            {
+                SpecialSettingValueChanged?.Invoke(key);
+            }
         }
 
         /// <summary>
