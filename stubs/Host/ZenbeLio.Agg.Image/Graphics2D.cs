@@ -10,6 +10,18 @@ namespace ZenbeLio.Agg.Image
 			this.destination = destination;
 		}
 
+		/// <summary>Renders the image stretched to width by height at (x, y), nearest pixel.</summary>
+		public void Render(ImageBuffer source, double x, double y, double width, double height)
+		{
+			for (int dy = 0; dy < (int)height && dy + (int)y < destination.Height; dy++)
+			{
+				for (int dx = 0; dx < (int)width && dx + (int)x < destination.Width; dx++)
+				{
+					destination.SetPixel(dx + (int)x, dy + (int)y, source.GetPixel((int)(dx * source.Width / width), (int)(dy * source.Height / height)));
+				}
+			}
+		}
+
 		public void Render(ImageBuffer source, double x, double y)
 		{
 			for (int sy = 0; sy < source.Height; sy++)

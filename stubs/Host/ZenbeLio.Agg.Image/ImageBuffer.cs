@@ -30,6 +30,14 @@ namespace ZenbeLio.Agg.Image
 
 		public Graphics2D NewGraphics2D() => new Graphics2D(this);
 
+		/// <summary>A copy of the image scaled by the ratio.</summary>
+		public ImageBuffer ScaleImage(double ratio)
+		{
+			var scaled = new ImageBuffer((int)(Width * ratio), (int)(Height * ratio));
+			scaled.NewGraphics2D().Render(this, 0, 0, scaled.Width, scaled.Height);
+			return scaled;
+		}
+
 		public void SetPreMultiply()
 		{
 		}

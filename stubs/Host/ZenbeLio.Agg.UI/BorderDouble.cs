@@ -26,6 +26,12 @@ namespace ZenbeLio.Agg.UI
 			Top = top;
 		}
 
+		/// <summary>A copy with the given sides changed.</summary>
+		public BorderDouble Clone(double? left = null, double? bottom = null, double? right = null, double? top = null)
+		{
+			return new BorderDouble(left ?? Left, bottom ?? Bottom, right ?? Right, top ?? Top);
+		}
+
 		public double Width => Left + Right;
 
 		public double Height => Bottom + Top;

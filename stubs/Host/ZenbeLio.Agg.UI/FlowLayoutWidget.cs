@@ -14,5 +14,7 @@ namespace ZenbeLio.Agg.UI
 		}
 
 		public FlowDirection FlowDirection { get; set; }
+
+		public LayoutEngineFlow LayoutEngine { get; set; }
 	}
 }

@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using ZenbeLio.Agg;
+using ZenbeLio.Agg.Image;
+using ZenbeLio.VectorMath;
 
 namespace ZenbeLio.Agg.UI
 {
@@ -41,9 +43,51 @@ namespace ZenbeLio.Agg.UI
 
 		public Color BorderColor { get; set; }
 
-		public double Width { get; set; }
+		private double width;
+		private double height;
 
-		public double Height { get; set; }
+		public double Width
+		{
+			get => width;
+			set
+			{
+				if (width != value)
+				{
+					width = value;
+					OnSizeChanged(EventArgs.Empty);
+				}
+			}
+		}
+
+		public double Height
+		{
+			get => height;
+			set
+			{
+				if (height != value)
+				{
+					height = value;
+					OnSizeChanged(EventArgs.Empty);
+				}
+			}
+		}
+
+		public static double DeviceScale { get; set; } = 1;
+
+		public Vector2 MinimumSize { get; set; }
+
+		/// <summary>The bottom left corner in the parent's space.</summary>
+		public Vector2 Position { get; set; }
+
+		public Vector2 Size => new Vector2(Width, Height);
+
+		public RectangleDouble LocalBounds => new RectangleDouble(0, 0, Width, Height);
+
+		public bool Focused { get; private set; }
+
+		public event EventHandler SizeChanged;
+
+		public event EventHandler BoundsChanged;
 
 		public string ToolTipText { get; set; }
 
@@ -113,6 +157,49 @@ namespace ZenbeLio.Agg.UI
 			OnClosed(EventArgs.Empty);
 		}
 
+		public virtual void OnSizeChanged(EventArgs e)
+		{
+			SizeChanged?.Invoke(this, e);
+		}
+
+		/// <summary>Nothing is drawn: the host's draw pass reaches each visible widget.</summary>
+		public virtual void OnDraw(Graphics2D graphics2D)
+		{
+			foreach (var child in Children.ToArray())
+			{
+				if (child.Visible)
+				{
+					child.OnDraw(graphics2D);
+				}
+			}
+		}
+
+		public void AnchorAll()
+		{
+			HAnchor = HAnchor.Stretch;
+			VAnchor = VAnchor.Stretch;
+		}
+
+		public void Focus()
+		{
+			Focused = true;
+		}
+
+		public void Unfocus()
+		{
+			Focused = false;
+		}
+
+		public Vector2 TransformToScreenSpace(Vector2 position)
+		{
+			for (var widget = this; widget != null; widget = widget.Parent)
+			{
+				position += widget.Position;
+			}
+
+			return position;
+		}
+
 		public virtual void OnClosed(EventArgs e)
 		{
 			Closed?.Invoke(this, e);
@@ -126,14 +213,6 @@ namespace ZenbeLio.Agg.UI
 		public void InvokeClick()
 		{
 			OnClick(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-		}
-
-		public VectorMath.Vector2 MinimumSize { get; set; }
-
-		public void AnchorAll()
-		{
-			HAnchor = HAnchor.Stretch;
-			VAnchor = VAnchor.Stretch;
 		}
 
 		public void Invalidate()

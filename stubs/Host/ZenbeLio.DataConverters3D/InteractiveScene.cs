@@ -3,7 +3,22 @@ namespace ZenbeLio.DataConverters3D
 {
 	public class InteractiveScene : Object3D
 	{
-		public IObject3D SelectedItem { get; set; }
+		private IObject3D selectedItem;
+
+		public event System.EventHandler SelectionChanged;
+
+		public IObject3D SelectedItem
+		{
+			get => selectedItem;
+			set
+			{
+				if (selectedItem != value)
+				{
+					selectedItem = value;
+					SelectionChanged?.Invoke(this, System.EventArgs.Empty);
+				}
+			}
+		}
 
 		public UndoBuffer UndoBuffer { get; } = new UndoBuffer();
 	}

@@ -8,6 +8,8 @@ namespace ZenbeLio.DataConverters3D
 		private readonly Stack<IUndoRedoCommand> undoStack = new Stack<IUndoRedoCommand>();
 		private readonly Stack<IUndoRedoCommand> redoStack = new Stack<IUndoRedoCommand>();
 
+		public event System.EventHandler Changed;
+
 		public int UndoCount => undoStack.Count;
 
 		public int RedoCount => redoStack.Count;
@@ -17,6 +19,7 @@ namespace ZenbeLio.DataConverters3D
 		{
 			undoStack.Push(command);
 			redoStack.Clear();
+			Changed?.Invoke(this, System.EventArgs.Empty);
 		}
 
 		public void AddAndDo(IUndoRedoCommand command)
@@ -32,6 +35,7 @@ namespace ZenbeLio.DataConverters3D
 				var command = undoStack.Pop();
 				command.Undo();
 				redoStack.Push(command);
+				Changed?.Invoke(this, System.EventArgs.Empty);
 			}
 		}
 
@@ -42,6 +46,7 @@ namespace ZenbeLio.DataConverters3D
 				var command = redoStack.Pop();
 				command.Do();
 				undoStack.Push(command);
+				Changed?.Invoke(this, System.EventArgs.Empty);
 			}
 		}
 	}

@@ -1,4 +1,5 @@
 // Plain stand-in for the host application's TextButton (a button with a label; Click is raised by InvokeClick).
+using ZenbeLio.Agg;
 using ZenbeLio.Agg.UI;
 
 namespace ZenbeLio.MatterControl.CustomWidgets
@@ -9,5 +10,11 @@ namespace ZenbeLio.MatterControl.CustomWidgets
 		{
 			Text = text;
 		}
+
+		public Color TextColor { get; set; }
+
+		public Color HoverColor { get; set; }
+
+		public Color MouseDownColor { get; set; }
 	}
 }

@@ -18,6 +18,24 @@ namespace ZenbeLio.MatterControl.PartPreviewWindow
 			return menuItem;
 		}
 
+		public bool CloseAfterClick { get; set; }
+
+		/// <summary>An item with a check state read from getter; a click hands the new state to setter (true for a radio item), then closes the menu if CloseAfterClick.</summary>
+		public MenuItem CreateBoolMenuItem(string name, ImageBuffer icon, System.Func<bool> getter, System.Action<bool> setter, bool useRadioStyle = false, System.Collections.Generic.IList<GuiWidget> siblingRadioButtonList = null)
+		{
+			var menuItem = CreateMenuItem(name, icon);
+			siblingRadioButtonList?.Add(menuItem);
+			menuItem.Click += (s, e) =>
+			{
+				setter(useRadioStyle || !getter());
+				if (CloseAfterClick)
+				{
+					Close();
+				}
+			};
+			return menuItem;
+		}
+
 		public GuiWidget CreateSeparator()
 		{
 			return AddChild(new GuiWidget { Name = "Separator" });

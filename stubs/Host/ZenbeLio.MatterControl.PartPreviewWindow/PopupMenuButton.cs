@@ -10,6 +10,18 @@ namespace ZenbeLio.MatterControl.PartPreviewWindow
 			AddChild(viewWidget);
 		}
 
+		public PopupMenuButton(ThemeConfig theme)
+		{
+		}
+
+		public PopupMenuButton(ZenbeLio.Agg.Image.ImageBuffer icon, ThemeConfig theme)
+			: this(new ImageWidget(icon), theme)
+		{
+		}
+
+		/// <summary>Builds the menu each time the button opens it.</summary>
+		public System.Func<GuiWidget> DynamicPopupContent { get; set; }
+
 		public GuiWidget PopupContent { get; set; }
 
 		public bool AlignToRightEdge { get; set; }

@@ -11,6 +11,8 @@ namespace ZenbeLio.MatterControl
 
 		protected FlowLayoutWidget contentRow;
 
+		protected FlowLayoutWidget headerRow;
+
 		private readonly FlowLayoutWidget footerRow;
 
 		private readonly GuiWidget cancelButton;
@@ -19,6 +21,7 @@ namespace ZenbeLio.MatterControl
 			: base(FlowDirection.TopToBottom)
 		{
 			theme = ApplicationController.Instance.Theme;
+			AddChild(headerRow = new FlowLayoutWidget());
 			AddChild(contentRow = new FlowLayoutWidget(FlowDirection.TopToBottom));
 			AddChild(footerRow = new FlowLayoutWidget());
 			cancelButton = theme.CreateDialogButton(cancelButtonText ?? "Cancel".Localize());
@@ -30,6 +33,8 @@ namespace ZenbeLio.MatterControl
 		public DialogWindow DialogWindow { get; set; }
 
 		public string WindowTitle { get; set; }
+
+		public ZenbeLio.VectorMath.Vector2 WindowSize { get; set; }
 
 		public string HeaderText { get; set; }
 

@@ -34,6 +34,15 @@ namespace ZenbeLio.MatterControl
 			Text = text;
 		}
 
+		public TextEditWidget(string text, double x, double y, double pointSize, double pixelWidth, double pixelHeight)
+			: this(text)
+		{
+			Width = pixelWidth;
+			Height = pixelHeight;
+		}
+
+		public ZenbeLio.Agg.Color TextColor { get; set; }
+
 		public event EventHandler EditComplete;
 
 		public event KeyEventHandler EnterPressed;

@@ -8,6 +8,16 @@ namespace ZenbeLio.MatterControl
 {
 	public static class PlatingHelper
 	{
+		/// <summary>Moves the item down or up until the bottom of its bounds lies at z 0.</summary>
+		public static void PlaceOnBed(IObject3D item)
+		{
+			var bounds = item.GetAxisAlignedBoundingBox();
+			if (!bounds.IsEmpty)
+			{
+				item.Matrix = item.Matrix * Matrix4X4.CreateTranslation(0, 0, -bounds.MinXYZ.Z);
+			}
+		}
+
 		public static void MoveToOpenPositionRelativeGroup(IObject3D item, IEnumerable<IObject3D> itemsToAvoid)
 		{
 			var others = itemsToAvoid.Where(o => o != item).Select(o => o.GetAxisAlignedBoundingBox()).Where(b => !b.IsEmpty).ToList();

@@ -5,6 +5,22 @@ namespace ZenbeLio.MatterControl
 {
 	public class PrinterViewState
 	{
-		public PartViewMode ViewMode { get; set; } = PartViewMode.Model;
+		private PartViewMode viewMode = PartViewMode.Model;
+
+		public event System.EventHandler<ViewModeChangedEventArgs> ViewModeChanged;
+
+		public PartViewMode ViewMode
+		{
+			get => viewMode;
+			set
+			{
+				if (viewMode != value)
+				{
+					var previousMode = viewMode;
+					viewMode = value;
+					ViewModeChanged?.Invoke(this, new ViewModeChangedEventArgs { ViewMode = value, PreviousMode = previousMode });
+				}
+			}
+		}
 	}
 }

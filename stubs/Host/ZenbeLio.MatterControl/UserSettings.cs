@@ -22,7 +22,7 @@ namespace ZenbeLio.MatterControl
 
 		private static string SettingsPath => Path.Combine(ApplicationDataStorage.ApplicationUserDataPath, "usersettings.json");
 
-		public event EventHandler<string> SettingChanged;
+		public event EventHandler<ZenbeLio.Agg.UI.StringEventArgs> SettingChanged;
 
 		public string get(string key)
 		{
@@ -41,7 +41,7 @@ namespace ZenbeLio.MatterControl
 				File.WriteAllText(SettingsPath, JsonConvert.SerializeObject(settings));
 			}
 
-			SettingChanged?.Invoke(this, key);
+			SettingChanged?.Invoke(this, new ZenbeLio.Agg.UI.StringEventArgs(key));
 		}
 
 		public T GetValue<T>(string key, T defaultValue = default)

@@ -18,6 +18,8 @@ namespace ZenbeLio.VectorMath
 
 		public bool IsEmpty => MinXYZ.X > MaxXYZ.X;
 
+		public Vector3 Size => MaxXYZ - MinXYZ;
+
 		public double XSize => MaxXYZ.X - MinXYZ.X;
 
 		public double YSize => MaxXYZ.Y - MinXYZ.Y;

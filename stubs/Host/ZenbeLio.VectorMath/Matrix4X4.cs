@@ -46,6 +46,25 @@ namespace ZenbeLio.VectorMath
 			return m;
 		}
 
+		public static Matrix4X4 CreateScale(Vector3 scale) => CreateScale(scale.X, scale.Y, scale.Z);
+
+		/// <summary>About X, then Y, then Z.</summary>
+		public static Matrix4X4 CreateRotation(Vector3 radians)
+		{
+			double cx = Math.Cos(radians.X), sx = Math.Sin(radians.X), cy = Math.Cos(radians.Y), sy = Math.Sin(radians.Y);
+			var x = Identity;
+			x[1, 1] = cx;
+			x[1, 2] = sx;
+			x[2, 1] = -sx;
+			x[2, 2] = cx;
+			var y = Identity;
+			y[0, 0] = cy;
+			y[0, 2] = -sy;
+			y[2, 0] = sy;
+			y[2, 2] = cy;
+			return x * y * CreateRotationZ(radians.Z);
+		}
+
 		public static Matrix4X4 CreateRotationZ(double radians)
 		{
 			var m = Identity;

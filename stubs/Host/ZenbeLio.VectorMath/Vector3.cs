@@ -23,6 +23,8 @@ namespace ZenbeLio.VectorMath
 
 		public static Vector3 Zero => new Vector3(0, 0, 0);
 
+		public static Vector3 One => new Vector3(1, 1, 1);
+
 		public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);

@@ -1,4 +1,5 @@
 using ZenbeLio.MatterControl.SlicerConfiguration;
+using Belraren.Slicing;
 using Newtonsoft.Json.Linq;
 
 namespace MileRia.Util
@@ -62,6 +63,49 @@ namespace MileRia.Util
             }
             return setting;
         }
+        /// <summary>
+        /// A PrusaSlicer layout row as SliceSettingData: "enum" a drop list of its options, "bool"
+        /// a check box, "float", "int", "%" a length or percentage, anything else text.
+        /// </summary>
+        public static SliceSettingData UiSettingToSettingData(UiRowSetting row)
+        {
+            SliceSettingData setting = new SliceSettingData
+            {
+                SlicerConfigName = row.Name,
+                PresentationName = row.Label ?? "",
+                HelpText = row.Description ?? "",
+                Units = row.Unit ?? "",
+                DefaultValue = row.GetStrDefaultValue()
+            };
+            switch (row.Type)
+            {
+                case "enum":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.DROPLIST;
+                    foreach (var option in row.GetOptionsDict())
+                    {
+                        setting.DropDownListValue.Add((option.Key, option.Value));
+                    }
+                    break;
+                case "bool":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.CHECK_BOX;
+                    setting.DefaultValue = row.GetBoolDefaultValue() ? "1" : "0";
+                    break;
+                case "float":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.FLOAT;
+                    break;
+                case "int":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.INT;
+                    break;
+                case "%":
+                    setting.DataEditType = SliceSettingData.DataEditTypes.PERCENT_OR_MM;
+                    break;
+                default:
+                    setting.DataEditType = SliceSettingData.DataEditTypes.MULTI_LINE_TEXT;
+                    break;
+            }
+            return setting;
+        }
+
         static void SetSettingOptions(SliceSettingData setting, JProperty jp,string defaulValue) 
         {
             // options must be a JSON object; each property becomes a (name, display text) entry.

@@ -3,7 +3,6 @@ using System.Linq;
 using ZenbeLio.DataConverters3D;
 using ZenbeLio.Agg.Image;
 using ZenbeLio.Agg.UI;
-using ZenbeLio.Agg.VertexSource;
 using ZenbeLio.Localizations;
 
 using ZenbeLio.VectorMath;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZenbeLio.Agg.UI;
 using static ZenbeLio.MatterControl.SlicerConfiguration.SettingsOrganizer;
+using MileRia.Setting;
 using MileRia.Util;
 using ZenbeLio.Agg;
 

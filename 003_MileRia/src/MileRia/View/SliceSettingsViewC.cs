@@ -9,7 +9,6 @@ using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.CustomWidgets;
 using ZenbeLio.MatterControl.DataStorage;
 using ZenbeLio.MatterControl.PartPreviewWindow;
-using ZenbeLio.MatterControl.Plugins;
 using ZenbeLio.MatterControl.SettingsManagement;
 using ZenbeLio.MatterControl.SlicerConfiguration;
 using ZenbeLio.VectorMath;
@@ -18,7 +17,6 @@ using MileRia.Setting;
 using MileRia.Util;
 using MileRia.Widget;
 using static ZenbeLio.MatterControl.SlicerConfiguration.SliceSettingData;
-using Belraren.CostEstimation;
 using Belraren.Slicing;
 
 namespace MileRia.View
@@ -76,7 +74,7 @@ namespace MileRia.View
             flowBasic.AddChild(rowOne);
 
             var rowTwo = new FlowLayoutWidget(FlowDirection.LeftToRight);
-            supportRow = new DropDownRow("Support".Localize(), theme, spacing: 5);
+            supportRow = new DropDownRow("Support".Localize(), theme, left: 5);
             supportRow.dropDown.AddItemT("None");
             supportRow.dropDown.AddItemT("Everywhere");
             supportRow.dropDown.AddItemT("Touching Buildplate");

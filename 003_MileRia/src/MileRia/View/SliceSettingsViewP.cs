@@ -63,7 +63,7 @@ namespace MileRia.View
                 VAnchor = VAnchor.Fit
             };
 
-            printerModeRow = new DropDownRow("Printer Mode", theme, new BorderDouble(0, 5), font: 10, dropWidth: 200);
+            printerModeRow = new DropDownRow("Printer Mode", theme, new BorderDouble(0, 5));
             printerModeRow.dropDown.SelectionChanged += (s, e) =>
             {
                 SettingsManager.SetPrinterMode(printerModeRow.dropDown.SelectedRawName());
@@ -88,7 +88,7 @@ namespace MileRia.View
 
             basicWidget.AddChild(testModeTipsSection);
 
-            profileRow = new DropDownRow("Profile", theme, new BorderDouble(0, 5), font: 10, dropWidth: 200);
+            profileRow = new DropDownRow("Profile", theme, new BorderDouble(0, 5));
             profileRow.dropDown.SelectionChanged += (s, e) =>
             {
                 SettingsManager.CurrentPrintKey = profileRow.dropDown.SelectedRawName();
@@ -97,7 +97,7 @@ namespace MileRia.View
             };
             basicWidget.AddChild(profileRow);
 
-            materialRow = new DropDownRow("Material", theme, new BorderDouble(0, 5), font: 10, dropWidth: 200);
+            materialRow = new DropDownRow("Material", theme, new BorderDouble(0, 5));
             materialRow.dropDown.SelectionChanged += (s, e) =>
             {
                 SettingsManager.CurrentFilamentKey = materialRow.dropDown.SelectedRawName();

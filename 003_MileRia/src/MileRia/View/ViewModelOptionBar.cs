@@ -7,6 +7,7 @@ using ZenbeLio.MatterControl.CustomWidgets;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using PartPreviewWindow = ZenbeLio.MatterControl.PartPreviewWindow;
 
 namespace MileRia.View
 {

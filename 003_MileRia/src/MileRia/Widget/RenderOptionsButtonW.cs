@@ -7,7 +7,6 @@ using System;
 using ZenbeLio.MatterControl.CustomWidgets;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.PartPreviewWindow;
-using ZenbeLio.Agg.VertexSource;
 
 namespace MileRia.Widget
 {

@@ -1,6 +1,5 @@
 using ZenbeLio.MatterControl.CustomWidgets;
 using ZenbeLio.Agg.UI;
-using ZenbeLio.Agg.ImageProcessing;
 using ZenbeLio.Agg;
 using System;
 using MileRia.View.Slicing.PrusaSlicer;

@@ -1,0 +1,14 @@
+// Plain stand-in for the host application's RenderTypes (how the bed's models are coloured).
+namespace ZenbeLio.RenderOpenGl
+{
+	public enum RenderTypes
+	{
+		Hidden,
+		Shaded,
+		Outlines,
+		NonManifold,
+		Polygons,
+		Overhang,
+		Materials,
+	}
+}
