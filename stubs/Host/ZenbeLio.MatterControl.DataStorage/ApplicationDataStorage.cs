@@ -21,7 +21,7 @@ namespace ZenbeLio.MatterControl.DataStorage
 		public string ApplicationLibraryDataPath => Path.Combine(ApplicationUserDataPath, "Library");
 
 		/// <summary>The scene assets (meshes by their SHA1), inside the library folder.</summary>
-		public string LibraryAssetsPath => Path.Combine(ApplicationLibraryDataPath, "Assets");
+		public string LibraryAssetsPath => Directory.CreateDirectory(Path.Combine(ApplicationLibraryDataPath, "Assets")).FullName;
 
 		public static string ApplicationUserDataPath { get; set; } =
 			Environment.GetEnvironmentVariable("ZENBELIO_USER_DATA_PATH")

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace ZenbeLio.MatterControl.Library
 {
-	public class FileSystemFileItem : ILibraryItem
+	public class FileSystemFileItem : ILibraryAssetStream
 	{
 		public FileSystemFileItem(string path)
 		{
@@ -15,5 +15,15 @@ namespace ZenbeLio.MatterControl.Library
 		public string ID => FilePath;
 
 		public string Name => Path.GetFileName(FilePath);
+
+		public string FileName => Path.GetFileName(FilePath);
+
+		public string ContentType => Path.GetExtension(FilePath).TrimStart('.').ToLower();
+
+		public System.Threading.Tasks.Task<StreamAndLength> GetStream(System.Action<double, string> progress)
+		{
+			var stream = File.OpenRead(FilePath);
+			return System.Threading.Tasks.Task.FromResult(new StreamAndLength { Stream = stream, Length = stream.Length });
+		}
 	}
 }
