@@ -88,23 +88,24 @@ namespace FirmwarePlugin.Tests
 
 		public static string Status(GuiWidget root) => Find<TextWidget>(root, w => w.Name == "firmwareStatusWidget").Text;
 
-		public static void PumpUntil(Func<bool> done, string what)
+		public static void PumpUntil(Func<bool> done, Func<string> what)
 		{
 			var waiting = Stopwatch.StartNew();
-			while (!done())
+			do
 			{
-				Assert.True(waiting.ElapsedMilliseconds < 20000, "timed out waiting for " + what);
+				Assert.True(waiting.ElapsedMilliseconds < 20000, "timed out waiting for " + what());
 				UiThread.InvokePendingActions();
 				Thread.Sleep(10);
 			}
+			while (!done());
 		}
 
 		/// <summary>Clicks the button, then pumps until the update starts and until it ends with finalStatus.</summary>
 		public static void Click(GuiWidget controls, string buttonText, string finalStatus)
 		{
 			Button(controls, buttonText).InvokeClick();
-			PumpUntil(() => Status(controls).StartsWith("Update In Progress"), "the update to start");
-			PumpUntil(() => Status(controls) == finalStatus, finalStatus);
+			PumpUntil(() => Status(controls).StartsWith("Update In Progress"), () => "the update to start");
+			PumpUntil(() => Status(controls) == finalStatus, () => $"\"{finalStatus}\", not \"{Status(controls)}\"");
 		}
 
 		public byte[] Board(int count) => File.ReadAllBytes(BoardFlash).Take(count).ToArray();

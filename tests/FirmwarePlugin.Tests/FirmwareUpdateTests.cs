@@ -45,9 +45,9 @@ namespace FirmwarePlugin.Tests
 			var (older, olderControls) = host.AddPrinter("f2-old", false, "1.0.0");
 			var (current, currentControls) = host.AddPrinter("f2-current", false, "1.2.0");
 
-			PumpUntil(() => Status(olderControls) == "1.0.0 (Update Available)", "update available");
+			PumpUntil(() => Status(olderControls) == "1.0.0 (Update Available)", () => "update available");
 			Assert.True(Button(olderControls, "Update").Visible);
-			PumpUntil(() => Status(currentControls) == "Firmware Version: 1.2.0", "firmware version");
+			PumpUntil(() => Status(currentControls) == "Firmware Version: 1.2.0", () => "firmware version");
 			Assert.False(Button(currentControls, "Update").Visible);
 		}
 
@@ -55,7 +55,7 @@ namespace FirmwarePlugin.Tests
 		public void F3_UpdateBacksUpDownloadsAndFlashesAgainAndAgain()
 		{
 			var (printer, controls) = host.AddPrinter("f3", true, "1.0.0");
-			PumpUntil(() => Button(controls, "Update").Visible, "the Update button");
+			PumpUntil(() => Status(controls) == "1.0.0 (Update Available)", () => "the check");
 
 			Click(controls, "Update", Disconnected);
 
@@ -68,7 +68,7 @@ namespace FirmwarePlugin.Tests
 			// a second update downloads again instead of flashing no file
 			File.WriteAllBytes(host.BoardFlash, OldFirmware);
 			Connect(printer, "1.0.0");
-			PumpUntil(() => Button(controls, "Update").Visible && Status(controls) == "1.0.0 (Update Available)", "the check");
+			PumpUntil(() => Status(controls) == "1.0.0 (Update Available)", () => "the check");
 			Click(controls, "Update", Disconnected);
 			Assert.Equal(new byte[] { 1, 2, 3, 4 }, host.Board(4));
 			Assert.DoesNotContain(printer.Connection.TerminalLog.Lines, line => line.StartsWith("Error flashing firmware"));
@@ -109,7 +109,7 @@ namespace FirmwarePlugin.Tests
 			Click(controls, "Change", "Update In Progress: Oops! Could not complete update.");
 
 			Assert.Equal(OldFirmware, host.Board(4));
-			PumpUntil(() => printer.Connection.TerminalLog.Lines.Any(line => line.Contains("invalid Intel hex record")), "avrdude's error in the terminal");
+			PumpUntil(() => printer.Connection.TerminalLog.Lines.Any(line => line.Contains("invalid Intel hex record")), () => "avrdude's error in the terminal");
 			var log = printer.Connection.TerminalLog.Lines;
 			Assert.Contains(log, line => line.StartsWith("Arguments: ") && line.Contains("-P/dev/ttyUSB0") && line.Contains($"-Uflash:w:\"{path}\":i"));
 			Assert.Contains("Stopping AVRDude:", log);

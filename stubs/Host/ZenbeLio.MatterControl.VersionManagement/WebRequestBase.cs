@@ -1,11 +1,12 @@
 // Plain stand-in for the host application's WebRequestBase: posts requestValues as JSON to uri on a background
-// worker, then hands the JSON answer to ProcessSuccessResponse or, when its Status is "error" or there is no
-// answer, to ProcessErrorResponse, and raises RequestSucceeded or RequestFailed.
+// worker, then, on the UI thread (UiThread's queue), hands the JSON answer to ProcessSuccessResponse or, when its
+// Status is "error" or there is no answer, to ProcessErrorResponse, and raises RequestSucceeded or RequestFailed.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using Newtonsoft.Json;
+using ZenbeLio.Agg.UI;
 
 namespace ZenbeLio.MatterControl.VersionManagement
 {
@@ -44,7 +45,7 @@ namespace ZenbeLio.MatterControl.VersionManagement
 		{
 			var worker = new BackgroundWorker();
 			worker.DoWork += SendRequest;
-			worker.RunWorkerCompleted += ProcessResponse;
+			worker.RunWorkerCompleted += (s, e) => UiThread.RunOnIdle(() => ProcessResponse(s, e));
 			worker.RunWorkerAsync();
 		}
 
