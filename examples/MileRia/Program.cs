@@ -86,14 +86,8 @@ namespace MileRia.Example
                 return 1;
             }
 
-            var info = new InfoFromSlicer();
-            foreach (var line in File.ReadLines(output).Take(20))
-            {
-                info.Parse(line);
-            }
-
             var gcode = GCodeMemoryFile.Load(output);
-            Console.WriteLine($"Wrote {output}: {gcode.LineCount} lines, print time {slicer.GetPrintTime(true, gcode, machine, info)}");
+            Console.WriteLine($"Wrote {output}: {gcode.LineCount} lines, print time {slicer.GetPrintTime(false, gcode, machine, null)}");
             return 0;
         }
     }

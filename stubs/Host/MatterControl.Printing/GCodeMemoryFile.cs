@@ -11,7 +11,7 @@ namespace MatterControl.Printing
 		private static readonly Regex Word = new Regex(@"([XYZEF])(-?[\d.]+)");
 		private static readonly Regex Estimate = new Regex(@"^;\s*estimated printing time.*=\s*(.+)$");
 
-		/// <summary>Seconds from a ";TIME:" header; 0 when absent.</summary>
+		/// <summary>Seconds from the last ";TIME_ELAPSED:" line, else from a ";TIME:" header; 0 when absent.</summary>
 		public double PrintTimeFromSlicer { get; private set; }
 
 		/// <summary>Text from an "; estimated printing time" line; null when absent.</summary>
@@ -22,13 +22,18 @@ namespace MatterControl.Printing
 			var file = new GCodeMemoryFile();
 			double x = 0, y = 0, z = 0, feedRate = 1800;
 			int tool = 0;
+			double? elapsed = null;
 			foreach (var line in File.ReadLines(path))
 			{
 				file.Lines.Add(line);
 				var text = line.Trim();
 				if (text.StartsWith(";TIME:") && double.TryParse(text.Substring(6), NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds))
 				{
-					file.PrintTimeFromSlicer = seconds;
+					file.PrintTimeFromSlicer = elapsed ?? seconds;
+				}
+				else if (text.StartsWith(";TIME_ELAPSED:") && double.TryParse(text.Substring(14), NumberStyles.Float, CultureInfo.InvariantCulture, out double total))
+				{
+					file.PrintTimeFromSlicer = (elapsed = total).Value;
 				}
 				else if (Estimate.Match(text) is Match estimate && estimate.Success)
 				{
