@@ -13,7 +13,7 @@ using System.Threading;
 
 namespace LanPrinter
 {
-    public sealed class LanPrinterStandIn : IDisposable
+    public sealed partial class LanPrinterStandIn : IDisposable
     {
         public const int BroadcastPort = 5090;
         public const int ControlPort = 5060;
@@ -56,12 +56,14 @@ namespace LanPrinter
             control = new UdpClient(new IPEndPoint(IPAddress.Loopback, ControlPort));
             upload = new TcpListener(IPAddress.Loopback, UploadPort);
             upload.Start();
+            camera = new TcpListener(IPAddress.Loopback, CameraPort);
+            camera.Start();
         }
 
         public static LanPrinterStandIn Start(string uploadFolder)
         {
             var printer = new LanPrinterStandIn(uploadFolder);
-            foreach (ThreadStart loop in new ThreadStart[] { printer.Announce, printer.Control, printer.AcceptUploads })
+            foreach (ThreadStart loop in new ThreadStart[] { printer.Announce, printer.Control, printer.AcceptUploads, printer.ServeCamera })
             {
                 new Thread(loop) { IsBackground = true }.Start();
             }
@@ -88,6 +90,7 @@ namespace LanPrinter
             announcing = false;
             control.Close();
             upload.Stop();
+            camera.Stop();
             announcer.Close();
             lock (uploadClients)
             {

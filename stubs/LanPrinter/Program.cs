@@ -16,7 +16,7 @@ namespace LanPrinter
             using (var printer = LanPrinterStandIn.Start(folder))
             {
                 printer.Log = Console.WriteLine;
-                Console.WriteLine($"LAN printer stand-in: announcing 127.0.0.1 on UDP {LanPrinterStandIn.BroadcastPort}, control on UDP {LanPrinterStandIn.ControlPort}, uploads on TCP {LanPrinterStandIn.UploadPort} into {folder}. Ctrl+C stops it.");
+                Console.WriteLine($"LAN printer stand-in: announcing 127.0.0.1 on UDP {LanPrinterStandIn.BroadcastPort}, control on UDP {LanPrinterStandIn.ControlPort}, uploads on TCP {LanPrinterStandIn.UploadPort} into {folder}, camera stream on http://127.0.0.1:{LanPrinterStandIn.CameraPort}/?action=stream. Ctrl+C stops it.");
                 done.Wait();
             }
         }
