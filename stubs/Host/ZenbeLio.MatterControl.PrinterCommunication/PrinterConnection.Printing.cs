@@ -50,6 +50,23 @@ namespace ZenbeLio.MatterControl.PrinterCommunication
 
 		public bool PrintWasCanceled { get; set; }
 
+		/// <summary>The history record of the running or last print.</summary>
+		public PrintTask ActivePrintTask { get; set; }
+
+		/// <summary>Raised when a print has ended, with its history record.</summary>
+		public event EventHandler<PrintTask> PrintFinished;
+
+		/// <summary>What the host does when the printer reports the print done: the record is completed and the state goes to FinishedPrint.</summary>
+		public void FinishPrint()
+		{
+			LastPrintedItemName = PrintingItemName;
+			PercentComplete = 100;
+			ActivePrintTask.PrintEnd = DateTime.Now;
+			ActivePrintTask.PrintComplete = true;
+			CommunicationState = CommunicationStates.FinishedPrint;
+			PrintFinished?.Invoke(this, ActivePrintTask);
+		}
+
 		/// <summary>What the printer answers, line by line.</summary>
 		public event EventHandler<string> LineReceived;
 

@@ -16,7 +16,7 @@ namespace ZenbeLio.MatterControl
 			public bool McwsTestEnvironment { get; set; }
 		}
 
-		/// <summary>The camera: TakePhoto writes an image file and raises PictureTaken.</summary>
+		/// <summary>The camera: TakePhoto writes an image file (a bare name in the working folder) and raises PictureTaken.</summary>
 		public class PlatformFeatures
 		{
 			public event EventHandler PictureTaken;
@@ -25,7 +25,7 @@ namespace ZenbeLio.MatterControl
 
 			public void TakePhoto(string imageFileName)
 			{
-				var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), imageFileName);
+				var path = System.IO.Path.GetFullPath(imageFileName);
 				System.IO.File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
 				PictureTaken?.Invoke(path, EventArgs.Empty);
 			}

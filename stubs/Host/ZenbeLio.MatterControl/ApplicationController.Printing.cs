@@ -41,6 +41,13 @@ namespace ZenbeLio.MatterControl
 		{
 			printer.Connection.PrintingItemName = editContext?.SourceItem?.Name ?? printer.Bed.Scene.Name ?? "";
 			printer.Connection.PrintWasCanceled = false;
+			printer.Connection.ActivePrintTask = new PrintTask
+			{
+				PrintName = printer.Connection.PrintingItemName,
+				PrinterName = printer.Settings.PrinterName,
+				DeviceToken = printer.Settings.GetValue("device_token"),
+				PrintStart = DateTime.Now
+			};
 			printer.Connection.CommunicationState = CommunicationStates.PreparingToPrint;
 			printer.Connection.CommunicationState = CommunicationStates.Printing;
 			return Task.CompletedTask;

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using CloudServices.Socketeer;
 using CloudServices2;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CloudServices.Socketeer;
+using CloudServices2;
 using ZenbeLio.DataConverters3D;
 using ZenbeLio.MatterControl.Extensibility;
 using ZenbeLio.MatterControl.Library;
@@ -32,6 +37,10 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 		private EventHandler unregisterEvents;
 
+		private readonly HashSet<PrinterConfig> reportingPrinters = new HashSet<PrinterConfig>();
+
+		private EventHandler unregisterEvents;
+
 		/// <summary>
 		/// Whether a permission key is one this plugin grants features for.
 		/// </summary>
@@ -43,6 +52,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		public void Initialize()
 		{
 			ProfileSyncService = new ProfileSyncService();
+			ProfileSyncService.DeviceTokenAcquired += (s, e) => ReportPrinter(s as PrinterConfig);
+			AuthenticationData.Instance.AuthSessionChanged.RegisterEvent((s, e) => SessionChanged(), ref unregisterEvents);
 			ProfileSyncService.DeviceTokenAcquired += (s, e) => ReportPrinter(s as PrinterConfig);
 			AuthenticationData.Instance.AuthSessionChanged.RegisterEvent((s, e) => SessionChanged(), ref unregisterEvents);
 
@@ -57,6 +68,49 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			var sharedLibrary = new CloudLibaryContainerLink(null, "Shared With Me", true, "shared");
 			library.RegisterContainer(sharedLibrary, () => AuthenticationData.Instance.ClientAuthenticatedSessionValid);
 			ApplicationController.Instance.SharedLibraryLink = sharedLibrary;
+		}
+
+		/// <summary>
+		/// A sign-in starts the status reports of the printers with a device token and the socket
+		/// client; a sign-out stops the socket client.
+		/// </summary>
+		private void SessionChanged()
+		{
+			ProfileSyncService.Socketeer?.Close();
+			ProfileSyncService.Socketeer = null;
+			if (string.IsNullOrEmpty(AuthenticationData.Instance.ActiveSessionKey))
+			{
+				return;
+			}
+
+			foreach (var printer in ApplicationController.Instance.ActivePrinters.ToList())
+			{
+				ReportPrinter(printer);
+			}
+
+			ProfileSyncService.Socketeer = new SocketeerClient(new SocketeerSessionInfo()
+			{
+				SocketUrl = new Uri(ServiceUrls.Appspot).Host,
+				SessionToken = AuthenticationData.Instance.ActiveSessionKey,
+				ClientToken = ApplicationSettings.Instance.GetClientToken(),
+				DeviceToken = ApplicationController.Instance.ActivePrinters.Select(p => p.Settings.GetValue("device_token")).FirstOrDefault(t => !string.IsNullOrEmpty(t))
+			}, this);
+		}
+
+		/// <summary>
+		/// Sends the status and the finished prints of a printer with a device token to the cloud
+		/// monitor, once per printer.
+		/// </summary>
+		private void ReportPrinter(PrinterConfig printer)
+		{
+			if (printer != null
+				&& !string.IsNullOrEmpty(printer.Settings.GetValue("device_token"))
+				&& reportingPrinters.Add(printer))
+			{
+				new PrinterServices(printer);
+				printer.Connection.PrintFinished += (s, printTask) => _ = MHWebServices.Instance.Devices.PushPrintTaskToServer(printTask);
+				printer.Disposed += (s, e) => reportingPrinters.Remove(printer);
+			}
 		}
 
 		/// <summary>

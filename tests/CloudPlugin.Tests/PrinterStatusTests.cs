@@ -1,0 +1,92 @@
+using System.Linq;
+using WebServices;
+using Xunit;
+using ZenbeLio.Agg.UI;
+using ZenbeLio.MatterControl;
+using ZenbeLio.MatterControl.Plugins.CloudServices;
+using ZenbeLio.MatterControl.PrinterCommunication;
+using ZenbeLio.MatterControl.SlicerConfiguration;
+using static CloudPlugin.Tests.CloudHost;
+
+namespace CloudPlugin.Tests
+{
+	public class PrinterStatusTests
+	{
+		/// <summary>A printer of the user, known to the stand-in by its device token, open in the host.</summary>
+		public static PrinterConfig AddPrinter(string user, string name)
+		{
+			var device = new StandInData.Device { Token = "device-" + name, ShortID = name, Owner = user, Name = name, Make = "Acme", Model = "Mk1" };
+			lock (Server.Data)
+			{
+				Server.Data.Devices[device.Token] = device;
+			}
+
+			var settings = new PrinterSettings { ID = name, PrinterName = name };
+			settings.SetValue("device_token", device.Token);
+			var printer = new PrinterConfig(settings);
+			ApplicationController.Instance.ActivePrinters.Add(printer);
+			return printer;
+		}
+
+		/// <summary>Signs in through the top bar while a printer is open: the dialog closes once the sync is done.</summary>
+		public static void SignInWithPrinter(string user, string password)
+		{
+			var form = OpenSignIn();
+			Type(form, "Sign In User Name Edit", user);
+			Type(form, "Sign In Password Edit", password);
+			Click(Find<GuiWidget>(form, "Sign In Button"));
+			Pump(() => !DialogWindow.OpenWindows.Any() && AuthenticationData.Instance.ActiveSessionKey != null, "the sign-in to complete");
+		}
+
+		private static string[] Statuses(string deviceToken)
+		{
+			lock (Server.Data)
+			{
+				return Server.Data.DeviceStatusUpdates.Where(u => u["DeviceToken"] == deviceToken).Select(u => u["Status"] + ": " + u["Description"]).ToArray();
+			}
+		}
+
+		[Fact]
+		public void C14_StatusChangesFinishedPrintAndPrintImageReachTheMonitor()
+		{
+			var user = Start();
+			var printer = AddPrinter(user.Name, "status-" + user.Name);
+			string token = printer.Settings.GetValue("device_token");
+			SignInWithPrinter(user.Name, user.Password);
+
+			printer.Connection.CommunicationState = CommunicationStates.Connected;
+			Pump(() => Statuses(token).Contains("Connected: "), "the connected status");
+			printer.Bed.Scene.Name = "Cube";
+			ApplicationController.Instance.PrintPart(printer, null, null, default);
+			Pump(() => Statuses(token).Contains("Printing: Printing: Cube"), "the printing status");
+			printer.Connection.FinishPrint();
+			Pump(() => Statuses(token).Contains("FinishedPrint: Finished Print: Cube"), "the finished status");
+			Pump(() => { lock (Server.Data) { return Server.Data.PrintHistory.Any(h => h["DeviceToken"] == token); } }, "the history entry");
+			lock (Server.Data)
+			{
+				var history = Server.Data.PrintHistory.Single(h => h["DeviceToken"] == token);
+				Assert.Equal(("Cube", "true", "false"), (history["PrintName"], history["Completed"], history["Canceled"]));
+				Assert.Equal("FinishedPrint", Server.Data.Devices[token].Status);
+			}
+
+			// A photo the user asks for is uploaded, and the next status names it.
+			ApplicationSettings.Instance.set("HardwareHasCamera", "true");
+			try
+			{
+				new PrinterServices(printer).PublishImageAndSendPrintEvent(true);
+				Pump(() => { lock (Server.Data) { return Server.Data.DeviceStatusUpdates.Any(u => u.ContainsKey("PrintImageToken")); } }, "a status with the image");
+			}
+			finally
+			{
+				ApplicationSettings.Instance.set("HardwareHasCamera", "false");
+			}
+
+			lock (Server.Data)
+			{
+				var update = Server.Data.DeviceStatusUpdates.Single(u => u.ContainsKey("PrintImageToken"));
+				Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, Server.Data.PrintImages[update["PrintImageToken"]]);
+				Assert.Equal("1", update["ClientHasCamera"]);
+			}
+		}
+	}
+}
