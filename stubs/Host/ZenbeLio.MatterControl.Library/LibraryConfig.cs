@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using ZenbeLio.DataConverters3D;
 
 namespace ZenbeLio.MatterControl.Library
 {
@@ -20,6 +22,12 @@ namespace ZenbeLio.MatterControl.Library
 		/// <summary>The folders at the root, each shown while its condition holds.</summary>
 		public List<(ILibraryContainerLink Link, Func<bool> Visible)> RootItems { get; } = new List<(ILibraryContainerLink, Func<bool>)>();
 
+		/// <summary>The actions the library offers on selected items, beside its own; plug-ins add to them.</summary>
+		public List<LibraryAction> MenuExtensions { get; } = new List<LibraryAction>();
+
+		/// <summary>The design tools the library offers (its "Design Apps"), by name; plug-ins add to them.</summary>
+		public Dictionary<string, Func<Task<IObject3D>>> DesignTools { get; } = new Dictionary<string, Func<Task<IObject3D>>>();
+
 		public event EventHandler ContainerChanged;
 
 		public ILibraryContainer ActiveContainer
@@ -35,6 +43,15 @@ namespace ZenbeLio.MatterControl.Library
 		public void RegisterContainer(ILibraryContainerLink containerLink, Func<bool> visible = null)
 		{
 			RootItems.Add((containerLink, visible ?? (() => true)));
+		}
+
+		public class LibraryAction
+		{
+			public string Title { get; set; }
+
+			public Func<IEnumerable<ILibraryItem>, bool> IsEnabled { get; set; }
+
+			public Action<IEnumerable<ILibraryItem>> Action { get; set; }
 		}
 
 		private class RootLibraryContainer : LibraryContainer

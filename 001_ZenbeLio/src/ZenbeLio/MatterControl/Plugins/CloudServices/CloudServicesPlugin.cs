@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using CloudServices.Socketeer;
 using CloudServices2;
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using CloudServices.Socketeer;
-using CloudServices2;
+using System.Threading.Tasks;
 using ZenbeLio.DataConverters3D;
+using ZenbeLio.MatterControl.DesignTools;
 using ZenbeLio.MatterControl.Extensibility;
 using ZenbeLio.MatterControl.Library;
+using ZenbeLio.MatterControl.Plugins.AuthenticationPlugin;
 
 namespace ZenbeLio.MatterControl.Plugins.CloudServices
 {
@@ -37,23 +35,22 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 		private EventHandler unregisterEvents;
 
-		private readonly HashSet<PrinterConfig> reportingPrinters = new HashSet<PrinterConfig>();
-
-		private EventHandler unregisterEvents;
+		/// <summary>
+		/// The permission that Autopilot Multi's printing needs.
+		/// </summary>
+		public const string AutopilotMultiPermission = "autopilot-multi";
 
 		/// <summary>
 		/// Whether a permission key is one this plugin grants features for.
 		/// </summary>
 		public static bool KnowPermission(string permissionKey)
 		{
-			return false;
+			return permissionKey == AutopilotMultiPermission;
 		}
 
 		public void Initialize()
 		{
 			ProfileSyncService = new ProfileSyncService();
-			ProfileSyncService.DeviceTokenAcquired += (s, e) => ReportPrinter(s as PrinterConfig);
-			AuthenticationData.Instance.AuthSessionChanged.RegisterEvent((s, e) => SessionChanged(), ref unregisterEvents);
 			ProfileSyncService.DeviceTokenAcquired += (s, e) => ReportPrinter(s as PrinterConfig);
 			AuthenticationData.Instance.AuthSessionChanged.RegisterEvent((s, e) => SessionChanged(), ref unregisterEvents);
 
@@ -68,49 +65,43 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			var sharedLibrary = new CloudLibaryContainerLink(null, "Shared With Me", true, "shared");
 			library.RegisterContainer(sharedLibrary, () => AuthenticationData.Instance.ClientAuthenticatedSessionValid);
 			ApplicationController.Instance.SharedLibraryLink = sharedLibrary;
-		}
 
-		/// <summary>
-		/// A sign-in starts the status reports of the printers with a device token and the socket
-		/// client; a sign-out stops the socket client.
-		/// </summary>
-		private void SessionChanged()
-		{
-			ProfileSyncService.Socketeer?.Close();
-			ProfileSyncService.Socketeer = null;
-			if (string.IsNullOrEmpty(AuthenticationData.Instance.ActiveSessionKey))
+			library.MenuExtensions.Add(new LibraryConfig.LibraryAction()
 			{
-				return;
-			}
+				Title = "Share",
+				IsEnabled = (selectedItems) => selectedItems.Count() == 1 && selectedItems.First() is CloudLibraryItem item && !item.IsProtected,
+				Action = (selectedItems) => DialogWindow.Show(new CloudSharePage() { ShareItemDigitalKey = selectedItems.First().ID })
+			});
 
-			foreach (var printer in ApplicationController.Instance.ActivePrinters.ToList())
-			{
-				ReportPrinter(printer);
-			}
+			ApplicationController.Instance.EnterShareCode = () => DialogWindow.Show(new CloudShareRedeemPage());
 
-			ProfileSyncService.Socketeer = new SocketeerClient(new SocketeerSessionInfo()
+			// A design that requires permissions is allowed once the service has granted its key;
+			// the key is asked for at each sign-in and whenever it is not yet granted
+			ApplicationController.Instance.UserHasPermissionToType = (type) =>
 			{
-				SocketUrl = new Uri(ServiceUrls.Appspot).Host,
-				SessionToken = AuthenticationData.Instance.ActiveSessionKey,
-				ClientToken = ApplicationSettings.Instance.GetClientToken(),
-				DeviceToken = ApplicationController.Instance.ActivePrinters.Select(p => p.Settings.GetValue("device_token")).FirstOrDefault(t => !string.IsNullOrEmpty(t))
-			}, this);
-		}
+				if (type != typeof(AutopilotMulti))
+				{
+					return false;
+				}
 
-		/// <summary>
-		/// Sends the status and the finished prints of a printer with a device token to the cloud
-		/// monitor, once per printer.
-		/// </summary>
-		private void ReportPrinter(PrinterConfig printer)
-		{
-			if (printer != null
-				&& !string.IsNullOrEmpty(printer.Settings.GetValue("device_token"))
-				&& reportingPrinters.Add(printer))
+				if (!PermissionCheckRequest.UserAuthorized(AutopilotMultiPermission))
+				{
+					PermissionCheckRequest.CheckPermission(AutopilotMultiPermission);
+					return false;
+				}
+
+				return true;
+			};
+
+			AuthenticationData.Instance.AuthSessionChanged.RegisterEvent((s, e) =>
 			{
-				new PrinterServices(printer);
-				printer.Connection.PrintFinished += (s, printTask) => _ = MHWebServices.Instance.Devices.PushPrintTaskToServer(printTask);
-				printer.Disposed += (s, e) => reportingPrinters.Remove(printer);
-			}
+				if (AuthenticationData.Instance.ActiveSessionKey != null)
+				{
+					PermissionCheckRequest.CheckPermission(AutopilotMultiPermission);
+				}
+			}, ref unregisterEvents);
+
+			library.DesignTools["Autopilot Multi"] = async () => await AutopilotMulti.Create();
 		}
 
 		/// <summary>
