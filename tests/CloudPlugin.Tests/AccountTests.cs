@@ -55,6 +55,11 @@ namespace CloudPlugin.Tests
 			Pump(() => ErrorText(form) != "", "the form's messages");
 			Assert.Equal("Oops! Field cannot be left blank|Oops! Field cannot be left blank", ErrorText(form));
 
+			var password = Find<MHPasswordTextEditWidget>(form, "Sign In Password Edit");
+			Assert.True(password.Hidden);
+			Press(form, "Show Password");
+			Assert.False(password.Hidden);
+
 			Type(form, "Sign In User Name Edit", user.Name);
 			Type(form, "Sign In Password Edit", "wrong");
 			Click(Find<GuiWidget>(form, "Sign In Button"));

@@ -118,14 +118,14 @@ namespace ZenbeLio.MatterControl.Plugins.AuthenticationPlugin
 				CheckBox showPassword = new CheckBox("Show Password".Localize(), 12)
 				{
 					Margin = new BorderDouble(5, 5, 5, 8),
-					Checked = passwordField.Hidden,
+					Checked = !passwordField.Hidden,
 					TextColor = theme.TextColor
 				};
-				// The password is hidden while the box is checked; the box starts with the field's
-				// current hidden state.
+				// The password shows while the box is checked; the box starts with the field's
+				// current state.
 				showPassword.CheckedStateChanged += (s, e) =>
 				{
-					passwordField.Hidden = showPassword.Checked;
+					passwordField.Hidden = !showPassword.Checked;
 				};
 				passwordContainer.AddChild(showPassword);
 			}
