@@ -1,0 +1,40 @@
+using System.Linq;
+using WebServices;
+using Xunit;
+using ZenbeLio.MatterControl;
+using ZenbeLio.MatterControl.Library;
+using ZenbeLio.MatterControl.Plugins.CloudServices;
+using static CloudPlugin.Tests.CloudHost;
+
+namespace CloudPlugin.Tests
+{
+	public class SocketTests
+	{
+		// The socket client connects to port 3000 (its own code names it).
+		static SocketTests() => Server.StartSocket(3000);
+
+		[Fact]
+		public void C15_ALibraryNoticeRefreshesTheLibraryAndTheStatusShowsTheSocket()
+		{
+			var user = Start();
+			SignIn(user.Name, user.Password);
+			var root = ApplicationController.Instance.Library.RootLibaryContainer;
+			root.Load();
+			var library = root.ChildContainers.First(c => c.Name == "My Library").GetContainer(null).Result;
+			library.Load();
+			Pump(() => library.ID != null && !library.Items.Any(), "the empty library");
+			Pump(() => AuthStatusWidget.GetConnectionStatus() == AuthStatusWidget.ConnectionStatus.Connected, "the socket to connect", 20000);
+
+			// an item added elsewhere: the service tells the user's channel
+			lock (Server.Data)
+			{
+				var item = new StandInData.Item { Key = "pushed-" + user.Name, Name = "pushed.stl", Owner = user.Name, FileKey = "none", FileName = "pushed.stl", Created = StandInData.Now() };
+				Server.Data.Items[item.Key] = item;
+				Server.Data.Collections[Server.Data.Users[user.Name].RootCollectionKey].ItemKeys.Add(item.Key);
+			}
+
+			Server.PushDeviceEvent(user.Name, null, "LibraryNotice", library.ID, "collection changed");
+			Pump(() => library.Items.Any(i => i.Name == "pushed.stl"), "the library to reload");
+		}
+	}
+}
