@@ -4,6 +4,7 @@ using Xunit;
 using ZenbeLio.Agg.Platform;
 using ZenbeLio.MatterControl.CustomWidgets;
 using ZenbeLio.MatterControl.PrinterCommunication;
+using ZenbeLio.MatterControl.SlicerConfiguration;
 using static FirmwarePlugin.Tests.FirmwareHost;
 
 namespace FirmwarePlugin.Tests
@@ -114,6 +115,13 @@ namespace FirmwarePlugin.Tests
 			Assert.Contains(log, line => line.StartsWith("Arguments: ") && line.Contains("-P/dev/ttyUSB0") && line.Contains($"-Uflash:w:\"{path}\":i"));
 			Assert.Contains("Stopping AVRDude:", log);
 			Assert.True(Button(controls, "Change").Visible);
+
+			// a printer that names no port can't reset its board
+			var (portless, portlessControls) = host.AddPrinter("f6-portless", false);
+			portless.Settings.SetValue(SettingsKey.com_port, "");
+			PickFile("picked.hex", ":0400000005060708E2\n:00000001FF\n");
+			Click(portlessControls, "Change", "Update In Progress: Oops! Unable to initialize device.");
+			Assert.Equal(OldFirmware, host.Board(4));
 		}
 	}
 }
