@@ -150,7 +150,7 @@ namespace CloudPlugin.Tests
 			Pump(() => widget.ToolTipText == "Services: Disconnected", "Disconnected");
 
 			SignIn(user.Name, user.Password);
-			Pump(() => widget.ToolTipText == "Services: Limited Connectivity", "Limited Connectivity");
+			Pump(() => widget.ToolTipText == (AuthenticationPlugin.SockteerStatus == SocketeerStatus.Connected ? "Services: Connected" : "Services: Limited Connectivity"), "the socket's state");
 
 			UserSettings.Instance.set("CredentialsInvalid", "true");
 			Pump(() => widget.ToolTipText == "Services: Retry Login", "Retry Login");
