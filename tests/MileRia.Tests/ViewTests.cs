@@ -104,19 +104,19 @@ namespace MileRia.Tests
         [Fact]
         public void M13_CuraPanelEditReachesTheStoreAndTheSlice()
         {
-            var printer = Printer("Belraren One");
+            var printer = Printer("Belraren Duo");
             var slicer = ApplicationController.Instance.Slicer;
             var view = new SliceSettingsViewC(Theme, printer, new Vector2(800, 600));
             view.OnPrinterChanged(null, ApplicationController.Instance.WMachine.CurrentPrinter);
             Assert.Equal(new[] { "Basic", "Advanced" }, view.AllTabs.Select(t => ((GuiWidget)t).Text));
-            Assert.False(view.SpecialRow["prime_tower_enable"].Visible);
+            Assert.True(view.SpecialRow["prime_tower_enable"].Visible && view.SpecialRow["material_bed_temperature"].Enabled);
 
             ((TextEditWidget)view.AllUIField["layer_height"].Content).Type("0.3");
             Choose(All(view).OfType<DropDownRow>().First(r => r.Title == "Support").dropDown, "Everywhere");
             Find<RoundedToggleSwitch>(view.SpecialRow["machine_heated_bed"]).InvokeClick();
             Assert.Equal(0.3, slicer.JsonFile.GetUISettingNumberValue("layer_height"));
             Assert.Equal(1, slicer.JsonFile.GetComboSupportIndex());
-            Assert.True(view.SpecialRow["material_bed_temperature"].Enabled);
+            Assert.False(view.SpecialRow["material_bed_temperature"].Enabled);
 
             // The engine as the slicing tests lay it out.
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MileRiaSlicingTests).TypeHandle);
@@ -128,6 +128,135 @@ namespace MileRia.Tests
             slicer.RunSlicing(gcodePath, printer, null, default).Wait();
             WaitFor(() => exited);
             Assert.Contains(";Layer height: 0.3", File.ReadAllText(gcodePath));
+        }
+
+        [Fact]
+        public void M13_PrusaSlicerPanelEditReachesTheIni()
+        {
+            var printer = Printer("Belraren One");
+            var view = new SliceSettingsViewP(Theme, printer, new Vector2(800, 600));
+            view.OnPrinterChanged(null, ApplicationController.Instance.WMachine.CurrentPrinter);
+            Assert.Equal(new[] { "Basic", "Print Settings" }, view.AllTabs.Take(2).Select(t => ((GuiWidget)t).Text));
+            var profiles = All(view).OfType<DropDownRow>().First(r => r.Title == "Profile").dropDown;
+            Choose(profiles, "0.30mm DRAFT");
+            Assert.Equal("0.30mm DRAFT", view.SettingsManager.CurrentPrintKey);
+            Choose(profiles, "0.20mm NORMAL");
+
+            ((TextEditWidget)view.AllSettingRows["layer_height"].UIField.Content).Type("0.25");
+            ((TextEditWidget)view.AllSettingRows["fill_density"].UIField.Content).Type("150");
+            Choose(Find<WDropDownList>(All(view).First(w => w.Name == "support Row")), "Everywhere");
+            view.SaveMemoryData2File();
+
+            var saved = new Belraren.Slicing.PSlicingSettingsManager();
+            saved.ReadUiLayoutData(Path.Combine(ZenbeLio.Agg.Platform.StaticData.RootPath, "Belraren"));
+            saved.OnPrinterChanged(ZenbeLio.MatterControl.DataStorage.ApplicationDataStorage.UserProfilePath, "BelrarenOne");
+            var print = saved.GetCurrentPrintSettings();
+            Assert.Equal(("0.20mm NORMAL", 0.25f, "everywhere"), (saved.CurrentPrintKey, print.GetFloat("layer_height"), print.GetSupportStr()));
+            Assert.Equal("99.99", print.GetPercentStr("fill_density"));
+        }
+
+        [Fact]
+        public void M13_ObjectPanelScalesRotatesAndMovesAsOneUndoStep()
+        {
+            var printer = Printer("Belraren Duo");
+            var scene = printer.Bed.Scene;
+            var panel = new SelectedObjectPanelW(Theme, printer);
+            panel.OnExtruderTrainsChanged(0);
+            var box = Object3D.Load(WriteBox("panel-box.stl", 0, 0, 0, 10, 20, 5), default);
+            scene.Children.Modify(list => list.Add(box));
+            scene.SelectedItem = box;
+            Assert.True(panel.Visible);
+
+            void Type(string column, string axis, string value) =>
+                ((TextEditWidget)All(All(panel).OfType<EditorSetttingColumn>().First(c => c.titleWidget.Text == column)).First(w => w.Name == axis + " Field")).Type(value);
+            Type("Scale", "X", "20");
+            Type("Rotate", "Z", "90");
+            Type("Translation", "X", "5");
+            int steps = scene.UndoBuffer.UndoCount;
+            Find<TextButton>(panel, "OK").InvokeClick();
+
+            var bounds = box.GetAxisAlignedBoundingBox();
+            Assert.Equal(new[] { -10.0, 0, 0, 30, 20, 10 }, new[] { bounds.MinXYZ.X, bounds.MinXYZ.Y, bounds.MinXYZ.Z, bounds.MaxXYZ.X, bounds.MaxXYZ.Y, bounds.MaxXYZ.Z }.Select(v => Math.Round(v, 6)));
+            Assert.Equal(steps + 1, scene.UndoBuffer.UndoCount);
+            scene.UndoBuffer.Undo();
+            Assert.Equal(Matrix4X4.Identity, box.Matrix);
+
+            Choose(Find<WDropDownList>(panel), "Left");
+            Assert.Equal((panel.LeftExtruder, ZenbeLio.RenderOpenGl.RenderTypes.Materials), (box.MaterialIndex, printer.Bed.ViewState.RenderType));
+        }
+
+        [Fact]
+        public void M13_CopyViewHandsOnItsCount()
+        {
+            var parent = new GuiWidget { Width = 800, Height = 600 };
+            var copy = new CopyView(Theme, parent);
+            parent.AddChild(copy);
+            Assert.Equal(new Vector2(200, 200), copy.Position);
+            (int, bool)? handedOn = null;
+            copy.OKAction = (count, arrange) => handedOn = (count, arrange);
+            Find<TextEditWidget>(copy).Type("3");
+            Find<RoundedToggleSwitch>(copy).InvokeClick();
+            Find<TextButton>(copy, "OK").InvokeClick();
+            Assert.Equal((3, false), handedOn);
+            WaitFor(() => copy.HasBeenClosed);
+        }
+
+        [Fact]
+        public void M13_PrinterPageMakesTheChosenPrinterCurrent()
+        {
+            var machines = ApplicationController.Instance.WMachine;
+            machines.SetCurrentPrinter("Belraren One");
+            var page = new PrinterPage();
+            Assert.Equal(("Belraren One", "1"), (page.dropDownList.SelectedLabel, page.ExtruderCoutLabel.Text));
+            Choose(page.dropDownList, "Belraren Duo");
+            Assert.Equal(("Belraren Duo", "2"), (machines.CurrentPrinter.Name, page.ExtruderCoutLabel.Text));
+            page.Close();
+        }
+
+        [Fact]
+        public void M12_SwitchingTheLanguageRelabelsTheViews()
+        {
+            var printer = Printer("Belraren One");
+            var toolbar = new MainViewToolBar(Theme);
+            var cura = new SliceSettingsViewC(Theme, printer, new Vector2(800, 600));
+            var panel = new SelectedObjectPanelW(Theme, printer);
+            try
+            {
+                LanguageWSelector.Instance.SetLanguage("zh-CN");
+                Assert.Equal(("切片", "串口连接"), (toolbar.SliceButton.Text, toolbar.SerialButton.ToolTipText));
+                Assert.Equal(new[] { "基本", "高级" }, cura.AllTabs.Select(t => ((GuiWidget)t).Text));
+                Assert.Equal("无", All(cura).OfType<DropDownRow>().First(r => r.Title == "Support").dropDown.MenuItems[0].Text);
+                Assert.Equal("层高", Find<TextWidget>(All(cura).First(w => w.Name == "layer_height Row")).Text);
+                Assert.Equal("确定", Find<TextButton>(panel).Text);
+            }
+            finally
+            {
+                LanguageWSelector.Instance.SetLanguage("en");
+            }
+
+            Assert.Equal("Slice", toolbar.SliceButton.Text);
+        }
+    }
+
+    [Collection("LanPrinter")]
+    public class ViewCameraTests
+    {
+        [Fact]
+        public void M13_WebcamWidgetShowsTheCameraFrames()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Folder, "camera")).FullName;
+            using var printer = LanPrinter.LanPrinterStandIn.Start(folder);
+            printer.CameraColor = (10, 200, 30);
+            var webcam = new WebCamWidget(new Vector2(64, 48));
+            webcam.Connect("127.0.0.1");
+            var screen = new ZenbeLio.Agg.Image.ImageBuffer(64, 48);
+            WaitFor(() =>
+            {
+                webcam.OnDraw(screen.NewGraphics2D());
+                var pixel = screen.GetPixel(32, 24);
+                return pixel.green > 180 && pixel.red < 40 && pixel.blue < 60;
+            });
+            webcam.Close();
         }
     }
 }
