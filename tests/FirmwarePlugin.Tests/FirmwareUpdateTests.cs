@@ -60,18 +60,20 @@ namespace FirmwarePlugin.Tests
 
 			Click(controls, "Update", Disconnected);
 
-			Assert.Equal(new byte[] { 1, 2, 3, 4 }, host.Board(5).Take(4));
+			Assert.Equal(new byte[] { 1, 2, 3, 4 }, host.Board(4));
 			Assert.Equal(CommunicationStates.Disconnected, printer.Connection.CommunicationState);
 			string backup = Path.Combine(host.Root, "user", "firmware", "backup_f3.hex");
 			Assert.StartsWith(":04000000AABBCCDD", File.ReadAllText(backup));
 			Assert.True(Button(controls, "Revert").Visible);
 
-			// a second update downloads again instead of flashing no file
-			File.WriteAllBytes(host.BoardFlash, OldFirmware);
+			// a second update, with backups turned off, downloads again instead of flashing no file
+			File.WriteAllBytes(host.BoardFlash, new byte[] { 0x11, 0x22 });
+			printer.Settings.SetValue(SettingsKey.backup_firmware_before_update, "0");
 			Connect(printer, "1.0.0");
 			PumpUntil(() => Status(controls) == "1.0.0 (Update Available)", () => "the check");
 			Click(controls, "Update", Disconnected);
 			Assert.Equal(new byte[] { 1, 2, 3, 4 }, host.Board(4));
+			Assert.StartsWith(":04000000AABBCCDD", File.ReadAllText(backup));
 			Assert.DoesNotContain(printer.Connection.TerminalLog.Lines, line => line.StartsWith("Error flashing firmware"));
 		}
 
