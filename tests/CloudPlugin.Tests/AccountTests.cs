@@ -113,6 +113,27 @@ namespace CloudPlugin.Tests
 		}
 
 		[Fact]
+		public void ResetRefusesAnUnknownEmailAndAWrongCode()
+		{
+			var user = Start();
+			Press(OpenSignIn(), "Forgot Password");
+			var forgot = Page<ForgotPasswordForm>();
+			Type(forgot, "Enter your email address", "nobody@mail.example");
+			Press(forgot, "Reset Password");
+			Pump(() => ErrorText(forgot) == "Sorry! We couldn't find that account.", "the unknown-account message");
+
+			Type(forgot, "Enter your email address", user.Email);
+			Press(forgot, "Reset Password");
+			var reset = Page<ResetPasswordForm>();
+			Type(reset, "Enter reset code", "000000");
+			Type(reset, "Enter your new password", "renewed");
+			Type(reset, "Confirm your new password", "renewed");
+			Press(reset, "Change Password");
+			Pump(() => ErrorText(reset) == "Sorry! Looks like that reset code is invalid.", "the invalid-code message");
+			Assert.Equal(user.Password, Server.Data.Users[user.Name].Password);
+		}
+
+		[Fact]
 		public void C5_SignOut()
 		{
 			var user = Start();

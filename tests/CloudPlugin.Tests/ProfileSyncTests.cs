@@ -26,6 +26,33 @@ namespace CloudPlugin.Tests
 		}
 
 		[Fact]
+		public void AChangedProfileIsDownloadedUnlessItIsDirtyThenItIsUploaded()
+		{
+			var user = Start();
+			var store = ProfileManager.Load(user.Name);
+			Directory.CreateDirectory(store.ProfilesDirectory);
+			var changed = AddDevice(user.Name, "changed-" + user.Name, false, JsonConvert.SerializeObject(new PrinterSettings { ID = "x", PrinterName = "Changed" }));
+			var dirty = AddDevice(user.Name, "dirty-" + user.Name, false, "{}");
+			foreach (var (device, dirtyProfile) in new[] { (changed, false), (dirty, true) })
+			{
+				var settings = new PrinterSettings { ID = device.ShortID };
+				settings.SetValue("temperature", "190");
+				File.WriteAllText(Path.Combine(store.ProfilesDirectory, device.ShortID + ".printer"), JsonConvert.SerializeObject(settings));
+				store.Profiles.Add(new PrinterInfo { ID = device.ShortID, Name = "Local", DeviceToken = device.Token, ContentSHA1 = "sha-local", IsDirty = dirtyProfile });
+			}
+
+			store.Save();
+			SignIn(user.Name, user.Password);
+
+			var downloaded = ProfileManager.Instance[changed.ShortID];
+			Assert.Equal(("Printer " + changed.ShortID, "sha-" + changed.ShortID), (downloaded.Name, downloaded.ContentSHA1));
+			Assert.Equal("", ProfileManager.Instance.LoadSettingsWithoutRecovery(changed.ShortID).GetValue("temperature"));
+			Assert.False(ProfileManager.Instance[dirty.ShortID].IsDirty);
+			Assert.Equal(2, dirty.Versions.Count);
+			Assert.Equal("190", JsonConvert.DeserializeObject<PrinterSettings>(dirty.Versions.Last().Content).GetValue("temperature"));
+		}
+
+		[Fact]
 		public void C13_AfterSignInThePrintersAreSyncedBothWays()
 		{
 			var user = Start();
