@@ -86,7 +86,7 @@ namespace MileRia.Tests
             var one = PrinterDbSettings.Instance.Get("Belraren One");
             Assert.Equal(("m_pla", "s_fast"), (one.Material, one.Profile));
             Assert.Null(PrinterDbSettings.Instance.Get("No Such Printer"));
-            Assert.Equal(2, Datastore.Instance.dbSQLite.Table<WMachineSetting>().Count());
+            Assert.Single(Datastore.Instance.dbSQLite.Table<WMachineSetting>().ToList(), r => r.Name == "Belraren Duo");
         }
 
         [Fact]
