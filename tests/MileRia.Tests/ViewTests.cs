@@ -220,9 +220,14 @@ namespace MileRia.Tests
             var toolbar = new MainViewToolBar(Theme);
             var cura = new SliceSettingsViewC(Theme, printer, new Vector2(800, 600));
             var panel = new SelectedObjectPanelW(Theme, printer);
+            var menu = new PopupMenu(Theme);
+            var menuItem = MileRia.Util.LangExtension.CreateMenuItemL(menu, "Save");
+            var menuButton = new ToolMenuItem(Theme, "", menu);
+            MileRia.Util.LangExtension.SetTextL(menuButton, "Open File");
             try
             {
                 LanguageWSelector.Instance.SetLanguage("zh-CN");
+                Assert.Equal(("打开文件", "保存"), (menuButton.MenuText, menuItem.Text));
                 Assert.Equal(("切片", "串口连接"), (toolbar.SliceButton.Text, toolbar.SerialButton.ToolTipText));
                 Assert.Equal(new[] { "基本", "高级" }, cura.AllTabs.Select(t => ((GuiWidget)t).Text));
                 Assert.Equal("无", All(cura).OfType<DropDownRow>().First(r => r.Title == "Support").dropDown.MenuItems[0].Text);
@@ -235,6 +240,104 @@ namespace MileRia.Tests
             }
 
             Assert.Equal("Slice", toolbar.SliceButton.Text);
+        }
+
+        [Fact]
+        public void M13_ManualSupportViewEditsTheSupportSize()
+        {
+            var view = new ManualSupportView(Theme, Printer("Belraren One"));
+            var edits = All(view).OfType<TextEditWidget>().ToList();
+            edits[0].Type("3.5");
+            edits[2].Type("45");
+            edits[1].Type("wide");
+            Assert.Equal((3.5, 2.0, 45.0), (view.MSSettings.SizeX, view.MSSettings.SizeY, view.MSSettings.Angle));
+        }
+
+        class Overlay : IDrawable
+        {
+            public string Title { get; set; }
+
+            public string Description => Title;
+
+            public bool Enabled { get; set; } = true;
+        }
+
+        [Fact]
+        public void M13_RenderOptionsSwitchOverlaysOff()
+        {
+            var layer = new Object3DControlsLayer();
+            layer.Drawables.Add(new Overlay { Title = "Grid" });
+            layer.ItemDrawables.Add(new Overlay { Title = "Shadow" });
+            var button = new RenderOptionsButtonW(Theme, layer);
+            button.InvokeClick();
+            var switches = All(button.Popup).OfType<RoundedToggleSwitch>().ToList();
+            Assert.True(switches.All(s => s.Checked));
+            switches[1].InvokeClick();
+            Assert.Equal((true, false), (layer.Drawables[0].Enabled, layer.ItemDrawables[0].Enabled));
+        }
+
+        [Fact]
+        public void M13_TabControlShowsTheClickedTab()
+        {
+            var tabs = new TabControlW(Theme);
+            var first = new ToolTab("a", "A", null, new GuiWidget(), Theme);
+            var second = new ToolTab("b", "B", null, new GuiWidget(), Theme);
+            tabs.AddTab(first);
+            tabs.AddTab(second);
+            var changed = 0;
+            tabs.ActiveTabChanged += (s, e) => changed++;
+            second.InvokeClick();
+            Assert.Equal(("b", 1, 1), (tabs.SelectedTabKey, tabs.SelectedTabIndex, changed));
+            Assert.Equal((false, true), (first.TabContent.Visible, second.TabContent.Visible));
+            tabs.SelectedTabKey = "a";
+            Assert.True(first.TabContent.Visible);
+        }
+
+        static ThreeItemRow Row(string name, string status)
+        {
+            var row = new ThreeItemRow(new ZenbeLio.Agg.UI.BorderDouble(1));
+            row.item1.Text = name;
+            row.item3.Text = status;
+            return row;
+        }
+
+        [Fact]
+        public void M13_ThreeColumnListKeepsOneRowPerKey()
+        {
+            var list = new ThreeColumnListBox(new ZenbeLio.Agg.RectangleDouble(0, 0, 400, 200));
+            list.AddRow(Row("One", "Idle"));
+            list.AddRow(Row("Duo", "Idle"));
+            list.AddRow(Row("One", "Printing"));
+            var selected = 0;
+            list.SelectedValueChanged += (s, e) => selected++;
+            All(list).First(w => w.Children.Count == 1 && w.Children[0] is ThreeItemRow row && row.Key == "One").InvokeClick();
+            Assert.Equal((1, "Printing", 1), (list.SelectedIndex, list.SelectedItem.item3.Text, selected));
+            list.RemoveRow("Duo");
+            Assert.Equal(new[] { "", "One" }, All(list).OfType<ThreeItemRow>().Select(r => r.Key));
+        }
+
+        [Fact]
+        public void M13_ProgressWidgetShowsProgressAndCloses()
+        {
+            var widget = new ProgressMessageWidget(Theme, new Vector2(400, 200));
+            widget.UpdateProgress("Slicing", 0.4567);
+            Assert.Equal(("Slicing :45.67%", 0.4567), (widget.textWidget.Text, widget.progressBar.RatioComplete));
+            var closed = false;
+            widget.CloseEvent = (s, e) => closed = widget.Visible;
+            widget.CloseButton.InvokeClick();
+            Assert.True(closed);
+            Assert.False(widget.Visible);
+        }
+
+        [Fact]
+        public void M13_RelativeWindowOpensBelowOrAboveItsWidget()
+        {
+            var window = new SystemWindow(800, 600);
+            var row = window.AddChild(new GuiWidget { Position = new Vector2(0, 50) });
+            var low = row.AddChild(new GuiWidget { Position = new Vector2(100, 0), Height = 20 });
+            var high = row.AddChild(new GuiWidget { Position = new Vector2(100, 400), Height = 20 });
+            Assert.Equal(new Vector2(100, 350), new RelativeWindow(200, 100, high, Theme).Position);
+            Assert.Equal(new Vector2(100, 70), new RelativeWindow(200, 100, low, Theme).Position);
         }
     }
 
