@@ -33,7 +33,7 @@ namespace CloudPlugin.Tests
 				Server.Data.Collections[Server.Data.Users[user.Name].RootCollectionKey].ItemKeys.Add(item.Key);
 			}
 
-			Server.PushDeviceEvent(user.Name, null, "LibraryNotice", library.ID, "collection changed");
+			Server.PushDeviceEvent(user.Name, null, "LibraryNotice", library.ID, null);
 			Pump(() => library.Items.Any(i => i.Name == "pushed.stl"), "the library to reload");
 		}
 	}

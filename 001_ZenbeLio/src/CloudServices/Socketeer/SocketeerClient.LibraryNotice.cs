@@ -12,15 +12,18 @@ namespace CloudServices.Socketeer
 		private void LibraryNoticeEvent(JToken[] data)
 		{
 			var deviceEvent = Unwrap<DeviceEvent>(data[0]);
+
+			// NotificationTimerElapsed removes the timer under the event's own description.
+			deviceEvent.EventDescription ??= "";
 			lock (notificationTimers)
 			{
-				if (notificationTimers.TryGetValue(deviceEvent.EventDescription ?? "", out Timer timer))
+				if (notificationTimers.TryGetValue(deviceEvent.EventDescription, out Timer timer))
 				{
 					timer.Change(1000, Timeout.Infinite);
 				}
 				else
 				{
-					notificationTimers[deviceEvent.EventDescription ?? ""] = new Timer(NotificationTimerElapsed, deviceEvent, 1000, Timeout.Infinite);
+					notificationTimers[deviceEvent.EventDescription] = new Timer(NotificationTimerElapsed, deviceEvent, 1000, Timeout.Infinite);
 				}
 			}
 		}
