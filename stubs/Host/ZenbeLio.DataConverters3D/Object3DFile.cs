@@ -8,8 +8,6 @@ namespace ZenbeLio.DataConverters3D
 	{
 		public static string ToJson(IObject3D item) => ToJObject(item).ToString();
 
-		public static IObject3D FromJson(string json) => FromJObject(JObject.Parse(json));
-
 		private static JObject ToJObject(IObject3D item)
 		{
 			return new JObject
@@ -18,13 +16,6 @@ namespace ZenbeLio.DataConverters3D
 				["MeshPath"] = item.MeshPath,
 				["Children"] = new JArray(item.Children.Select(ToJObject))
 			};
-		}
-
-		private static IObject3D FromJObject(JObject json)
-		{
-			var item = new Object3D { Name = (string)json["Name"], MeshPath = (string)json["MeshPath"] };
-			item.Children.Modify(list => list.AddRange(((JArray)json["Children"] ?? new JArray()).Select(c => FromJObject((JObject)c))));
-			return item;
 		}
 	}
 }

@@ -9,12 +9,10 @@ namespace ZenbeLio.MatterControl.Library
 {
 	public class LibraryConfig
 	{
-		private ILibraryContainer activeContainer;
-
 		public LibraryConfig()
 		{
 			RootLibaryContainer = new RootLibraryContainer(this);
-			activeContainer = RootLibaryContainer;
+			ActiveContainer = RootLibaryContainer;
 		}
 
 		public ILibraryContainer RootLibaryContainer { get; }
@@ -28,17 +26,7 @@ namespace ZenbeLio.MatterControl.Library
 		/// <summary>The design tools the library offers (its "Design Apps"), by name; plug-ins add to them.</summary>
 		public Dictionary<string, Func<Task<IObject3D>>> DesignTools { get; } = new Dictionary<string, Func<Task<IObject3D>>>();
 
-		public event EventHandler ContainerChanged;
-
-		public ILibraryContainer ActiveContainer
-		{
-			get => activeContainer;
-			set
-			{
-				activeContainer = value;
-				ContainerChanged?.Invoke(this, EventArgs.Empty);
-			}
-		}
+		public ILibraryContainer ActiveContainer { get; set; }
 
 		public void RegisterContainer(ILibraryContainerLink containerLink, Func<bool> visible = null)
 		{

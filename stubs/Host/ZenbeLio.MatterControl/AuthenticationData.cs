@@ -17,8 +17,6 @@ namespace ZenbeLio.MatterControl
 
 		public string ActiveSessionEmail { get; private set; }
 
-		public string ActiveClientToken { get; private set; }
-
 		/// <summary>The name last typed or created, kept in the user settings.</summary>
 		public string LastSessionUsername
 		{
@@ -37,7 +35,6 @@ namespace ZenbeLio.MatterControl
 			ActiveSessionUsername = userName;
 			ActiveSessionEmail = userEmail;
 			ActiveSessionKey = sessionKey;
-			ActiveClientToken = clientToken;
 			UserSettings.Instance.set("CredentialsInvalid", "false");
 			AuthSessionChanged.CallEvents(this, EventArgs.Empty);
 		}

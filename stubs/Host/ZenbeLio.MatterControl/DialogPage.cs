@@ -38,9 +38,6 @@ namespace ZenbeLio.MatterControl
 
 		public string HeaderText { get; set; }
 
-		/// <summary>The action buttons, in the order they were added (cancel last).</summary>
-		public GuiWidget FooterRow => footerRow;
-
 		public void AddPageAction(GuiWidget button, bool highlightFirstAction = true)
 		{
 			footerRow.AddChild(button, footerRow.Children.Count - 1);

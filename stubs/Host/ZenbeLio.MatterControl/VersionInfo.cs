@@ -5,8 +5,6 @@ namespace ZenbeLio.MatterControl
 	{
 		public static VersionInfo Instance { get; } = new VersionInfo();
 
-		public string ReleaseVersion { get; set; } = "2.0.0";
-
 		public string ProjectToken { get; set; } = "standin-project";
 
 		public string GetProjectToken() => ProjectToken;
