@@ -97,6 +97,25 @@ namespace CloudPlugin.Tests
 			sharedLibrary.Load();
 			Pump(() => sharedLibrary.Items.Any(i => i.ID == item.Key), "the shared item");
 			Assert.True(sharedLibrary.Items.Single().IsProtected);
+			Assert.False(ApplicationController.Instance.Library.MenuExtensions.Single(a => a.Title == "Share").IsEnabled(sharedLibrary.Items));
+		}
+
+		[Fact]
+		public void ShareAndRedeemRefusalsShowThePagesOwnMessages()
+		{
+			var (user, item, page) = ShareAnItem();
+			Server.Data.Items.Remove(item.Key);
+			Press(page, "Share Code");
+			Press(page, "Continue");
+			Pump(() => Texts(page).Contains("Oops! You cannot share this item."), "the cannot-share message");
+
+			DialogWindow.OpenWindows.Last().Close();
+			Server.Data.Sessions.Remove(AuthenticationData.Instance.ActiveSessionKey);
+			ApplicationController.Instance.EnterShareCode();
+			var redeem = Page<CloudShareRedeemPage>();
+			Type(redeem, "Share Code TextWidget", "ANYCODE");
+			Click(Find<GuiWidget>(redeem, "Continue Button"));
+			Pump(() => Texts(redeem).Contains("Oops! Your session has expired."), "the expired-session message");
 		}
 
 		[Fact]
@@ -118,7 +137,9 @@ namespace CloudPlugin.Tests
 			Pump(() => PermissionCheckRequest.UserAuthorized(key), "the grant");
 			Assert.Single(Directory.GetFiles(Path.Combine(ApplicationDataStorage.ApplicationUserDataPath, "cache"), "*.bin"));
 
-			Start();
+			var other = Start();
+			Assert.False(PermissionCheckRequest.UserAuthorized(key));
+			SignIn(other.Name, other.Password);
 			Assert.False(PermissionCheckRequest.UserAuthorized(key));
 		}
 
