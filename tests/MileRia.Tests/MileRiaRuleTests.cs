@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using Belraren.Slicing;
@@ -154,6 +155,26 @@ namespace MileRia.Tests
             Assert.False(engine.RunSlicing("a.stl", "a.ini", "a.gcode"));
             Assert.Single(errors);
             Assert.Equal(new[] { ProgressAction.StartSlicing, ProgressAction.Error }, states);
+        }
+
+        [Fact]
+        public void ProjectArchivesPlateTheirModelsButNotTheirGCode()
+        {
+            var zipPath = Path.Combine(Folder, "project.zip");
+            using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+            {
+                zip.CreateEntryFromFile(WriteBox("zipped.stl", 0, 0, 0, 5, 5, 5), "zipped.stl");
+                File.WriteAllText(Path.Combine(Folder, "zipped.gcode"), "G1 X1");
+                zip.CreateEntryFromFile(Path.Combine(Folder, "zipped.gcode"), "zipped.gcode");
+            }
+
+            var printer = new PrinterConfig(new PrinterSettings());
+            MileRia.Util.PrinterConfigExtention.AddToPlate(printer, new[] { zipPath, Path.Combine(Folder, "zipped.gcode") });
+            WaitFor(() => printer.Bed.Scene.Children.Any(c => c.Mesh != null));
+            Assert.Equal("zipped.stl", printer.Bed.Scene.Children.Single().Name);
+            Assert.Null(printer.Bed.LoadedGCode);
+            Assert.False(MileRia.Util.PrinterConfigExtention.IsContentFileType("notes.txt"));
+            Assert.True(MileRia.Util.PrinterConfigExtention.IsContentFileType("Part.STL"));
         }
     }
 }
