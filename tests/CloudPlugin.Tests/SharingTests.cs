@@ -158,6 +158,7 @@ namespace CloudPlugin.Tests
 			printer.Bed.Scene.Children.Modify(list => list.AddRange(new IObject3D[] { autopilot, part }));
 			Pump(() => printer.Connection.TerminalLog.Lines.Contains("AP: Entering State 'WaitingForUserToStartPrinters'"), "the autopilot on the bed");
 
+			Assert.True(autopilot.CenterPartsBeforePrinting);
 			autopilot.ValidateAfterClear = true;
 			autopilot.Invalidate(InvalidateType.Properties);
 			Assert.Equal("1", UserSettings.Instance.get("Autopilot_autopilot-printer_ValidateAfterClear"));
@@ -173,7 +174,7 @@ namespace CloudPlugin.Tests
 
 			Server.Data.Permissions[user.Name] = new HashSet<string> { CloudServicesPlugin.AutopilotMultiPermission };
 			PermissionCheckRequest.CheckPermission(CloudServicesPlugin.AutopilotMultiPermission);
-			Pump(() => ApplicationController.Instance.UserHasPermission(autopilot), "the permission");
+			Pump(() => PermissionCheckRequest.UserAuthorized(CloudServicesPlugin.AutopilotMultiPermission), "the permission");
 			buttons["Start Printing"].Action();
 			Pump(() => printer.Connection.Printing, "the print to start");
 			Assert.Contains(part, printer.Bed.Scene.Children);

@@ -184,7 +184,7 @@ namespace ZenbeLio.MatterControl.DesignTools
 					FailureResponseB = UserSettings.Instance.GetValue<string>(GetId(nameof(FailureResponseB)), FailureResponseB);
 					TotalTimePrinted = UserSettings.Instance.GetValue<int>(GetId(nameof(TotalTimePrinted)));
 					PrintPrimingObject = UserSettings.Instance.GetValue<bool>(GetId(nameof(PrintPrimingObject)));
-					CenterPartsBeforePrinting = UserSettings.Instance.GetValue<bool>(GetId(nameof(CenterPartsBeforePrinting)));
+					CenterPartsBeforePrinting = UserSettings.Instance.GetValue<bool>(GetId(nameof(CenterPartsBeforePrinting)), CenterPartsBeforePrinting);
 
 					DefaultsSet = true;
 					Invalidate(InvalidateType.DisplayValues);
