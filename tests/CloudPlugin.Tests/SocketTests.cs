@@ -1,7 +1,9 @@
+using System.IO;
 using System.Linq;
 using WebServices;
 using Xunit;
 using ZenbeLio.MatterControl;
+using ZenbeLio.MatterControl.DesignTools;
 using ZenbeLio.MatterControl.Library;
 using ZenbeLio.MatterControl.Plugins.CloudServices;
 using static CloudPlugin.Tests.CloudHost;
@@ -14,10 +16,12 @@ namespace CloudPlugin.Tests
 		static SocketTests() => Server.StartSocket(3000);
 
 		[Fact]
-		public void C15_ALibraryNoticeRefreshesTheLibraryAndTheStatusShowsTheSocket()
+		public void C15_PushedNoticesRefreshTheLibraryAndBringFilesAndTheStatusShowsTheSocket()
 		{
 			var user = Start();
-			SignIn(user.Name, user.Password);
+			var printer = PrinterStatusTests.AddPrinter(user.Name, "socket-" + user.Name);
+			printer.Bed.Scene.Children.Add(AutopilotMulti.Create().Result);
+			PrinterStatusTests.SignInWithPrinter(user.Name, user.Password);
 			var root = ApplicationController.Instance.Library.RootLibaryContainer;
 			root.Load();
 			var library = root.ChildContainers.First(c => c.Name == "My Library").GetContainer(null).Result;
@@ -35,6 +39,20 @@ namespace CloudPlugin.Tests
 
 			Server.PushDeviceEvent(user.Name, null, "LibraryNotice", library.ID, null);
 			Pump(() => library.Items.Any(i => i.Name == "pushed.stl"), "the library to reload");
+
+			// files sent to the printer: an event on its device channel names the transfer
+			string token = printer.Settings.GetValue("device_token"), package = "sent-" + user.Name + ".gcode";
+			lock (Server.Data)
+			{
+				Server.Data.Transfers["transfer-" + user.Name] = new StandInData.Transfer { Token = "transfer-" + user.Name, Key = "key-" + user.Name, DeviceToken = token, Files = { [package] = new byte[] { 1, 2, 3 } } };
+			}
+
+			Server.PushDeviceEvent(user.Name, token, "FileTransfer", "transfer-" + user.Name, "files sent");
+			Pump(() => { lock (QueueData.Instance.Items) { return QueueData.Instance.Items.Any(i => Path.GetFileName(i) == package); } }, "the transferred file in the queue");
+			lock (QueueData.Instance.Items)
+			{
+				Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(QueueData.Instance.Items.Last(i => Path.GetFileName(i) == package)));
+			}
 		}
 	}
 }
