@@ -175,7 +175,7 @@ namespace MileRia.Setting
 
         public bool GetDefaultSettingBoolValue(string key) => ToBool(GetValue(key));
 
-        public string GetDefaultSettingStringValue(string key) => GetValue(key)?.ToString() ?? "";
+        public string GetDefaultSettingStringValue(string key) => ToText(GetValue(key));
 
         /// <summary>
         /// The value the UI shows: the user's choice, else the engine's value.
@@ -186,10 +186,13 @@ namespace MileRia.Setting
 
         public bool GetUISettingBoolValue(string key) => ToBool(GetUIValue(key));
 
-        public string GetUISettingStringValue(string key)
+        public string GetUISettingStringValue(string key) => ToText(GetUIValue(key));
+
+        private static string ToText(JToken value)
         {
-            var value = GetUIValue(key);
-            return value?.Type == JTokenType.Float ? ((double)value).ToString(CultureInfo.InvariantCulture) : value?.ToString() ?? "";
+            return value is JValue plain && plain.Value is IFormattable number && !(plain.Value is bool)
+                ? number.ToString(null, CultureInfo.InvariantCulture)
+                : value?.ToString() ?? "";
         }
 
         public void SetSettingValue(string key, string value) => SetSettingToken(key, value);
