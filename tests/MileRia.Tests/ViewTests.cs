@@ -142,6 +142,10 @@ namespace MileRia.Tests
             Assert.Equal("0.30mm DRAFT", view.SettingsManager.CurrentPrintKey);
             Choose(profiles, "0.20mm NORMAL");
 
+            var splitter = Find<Splitter>(view);
+            splitter.Panel2.RemoveChildren();
+            Find<TreeNode>(view, "Layers and perimeters").InvokeClick();
+            Assert.Contains(view.AllSettingRows["layer_height"].Content, All(splitter.Panel2));
             ((TextEditWidget)view.AllSettingRows["layer_height"].UIField.Content).Type("0.25");
             ((TextEditWidget)view.AllSettingRows["fill_density"].UIField.Content).Type("150");
             Choose(Find<WDropDownList>(All(view).First(w => w.Name == "support Row")), "Everywhere");
