@@ -5,7 +5,7 @@ using Xunit;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.DesignTools;
 using ZenbeLio.MatterControl.Library;
-using ZenbeLio.MatterControl.Plugins.CloudServices;
+using ZenbeLio.Agg.UI;
 using static CloudPlugin.Tests.CloudHost;
 
 namespace CloudPlugin.Tests
@@ -27,7 +27,8 @@ namespace CloudPlugin.Tests
 			var library = root.ChildContainers.First(c => c.Name == "My Library").GetContainer(null).Result;
 			library.Load();
 			Pump(() => library.ID != null && !library.Items.Any(), "the empty library");
-			Pump(() => AuthStatusWidget.GetConnectionStatus() == AuthStatusWidget.ConnectionStatus.Connected, "the socket to connect", 20000);
+			var statusWidget = (GuiWidget)System.Activator.CreateInstance(ApplicationController.ServicesStatusType);
+			Pump(() => statusWidget.ToolTipText == "Services: Connected", "the status widget to show the socket connected", 20000);
 
 			// an item added elsewhere: the service tells the user's channel
 			lock (Server.Data)
@@ -39,6 +40,7 @@ namespace CloudPlugin.Tests
 
 			Server.PushDeviceEvent(user.Name, null, "LibraryNotice", library.ID, null);
 			Pump(() => library.Items.Any(i => i.Name == "pushed.stl"), "the library to reload");
+			statusWidget.Close();
 
 			// files sent to the printer: an event on its device channel names the transfer
 			string token = printer.Settings.GetValue("device_token"), package = "sent-" + user.Name + ".gcode";
