@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using WebServices;
 using Xunit;
 using ZenbeLio.Agg.UI;
@@ -44,6 +46,23 @@ namespace CloudPlugin.Tests
 			{
 				return Server.Data.DeviceStatusUpdates.Where(u => u["DeviceToken"] == deviceToken).Select(u => u["Status"] + ": " + u["Description"]).ToArray();
 			}
+		}
+
+		[Fact]
+		public void APrinterTheSyncRegistersReportsItsStatus()
+		{
+			var user = Start();
+			var store = ProfileManager.Load(user.Name);
+			Directory.CreateDirectory(store.ProfilesDirectory);
+			var settings = new PrinterSettings { ID = "new-" + user.Name, PrinterName = "New One" };
+			File.WriteAllText(Path.Combine(store.ProfilesDirectory, settings.ID + ".printer"), JsonConvert.SerializeObject(settings));
+			store.Profiles.Add(new PrinterInfo { ID = settings.ID, Name = "New One", Make = "Acme", Model = "Mk1", ContentSHA1 = "sha" });
+			store.Save();
+			var printer = new PrinterConfig(settings);
+			ApplicationController.Instance.ActivePrinters.Add(printer);
+
+			SignInWithPrinter(user.Name, user.Password);
+			Pump(() => printer.Settings.GetValue("device_token") is string token && token != "" && Statuses(token).Any(), "the registered printer's status");
 		}
 
 		[Fact]
