@@ -17,8 +17,6 @@ namespace MileRia.Setting
 
         public event Action LanguageChanged;
 
-        public string Language { get; private set; } = "en";
-
         /// <summary>
         /// Translations ship as StaticData/Translations/LANGUAGE.json (English text to the
         /// language's text); a language without a file shows the English text.
@@ -31,7 +29,6 @@ namespace MileRia.Setting
             TranslationMap.ActiveTranslationMap = File.Exists(path)
                 ? new TranslationMap(JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)))
                 : null;
-            Language = language;
             LanguageChanged?.Invoke();
         }
     }
