@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using WebServices;
 using Xunit;
 using ZenbeLio.MatterControl;
@@ -54,6 +55,17 @@ namespace CloudPlugin.Tests
 			lock (QueueData.Instance.Items)
 			{
 				Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(QueueData.Instance.Items.Last(i => Path.GetFileName(i) == package)));
+				QueueData.Instance.Items.Clear();
+			}
+
+			// signing out stops the client: a later event brings nothing
+			AuthenticationData.Instance.ClearActiveSession();
+			Thread.Sleep(1000);
+			Server.PushDeviceEvent(user.Name, token, "FileTransfer", "transfer-" + user.Name, "files sent");
+			Thread.Sleep(2000);
+			lock (QueueData.Instance.Items)
+			{
+				Assert.Empty(QueueData.Instance.Items);
 			}
 		}
 	}
