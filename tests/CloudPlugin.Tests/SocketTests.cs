@@ -60,6 +60,7 @@ namespace CloudPlugin.Tests
 
 			// signing out stops the client: a later event brings nothing
 			AuthenticationData.Instance.ClearActiveSession();
+			ApplicationController.Instance.ReloadAll();
 			Thread.Sleep(1000);
 			Server.PushDeviceEvent(user.Name, token, "FileTransfer", "transfer-" + user.Name, "files sent");
 			Thread.Sleep(2000);
