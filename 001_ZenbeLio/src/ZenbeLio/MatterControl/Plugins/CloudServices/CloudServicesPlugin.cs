@@ -19,7 +19,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 	{
 		public PluginInfo MetaData { get; } = new PluginInfo()
 		{
-			Name = "MatterControl Cloud Services",
+			Name = "Cloud Services",
 			UUID = "336afe80-66c4-12e3-949a-0801400c7a67",
 			About = "A plugin that syncs printer profiles and the library with the cloud services.",
 			Developer = "Northwind Labs",
