@@ -55,9 +55,6 @@ namespace MileRia.Tests
             var current = machines.CurrentPrinter;
             Assert.Equal(("Belraren Duo", 2, true, 12.0), (current.Name, current.ExtruderCount, current.HasHeatBed, current.ToolSwitchDelay));
             Assert.Equal(new[] { "m_pla", "m_abs" }, current.Materials);
-            Assert.Equal(SerialDriverType.S3G, current.Driver.Type);
-            Assert.Equal((-1f, 1f, -1f), (current.Driver.FlipVector.X, current.Driver.FlipVector.Y, current.Driver.FlipVector.Z));
-            Assert.True(current.Lan.HasCamera);
             Assert.Equal("Belraren Duo", machines.PrinterSettings.CurrentPrinterSettings.PrinterName);
 
             // The next start picks the remembered printer.

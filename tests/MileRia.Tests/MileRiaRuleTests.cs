@@ -47,20 +47,12 @@ namespace MileRia.Tests
         }
 
         [Fact]
-        public void MachineDefaultsDriversAndFlips()
+        public void MachineDefaults()
         {
             var machine = new XmlMachine(Machines("<machine><name>C</name><bedShape>circular</bedShape><printerCenter>5.5,-2</printerCenter></machine>")["C"]);
             Assert.Equal((1, false, false, BedShape.Circular), (machine.ExtruderCount, machine.HasHeatBed, machine.IsMixMachine(), machine.bedShape));
             Assert.Equal((5.5, -2.0, 200.0), (machine.PrinterCenter.X, machine.PrinterCenter.Y, machine.Size.Z));
-            Assert.Equal(SerialDriverType.StandardRepRap, machine.Driver.Type);
-            Assert.Equal(new[] { "115200" }, machine.Driver.BaudRate);
             Assert.Empty(machine.Materials);
-
-            Assert.Equal(SerialDriverType.S3G, WSerialDriver.ParseDriverType("MightyBoard"));
-            Assert.Equal(SerialDriverType.WMarlin6, WSerialDriver.ParseDriverType("wmarlin6"));
-            Assert.Equal(SerialDriverType.StandardRepRap, WSerialDriver.ParseDriverType("wmarlin"));
-            var flip = WMachineLan.GetFlipAxis("Xz");
-            Assert.Equal((1f, 1f, -1f), (flip.X, flip.Y, flip.Z));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 namespace MileRia.Setting
 {
-    using System;
     using System.Globalization;
     using System.Linq;
     using System.Xml;
@@ -12,7 +11,6 @@ namespace MileRia.Setting
     /// </summary>
     public class XmlMachine
     {
-        public string ID { get; private set; }
         public string Name { get; private set; }
         public int ExtruderCount { get; private set; } = 1;
         public bool HasHeatBed { get; private set; }
@@ -33,8 +31,6 @@ namespace MileRia.Setting
         public BedShape bedShape { get; private set; } = BedShape.Rectangular;
         public Vector2 PrinterCenter { get; private set; }
         public Vector3 Size { get; private set; } = new Vector3(200, 200, 200);
-        public WSerialDriver Driver { get; private set; } = new WSerialDriver(null, null, null);
-        public WMachineLan Lan { get; private set; } = new WMachineLan();
 
         private bool mix;
 
@@ -53,7 +49,6 @@ namespace MileRia.Setting
                 switch (node.Name)
                 {
                     case "name":
-                        ID = node.Attributes["id"]?.Value;
                         Name = node.InnerText;
                         break;
                     case "geometry":
@@ -82,17 +77,6 @@ namespace MileRia.Setting
                     case "printerCenter":
                         var center = node.InnerText.Split(',');
                         PrinterCenter = new Vector2(ToDouble(center[0], 0), ToDouble(center.ElementAtOrDefault(1), 0));
-                        break;
-                    case "driver":
-                        Driver = new WSerialDriver(node.Attributes["name"]?.Value, node["rate"]?.InnerText, node["flipAxis"]?.InnerText);
-                        break;
-                    case "lan":
-                        Enum.TryParse(node.Attributes["type"]?.Value, true, out WLanType lanType);
-                        Lan = new WMachineLan(node.Attributes["wlan"]?.Value == "true",
-                            node.Attributes["camera"]?.Value == "true",
-                            lanType,
-                            node.Attributes["flipAxis"]?.Value ?? "",
-                            node.Attributes["typeCode"]?.Value);
                         break;
                     case "startCode": StartCode = node.InnerText; break;
                     case "startCode2": StartCode2 = node.InnerText; break;
