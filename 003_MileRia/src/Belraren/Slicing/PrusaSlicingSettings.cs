@@ -17,17 +17,11 @@ namespace Belraren.Slicing
         /// </summary>
         public string Name { get; private set; }
 
-        /// <summary>
-        /// print, filament or printer.
-        /// </summary>
-        public string Type { get; private set; }
-
         public Section Settings => configuration.DefaultSection;
 
         public PrusaSlicingSettings(string iniPath, string type)
         {
             this.iniPath = iniPath;
-            Type = type;
             Name = Path.GetFileNameWithoutExtension(iniPath);
             configuration = Configuration.LoadFromFile(iniPath);
         }
