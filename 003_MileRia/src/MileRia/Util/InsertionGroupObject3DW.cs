@@ -4,7 +4,6 @@ namespace MileRia.Util
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
-    using System.Threading.Tasks;
     using ZenbeLio.Agg.UI;
     using ZenbeLio.DataConverters3D;
     using ZenbeLio.MatterControl.Library;
@@ -16,14 +15,10 @@ namespace MileRia.Util
     /// </summary>
     public class InsertionGroupObject3DW : Object3D
     {
-        private readonly TaskCompletionSource<bool> loading = new TaskCompletionSource<bool>();
-
         /// <summary>
         /// Raised with this group when loading starts.
         /// </summary>
         public event EventHandler<Object3D> ProgressStart;
-
-        public Task LoadingItemsTask => loading.Task;
 
         public InsertionGroupObject3DW(IEnumerable<ILibraryItem> items, InteractiveScene scene, Vector2 newItemOffset, Action<IObject3D, IEnumerable<IObject3D>> layoutParts, bool trackSourceFiles)
         {
@@ -58,12 +53,10 @@ namespace MileRia.Util
                         layoutParts?.Invoke(object3D, placed.ToList());
                         placed.Add(object3D);
                     }
-
-                    loading.TrySetResult(true);
                 }
                 catch (Exception e)
                 {
-                    loading.TrySetException(e);
+                    Console.WriteLine(e);
                 }
             });
         }
