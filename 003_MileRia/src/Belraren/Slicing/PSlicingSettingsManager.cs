@@ -53,7 +53,6 @@ namespace Belraren.Slicing
 
         public void CopyAllProfiles2WorkDir(string src, string workDir)
         {
-            FileHelper.CopyAll(Path.Combine(src, "profile", "PrusaSlicer"), Path.Combine(workDir, "PrusaSlicer"));
         }
 
         private void CopyPrinterProfiles2WorkDir(string staticDir, string workDir, string printerName)
