@@ -10,6 +10,7 @@ using System.Threading;
 using LanPrinter;
 using MileRia.Connection;
 using Xunit;
+using static MileRia.Tests.MileRiaTestData;
 
 namespace MileRia.Tests
 {
@@ -25,16 +26,6 @@ namespace MileRia.Tests
         readonly string folder = Directory.CreateTempSubdirectory("lan-printer").FullName;
 
         public void Dispose() => Directory.Delete(folder, true);
-
-        static void WaitFor(Func<bool> condition, int seconds = 10)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(20);
-            }
-        }
 
         // Shortens one of the code's fixed waits (100 s, 15 s) to test time.
         static void SetField(object target, string name, int value) =>
