@@ -216,13 +216,6 @@ namespace LanPrinter
                         break;
                 }
             }
-            if (values.TryGetValue('S', out float? temperature) && temperature.HasValue)
-            {
-                if (words[0] == "M140")
-                    targets[2] = temperature.Value;
-                else if (words[0] == "M104" || words[0] == "M109")
-                    targets[values.TryGetValue('T', out float? tool) && tool == 1 ? 1 : 0] = temperature.Value;
-            }
         }
 
         void AcceptUploads()
