@@ -116,14 +116,8 @@ namespace WebServices
 			});
 
 			// Printer profiles: a device token per printer, and the profile versions uploaded for it.
-			Post("/api/1/device/get-device-token", v =>
+			UserPost("/api/1/device/get-device-token", (v, user) =>
 			{
-				string user = UserOf(v);
-				if (user == null)
-				{
-					return SessionExpired();
-				}
-
 				var device = new StandInData.Device
 				{
 					Token = Data.NewKey("device"),
@@ -136,14 +130,8 @@ namespace WebServices
 				Data.Devices[device.Token] = device;
 				return Ok("DeviceToken", device.Token, "ShortID", device.ShortID);
 			});
-			Post("/api/1/user/printer-profile/get-list", v =>
+			UserPost("/api/1/user/printer-profile/get-list", (v, user) =>
 			{
-				string user = UserOf(v);
-				if (user == null)
-				{
-					return SessionExpired();
-				}
-
 				return new Dictionary<string, object>
 				{
 					["Status"] = "success",
@@ -193,27 +181,15 @@ namespace WebServices
 				device.Name = Get(v, "PrinterName") ?? device.Name;
 				return Ok();
 			});
-			Post("/api/1/user/printer-profile/get", v =>
+			UserPost("/api/1/user/printer-profile/get", (v, user) =>
 			{
-				string user = UserOf(v);
-				if (user == null)
-				{
-					return SessionExpired();
-				}
-
 				StandInData.ProfileVersion version = Get(v, "ProfileToken") is string profileToken
 					? (Data.ProfileVersions.TryGetValue(profileToken, out var found) && Data.Devices[found.DeviceToken].Owner == user ? found : null)
 					: OwnDevice(v, user)?.Versions.LastOrDefault();
 				return version == null ? Results.NotFound() : version.Content;
 			});
-			Post("/api/1/user/printer-profile/delete", v =>
+			UserPost("/api/1/user/printer-profile/delete", (v, user) =>
 			{
-				string user = UserOf(v);
-				if (user == null)
-				{
-					return SessionExpired();
-				}
-
 				var device = OwnDevice(v, user);
 				if (device == null)
 				{
@@ -223,14 +199,8 @@ namespace WebServices
 				device.IsDeleted = true;
 				return Ok();
 			});
-			Post("/api/1/user/printer-profile/get-history", v =>
+			UserPost("/api/1/user/printer-profile/get-history", (v, user) =>
 			{
-				string user = UserOf(v);
-				if (user == null)
-				{
-					return SessionExpired();
-				}
-
 				var device = OwnDevice(v, user);
 				if (device == null)
 				{

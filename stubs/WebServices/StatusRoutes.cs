@@ -91,15 +91,9 @@ namespace WebServices
 			});
 
 			// The socket server asks here whether a channel may be joined, and under which room.
-			Post("/socket/channel", v =>
+			UserPost("/socket/channel", (v, user) =>
 			{
-				string user = UserOf(v);
 				string deviceToken = Get(v, "Token");
-				if (user == null)
-				{
-					return Error("32", "Session expired");
-				}
-
 				if (deviceToken == null)
 				{
 					return Ok("Token", user, "Room", "user:" + user);
