@@ -4,7 +4,7 @@
 // The socket push is npm's socket.io in socket/server.js (run `npm ci` in stubs/WebServices/socket
 // once): server.StartSocket(3000) starts it on 127.0.0.1, where the socket client connects (it
 // takes port 3000 from its own code). It confirms the user and device channels against this
-// store and relays what server.PushDeviceEvent(...) (or a POST to /socket/push) sends.
+// store and relays what server.PushDeviceEvent(...) sends.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -21,31 +21,28 @@ namespace WebServices
 
 		private void MapStatusRoutes()
 		{
-			foreach (string device in new[] { "/api/1/device/", "/api/v1/device/" })
+			UserPost("/api/1/device/update-device-status", (v, user) =>
 			{
-				UserPost(device + "update-device-status", (v, user) =>
+				if (!Data.Devices.TryGetValue(Get(v, "DeviceToken") ?? "", out var d) || d.Owner != user)
 				{
-					if (!Data.Devices.TryGetValue(Get(v, "DeviceToken") ?? "", out var d) || d.Owner != user)
-					{
-						return Error("", "Unknown device");
-					}
+					return Error("", "Unknown device");
+				}
 
-					d.Status = Get(v, "Status");
-					d.Description = Get(v, "Description");
-					Data.DeviceStatusUpdates.Add(v);
-					return Ok();
-				});
-				UserPost(device + "update-device-history", (v, user) =>
-				{
-					Data.PrintHistory.Add(v);
-					return Ok();
-				});
-				UserPost(device + "get-image-upload-url", (v, user) =>
-				{
-					string token = Data.NewKey("image");
-					return Ok("ImageToken", token, "UploadUrl", BaseUrl + "upload/image/" + token);
-				});
-			}
+				d.Status = Get(v, "Status");
+				d.Description = Get(v, "Description");
+				Data.DeviceStatusUpdates.Add(v);
+				return Ok();
+			});
+			UserPost("/api/1/device/update-device-history", (v, user) =>
+			{
+				Data.PrintHistory.Add(v);
+				return Ok();
+			});
+			UserPost("/api/1/device/get-image-upload-url", (v, user) =>
+			{
+				string token = Data.NewKey("image");
+				return Ok("ImageToken", token, "UploadUrl", BaseUrl + "upload/image/" + token);
+			});
 
 			// A print image: the file of a multipart form, or the raw body.
 			Map("POST", "/upload/image/{token}", (v, file, context) =>
@@ -102,11 +99,6 @@ namespace WebServices
 				return Data.Devices.TryGetValue(deviceToken, out var d) && d.Owner == user
 					? Ok("Token", deviceToken, "Room", "device:" + deviceToken)
 					: Error("", "Unknown device");
-			});
-			Post("/socket/push", v =>
-			{
-				PushDeviceEvent(Get(v, "User"), Get(v, "DeviceToken"), Get(v, "EventType"), Get(v, "EventKey"), Get(v, "EventDescription"));
-				return Ok();
 			});
 		}
 

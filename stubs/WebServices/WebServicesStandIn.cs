@@ -14,10 +14,9 @@
 //   server.Dispose() stops it (and the socket server).
 // As a program: dotnet run --project stubs/WebServices -- --port 5100 [--socket-port 3000]
 //
-// Every route is also reached with a doubled slash ("http://127.0.0.1:PORT//api/1/..."), as
-// callers join a base that ends in '/' with a path that starts with one. Routes: /api/1/...
-// (app and, under /api/1/client/, the library), /api/v1/client/... (accounts), /api/v1/device/...
-// (the monitor), and the URLs the answers hand out (/firmware, /upload, /download).
+// Routes: /api/1/... (app, the monitor under /api/1/device/ and, under /api/1/client/, the
+// library), /api/v1/client/... (accounts), and the URLs the answers hand out (/firmware, /upload,
+// /download).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,15 +55,6 @@ namespace WebServices
 			builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
 			builder.WebHost.ConfigureKestrel(k => k.Limits.MaxRequestBodySize = null);
 			server.app = builder.Build();
-			server.app.Use((context, next) =>
-			{
-				if (context.Request.Path.Value.Contains("//"))
-				{
-					context.Request.Path = new PathString(System.Text.RegularExpressions.Regex.Replace(context.Request.Path.Value, "/{2,}", "/"));
-				}
-
-				return next(context);
-			});
 			server.app.UseRouting();
 			server.MapRoutes();
 			server.app.StartAsync().GetAwaiter().GetResult();
