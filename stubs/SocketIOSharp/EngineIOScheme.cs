@@ -3,7 +3,6 @@ namespace EngineIOSharp.Common.Enum
 {
 	public enum EngineIOScheme
 	{
-		http,
-		https
+		http
 	}
 }

@@ -7,10 +7,10 @@ namespace SocketIOSharp.Client
 	{
 		public SocketIOClientOption(EngineIOScheme scheme, string host, int port, int policyPort)
 		{
+			// policyPort is not kept: the served client needs no policy server.
 			Scheme = scheme;
 			Host = host;
 			Port = port;
-			PolicyPort = policyPort;
 		}
 
 		public EngineIOScheme Scheme { get; }
@@ -18,8 +18,5 @@ namespace SocketIOSharp.Client
 		public string Host { get; }
 
 		public int Port { get; }
-
-		/// <summary>Kept as given; the served client needs no policy server.</summary>
-		public int PolicyPort { get; }
 	}
 }
