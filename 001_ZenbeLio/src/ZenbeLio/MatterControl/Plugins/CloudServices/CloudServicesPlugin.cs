@@ -93,20 +93,12 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				return true;
 			};
 
-			AuthenticationData.Instance.AuthSessionChanged.RegisterEvent((s, e) =>
-			{
-				if (AuthenticationData.Instance.ActiveSessionKey != null)
-				{
-					PermissionCheckRequest.CheckPermission(AutopilotMultiPermission);
-				}
-			}, ref unregisterEvents);
-
 			library.DesignTools["Autopilot Multi"] = async () => await AutopilotMulti.Create();
 		}
 
 		/// <summary>
-		/// A sign-in starts the status reports of the printers with a device token and the socket
-		/// client; a sign-out stops the socket client.
+		/// A sign-in asks for the permission and starts the status reports of the printers with a
+		/// device token and the socket client; a sign-out stops the socket client.
 		/// </summary>
 		private void SessionChanged()
 		{
@@ -116,6 +108,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			{
 				return;
 			}
+
+			PermissionCheckRequest.CheckPermission(AutopilotMultiPermission);
 
 			foreach (var printer in ApplicationController.Instance.ActivePrinters.ToList())
 			{
