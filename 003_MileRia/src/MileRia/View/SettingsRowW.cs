@@ -47,21 +47,15 @@ namespace MileRia.View
             switch (settingData.DataEditType)
             {
                 case SliceSettingData.DataEditTypes.CHECK_BOX:
-                case SliceSettingData.DataEditTypes.TOGGLE:
                     field = new ToggleboxField(theme);
                     valueType = SliceSettingData.DataEditTypes.TOGGLE;
                     break;
                 case SliceSettingData.DataEditTypes.INT:
-                case SliceSettingData.DataEditTypes.POSITIVE_INT:
                     field = new IntField(theme);
                     break;
                 case SliceSettingData.DataEditTypes.FLOAT:
-                case SliceSettingData.DataEditTypes.DOUBLE:
                     field = new DoubleField(theme);
                     valueType = SliceSettingData.DataEditTypes.DOUBLE;
-                    break;
-                case SliceSettingData.DataEditTypes.POSITIVE_DOUBLE:
-                    field = new DoubleField(theme);
                     break;
                 case SliceSettingData.DataEditTypes.PERCENT_OR_MM:
                     field = new DoubleOrPercentField(theme);
