@@ -3,17 +3,12 @@ namespace ZenbeLio.Agg.Platform
 {
 	public class OpenFileDialogParams
 	{
-		public OpenFileDialogParams(string fileTypeFilter, string initialDirectory = "", bool multiSelect = false, string title = "", string actionButtonLabel = "")
+		public OpenFileDialogParams(string fileTypeFilter)
 		{
 			this.Filter = fileTypeFilter;
-			this.InitialDirectory = initialDirectory;
-			this.MultiSelect = multiSelect;
-			this.Title = title;
-			this.ActionButtonLabel = actionButtonLabel;
 		}
 
 		public string Filter { get; set; }
-		public string InitialDirectory { get; set; }
 		public bool MultiSelect { get; set; }
 		public string Title { get; set; }
 		public string ActionButtonLabel { get; set; }

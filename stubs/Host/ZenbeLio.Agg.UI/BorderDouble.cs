@@ -32,8 +32,6 @@ namespace ZenbeLio.Agg.UI
 			return new BorderDouble(left ?? Left, bottom ?? Bottom, right ?? Right, top ?? Top);
 		}
 
-		public double Width => Left + Right;
-
 		public double Height => Bottom + Top;
 
 		public static implicit operator BorderDouble(double valueForAll) => new BorderDouble(valueForAll);

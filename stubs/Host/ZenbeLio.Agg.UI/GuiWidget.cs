@@ -83,8 +83,6 @@ namespace ZenbeLio.Agg.UI
 
 		public RectangleDouble LocalBounds => new RectangleDouble(0, 0, Width, Height);
 
-		public bool Focused { get; private set; }
-
 		public event EventHandler SizeChanged;
 
 		public event EventHandler BoundsChanged;
@@ -182,12 +180,10 @@ namespace ZenbeLio.Agg.UI
 
 		public void Focus()
 		{
-			Focused = true;
 		}
 
 		public void Unfocus()
 		{
-			Focused = false;
 		}
 
 		public Vector2 TransformToScreenSpace(Vector2 position)
@@ -212,7 +208,7 @@ namespace ZenbeLio.Agg.UI
 
 		public void InvokeClick()
 		{
-			OnClick(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+			OnClick(new MouseEventArgs(MouseButtons.Left));
 		}
 
 		public void Invalidate()

@@ -5,13 +5,5 @@ namespace ZenbeLio.Agg.UI
 {
 	public class KeyEventArgs : EventArgs
 	{
-		public KeyEventArgs(int keyCode)
-		{
-			KeyCode = keyCode;
-		}
-
-		public int KeyCode { get; }
-
-		public bool Handled { get; set; }
 	}
 }

@@ -8,17 +8,14 @@ namespace ZenbeLio.Agg.UI
 		private bool isChecked;
 
 		public RadioButton(string label, Color textColor, double fontSize = 12)
+			: this(label)
 		{
-			Text = label;
-			TextColor = textColor;
 		}
 
 		public RadioButton(string label, int fontSize = 12)
 		{
 			Text = label;
 		}
-
-		public Color TextColor { get; set; }
 
 		public event EventHandler CheckedStateChanged;
 

@@ -31,11 +31,8 @@ namespace ZenbeLio.Agg.UI
 
 	public class ScrollBar : GuiWidget
 	{
-		public Color ItemColor { get; private set; }
-
 		public void SetScrollBarItemColor(Color color)
 		{
-			ItemColor = color;
 		}
 	}
 }

@@ -14,20 +14,14 @@ namespace ZenbeLio.Agg.UI
 		{
 			Text = text;
 			PointSize = pointSize;
-			Justification = justification;
 			TextColor = textColor;
 			EllipsisIfClipped = ellipsisIfClipped;
-			Underline = underline;
 			BackgroundColor = backgroundColor;
-			Bold = bold;
 		}
 
 		public double PointSize { get; set; }
-		public Justification Justification { get; set; }
 		public Color TextColor { get; set; }
 		public bool EllipsisIfClipped { get; set; }
-		public bool Underline { get; set; }
-		public bool Bold { get; set; }
 		public bool AutoExpandBoundsToText { get; set; }
 	}
 }

@@ -6,11 +6,8 @@ namespace ZenbeLio.Agg.UI
 		public WrappedTextWidget(string text, double pointSize = 12, Justification justification = Justification.Left, Color textColor = default, bool doubleBufferText = true)
 		{
 			Text = text;
-			PointSize = pointSize;
 			TextColor = textColor;
 		}
-
-		public double PointSize { get; set; }
 
 		public Color TextColor { get; set; }
 	}

@@ -9,17 +9,13 @@ namespace ZenbeLio.MatterControl.CustomWidgets
 	{
 		public IconButton(ImageBuffer icon, ThemeConfig theme)
 		{
-			Image = icon;
 		}
-
-		public ImageBuffer Image { get; private set; }
 
 		/// <summary>The colour of the last flash, so one can see it was asked for.</summary>
 		public Color FlashColor { get; private set; }
 
 		public void SetIcon(ImageBuffer icon)
 		{
-			Image = icon;
 		}
 
 		public void FlashBackground(Color color)

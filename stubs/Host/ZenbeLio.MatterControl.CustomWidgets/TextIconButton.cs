@@ -10,10 +10,7 @@ namespace ZenbeLio.MatterControl.CustomWidgets
 		public TextIconButton(string text, ImageBuffer icon, ThemeConfig theme)
 		{
 			Text = text;
-			Image = icon;
 		}
-
-		public ImageBuffer Image { get; }
 
 		public Color MouseDownColor { get; set; }
 

@@ -13,7 +13,7 @@ namespace ZenbeLio.MatterControl.PartPreviewWindow
 
 		public MenuItem CreateMenuItem(string name, ImageBuffer icon = null, string shortCut = null)
 		{
-			var menuItem = new MenuItem { Text = name, Name = name + " Menu Item", Icon = icon };
+			var menuItem = new MenuItem { Text = name, Name = name + " Menu Item" };
 			AddChild(menuItem);
 			return menuItem;
 		}
@@ -43,7 +43,6 @@ namespace ZenbeLio.MatterControl.PartPreviewWindow
 
 		public class MenuItem : GuiWidget
 		{
-			public ImageBuffer Icon { get; set; }
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Plain stand-in for the host application's MHTextEditWidget: a text field around an edit widget that raises EditComplete and EnterPressed.
+// Plain stand-in for the host application's MHTextEditWidget: a text field around an edit widget that raises EditComplete.
 using System;
 using ZenbeLio.Agg.UI;
 
@@ -26,7 +26,7 @@ namespace ZenbeLio.MatterControl
 		}
 	}
 
-	/// <summary>The edit widget inside a text field: typing ends with EditComplete; Enter raises EnterPressed.</summary>
+	/// <summary>The edit widget inside a text field: typing ends with EditComplete.</summary>
 	public class TextEditWidget : GuiWidget
 	{
 		public TextEditWidget(string text)
@@ -56,11 +56,6 @@ namespace ZenbeLio.MatterControl
 		{
 			Text = text;
 			EditComplete?.Invoke(this, EventArgs.Empty);
-		}
-
-		public void PressEnter()
-		{
-			EnterPressed?.Invoke(this, new KeyEventArgs(13));
 		}
 	}
 
