@@ -13,11 +13,6 @@ namespace ZenbeLio.Agg
 			functionThatWillBeCalledToUnregisterEvent += (s, e) => InternalEvent -= functionToCallOnEvent;
 		}
 
-		public void UnregisterEvent(EventHandler functionToCallOnEvent)
-		{
-			InternalEvent -= functionToCallOnEvent;
-		}
-
 		public void CallEvents(object sender, EventArgs e)
 		{
 			InternalEvent?.Invoke(sender, e);

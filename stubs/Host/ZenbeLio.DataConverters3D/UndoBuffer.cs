@@ -12,20 +12,12 @@ namespace ZenbeLio.DataConverters3D
 
 		public int UndoCount => undoStack.Count;
 
-		public int RedoCount => redoStack.Count;
-
 		/// <summary>Records a step that has already been done.</summary>
 		public void Add(IUndoRedoCommand command)
 		{
 			undoStack.Push(command);
 			redoStack.Clear();
 			Changed?.Invoke(this, System.EventArgs.Empty);
-		}
-
-		public void AddAndDo(IUndoRedoCommand command)
-		{
-			command.Do();
-			Add(command);
 		}
 
 		public void Undo()

@@ -29,21 +29,11 @@ namespace ZenbeLio.MatterControl.DesignTools
 		void UpdateControls(PublicPropertyChange change);
 	}
 
-	/// <summary>A property change in the editor; the item says which rows stay visible.</summary>
+	/// <summary>A property change in the editor; the item says which rows stay visible (no editor rows are shown).</summary>
 	public class PublicPropertyChange
 	{
-		public PublicPropertyChange(string changed)
-		{
-			Changed = changed;
-		}
-
-		public string Changed { get; }
-
-		public Dictionary<string, Func<bool>> RowVisibility { get; } = new Dictionary<string, Func<bool>>();
-
 		public void SetRowVisible(string propertyName, Func<bool> visible)
 		{
-			RowVisibility[propertyName] = visible;
 		}
 	}
 }

@@ -36,9 +36,6 @@ namespace ZenbeLio.MatterControl.PrinterCommunication
 
 		public string DeviceCode { get; private set; }
 
-		/// <summary>Number of board resets through DTR, as ArduinoDtrReset does them.</summary>
-		public int DtrResetCount { get; private set; }
-
 		public CommunicationStates CommunicationState
 		{
 			get => communicationState;
@@ -76,8 +73,6 @@ namespace ZenbeLio.MatterControl.PrinterCommunication
 			{
 				throw new IOException("No serial port is set for this printer.");
 			}
-
-			DtrResetCount++;
 		}
 	}
 }

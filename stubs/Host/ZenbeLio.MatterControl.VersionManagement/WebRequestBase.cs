@@ -22,8 +22,6 @@ namespace ZenbeLio.MatterControl.VersionManagement
 
 		public event EventHandler<ResponseErrorEventArgs> RequestFailed;
 
-		public event EventHandler RequestComplete;
-
 		/// <summary>Posts the name/value pairs to url; onSuccess runs when the answer is not an error.</summary>
 		public static void Request(string url, string[] requestStringPairs, Action onSuccess)
 		{
@@ -94,8 +92,6 @@ namespace ZenbeLio.MatterControl.VersionManagement
 				ProcessSuccessResponse(responseValues);
 				OnRequestSuceeded();
 			}
-
-			OnRequestComplete();
 		}
 
 		public virtual void ProcessErrorResponse(JsonResponseDictionary responseValues)
@@ -114,12 +110,11 @@ namespace ZenbeLio.MatterControl.VersionManagement
 
 		protected void OnRequestFailed(JsonResponseDictionary responseValues)
 		{
-			RequestFailed?.Invoke(this, new ResponseErrorEventArgs(responseValues));
+			RequestFailed?.Invoke(this, new ResponseErrorEventArgs());
 		}
 
 		protected void OnRequestComplete()
 		{
-			RequestComplete?.Invoke(this, EventArgs.Empty);
 		}
 	}
 }

@@ -15,8 +15,6 @@ namespace ZenbeLio.MatterControl
 
 		public string ActiveSessionUsername { get; private set; }
 
-		public string ActiveSessionEmail { get; private set; }
-
 		/// <summary>The name last typed or created, kept in the user settings.</summary>
 		public string LastSessionUsername
 		{
@@ -33,7 +31,6 @@ namespace ZenbeLio.MatterControl
 		public void SetActiveSession(string userName, string userEmail, string sessionKey, string clientToken)
 		{
 			ActiveSessionUsername = userName;
-			ActiveSessionEmail = userEmail;
 			ActiveSessionKey = sessionKey;
 			UserSettings.Instance.set("CredentialsInvalid", "false");
 			AuthSessionChanged.CallEvents(this, EventArgs.Empty);
@@ -42,7 +39,6 @@ namespace ZenbeLio.MatterControl
 		public void ClearActiveSession()
 		{
 			ActiveSessionUsername = null;
-			ActiveSessionEmail = null;
 			ActiveSessionKey = null;
 			AuthSessionChanged.CallEvents(this, EventArgs.Empty);
 		}

@@ -12,7 +12,5 @@ namespace ZenbeLio.MatterControl
 		public string DeviceToken { get; set; }
 
 		public string ProfileToken { get; set; }
-
-		public string CacheKey { get; set; }
 	}
 }
