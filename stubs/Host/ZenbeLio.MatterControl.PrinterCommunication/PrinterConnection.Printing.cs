@@ -67,20 +67,10 @@ namespace ZenbeLio.MatterControl.PrinterCommunication
 			PrintFinished?.Invoke(this, ActivePrintTask);
 		}
 
-		/// <summary>What the printer answers, line by line.</summary>
-		public event EventHandler<string> LineReceived;
-
 		/// <summary>Sends a G-code line to the printer (logged in the terminal).</summary>
 		public void QueueLine(string line)
 		{
 			TerminalLog.WriteLine(line);
-		}
-
-		/// <summary>What the connection does with a line the printer sends.</summary>
-		public void ReceiveLine(string line)
-		{
-			TerminalLog.WriteLine("<- " + line);
-			LineReceived?.Invoke(this, line);
 		}
 
 		public void SetTargetHotendTemperature(int hotendIndex, double temperature)
