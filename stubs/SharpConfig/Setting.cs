@@ -14,7 +14,7 @@ namespace SharpConfig
 
 		public string Name { get; }
 
-		public string RawValue { get; set; }
+		public string RawValue { get; private set; }
 
 		public string StringValue => RawValue;
 
