@@ -21,11 +21,9 @@ namespace MileRia.Setting
         /// Translations ship as StaticData/Translations/LANGUAGE.json (English text to the
         /// language's text); a language without a file shows the English text.
         /// </summary>
-        public static string TranslationsPath => Path.Combine(StaticData.RootPath, "Translations");
-
         public void SetLanguage(string language)
         {
-            var path = Path.Combine(TranslationsPath, language + ".json");
+            var path = Path.Combine(StaticData.RootPath, "Translations", language + ".json");
             TranslationMap.ActiveTranslationMap = File.Exists(path)
                 ? new TranslationMap(JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)))
                 : null;
