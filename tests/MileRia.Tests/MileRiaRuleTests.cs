@@ -79,7 +79,7 @@ namespace MileRia.Tests
             var folder = Path.Combine(Folder, "json-rules");
             Directory.CreateDirectory(Path.Combine(folder, "profiles"));
             File.WriteAllText(Path.Combine(folder, "profiles", "p.json"), "{\"overrides\":{\"layer_height\":{\"default_value\":0.3},\"speed_print\":{\"default_value\":40}}}");
-            var json = new SettingJsonFile(folder, Path.Combine(StaticDataRoot, "Belraren", "ui_settings.json"), false);
+            var json = new SettingJsonFile(folder, Path.Combine(ZenbeLio.Agg.Platform.StaticData.RootPath, "Belraren", "ui_settings.json"), false);
             json.ReadAllSettingJsonFile("none", "p", "none", null, null);
             Assert.False(json.IsAllJsonFileExits);
 
@@ -125,7 +125,7 @@ namespace MileRia.Tests
         public void TemporaryIniClearsTheBrimWhenItIsOff()
         {
             var settings = new PSlicingSettingsManager();
-            settings.ReadUiLayoutData(Path.Combine(StaticDataRoot, "Belraren"));
+            settings.ReadUiLayoutData(Path.Combine(ZenbeLio.Agg.Platform.StaticData.RootPath, "Belraren"));
             settings.OnPrinterChanged(Path.Combine(Folder, "brim-rules"), "BelrarenOne");
             settings.CurrentPrintKey = "0.20mm NORMAL";
             settings.GetCurrentPrintSettings().Settings["brim_width"].SetValue(3);

@@ -21,8 +21,6 @@ namespace MileRia.Tests
     {
         public static string Folder { get; private set; }
 
-        public static string StaticDataRoot => ZenbeLio.Agg.Platform.StaticData.RootPath;
-
         // Before any host singleton starts: the user data folder is a fresh folder of this run.
         [ModuleInitializer]
         public static void PointHostAtTestFolder()
