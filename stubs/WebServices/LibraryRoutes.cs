@@ -102,13 +102,6 @@ namespace WebServices
 							["PermissionType"] = i.permission,
 							["DigitalItem"] = ItemData(i.item)
 						}).ToList()
-					},
-					["UserData"] = new Dictionary<string, object>
-					{
-						["BytesAllowed"] = 1L << 30,
-						["BytesUsed"] = Data.Items.Values.Where(i => i.Owner == user).Sum(i => (long)Data.Files.GetValueOrDefault(i.FileKey, Array.Empty<byte>()).Length),
-						["BytesAvailable"] = (1L << 30) - Data.Items.Values.Where(i => i.Owner == user).Sum(i => (long)Data.Files.GetValueOrDefault(i.FileKey, Array.Empty<byte>()).Length),
-						["FileCount"] = Data.Items.Values.Count(i => i.Owner == user)
 					}
 				};
 			});
@@ -306,7 +299,7 @@ namespace WebServices
 					return Error("43", "This item cannot be shared");
 				}
 
-				var share = NewShareCode(Get(v, "DigitalItemKey"), user, null);
+				var share = NewShareCode(Get(v, "DigitalItemKey"), null);
 				return Ok("Code", share.Code);
 			});
 			UserPost(dfs + "share/create-invite", (v, user) =>
@@ -316,7 +309,7 @@ namespace WebServices
 					return Error("43", "This item cannot be shared");
 				}
 
-				var share = NewShareCode(Get(v, "DigitalItemKey"), user, Get(v, "UserEmail"));
+				var share = NewShareCode(Get(v, "DigitalItemKey"), Get(v, "UserEmail"));
 				Log($"share invite for {share.Email}: code {share.Code}");
 				return Ok();
 			});
@@ -344,9 +337,9 @@ namespace WebServices
 			});
 		}
 
-		private StandInData.ShareCode NewShareCode(string itemKey, string owner, string email)
+		private StandInData.ShareCode NewShareCode(string itemKey, string email)
 		{
-			var share = new StandInData.ShareCode { Code = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper(), ItemKey = itemKey, Owner = owner, Email = email };
+			var share = new StandInData.ShareCode { Code = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper(), ItemKey = itemKey, Email = email };
 			Data.ShareCodes[share.Code] = share;
 			return share;
 		}

@@ -45,19 +45,17 @@ namespace WebServices
 
 		public class Transfer
 		{
-			public string Token, Key, DeviceToken;
+			public string Key, DeviceToken;
 			public Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 		}
 
 		public class ShareCode
 		{
-			public string Code, ItemKey, Owner, Email;
+			public string Code, ItemKey, Email;
 		}
 
 		// Firmware: printer make/model -> versions; the last one added is the current one.
 		public List<FirmwareFile> Firmware = new List<FirmwareFile>();
-
-		public HashSet<string> ClientTokens = new HashSet<string>();
 
 		// Accounts: users by name, session token -> user name, reset code -> user name.
 		public Dictionary<string, User> Users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);

@@ -2,7 +2,7 @@
 // service on 127.0.0.1 that answers the calls the plug-ins make, in the shapes their code reads.
 //
 // Usage from a test:
-//   using var server = WebServicesStandIn.Start(0);          // 0 = any free port; server.Port tells it
+//   using var server = WebServicesStandIn.Start(0);          // 0 = any free port; server.BaseUrl tells it
 //   Environment.SetEnvironmentVariable("MCWS_BASE_URL", server.BaseUrl);   // "http://127.0.0.1:PORT/"
 //   server.Data.AddFirmware("Acme", "Mk1", "1.2.0", hexText);  // firmware the version check names
 //   server.AddUser("alice", "alice@example.org", "secret");    // a registered user with a root collection
@@ -45,8 +45,6 @@ namespace WebServices
 		/// <summary>Like "http://127.0.0.1:5100/": what MCWS_BASE_URL is set to.</summary>
 		public string BaseUrl { get; private set; }
 
-		public int Port { get; private set; }
-
 		public static WebServicesStandIn Start(int port)
 		{
 			var server = new WebServicesStandIn();
@@ -60,8 +58,7 @@ namespace WebServices
 			server.app.StartAsync().GetAwaiter().GetResult();
 			string address = server.app.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>()
 				.Features.Get<IServerAddressesFeature>().Addresses.First();
-			server.Port = new Uri(address).Port;
-			server.BaseUrl = $"http://127.0.0.1:{server.Port}/";
+			server.BaseUrl = $"http://127.0.0.1:{new Uri(address).Port}/";
 			return server;
 		}
 
@@ -180,9 +177,7 @@ namespace WebServices
 			MapStatusRoutes();
 			Post("/api/1/get-client-consumer-token", v =>
 			{
-				string token = Data.NewKey("ct");
-				Data.ClientTokens.Add(token);
-				return Ok("ClientToken", token);
+				return Ok("ClientToken", Data.NewKey("ct"));
 			});
 
 			// Firmware: the current version for the printer's make and model, and its .hex file.

@@ -47,7 +47,7 @@ namespace CloudPlugin.Tests
 			string token = printer.Settings.GetValue("device_token"), package = "sent-" + user.Name + ".gcode";
 			lock (Server.Data)
 			{
-				Server.Data.Transfers["transfer-" + user.Name] = new StandInData.Transfer { Token = "transfer-" + user.Name, Key = "key-" + user.Name, DeviceToken = token, Files = { [package] = new byte[] { 1, 2, 3 } } };
+				Server.Data.Transfers["transfer-" + user.Name] = new StandInData.Transfer { Key = "key-" + user.Name, DeviceToken = token, Files = { [package] = new byte[] { 1, 2, 3 } } };
 			}
 
 			Server.PushDeviceEvent(user.Name, token, "FileTransfer", "transfer-" + user.Name, "files sent");
