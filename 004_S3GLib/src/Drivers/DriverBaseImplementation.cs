@@ -118,18 +118,21 @@ namespace S3GLib.Drivers
 
 		public virtual void queuePoint(Point5d p, double feedrate) { setInternalPosition(p); }
 
+		/// <summary>The length of a move: its XYZ length, or its largest A/B part when it moves on A/B alone.</summary>
+		protected static double moveLength(Point5d delta)
+		{
+			double length = Math.Sqrt(delta.x() * delta.x() + delta.y() * delta.y() + delta.z() * delta.z());
+			return length > 0 ? length : Math.Max(Math.Abs(delta.a()), Math.Abs(delta.b()));
+		}
+
 		/// <summary>
 		/// The fastest feedrate (mm/min) for a move of this absolute delta that keeps every axis
-		/// under its maximum feedrate. The move's length is its XYZ length, or its largest A/B part.
+		/// under its maximum feedrate.
 		/// </summary>
 		public double getSafeFeedrate(Point5d absDelta)
 		{
 			Point5d maxFeedrates = machine.getMaximumFeedrates();
-			double length = Math.Sqrt(absDelta.x() * absDelta.x() + absDelta.y() * absDelta.y() + absDelta.z() * absDelta.z());
-			if (length == 0)
-			{
-				length = Math.Max(Math.Abs(absDelta.a()), Math.Abs(absDelta.b()));
-			}
+			double length = moveLength(absDelta);
 			double feedrate = double.MaxValue;
 			double fastest = 0;
 			for (int i = 0; i < 5; i++)

@@ -28,11 +28,7 @@ namespace S3GLib.Drivers
 			Point5d delta = new Point5d();
 			delta.sub(p, getPosition());
 			delta.absolute();
-			double length = Math.Sqrt(delta.x() * delta.x() + delta.y() * delta.y() + delta.z() * delta.z());
-			if (length == 0)
-			{
-				length = Math.Max(delta.a(), delta.b());
-			}
+			double length = moveLength(delta);
 			if (length > 0)
 			{
 				if (feedrate <= 0)
