@@ -60,6 +60,7 @@ namespace S3GLib.GCode
 		}
 
 		private static readonly char[] axisLetters = { 'X', 'Y', 'Z', 'A', 'B', 'E' };
+		private static readonly AxisId[] motionAxes = { AxisId.X, AxisId.Y, AxisId.Z, AxisId.A, AxisId.B };
 
 		private static bool hasAxisWord(GCodeCommand gcode)
 		{
@@ -85,7 +86,7 @@ namespace S3GLib.GCode
 		private List<AxisId> axesOf(GCodeCommand gcode, List<AxisId> ifNone)
 		{
 			List<AxisId> axes = new List<AxisId>();
-			foreach (AxisId axis in new[] { AxisId.X, AxisId.Y, AxisId.Z, AxisId.A, AxisId.B })
+			foreach (AxisId axis in motionAxes)
 			{
 				if (gcode.hasCode(axis.ToString()[0])) axes.Add(axis);
 			}
@@ -97,31 +98,31 @@ namespace S3GLib.GCode
 			return tool == 1 ? AxisId.B : AxisId.A;
 		}
 
-		/// <summary>The point the line names, from the current position and the modal state.</summary>
-		private Point5d target(GCodeCommand gcode)
+		/// <summary>The point the line names from the current position, its axis values and E taken as absolute or relative.</summary>
+		private Point5d target(GCodeCommand gcode, bool absolute, bool absoluteE)
 		{
 			Point5d p = new Point5d(position);
-			foreach (AxisId axis in new[] { AxisId.X, AxisId.Y, AxisId.Z, AxisId.A, AxisId.B })
+			foreach (AxisId axis in motionAxes)
 			{
 				char letter = axis.ToString()[0];
 				if (gcode.hasCode(letter))
 				{
 					double v = gcode.getCodeValue(letter) * units;
-					p.setAxis(axis, absoluteMode ? v : position.axis(axis) + v);
+					p.setAxis(axis, absolute ? v : position.axis(axis) + v);
 				}
 			}
 			if (gcode.hasCode('E'))
 			{
 				double e = gcode.getCodeValue('E') * units;
 				AxisId axis = extruderAxis();
-				p.setAxis(axis, absoluteMode && absoluteExtrusion ? e : position.axis(axis) + e);
+				p.setAxis(axis, absoluteE ? e : position.axis(axis) + e);
 			}
 			return p;
 		}
 
 		private void queueMove(GCodeCommand gcode, Queue<DriverCommand> commands, double moveFeedrate)
 		{
-			Point5d p = target(gcode);
+			Point5d p = target(gcode, absoluteMode, absoluteMode && absoluteExtrusion);
 			commands.Enqueue(new QueuePoint(p, moveFeedrate));
 			position = p;
 		}
@@ -161,20 +162,10 @@ namespace S3GLib.GCode
 				case 91:
 					absoluteMode = false;
 					break;
-				case 92:  // declare the position
-					{
-						Point5d p = new Point5d(position);
-						foreach (AxisId axis in new[] { AxisId.X, AxisId.Y, AxisId.Z, AxisId.A, AxisId.B })
-						{
-							char letter = axis.ToString()[0];
-							if (gcode.hasCode(letter)) p.setAxis(axis, gcode.getCodeValue(letter) * units);
-						}
-						if (gcode.hasCode('E')) p.setAxis(extruderAxis(), gcode.getCodeValue('E') * units);
-						if (!hasAxisWord(gcode)) p = new Point5d();
-						position = p;
-						commands.Enqueue(new SetPosition(p));
-						break;
-					}
+				case 92:  // declare the position (all zero when no axis is named)
+					position = hasAxisWord(gcode) ? target(gcode, true, true) : new Point5d();
+					commands.Enqueue(new SetPosition(position));
+					break;
 				case 130: // stepper reference voltages
 					foreach (AxisId axis in axesOf(gcode, new List<AxisId>()))
 					{
@@ -276,10 +267,10 @@ namespace S3GLib.GCode
 					commands.Enqueue(new SetValve(t, false));
 					break;
 				case 131:
-					commands.Enqueue(new StoreHomePositions(axesOf(gcode, new List<AxisId> { AxisId.X, AxisId.Y, AxisId.Z, AxisId.A, AxisId.B })));
+					commands.Enqueue(new StoreHomePositions(axesOf(gcode, new List<AxisId>(motionAxes))));
 					break;
 				case 132:
-					commands.Enqueue(new RecallHomePositions(axesOf(gcode, new List<AxisId> { AxisId.X, AxisId.Y, AxisId.Z, AxisId.A, AxisId.B })));
+					commands.Enqueue(new RecallHomePositions(axesOf(gcode, new List<AxisId>(motionAxes))));
 					break;
 				case 140: // platform temperature
 					commands.Enqueue(new SetPlatformTemperature(gcode.getCodeValue('S'), t));
