@@ -53,6 +53,7 @@ namespace MileRia.Tests
             Assert.Equal((1, false, false, BedShape.Circular), (machine.ExtruderCount, machine.HasHeatBed, machine.IsMixMachine(), machine.bedShape));
             Assert.Equal((5.5, -2.0, 200.0), (machine.PrinterCenter.X, machine.PrinterCenter.Y, machine.Size.Z));
             Assert.Empty(machine.Materials);
+            Assert.Null(machine.Prusa);
         }
 
         [Fact]

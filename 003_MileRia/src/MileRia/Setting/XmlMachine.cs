@@ -27,7 +27,10 @@ namespace MileRia.Setting
         public string EndCode { get; private set; }
         public string[] Materials { get; private set; } = new string[0];
         public string[] Profiles { get; private set; } = new string[0];
-        public Prusa Prusa { get; private set; } = new Prusa { Print = new string[0], Filament = new string[0] };
+        /// <summary>
+        /// The PrusaSlicer profiles; null for a machine that has none.
+        /// </summary>
+        public Prusa Prusa { get; private set; }
         public BedShape bedShape { get; private set; } = BedShape.Rectangular;
         public Vector2 PrinterCenter { get; private set; }
         public Vector3 Size { get; private set; } = new Vector3(200, 200, 200);
