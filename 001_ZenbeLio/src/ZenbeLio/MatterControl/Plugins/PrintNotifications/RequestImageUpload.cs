@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.IO;
 using System.Net.Http;
-using Newtonsoft.Json;
+using CloudServices2;
 using ZenbeLio.MatterControl.Plugins.CloudServices;
 
 namespace ZenbeLio.MatterControl.Plugins.PrintNotifications
@@ -25,7 +25,6 @@ namespace ZenbeLio.MatterControl.Plugins.PrintNotifications
 			JsonResponseDictionary responseValues = null;
 			try
 			{
-				using (var client = new HttpClient())
 				using (var form = new MultipartFormDataContent())
 				{
 					foreach (var pair in requestValues)
@@ -33,9 +32,7 @@ namespace ZenbeLio.MatterControl.Plugins.PrintNotifications
 						form.Add(new StringContent(pair.Value ?? ""), pair.Key);
 					}
 
-					form.Add(new ByteArrayContent(File.ReadAllBytes(filePath)), "file", Path.GetFileName(filePath));
-					var response = client.PostAsync(uri, form).GetAwaiter().GetResult();
-					responseValues = JsonConvert.DeserializeObject<JsonResponseDictionary>(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+					responseValues = MHWebServices.PostMultipartFileAsync<JsonResponseDictionary>(uri, new ByteArrayContent(File.ReadAllBytes(filePath)), Path.GetFileName(filePath), form, null).Result;
 				}
 			}
 			catch
