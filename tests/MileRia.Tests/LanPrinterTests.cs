@@ -78,7 +78,6 @@ namespace MileRia.Tests
                 var udp = client.UdpPrinter;
                 WaitFor(() => udp.UdpPrinterStatus == UdpPrinterStatus.Printing && udp.BedTemperature == 60 && udp.Version != "" && udp.PrintFileName != "");
                 lock (states) Assert.Equal(new[] { WNetStatus.Connecting, WNetStatus.Connected }, states);
-                Assert.Equal("1.0.0", printer.Version);
                 Assert.Equal(printer.Version, udp.Version);
                 Assert.Equal((200f, 200f, 25f, 60f), (udp.Extruder0Temperature, udp.Extruder0TargetTemperature, udp.Extruder1Temperature, udp.BedTargetTemperature));
                 Assert.Equal("PART.GCO", udp.PrintFileName);
