@@ -37,10 +37,10 @@ namespace LanPrinter
         readonly float[] targets = new float[3];
         DateTime printStart;
 
-        public string Name { get; set; } = "LanPrinter";
-        public string Type { get; set; } = "StandIn";
-        public string Id { get; set; } = "1";
-        public string Version { get; set; } = "1.0.0";
+        public string Name { get; } = "LanPrinter";
+        public string Type { get; } = "StandIn";
+        public string Id { get; } = "1";
+        public string Version { get; } = "1.0.0";
         public string PrintFile { get; private set; }
         public Action<string> Log { get; set; }
         public List<string> GcodeLines { get; } = new List<string>();
