@@ -17,7 +17,6 @@ namespace ZenbeLio.Agg.UI
 		internal Action Action { get; }
 		internal double IntervalMs { get; }
 		internal double NextRunMs { get; set; }
-		public bool Active { get; internal set; } = true;
 	}
 
 	public static class UiThread
@@ -57,13 +56,12 @@ namespace ZenbeLio.Agg.UI
 
 			lock (locker)
 			{
-				interval.Active = false;
 				intervals.Remove(interval);
 			}
 		}
 
-		/// <summary>The host's pump: runs, in order, the idle actions and intervals that are due; returns how many ran.</summary>
-		public static int InvokePendingActions()
+		/// <summary>The host's pump: runs, in order, the idle actions and intervals that are due.</summary>
+		public static void InvokePendingActions()
 		{
 			var due = new List<Action>();
 			lock (locker)
@@ -92,8 +90,6 @@ namespace ZenbeLio.Agg.UI
 			{
 				action();
 			}
-
-			return due.Count;
 		}
 	}
 }

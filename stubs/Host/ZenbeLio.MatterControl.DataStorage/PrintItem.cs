@@ -1,10 +1,8 @@
-// Plain stand-in for the host application's PrintItem: a named file of the library.
+// Plain stand-in for the host application's PrintItem: a file of the library.
 namespace ZenbeLio.MatterControl.DataStorage
 {
 	public class PrintItem
 	{
-		public string Name { get; set; }
-
 		public string FileLocation { get; set; }
 	}
 }

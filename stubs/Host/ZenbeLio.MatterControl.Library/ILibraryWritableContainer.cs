@@ -32,9 +32,6 @@ namespace ZenbeLio.MatterControl.Library
 	{
 		public LibraryItemChangedEventArgs(ILibraryItem libraryItem)
 		{
-			LibraryItem = libraryItem;
 		}
-
-		public ILibraryItem LibraryItem { get; }
 	}
 }

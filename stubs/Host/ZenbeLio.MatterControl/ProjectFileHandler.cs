@@ -20,7 +20,7 @@ namespace ZenbeLio.MatterControl
 			var folder = Path.Combine(Path.GetTempPath(), "ZenbeLio", "Projects", Guid.NewGuid().ToString("N"));
 			ZipFile.ExtractToDirectory(archivePath, folder);
 			return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
-				.Select(f => new PrintItem { Name = Path.GetFileNameWithoutExtension(f), FileLocation = f })
+				.Select(f => new PrintItem { FileLocation = f })
 				.ToList();
 		}
 	}

@@ -22,8 +22,6 @@ namespace ZenbeLio.VectorMath
 			}
 		}
 
-		public Vector3 Translation => new Vector3(this[3, 0], this[3, 1], this[3, 2]);
-
 		public static Matrix4X4 CreateTranslation(double x, double y, double z)
 		{
 			var m = Identity;
@@ -102,9 +100,5 @@ namespace ZenbeLio.VectorMath
 		public override bool Equals(object obj) => obj is Matrix4X4 other && Equals(other);
 
 		public override int GetHashCode() => Values.Aggregate(17, (h, v) => h * 31 + v.GetHashCode());
-
-		public static bool operator ==(Matrix4X4 a, Matrix4X4 b) => a.Equals(b);
-
-		public static bool operator !=(Matrix4X4 a, Matrix4X4 b) => !a.Equals(b);
 	}
 }

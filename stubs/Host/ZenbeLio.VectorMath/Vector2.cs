@@ -12,8 +12,6 @@ namespace ZenbeLio.VectorMath
 			Y = y;
 		}
 
-		public static Vector2 Zero => new Vector2(0, 0);
-
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
 
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);

@@ -1,6 +1,4 @@
 // Plain stand-in for the host application's Vector3: a point or direction in space.
-using System;
-
 namespace ZenbeLio.VectorMath
 {
 	public struct Vector3
@@ -25,13 +23,9 @@ namespace ZenbeLio.VectorMath
 
 		public static Vector3 One => new Vector3(1, 1, 1);
 
-		public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-
-		public static Vector3 operator *(Vector3 a, double s) => new Vector3(a.X * s, a.Y * s, a.Z * s);
 
 		public static Vector3 operator /(Vector3 a, double s) => new Vector3(a.X / s, a.Y / s, a.Z / s);
 
@@ -43,8 +37,6 @@ namespace ZenbeLio.VectorMath
 				v.X * m[0, 1] + v.Y * m[1, 1] + v.Z * m[2, 1] + m[3, 1],
 				v.X * m[0, 2] + v.Y * m[1, 2] + v.Z * m[2, 2] + m[3, 2]);
 		}
-
-		public Vector3 Transform(Matrix4X4 m) => Transform(this, m);
 
 		public override string ToString() => $"{X}, {Y}, {Z}";
 	}
