@@ -18,7 +18,6 @@ namespace S3GBoard
         public readonly byte[] Eeprom = new byte[Map.SIZE];
         readonly object sync = new object();
         readonly int[] position = new int[Axes];
-        readonly byte[] stepperVref = new byte[Axes];
         readonly Dictionary<int, Heater> heaters = new Dictionary<int, Heater>(); // tool * 2, + 1 for its platform
         readonly Dictionary<(int, byte), byte[]> toolSettings = new Dictionary<(int, byte), byte[]>();
         readonly SortedDictionary<string, byte[]> sdCard = new SortedDictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
@@ -28,7 +27,6 @@ namespace S3GBoard
         Thread playback;
         volatile bool paused;
         volatile int buildId;
-        int currentTool, enabledAxes, buildPercent, accelerationOn;
 
         public Board(string eepromImage)
         {
@@ -144,7 +142,6 @@ namespace S3GBoard
                     capture = null;
                     Array.Clear(position);
                     heaters.Clear();
-                    currentTool = enabledAxes = 0;
                     break;
                 case Host.LIST_FILES:
                     if (r.U8() != 0 || fileList == null)
@@ -192,7 +189,7 @@ namespace S3GBoard
                         break;
                     }
                 case Host.DELAY: r.U32(); break;
-                case Host.CHANGE_TOOL: currentTool = r.U8(); break;
+                case Host.CHANGE_TOOL: r.U8(); break;
                 case Host.WAIT_FOR_TOOL: case Host.WAIT_FOR_PLATFORM: r.U8(); r.U16(); r.U16(); break;
                 case Host.TOOL_COMMAND:
                     {
@@ -200,12 +197,7 @@ namespace S3GBoard
                         byte sub = r.U8();
                         return ToolAction(tool, sub, r.Bytes(r.U8()));
                     }
-                case Host.ENABLE_AXES:
-                    {
-                        int flags = r.U8();
-                        enabledAxes = (flags & 128) != 0 ? enabledAxes | (flags & 31) : enabledAxes & ~(flags & 31);
-                        break;
-                    }
+                case Host.ENABLE_AXES: r.U8(); break;
                 case Host.QUEUE_ABSOLUTE_POINT_NEW: Move(r, 0); r.U32(); break;
                 case Host.SET_POSITION: Move(r, 0); break;
                 case Host.QUEUE_POINT_NEW:
@@ -243,16 +235,7 @@ namespace S3GBoard
                         }
                         break;
                     }
-                case Host.SET_POT_VALUE:
-                    {
-                        int stepper = r.U8();
-                        byte value = (byte)r.U8();
-                        if (stepper < Axes)
-                        {
-                            stepperVref[stepper] = value;
-                        }
-                        break;
-                    }
+                case Host.SET_POT_VALUE: r.U8(); r.U8(); break; // stepper, reference value
                 case Host.SET_RGB_LED:
                     {
                         byte[] led = r.Bytes(5); // red, green, blue, blink, effect
@@ -273,12 +256,12 @@ namespace S3GBoard
                         }
                         break;
                     }
-                case Host.UPDATE_BUILD_PROGRESS: buildPercent = r.U8(); r.U8(); break;
+                case Host.UPDATE_BUILD_PROGRESS: r.U8(); r.U8(); break;
                 case Host.PLAY_SONG: Show("song " + r.U8()); break;
                 case Host.LEGACY_RESET_TO_FACTORY: r.U8(); r.U8(); Factory(); break;
                 case Host.STORE_HOST_ACTION: r.U32(); buildName = r.CString(); Show("build start " + buildName); break;
                 case Host.SEND_HOST_NOTIFICATION: Show("build end " + r.U8()); break;
-                case Host.QUEUE_AND_SET_ACCELERATION_TOGGLE: accelerationOn = r.U8(); break;
+                case Host.QUEUE_AND_SET_ACCELERATION_TOGGLE: r.U8(); break;
                 case Host.ADVANCED_VERSION_INFO: r.Bytes(20); break;
                 case Host.PAUSE_AT_ZPOS: r.U32(); break;
                 case Host.RECALL_HOST_ACTION: r.U8(); r.U8(); break;
