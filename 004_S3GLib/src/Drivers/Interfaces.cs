@@ -79,7 +79,6 @@ namespace S3GLib.Drivers
 		SDResponseCode beginCapture(String filename);
 		int endCapture();
 		SDResponseCode playback(String filename);
-		List<String> getFileList();
 	}
 
 	/// <summary>A machine with a display and buttons.</summary>
