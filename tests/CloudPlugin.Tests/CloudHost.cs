@@ -112,17 +112,20 @@ namespace CloudPlugin.Tests
 			return Page<SignInToAccountForm>();
 		}
 
-		/// <summary>Signs in through the top bar and the form, and waits until the sign-in is complete.</summary>
+		/// <summary>
+		/// Signs in through the top bar and the form, waits until the sign-in is complete and closes
+		/// the page it ends on (none while a printer is open).
+		/// </summary>
 		public static void SignIn(string user, string password)
 		{
 			var form = OpenSignIn();
 			Type(form, "Sign In User Name Edit", user);
 			Type(form, "Sign In Password Edit", password);
 			Click(Find<GuiWidget>(form, "Sign In Button"));
-			Pump(() => DialogWindow.OpenWindows.LastOrDefault()?.ActivePage is DialogPage page
-				&& !(page is SignInToAccountForm) && !(page is SyncingPrintersPage), "the sign-in to complete");
+			Pump(() => AuthenticationData.Instance.ActiveSessionKey != null
+				&& !(DialogWindow.OpenWindows.LastOrDefault()?.ActivePage is SignInToAccountForm or SyncingPrintersPage), "the sign-in to complete");
 			Pump(() => Find<TextWidget>(TopBar, "Authenticated Username")?.Text == AuthenticationData.Instance.ActiveSessionUsername, "the user's name in the top bar");
-			DialogWindow.OpenWindows.Last().Close();
+			DialogWindow.OpenWindows.LastOrDefault()?.Close();
 		}
 
 		public static string ErrorText(GuiWidget page)

@@ -3,7 +3,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using WebServices;
 using Xunit;
-using ZenbeLio.Agg.UI;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.Plugins.CloudServices;
 using ZenbeLio.MatterControl.PrinterCommunication;
@@ -30,16 +29,6 @@ namespace CloudPlugin.Tests
 			return printer;
 		}
 
-		/// <summary>Signs in through the top bar while a printer is open: the dialog closes once the sync is done.</summary>
-		public static void SignInWithPrinter(string user, string password)
-		{
-			var form = OpenSignIn();
-			Type(form, "Sign In User Name Edit", user);
-			Type(form, "Sign In Password Edit", password);
-			Click(Find<GuiWidget>(form, "Sign In Button"));
-			Pump(() => !DialogWindow.OpenWindows.Any() && AuthenticationData.Instance.ActiveSessionKey != null, "the sign-in to complete");
-		}
-
 		private static string[] Statuses(string deviceToken)
 		{
 			lock (Server.Data)
@@ -61,7 +50,7 @@ namespace CloudPlugin.Tests
 			var printer = new PrinterConfig(settings);
 			ApplicationController.Instance.ActivePrinters.Add(printer);
 
-			SignInWithPrinter(user.Name, user.Password);
+			SignIn(user.Name, user.Password);
 			Pump(() => printer.Settings.GetValue("device_token") is string token && token != "" && Statuses(token).Any(), "the registered printer's status");
 		}
 
@@ -71,7 +60,7 @@ namespace CloudPlugin.Tests
 			var user = Start();
 			var printer = AddPrinter(user.Name, "status-" + user.Name);
 			string token = printer.Settings.GetValue("device_token");
-			SignInWithPrinter(user.Name, user.Password);
+			SignIn(user.Name, user.Password);
 
 			printer.Connection.CommunicationState = CommunicationStates.Connected;
 			Pump(() => Statuses(token).Contains("Connected: "), "the connected status");

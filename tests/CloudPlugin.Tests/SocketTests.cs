@@ -22,7 +22,7 @@ namespace CloudPlugin.Tests
 			var user = Start();
 			var printer = PrinterStatusTests.AddPrinter(user.Name, "socket-" + user.Name);
 			printer.Bed.Scene.Children.Add(AutopilotMulti.Create().Result);
-			PrinterStatusTests.SignInWithPrinter(user.Name, user.Password);
+			SignIn(user.Name, user.Password);
 			var root = ApplicationController.Instance.Library.RootLibaryContainer;
 			root.Load();
 			var library = root.ChildContainers.First(c => c.Name == "My Library").GetContainer(null).Result;
