@@ -13,14 +13,6 @@ namespace S3GLib.Drivers
 	{
 		private double buildTime = 0;   // seconds
 
-		public EstimationDriver()
-		{
-			currentPosition = new Point5d();
-			setInitialized(true);
-		}
-
-		public override String getDriverName() { return "Estimator"; }
-
 		protected override Point5d reconcilePosition() { return new Point5d(); }
 
 		public override void queuePoint(Point5d p, double feedrate)
