@@ -13,7 +13,6 @@ namespace S3GLib.Machine
 	{
 		private Direct directBuilder;
 		private SDCardCapture sdcc;
-		private bool ended = false;
 
 		public bool setupFailed = true;
 
@@ -42,11 +41,7 @@ namespace S3GLib.Machine
 			{
 				return false;
 			}
-			if (!ended)
-			{
-				ended = true;
-				Base.logger.info("Wrote " + sdcc.endCapture() + " bytes to the SD card");
-			}
+			Base.logger.info("Wrote " + sdcc.endCapture() + " bytes to the SD card");
 			return true;
 		}
 
