@@ -30,7 +30,7 @@ namespace WebServices
 		{
 			lock (Data)
 			{
-				var root = new StandInData.Collection { Key = Data.NewKey("col"), Name = name, Owner = name, Created = StandInData.Now(), Modified = StandInData.Now() };
+				var root = new StandInData.Collection { Key = Data.NewKey("col"), Name = name, Owner = name };
 				Data.Collections[root.Key] = root;
 				var user = new StandInData.User { Name = name, Email = email, Password = password, RootCollectionKey = root.Key };
 				Data.Users[name] = user;
@@ -141,12 +141,8 @@ namespace WebServices
 						["DeviceToken"] = d.Token,
 						["DeviceMake"] = d.Make,
 						["DeviceModel"] = d.Model,
-						["DeviceStatus"] = d.Status,
-						["DeviceDisplayStatus"] = d.Description,
-						["DeviceIsOnline"] = d.Status == null ? "false" : "true",
 						["IsDeleted"] = d.IsDeleted,
 						["IsInvalid"] = d.Versions.Count == 0,
-						["ClientIsAvailable"] = "true",
 						["ActivePrinterProfileSHA1"] = d.ActiveProfileSha1,
 						["ShortID"] = d.ShortID
 					}).ToList()

@@ -20,23 +20,9 @@ namespace WebServices
 		{
 			["Key"] = item.Key,
 			["Name"] = item.Name,
-			["Description"] = "",
 			["DownloadLink"] = BaseUrl + "download/" + item.FileKey,
 			["FileExtension"] = Path.GetExtension(item.FileName).TrimStart('.').ToLower(),
-			["FileKey"] = item.FileKey,
-			["FileSizeBytes"] = Data.Files.TryGetValue(item.FileKey, out var bytes) ? bytes.Length : 0,
-			["ItemType"] = "file",
-			["DateTimeCreated"] = item.Created
-		};
-
-		private static Dictionary<string, object> CollectionReference(StandInData.Collection c, IEnumerable<StandInData.Collection> children) => new Dictionary<string, object>
-		{
-			["Key"] = c.Key,
-			["Name"] = c.Name,
-			["ItemCount"] = c.ItemKeys.Count,
-			["ChildCollectionCount"] = children.Count(),
-			["DateTimeCreated"] = c.Created,
-			["DateTimeModified"] = c.Modified
+			["FileKey"] = item.FileKey
 		};
 
 		private StandInData.Collection OwnCollection(string key, string user)
@@ -49,8 +35,6 @@ namespace WebServices
 			return Data.Items.TryGetValue(key ?? "", out var item) && item.Owner == user ? item : null;
 		}
 
-		private bool SharedWith(string user, string itemKey) => Data.SharedWith.TryGetValue(user, out var keys) && keys.Contains(itemKey);
-
 		/// <summary>Runs a handler for a signed-in user; an unknown session token gets error 32.</summary>
 		private void UserPost(string path, Func<Dictionary<string, string>, string, object> handler)
 		{
@@ -62,7 +46,6 @@ namespace WebServices
 			const string dfs = "/api/1/client/";
 			UserPost(dfs + "collection/retrieve", (v, user) =>
 			{
-				var own = Data.Collections.Values.Where(c => c.Owner == user).ToList();
 				var items = new List<(StandInData.Item item, string permission)>();
 				string keyName = Get(v, "CollectionKeyName");
 				var collection = Get(v, "CollectionKey") is string key ? OwnCollection(key, user)
@@ -81,24 +64,17 @@ namespace WebServices
 					return Error("", "Unknown collection");
 				}
 
-				var children = own.Where(c => collection != null && c.ParentKey == collection.Key);
-				var parent = collection?.ParentKey == null ? null : Data.Collections.GetValueOrDefault(collection.ParentKey);
+				var children = Data.Collections.Values.Where(c => c.Owner == user && collection != null && c.ParentKey == collection.Key);
 				return new Dictionary<string, object>
 				{
 					["Status"] = "success",
 					["Collection"] = new Dictionary<string, object>
 					{
 						["Key"] = collection?.Key ?? SharedCollectionKey,
-						["Name"] = collection?.Name ?? "Shared With Me",
 						["IsLocked"] = collection == null,
-						["ItemCount"] = items.Count,
-						["DateTimeCreated"] = collection?.Created,
-						["DateTimeModified"] = collection?.Modified,
-						["ParentCollection"] = parent == null ? null : CollectionReference(parent, own.Where(c => c.ParentKey == parent.Key)),
-						["ChildCollections"] = children.Select(c => CollectionReference(c, own.Where(x => x.ParentKey == c.Key))).ToList(),
+						["ChildCollections"] = children.Select(c => new Dictionary<string, object> { ["Key"] = c.Key, ["Name"] = c.Name }).ToList(),
 						["ChildPermissions"] = items.Select(i => new Dictionary<string, object>
 						{
-							["DateTimeCreated"] = i.item.Created,
 							["PermissionType"] = i.permission,
 							["DigitalItem"] = ItemData(i.item)
 						}).ToList()
@@ -113,7 +89,7 @@ namespace WebServices
 					return Error("", "Unknown collection");
 				}
 
-				var collection = new StandInData.Collection { Key = Data.NewKey("col"), Name = Get(v, "CollectionName"), Owner = user, ParentKey = parent.Key, Created = StandInData.Now(), Modified = StandInData.Now() };
+				var collection = new StandInData.Collection { Key = Data.NewKey("col"), Name = Get(v, "CollectionName"), Owner = user, ParentKey = parent.Key };
 				Data.Collections[collection.Key] = collection;
 				return Ok("CollectionKey", collection.Key);
 			});
@@ -147,7 +123,6 @@ namespace WebServices
 				}
 
 				collection.Name = Get(v, "CollectionName");
-				collection.Modified = StandInData.Now();
 				return Ok();
 			});
 			UserPost(dfs + "item/edit", (v, user) =>
@@ -190,16 +165,6 @@ namespace WebServices
 				}
 
 				return Ok();
-			});
-			UserPost(dfs + "item/retrieve", (v, user) =>
-			{
-				string key = Get(v, "DigitalItemKey") ?? "";
-				if (OwnItem(key, user) == null && !SharedWith(user, key))
-				{
-					return Error("", "Unknown item");
-				}
-
-				return new Dictionary<string, object> { ["Status"] = "success", ["DigitalItemKey"] = key, ["DigitalItem"] = ItemData(Data.Items[key]) };
 			});
 
 			// Files: an upload URL for a new item in a collection (or a new file for an item), then
@@ -246,7 +211,7 @@ namespace WebServices
 				Data.Files[upload["FileKey"]] = content.ToArray();
 				if (upload.ContainsKey("CollectionKey"))
 				{
-					Data.Items[upload["ItemKey"]] = new StandInData.Item { Key = upload["ItemKey"], Name = upload["Name"], Owner = upload["User"], FileName = upload["FileName"] ?? file.FileName, Created = StandInData.Now() };
+					Data.Items[upload["ItemKey"]] = new StandInData.Item { Key = upload["ItemKey"], Name = upload["Name"], Owner = upload["User"], FileName = upload["FileName"] ?? file.FileName };
 					Data.Collections[upload["CollectionKey"]].ItemKeys.Add(upload["ItemKey"]);
 				}
 

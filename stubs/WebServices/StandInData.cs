@@ -34,13 +34,13 @@ namespace WebServices
 
 		public class Collection
 		{
-			public string Key, Name, Owner, ParentKey, Created, Modified;
+			public string Key, Name, Owner, ParentKey;
 			public List<string> ItemKeys = new List<string>();
 		}
 
 		public class Item
 		{
-			public string Key, Name, Owner, FileKey, FileName, Created;
+			public string Key, Name, Owner, FileKey, FileName;
 		}
 
 		public class Transfer

@@ -27,7 +27,7 @@ namespace CloudPlugin.Tests
 		private static (string User, StandInData.Item Item, CloudSharePage Page) ShareAnItem()
 		{
 			var user = Start();
-			var item = new StandInData.Item { Key = "item-" + user.Name, Name = "gear.stl", Owner = user.Name, FileKey = "file-" + user.Name, FileName = "gear.stl", Created = StandInData.Now() };
+			var item = new StandInData.Item { Key = "item-" + user.Name, Name = "gear.stl", Owner = user.Name, FileKey = "file-" + user.Name, FileName = "gear.stl" };
 			Server.Data.Items[item.Key] = item;
 			Server.Data.Files[item.FileKey] = new byte[] { 1 };
 			Server.Data.Collections[Server.Data.Users[user.Name].RootCollectionKey].ItemKeys.Add(item.Key);

@@ -34,7 +34,7 @@ namespace CloudPlugin.Tests
 			// an item added elsewhere: the service tells the user's channel
 			lock (Server.Data)
 			{
-				var item = new StandInData.Item { Key = "pushed-" + user.Name, Name = "pushed.stl", Owner = user.Name, FileKey = "none", FileName = "pushed.stl", Created = StandInData.Now() };
+				var item = new StandInData.Item { Key = "pushed-" + user.Name, Name = "pushed.stl", Owner = user.Name, FileKey = "none", FileName = "pushed.stl" };
 				Server.Data.Items[item.Key] = item;
 				Server.Data.Collections[Server.Data.Users[user.Name].RootCollectionKey].ItemKeys.Add(item.Key);
 			}
