@@ -17,7 +17,7 @@ namespace ZenbeLio.MatterControl.Library
 			this.CollectionKeyName = collectionKeyName;
 		}
 
-		public string ID { get; set; }
+		public string ID { get; }
 
 		public string Name { get; set; }
 
