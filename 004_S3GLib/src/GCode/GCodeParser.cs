@@ -30,8 +30,7 @@ namespace S3GLib.GCode
 			this.driver = driver;
 			Point5d current = driver.getCurrentPosition(false);
 			position = current ?? new Point5d();
-			MachineModel model = driver.getMachine();
-			tool = model != null ? model.CurrentTool : 0;
+			tool = driver.getMachine().CurrentTool;
 		}
 
 		/// <summary>Adds the commands of one line to the queue; a line with nothing to do adds none.</summary>
