@@ -26,7 +26,6 @@ namespace S3GLib.Drivers
 		protected String buildingFileName = "";
 		protected List<Point3d> offsets = new List<Point3d>();
 		protected Point5d currentPosition = null;
-		protected int buildToFileVersion = 0;
 
 		private bool initialized = false;
 		private DriverError error = null;
@@ -83,7 +82,7 @@ namespace S3GLib.Drivers
 		public virtual String getConfigValue(String key, String baseline) { return baseline; }
 
 		/// <summary>The .x3g version a build to file targets (see BotToFileVersionInfo); 0 lets the connected bot decide.</summary>
-		public int getBuildToFileVersion() { return buildToFileVersion; }
+		public int getBuildToFileVersion() { return (int)BotToFileVersionInfo.NONE; }
 		#endregion
 
 		#region Position and motion
