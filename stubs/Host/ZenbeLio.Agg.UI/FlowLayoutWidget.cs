@@ -3,7 +3,7 @@ namespace ZenbeLio.Agg.UI
 {
 	public enum FlowDirection
 	{
-		LeftToRight, BottomToTop, RightToLeft, TopToBottom
+		LeftToRight, TopToBottom
 	}
 
 	public class FlowLayoutWidget : GuiWidget

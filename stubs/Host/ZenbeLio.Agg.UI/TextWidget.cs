@@ -5,7 +5,7 @@ namespace ZenbeLio.Agg.UI
 {
 	public enum Justification
 	{
-		Left, Center, Right
+		Left
 	}
 
 	public class TextWidget : GuiWidget

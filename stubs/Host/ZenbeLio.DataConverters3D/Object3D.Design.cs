@@ -8,7 +8,7 @@ namespace ZenbeLio.DataConverters3D
 	[Flags]
 	public enum InvalidateType
 	{
-		Children = 1, Color = 2, Content = 4, DisplayValues = 8, Matrix = 16, Mesh = 32, Name = 64, Properties = 128
+		DisplayValues = 8, Properties = 128
 	}
 
 	public class InvalidateArgs : EventArgs
@@ -30,8 +30,6 @@ namespace ZenbeLio.DataConverters3D
 
 		public virtual bool Printable => true;
 
-		public event EventHandler<InvalidateArgs> Invalidated;
-
 		public void Invalidate(InvalidateType invalidateType)
 		{
 			OnInvalidate(new InvalidateArgs(this, invalidateType));
@@ -39,7 +37,6 @@ namespace ZenbeLio.DataConverters3D
 
 		public virtual void OnInvalidate(InvalidateArgs invalidateArgs)
 		{
-			Invalidated?.Invoke(this, invalidateArgs);
 		}
 
 		public virtual Task Rebuild()

@@ -4,8 +4,6 @@ namespace ZenbeLio.DataConverters3D
 	public enum PrintOutputTypes
 	{
 		Default,
-		Solid,
-		Support,
-		Hole
+		Support
 	}
 }

@@ -16,8 +16,6 @@ namespace ZenbeLio.DataConverters3D
 			this.onAdded = onAdded;
 		}
 
-		public event EventHandler ItemsModified;
-
 		public int Count => items.Count;
 
 		public T this[int index] => items[index];
@@ -36,8 +34,6 @@ namespace ZenbeLio.DataConverters3D
 
 				items = copy;
 			}
-
-			ItemsModified?.Invoke(this, EventArgs.Empty);
 		}
 
 		public int IndexOf(T item) => items.IndexOf(item);

@@ -1,5 +1,4 @@
 // Plain stand-in for the host application's SimpleTabs: a tab bar and the tabs' contents; only the active tab's content is visible.
-using System;
 using System.Collections.Generic;
 using ZenbeLio.Agg.UI;
 
@@ -25,8 +24,6 @@ namespace ZenbeLio.MatterControl.PartPreviewWindow
 
 		public int TabCount => allTabs.Count;
 
-		public event EventHandler ActiveTabChanged;
-
 		public ITab ActiveTab
 		{
 			get => activeTab;
@@ -39,8 +36,6 @@ namespace ZenbeLio.MatterControl.PartPreviewWindow
 					{
 						tab.TabContent.Visible = tab == value;
 					}
-
-					ActiveTabChanged?.Invoke(this, EventArgs.Empty);
 				}
 			}
 		}

@@ -10,7 +10,7 @@ namespace ZenbeLio.MatterControl.PrinterCommunication
 
 	public enum TurnOff
 	{
-		Now, AfterDelay
+		AfterDelay
 	}
 
 	public partial class PrinterConnection

@@ -3,12 +3,7 @@ namespace ZenbeLio.RenderOpenGl
 {
 	public enum RenderTypes
 	{
-		Hidden,
 		Shaded,
-		Outlines,
-		NonManifold,
-		Polygons,
-		Overhang,
 		Materials,
 	}
 }
