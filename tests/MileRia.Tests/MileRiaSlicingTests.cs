@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
@@ -19,27 +18,6 @@ namespace MileRia.Tests
     [Collection("MileRia")]
     public class MileRiaSlicingTests
     {
-        static MileRiaSlicingTests()
-        {
-            // The engines from Debian's packages, laid in the install folder where the code looks.
-            Link("CuraEngine", "CuraEngine", "/usr/bin/CuraEngine");
-            Link("PrusaSlicer", "prusa-slicer", "/usr/bin/prusa-slicer");
-            if (Environment.GetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH") == null)
-            {
-                Environment.SetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH", "/opt/cura/usr/share/cura/resources/definitions");
-            }
-        }
-
-        static void Link(string folder, string name, string target)
-        {
-            var path = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, folder, name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            if (!File.Exists(path))
-            {
-                File.CreateSymbolicLink(path, target);
-            }
-        }
-
         static PrinterConfig PrinterWithTwoBoxes(string printerName)
         {
             var machines = ApplicationController.Instance.WMachine;

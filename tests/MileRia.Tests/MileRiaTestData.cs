@@ -21,13 +21,28 @@ namespace MileRia.Tests
     {
         public static string Folder { get; private set; }
 
-        // Before any host singleton starts: the user data folder is a fresh folder of this run.
+        // Before any host singleton starts: the user data and install folders are fresh folders of this run.
         [ModuleInitializer]
         public static void PointHostAtTestFolder()
         {
             Folder = Directory.CreateTempSubdirectory("mileria-tests").FullName;
             ApplicationDataStorage.ApplicationUserDataPath = Path.Combine(Folder, "user");
             ApplicationDataStorage.Instance.ApplicationPath = Path.Combine(Folder, "app");
+
+            // The engines from Debian's packages, laid in the install folder where the code looks.
+            Link("CuraEngine", "CuraEngine", "/usr/bin/CuraEngine");
+            Link("PrusaSlicer", "prusa-slicer", "/usr/bin/prusa-slicer");
+            if (Environment.GetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH") == null)
+            {
+                Environment.SetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH", "/opt/cura/usr/share/cura/resources/definitions");
+            }
+        }
+
+        static void Link(string folder, string name, string target)
+        {
+            var path = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, folder, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.CreateSymbolicLink(path, target);
         }
 
         /// <summary>An ASCII STL of an axis-aligned box from min to max.</summary>

@@ -118,8 +118,6 @@ namespace MileRia.Tests
             Assert.Equal(1, slicer.JsonFile.GetComboSupportIndex());
             Assert.False(view.SpecialRow["material_bed_temperature"].Enabled);
 
-            // The engine as the slicing tests lay it out.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MileRiaSlicingTests).TypeHandle);
             slicer.Current = Belraren.Slicing.EngineType.CuraEngine;
             printer.Bed.Scene.Children.Modify(list => list.Add(Object3D.Load(WriteBox("view-box.stl", 90, 90, 0, 100, 100, 3), default)));
             var gcodePath = Path.Combine(Folder, "view.gcode");
