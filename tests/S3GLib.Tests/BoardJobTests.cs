@@ -194,6 +194,8 @@ namespace S3GLib.Tests
 			driver.sendBeep(1000, 100, 0);
 			driver.displayMessage(5, "Hello from the host, in two parts", false);
 			Assert.True(driver.isFinished());
+			foreach (string shown in new[] { "fan 0 on", "led 255 0 0", "beep 1000 Hz 100 ms", "lcd Hello from the host, in two parts" })
+				Assert.True(c.Board.Saw(shown), "the board did not show: " + shown);
 		}
 
 		[Fact]
