@@ -88,11 +88,10 @@ namespace MileRia.Tests
             Assert.Equal(20, json.GetUISettingNumberValue("infill_sparse_density"));
             json.SetSettingValue("speed_print", 55.5);
             json.SetSettingValue("support_extruder_nr", 2);
-            json.RightExtruder = 1;
             json.UpdateExtruderNrFromUI();
             Assert.Equal(55.5, json.GetDefaultSettingNumberValue("speed_print"));
             Assert.Equal(2, json.GetUISettingNumberValue("support_extruder_nr"));
-            Assert.Equal(0, json.GetDefaultSettingNumberValue("support_extruder_nr"));
+            Assert.Equal(1, json.GetDefaultSettingNumberValue("support_extruder_nr"));
             Assert.False(File.Exists(json.MaterialJsonPath));
 
             json.SaveAllJsonFile();

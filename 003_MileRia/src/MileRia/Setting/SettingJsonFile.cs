@@ -37,8 +37,8 @@ namespace MileRia.Setting
         public List<string> ProfileList { get; } = new List<string>();
         public List<string> MaterialList { get; } = new List<string>();
         public bool isNeedNozzleJson { get; set; }
-        public int DefaultExtruder { get; set; } = 0;
-        public int RightExtruder { get; set; } = 0;
+        public int DefaultExtruder { get; }
+        public int RightExtruder { get; }
 
         public string MaterialJsonPath => JsonPath("material");
         public string NozzleJsonPath => JsonPath("nozzle");
