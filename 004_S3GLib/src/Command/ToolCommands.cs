@@ -1,6 +1,4 @@
-using System.Drawing;
 using S3GLib.Drivers;
-using S3GLib.Machine;
 
 namespace S3GLib.Command
 {
@@ -172,20 +170,6 @@ namespace S3GLib.Command
 		{
 			if (open) driver.openValve(tool); else driver.closeValve(tool);
 		}
-	}
-
-	public class SetLedStrip : DriverCommand
-	{
-		private Color color;
-		private int effect;
-
-		public SetLedStrip(Color color, int effect)
-		{
-			this.color = color;
-			this.effect = effect;
-		}
-
-		public void run(Driver driver) { driver.setLedStrip(color, effect); }
 	}
 
 	public class Beep : DriverCommand

@@ -56,7 +56,6 @@ namespace S3GLib.Drivers
 		void disableFan(int toolhead);
 		void openValve(int toolhead);
 		void closeValve(int toolhead);
-		void setLedStrip(System.Drawing.Color color, int effectId);
 		void sendBeep(int frequencyHz, int durationMs, int effectId);
 	}
 
