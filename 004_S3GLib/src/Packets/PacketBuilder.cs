@@ -11,7 +11,6 @@ namespace S3GLib.Packets
 	public class PacketBuilder
 	{
 		public const byte START_BYTE = 0xD5;
-		public const int MAX_PAYLOAD = 32;
 
 		private List<byte> payload = new List<byte>();
 
@@ -48,7 +47,7 @@ namespace S3GLib.Packets
 		/// <summary>Adds up to max characters and a NUL; returns the number of characters added.</summary>
 		public int addString(string s, int max)
 		{
-			int count = Math.Min(s == null ? 0 : s.Length, max);
+			int count = Math.Min(s.Length, max);
 			for (int i = 0; i < count; i++)
 				add8(s[i]);
 			add8(0);
@@ -57,8 +56,6 @@ namespace S3GLib.Packets
 
 		public byte[] getPacket()
 		{
-			if (payload.Count > MAX_PAYLOAD)
-				Base.logger.severe("Packet payload of " + payload.Count + " bytes is longer than " + MAX_PAYLOAD);
 			byte[] packet = new byte[payload.Count + 3];
 			packet[0] = START_BYTE;
 			packet[1] = (byte)payload.Count;
