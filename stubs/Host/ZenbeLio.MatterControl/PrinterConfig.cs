@@ -5,7 +5,7 @@ using ZenbeLio.MatterControl.SlicerConfiguration;
 
 namespace ZenbeLio.MatterControl
 {
-	public partial class PrinterConfig : IDisposable
+	public partial class PrinterConfig
 	{
 		public PrinterConfig(PrinterSettings settings)
 		{
@@ -23,11 +23,5 @@ namespace ZenbeLio.MatterControl
 		public PrinterConnection Connection { get; }
 
 		public event EventHandler Disposed;
-
-		public void Dispose()
-		{
-			Connection.Disable();
-			Disposed?.Invoke(this, EventArgs.Empty);
-		}
 	}
 }
