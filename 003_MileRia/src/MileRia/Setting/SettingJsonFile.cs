@@ -32,11 +32,11 @@ namespace MileRia.Setting
         };
 
         public Func<(bool, int)> IsSingleMaterialModels { get; set; }
-        public bool AutoSave { get; set; }
+        public bool AutoSave { get; }
         public JObject UiJson { get; private set; }
         public List<string> ProfileList { get; } = new List<string>();
         public List<string> MaterialList { get; } = new List<string>();
-        public bool isNeedNozzleJson { get; set; }
+        public bool isNeedNozzleJson { get; }
         public int DefaultExtruder { get; }
         public int RightExtruder { get; }
 
