@@ -1,41 +1,18 @@
-// Plain stand-in for the host application's RoundedToggleSwitch: a click flips Checked and raises CheckedStateChanged.
-using System;
+// Plain stand-in for the host application's RoundedToggleSwitch: a check box shown as a switch; a click flips Checked and raises CheckedStateChanged.
 using ZenbeLio.Agg;
 using ZenbeLio.Agg.UI;
 
 namespace ZenbeLio.MatterControl.CustomWidgets
 {
-	public class RoundedToggleSwitch : GuiWidget
+	public class RoundedToggleSwitch : CheckBox
 	{
-		private bool isChecked;
-
 		public RoundedToggleSwitch(ThemeConfig theme)
+			: base("")
 		{
 		}
 
 		public Color activeBarColor;
 
 		public Color inactiveBarColor;
-
-		public event EventHandler CheckedStateChanged;
-
-		public bool Checked
-		{
-			get => isChecked;
-			set
-			{
-				if (isChecked != value)
-				{
-					isChecked = value;
-					CheckedStateChanged?.Invoke(this, EventArgs.Empty);
-				}
-			}
-		}
-
-		public override void OnClick(MouseEventArgs mouseEvent)
-		{
-			Checked = !Checked;
-			base.OnClick(mouseEvent);
-		}
 	}
 }
