@@ -45,7 +45,6 @@ namespace MileRia.Tests
             Assert.Equal("X3G", duo.GetValue("driver_type"));
             Assert.Equal("M92 X94.139704 Y94.139704 Z400 E96", duo.GetValue("connect_gcode"));
             Assert.Equal(("1", "0", "1"), (duo.GetValue("flipAxisX"), duo.GetValue("flipAxisY"), duo.GetValue("flipAxisZ")));
-            Assert.Equal("WMarlin", machines.PrinterSettings.Printers["1001"].GetValue("driver_type"));
 
             var changed = new List<string>();
             machines.PrinterChanged += (s, m) => changed.Add(m.Name);

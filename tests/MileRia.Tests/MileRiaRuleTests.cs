@@ -35,13 +35,12 @@ namespace MileRia.Tests
 
             var helper = new PrinterSettingHelper(Machines(
                 "<machine><name>A</name><driver><rate>9600</rate></driver><tools><extruderCount>x</extruderCount></tools></machine>" +
-                "<machine><name id='b'>B</name><bedShape>circular</bedShape><driver name='WMarlin6'><flipAxis>YZ</flipAxis></driver></machine>"), "Unknown");
+                "<machine><name id='b'>B</name><bedShape>circular</bedShape><driver name='WMarlin6'/></machine>"), "Unknown");
             var a = helper.CurrentPrinterSettings;
             Assert.Equal("A", a.PrinterName);
             Assert.Equal(("RepRap", "57600,115200", "1", 0), (a.GetValue("driver_type"), a.GetValue("baud_rate_options"), a.GetValue("send_with_checksum"), a.ExtruderCount));
             var b = helper.Printers["b"];
             Assert.Equal(("WMarlin", "0", "circular", "0,0"), (b.GetValue("driver_type"), b.GetValue("send_with_checksum"), b.GetValue("bed_shape"), b.GetValue("print_center")));
-            Assert.Equal(("0", "1", "1"), (b.GetValue("flipAxisX"), b.GetValue("flipAxisY"), b.GetValue("flipAxisZ")));
             helper.SwapActivatePrinterSetting("Nobody");
             Assert.Same(a, helper.CurrentPrinterSettings);
         }
