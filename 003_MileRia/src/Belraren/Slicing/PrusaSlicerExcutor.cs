@@ -23,12 +23,12 @@ namespace Belraren.Slicing
         /// <summary>
         /// The command line program, in the PrusaSlicer folder of the install folder.
         /// </summary>
-        public string ExecutablePath { get; private set; }
+        private readonly string executablePath;
 
         public PrusaSlicerExcutor(string appPath)
         {
             var name = OperatingSystem.IsWindows() ? "prusa-slicer-console.exe" : "prusa-slicer";
-            ExecutablePath = Path.Combine(appPath ?? "", "PrusaSlicer", name);
+            executablePath = Path.Combine(appPath ?? "", "PrusaSlicer", name);
         }
 
         public bool RunSlicing(string filePath, string configPath, string outputPath)
@@ -40,7 +40,7 @@ namespace Belraren.Slicing
 
             lastError = "";
             SlicingStateChanged?.Invoke(this, new WProgress(ProgressAction.StartSlicing, 0));
-            var startInfo = new ProcessStartInfo(ExecutablePath)
+            var startInfo = new ProcessStartInfo(executablePath)
             {
                 UseShellExecute = false,
                 CreateNoWindow = true,
