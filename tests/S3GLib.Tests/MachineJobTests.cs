@@ -109,7 +109,7 @@ namespace S3GLib.Tests
 		}
 
 		[Fact]
-		public void S3_BuildToFileTwiceWithWarmupCooldownAndEvents()
+		public void S3_BuildToFileAgainGivesAStandaloneFile()
 		{
 			var machine = new S3GLib.Machine.Machine();
 			machine.LoadMachineModel(MachineNode());
@@ -141,10 +141,12 @@ namespace S3GLib.Tests
 				Assert.Equal(400, BitConverter.ToInt32(packets[2].Args, 4));   // Y5
 				Assert.Equal(250, BitConverter.ToInt32(packets[6].Args, 0));
 
-				Convert(machine, new[] { "G1 X20 F1200" }, second);
-				Assert.Equal(new[] { HostCommands.TOOL_COMMAND, HostCommands.QUEUE_POINT_NEW, HostCommands.TOOL_COMMAND },
-					X3g.Read(File.ReadAllBytes(second)).Select(p => p.Command));
+				// each file stands alone: another file in between, then the same lines again, give the first file's bytes
+				Convert(machine, new[] { "G1 X20 E3 F1200", "M101" }, second);
+				Convert(machine, lines, second);
+				Assert.Equal(File.ReadAllBytes(first), File.ReadAllBytes(second));
 				Assert.Equal(new[] { MachineState.State.BUILDING_OFFLINE, MachineState.State.NOT_ATTACHED,
+					MachineState.State.BUILDING_OFFLINE, MachineState.State.NOT_ATTACHED,
 					MachineState.State.BUILDING_OFFLINE, MachineState.State.NOT_ATTACHED },
 					states.SkipWhile(s => s != MachineState.State.BUILDING_OFFLINE));
 			}

@@ -3748,6 +3748,9 @@ namespace S3GLib.Drivers
         {
             fs = new FileStream(path, FileMode.Create);
             fileCaptureOstream = new BinaryWriter(fs);
+            // a file stands alone: it starts from an unknown position with the extruder motor off
+            invalidatePosition();
+            stepperExtruderFanEnabled = false;
         }
 
         public void endFileCapture()
