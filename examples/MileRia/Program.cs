@@ -29,12 +29,13 @@ namespace MileRia.Example
 
             var output = Path.GetFullPath(args.Length > 1 ? args[1] : Path.ChangeExtension(args[0], ".gcode"));
 
-            // The host's part: an install folder holding the engine of Debian's cura-engine, and a user data folder.
+            // The host's part: an install folder holding the CuraEngine stand-in (over Debian's cura-engine), and a user
+            // data folder: ZENBELIO_USER_DATA_PATH, as the host stand-in takes it, or a new one.
             var folder = Directory.CreateTempSubdirectory("mileria-example").FullName;
-            ApplicationDataStorage.ApplicationUserDataPath = Path.Combine(folder, "user");
+            ApplicationDataStorage.ApplicationUserDataPath = Environment.GetEnvironmentVariable("ZENBELIO_USER_DATA_PATH") ?? Path.Combine(folder, "user");
             ApplicationDataStorage.Instance.ApplicationPath = Path.Combine(folder, "app");
             Directory.CreateDirectory(Path.Combine(folder, "app", "CuraEngine"));
-            File.CreateSymbolicLink(Path.Combine(folder, "app", "CuraEngine", "CuraEngine"), "/usr/bin/CuraEngine");
+            File.CreateSymbolicLink(Path.Combine(folder, "app", "CuraEngine", "CuraEngine"), Path.Combine(System.AppContext.BaseDirectory, "CuraEngine", "CuraEngine"));
             if (Environment.GetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH") == null)
             {
                 Environment.SetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH", "/opt/cura/usr/share/cura/resources/definitions");

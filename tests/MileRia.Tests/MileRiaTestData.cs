@@ -29,8 +29,8 @@ namespace MileRia.Tests
             ApplicationDataStorage.ApplicationUserDataPath = Path.Combine(Folder, "user");
             ApplicationDataStorage.Instance.ApplicationPath = Path.Combine(Folder, "app");
 
-            // The engines from Debian's packages, laid in the install folder where the code looks.
-            Link("CuraEngine", "CuraEngine", "/usr/bin/CuraEngine");
+            // The engines, laid in the install folder where the code looks: the CuraEngine stand-in over Debian's engine, Debian's PrusaSlicer.
+            Link("CuraEngine", "CuraEngine", Path.Combine(AppContext.BaseDirectory, "CuraEngine", "CuraEngine"));
             Link("PrusaSlicer", "prusa-slicer", "/usr/bin/prusa-slicer");
             if (Environment.GetEnvironmentVariable("CURA_ENGINE_SEARCH_PATH") == null)
             {
