@@ -21,24 +21,29 @@ namespace WebServices
 
 		private void MapStatusRoutes()
 		{
-			UserPost("/api/1/device/update-device-status", (v, user) =>
+			// A device's status: MHWebServices posts it under api/1, the cloud monitor's requests under api/v1.
+			foreach (string devicePath in new[] { "/api/1/device/", "/api/v1/device/" })
 			{
-				if (!Data.Devices.TryGetValue(Get(v, "DeviceToken") ?? "", out var d) || d.Owner != user)
+				UserPost(devicePath + "update-device-status", (v, user) =>
 				{
-					return Error("", "Unknown device");
-				}
+					if (!Data.Devices.TryGetValue(Get(v, "DeviceToken") ?? "", out var d) || d.Owner != user)
+					{
+						return Error("", "Unknown device");
+					}
 
-				d.Status = Get(v, "Status");
-				d.Description = Get(v, "Description");
-				Data.DeviceStatusUpdates.Add(v);
-				return Ok();
-			});
+					d.Status = Get(v, "Status");
+					d.Description = Get(v, "Description");
+					Data.DeviceStatusUpdates.Add(v);
+					return Ok();
+				});
+			}
+
 			UserPost("/api/1/device/update-device-history", (v, user) =>
 			{
 				Data.PrintHistory.Add(v);
 				return Ok();
 			});
-			UserPost("/api/1/device/get-image-upload-url", (v, user) =>
+			UserPost("/api/v1/device/get-image-upload-url", (v, user) =>
 			{
 				string token = Data.NewKey("image");
 				return Ok("ImageToken", token, "UploadUrl", BaseUrl + "upload/image/" + token);

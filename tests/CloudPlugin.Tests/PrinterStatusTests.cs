@@ -37,19 +37,25 @@ namespace CloudPlugin.Tests
 			}
 		}
 
-		[Fact]
-		public void APrinterTheSyncRegistersReportsItsStatus()
+		/// <summary>A printer of the user's profile store without a device token, open in the host: the sign-in's sync registers it.</summary>
+		public static PrinterConfig AddUnregisteredPrinter(string user)
 		{
-			var user = Start();
-			var store = ProfileManager.Load(user.Name);
+			var store = ProfileManager.Load(user);
 			Directory.CreateDirectory(store.ProfilesDirectory);
-			var settings = new PrinterSettings { ID = "new-" + user.Name, PrinterName = "New One" };
+			var settings = new PrinterSettings { ID = "new-" + user, PrinterName = "New One" };
 			File.WriteAllText(Path.Combine(store.ProfilesDirectory, settings.ID + ".printer"), JsonConvert.SerializeObject(settings));
 			store.Profiles.Add(new PrinterInfo { ID = settings.ID, Name = "New One", Make = "Acme", Model = "Mk1", ContentSHA1 = "sha" });
 			store.Save();
 			var printer = new PrinterConfig(settings);
 			ApplicationController.Instance.ActivePrinters.Add(printer);
+			return printer;
+		}
 
+		[Fact]
+		public void APrinterTheSyncRegistersReportsItsStatus()
+		{
+			var user = Start();
+			var printer = AddUnregisteredPrinter(user.Name);
 			SignIn(user.Name, user.Password);
 			Pump(() => printer.Settings.GetValue("device_token") is string token && token != "" && Statuses(token).Any(), "the registered printer's status");
 		}

@@ -20,9 +20,16 @@ namespace CloudPlugin.Tests
 		public void C15_PushedNoticesRefreshTheLibraryAndBringFilesAndTheStatusShowsTheSocket()
 		{
 			var user = Start();
-			var printer = PrinterStatusTests.AddPrinter(user.Name, "socket-" + user.Name);
-			printer.Bed.Scene.Children.Add(AutopilotMulti.Create().Result);
+			// another user's printer is open too; the user's own printer gets its device token from the sign-in's sync
+			var other = PrinterStatusTests.AddPrinter("other-" + user.Name, "other-" + user.Name);
+			var printer = PrinterStatusTests.AddUnregisteredPrinter(user.Name);
+			foreach (var p in new[] { other, printer })
+			{
+				p.Bed.Scene.Children.Add(AutopilotMulti.Create().Result);
+			}
+
 			SignIn(user.Name, user.Password);
+			Pump(() => printer.Settings.GetValue("device_token") is string t && t != "", "the sync to register the printer");
 			var root = ApplicationController.Instance.Library.RootLibaryContainer;
 			root.Load();
 			var library = root.ChildContainers.First(c => c.Name == "My Library").GetContainer(null).Result;
@@ -43,18 +50,21 @@ namespace CloudPlugin.Tests
 			Pump(() => library.Items.Any(i => i.Name == "pushed.stl"), "the library to reload");
 			statusWidget.Close();
 
-			// files sent to the printer: an event on its device channel names the transfer
+			// files sent to the printer the sync registered: an event on its device channel names the transfer
 			string token = printer.Settings.GetValue("device_token"), package = "sent-" + user.Name + ".gcode";
 			lock (Server.Data)
 			{
 				Server.Data.Transfers["transfer-" + user.Name] = new StandInData.Transfer { Key = "key-" + user.Name, DeviceToken = token, Files = { [package] = new byte[] { 1, 2, 3 } } };
+				Server.Data.Transfers["other-" + user.Name] = new StandInData.Transfer { Key = "other-" + user.Name, DeviceToken = other.Settings.GetValue("device_token"), Files = { ["other.gcode"] = new byte[] { 4 } } };
 			}
 
+			// one for another user's printer brings nothing
+			Server.PushDeviceEvent("other-" + user.Name, other.Settings.GetValue("device_token"), "FileTransfer", "other-" + user.Name, "files sent");
 			Server.PushDeviceEvent(user.Name, token, "FileTransfer", "transfer-" + user.Name, "files sent");
 			Pump(() => { lock (QueueData.Instance.Items) { return QueueData.Instance.Items.Any(i => Path.GetFileName(i) == package); } }, "the transferred file in the queue");
 			lock (QueueData.Instance.Items)
 			{
-				Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(QueueData.Instance.Items.Last(i => Path.GetFileName(i) == package)));
+				Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(QueueData.Instance.Items.Single()));
 				QueueData.Instance.Items.Clear();
 			}
 

@@ -8,7 +8,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 	/// </summary>
 	public class CloudMonitorWebRequestBase : WebRequestBase
 	{
-		protected static string baseUrl = CloudServices2.ServiceUrls.Appspot + "device/";
+		protected static string baseUrl = MatterControlApplication.MCWSBaseUri + "/api/v1/device/";
 		protected string errorCode;
 
 		protected int SyncFeatureSet { get; } = 3;

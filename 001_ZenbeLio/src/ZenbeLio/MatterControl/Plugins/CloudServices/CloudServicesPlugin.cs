@@ -51,7 +51,17 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		public void Initialize()
 		{
 			ProfileSyncService = new ProfileSyncService();
-			ProfileSyncService.DeviceTokenAcquired += (s, e) => ReportPrinter(s as PrinterConfig);
+			ProfileSyncService.DeviceTokenAcquired += (s, e) =>
+			{
+				ReportPrinter(s as PrinterConfig);
+
+				// a printer that gets its device token while a user is signed in joins its device channel
+				if (ProfileSyncService.Socketeer is SocketeerClient socketeer)
+				{
+					socketeer.SessionInfo.DeviceToken = (s as PrinterConfig).Settings.GetValue("device_token");
+					socketeer.ConnectToDeviceChannel();
+				}
+			};
 			AuthenticationData.Instance.AuthSessionChanged.RegisterEvent((s, e) => SessionChanged(), ref unregisterEvents);
 
 			AssetObject3D.AssetManager = new CloudLibraryAssetManager();
