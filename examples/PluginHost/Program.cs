@@ -60,8 +60,9 @@ namespace PluginHost
 		{
 			string name = string.IsNullOrEmpty(widget.Name) ? "" : $" Name=\"{widget.Name}\"";
 			string text = string.IsNullOrEmpty(widget.Text) ? "" : $" Text=\"{widget.Text}\"";
+			string toolTip = string.IsNullOrEmpty(widget.ToolTipText) ? "" : $" ToolTip=\"{widget.ToolTipText}\"";
 			string hidden = widget.Visible ? "" : " (hidden)";
-			Console.WriteLine($"{new string(' ', depth * 2)}{widget.GetType().Name}{name}{text}{hidden}");
+			Console.WriteLine($"{new string(' ', depth * 2)}{widget.GetType().Name}{name}{text}{toolTip}{hidden}");
 			foreach (var child in widget.Children)
 			{
 				PrintTree(child, depth + 1);

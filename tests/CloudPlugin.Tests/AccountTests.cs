@@ -152,9 +152,10 @@ namespace CloudPlugin.Tests
 			SignIn(user.Name, user.Password);
 			var printer = new PrinterConfig(new PrinterSettings { ID = "p1" });
 			ApplicationController.Instance.ActivePrinters.Add(printer);
-			printer.Connection.CommunicationState = CommunicationStates.Printing;
 
-			Click(MenuItem("Sign Out"));
+			// the menu item is disabled while printing: here the print starts after the click, before it is handled
+			MenuItem("Sign Out").InvokeClick();
+			printer.Connection.CommunicationState = CommunicationStates.Printing;
 			Assert.Equal("Can't log out while printing", Page<DialogPage>().HeaderText);
 			Assert.NotNull(AuthenticationData.Instance.ActiveSessionKey);
 
@@ -167,16 +168,14 @@ namespace CloudPlugin.Tests
 		public void C6_StatusWidgetFollowsTheSession()
 		{
 			var user = Start();
-			var widget = (GuiWidget)System.Activator.CreateInstance(ApplicationController.ServicesStatusType);
-			Pump(() => widget.ToolTipText == "Services: Disconnected", "Disconnected");
+			Pump(() => ServicesStatus() == "Services: Disconnected", "Disconnected");
 
 			SignIn(user.Name, user.Password);
-			Pump(() => widget.ToolTipText == (AuthenticationPlugin.SockteerStatus == SocketeerStatus.Connected ? "Services: Connected" : "Services: Limited Connectivity"), "the socket's state");
+			Pump(() => ServicesStatus() == (AuthenticationPlugin.SockteerStatus == SocketeerStatus.Connected ? "Services: Connected" : "Services: Limited Connectivity"), "the socket's state");
 
 			UserSettings.Instance.set("CredentialsInvalid", "true");
-			Pump(() => widget.ToolTipText == "Services: Retry Login", "Retry Login");
+			Pump(() => ServicesStatus() == "Services: Retry Login", "Retry Login");
 			UserSettings.Instance.set("CredentialsInvalid", "");
-			widget.Close();
 		}
 
 		[Fact]

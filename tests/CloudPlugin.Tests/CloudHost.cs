@@ -128,6 +128,12 @@ namespace CloudPlugin.Tests
 			DialogWindow.OpenWindows.LastOrDefault()?.Close();
 		}
 
+		/// <summary>What the services status widget in the top bar shows.</summary>
+		public static string ServicesStatus()
+		{
+			return All(TopBar).OfType<AuthStatusWidget>().SingleOrDefault()?.ToolTipText;
+		}
+
 		public static string ErrorText(GuiWidget page)
 		{
 			return string.Join("|", All(page).OfType<WrappedTextWidget>().Where(w => w.Visible && w.Text != "").Select(w => w.Text));

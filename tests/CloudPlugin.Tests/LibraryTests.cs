@@ -112,5 +112,39 @@ namespace CloudPlugin.Tests
 			await AssetObject3D.AssetManager.AcquireAsset(part.MeshPath, default, null);
 			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(ApplicationDataStorage.Instance.LibraryAssetsPath, part.MeshPath)));
 		}
+
+		[Fact]
+		public void C9_ADesignSavedOnOneMachineOpensOnAnotherWithItsMeshesFetched()
+		{
+			var user = Start();
+			SignIn(user.Name, user.Password);
+			var library = Open(Root("My Library"));
+			var mesh = new Mesh();
+			mesh.CreateFace(new Vector3(0, 0, 0), new Vector3(20, 0, 0), new Vector3(0, 20, 5));
+			var design = new Object3D { Name = "design" };
+			design.Children.Add(new Object3D { Name = "part", Mesh = mesh });
+			bool uploaded = false;
+			library.ItemContentChanged += (s, e) => uploaded = true;
+			library.Add(new[] { new InMemoryLibraryItem(design) });
+			Pump(() => uploaded, "the upload");
+
+			// the other machine: the same account with a user data folder of its own
+			string machineA = ApplicationDataStorage.ApplicationUserDataPath;
+			ApplicationDataStorage.ApplicationUserDataPath = Directory.CreateTempSubdirectory("machine-b-").FullName;
+			try
+			{
+				Reload(library);
+				var item = (CloudLibraryItem)library.Items.Single();
+				item.GetStream(null).Result.Stream.Dispose();
+				var part = Object3D.Load(item.AssetPath, default).Children.Single();
+				Assert.Equal("part", part.Name);
+				Assert.Equal(mesh.GetAxisAlignedBoundingBox(Matrix4X4.Identity).MaxXYZ, part.Mesh.GetAxisAlignedBoundingBox(Matrix4X4.Identity).MaxXYZ);
+				Assert.True(File.Exists(Path.Combine(ApplicationDataStorage.Instance.LibraryAssetsPath, part.MeshPath)));
+			}
+			finally
+			{
+				ApplicationDataStorage.ApplicationUserDataPath = machineA;
+			}
+		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using WebServices;
 using Xunit;
+using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.SlicerConfiguration;
 using static CloudPlugin.Tests.CloudHost;
 
@@ -53,7 +54,7 @@ namespace CloudPlugin.Tests
 		}
 
 		[Fact]
-		public void C13_AfterSignInThePrintersAreSyncedBothWays()
+		public void C13_ALocalPrinterIsRegisteredAndUploaded()
 		{
 			var user = Start();
 			var store = ProfileManager.Load(user.Name);
@@ -62,9 +63,23 @@ namespace CloudPlugin.Tests
 			localSettings.SetValue("temperature", "205");
 			File.WriteAllText(Path.Combine(store.ProfilesDirectory, "local-1.printer"), JsonConvert.SerializeObject(localSettings));
 			store.Profiles.Add(new PrinterInfo { ID = "local-1", Name = "Local One", Make = "Acme", Model = "Mk1", ContentSHA1 = "sha-local" });
+
+			SignIn(user.Name, user.Password);
+
+			var uploaded = ProfileManager.Instance.Profiles.Single(p => p.Name == "Local One");
+			var device = Server.Data.Devices[uploaded.DeviceToken];
+			Assert.Equal(uploaded.ID, device.ShortID);
+			Assert.Equal("205", JsonConvert.DeserializeObject<PrinterSettings>(device.Versions.Single().Content).GetValue("temperature"));
+			Assert.Equal("sha-local", device.ActiveProfileSha1);
+		}
+
+		[Fact]
+		public void C13_ServicePrintersAreDownloadedOrRemovedAndAUsersEditGoesUp()
+		{
+			var user = Start();
+			var store = ProfileManager.Load(user.Name);
 			var gone = AddDevice(user.Name, "gone-" + user.Name, true);
 			store.Profiles.Add(new PrinterInfo { ID = gone.ShortID, Name = gone.Name, DeviceToken = gone.Token });
-			store.Save();
 			var remoteSettings = new PrinterSettings { ID = "remote", PrinterName = "Remote Two" };
 			remoteSettings.SetValue("temperature", "215");
 			var remote = AddDevice(user.Name, "remote-" + user.Name, false, JsonConvert.SerializeObject(remoteSettings));
@@ -75,11 +90,18 @@ namespace CloudPlugin.Tests
 			Assert.Null(profiles[gone.ShortID]);
 			Assert.Equal("215", profiles.LoadSettingsWithoutRecovery(remote.ShortID).GetValue("temperature"));
 
-			var uploaded = profiles.Profiles.Single(p => p.Name == "Local One");
-			var device = Server.Data.Devices[uploaded.DeviceToken];
-			Assert.Equal(uploaded.ID, device.ShortID);
-			Assert.Equal("205", JsonConvert.DeserializeObject<PrinterSettings>(device.Versions.Single().Content).GetValue("temperature"));
-			Assert.Equal("sha-local", device.ActiveProfileSha1);
+			// the store on disk lists exactly the printers the sync left
+			Assert.Equal(new[] { remote.ShortID }, ProfileManager.Load(user.Name).Profiles.Select(p => p.ID));
+
+			// a setting changed and saved on the open printer goes up at the next sync and stays
+			var printer = new PrinterConfig(profiles.LoadSettingsWithoutRecovery(remote.ShortID));
+			ApplicationController.Instance.ActivePrinters.Add(printer);
+			printer.Settings.SetValue("temperature", "230");
+			printer.Settings.Save();
+			Pump(() => { lock (Server.Data) { return remote.Versions.Count == 2; } }, "the edit to reach the service", 45000);
+			Assert.Equal("230", JsonConvert.DeserializeObject<PrinterSettings>(remote.Versions.Last().Content).GetValue("temperature"));
+			Assert.Equal("230", ProfileManager.Instance.LoadSettingsWithoutRecovery(remote.ShortID).GetValue("temperature"));
+			Pump(() => !ProfileManager.Instance[remote.ShortID].IsDirty, "the profile to be clean");
 		}
 	}
 }

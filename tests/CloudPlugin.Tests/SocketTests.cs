@@ -35,8 +35,7 @@ namespace CloudPlugin.Tests
 			var library = root.ChildContainers.First(c => c.Name == "My Library").GetContainer(null).Result;
 			library.Load();
 			Pump(() => library.ID != null && !library.Items.Any(), "the empty library");
-			var statusWidget = (GuiWidget)System.Activator.CreateInstance(ApplicationController.ServicesStatusType);
-			Pump(() => statusWidget.ToolTipText == "Services: Connected", "the status widget to show the socket connected", 20000);
+			Pump(() => ServicesStatus() == "Services: Connected", "the status widget to show the socket connected", 20000);
 
 			// an item added elsewhere: the service tells the user's channel
 			lock (Server.Data)
@@ -48,7 +47,6 @@ namespace CloudPlugin.Tests
 
 			Server.PushDeviceEvent(user.Name, null, "LibraryNotice", library.ID, null);
 			Pump(() => library.Items.Any(i => i.Name == "pushed.stl"), "the library to reload");
-			statusWidget.Close();
 
 			// files sent to the printer the sync registered: an event on its device channel names the transfer
 			string token = printer.Settings.GetValue("device_token"), package = "sent-" + user.Name + ".gcode";

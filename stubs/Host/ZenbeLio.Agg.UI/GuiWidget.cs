@@ -206,9 +206,13 @@ namespace ZenbeLio.Agg.UI
 			Click?.Invoke(this, mouseEvent);
 		}
 
+		/// <summary>The user's click: a disabled widget takes none.</summary>
 		public void InvokeClick()
 		{
-			OnClick(new MouseEventArgs(MouseButtons.Left));
+			if (Enabled)
+			{
+				OnClick(new MouseEventArgs(MouseButtons.Left));
+			}
 		}
 
 		public void Invalidate()

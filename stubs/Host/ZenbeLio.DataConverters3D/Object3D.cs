@@ -1,9 +1,10 @@
-// Plain stand-in for the host application's Object3D: a scene item with a mesh, a matrix, a material and children; loads and saves STL.
+// Plain stand-in for the host application's Object3D: a scene item with a mesh, a matrix, a material and children; loads and saves STL, and loads designs (mcx).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ZenbeLio.MatterControl.DataStorage;
 using ZenbeLio.PolygonMesh;
 using ZenbeLio.PolygonMesh.Processors;
 using ZenbeLio.VectorMath;
@@ -17,8 +18,8 @@ namespace ZenbeLio.DataConverters3D
 			Children = new SafeList<IObject3D>(child => child.Parent = this);
 		}
 
-		/// <summary>Where the meshes of saved scenes lie.</summary>
-		public static string AssetsPath { get; set; } = Path.Combine(Path.GetTempPath(), "ZenbeLio", "Assets");
+		/// <summary>Where the meshes of saved scenes lie: the user's library assets folder.</summary>
+		public static string AssetsPath => ApplicationDataStorage.Instance.LibraryAssetsPath;
 
 		public string ID { get; set; } = Guid.NewGuid().ToString();
 
@@ -75,9 +76,14 @@ namespace ZenbeLio.DataConverters3D
 			return bounds;
 		}
 
-		/// <summary>Loads a model file (STL) as one item.</summary>
+		/// <summary>Loads a model file (STL) as one item, or a design (mcx) as its item tree.</summary>
 		public static IObject3D Load(string path, CancellationToken cancellationToken)
 		{
+			if (File.Exists(path) && Path.GetExtension(path).ToLower() == ".mcx")
+			{
+				return Object3DFile.Load(path, cancellationToken);
+			}
+
 			if (!File.Exists(path) || Path.GetExtension(path).ToLower() != ".stl")
 			{
 				return null;

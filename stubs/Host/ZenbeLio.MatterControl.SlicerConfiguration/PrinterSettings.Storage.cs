@@ -1,6 +1,8 @@
 // Plain stand-in for the host application's PrinterSettings: the JSON profile file of a printer in the profile store.
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -39,7 +41,11 @@ namespace ZenbeLio.MatterControl.SlicerConfiguration
 			return JsonConvert.DeserializeObject<PrinterSettings>(File.ReadAllText(path));
 		}
 
-		/// <summary>Writes the profile file of the printer with this ID and records its SHA1 in the store.</summary>
+		/// <summary>
+		/// Writes the profile file of the printer with this ID and records its SHA1 in the store; the
+		/// settings of an open printer are the user's edit: its profile is marked dirty and
+		/// ActiveProfileModified is raised.
+		/// </summary>
 		public void Save()
 		{
 			var profiles = ProfileManager.Instance;
@@ -50,6 +56,12 @@ namespace ZenbeLio.MatterControl.SlicerConfiguration
 			if (profiles[ID] is PrinterInfo printerInfo)
 			{
 				printerInfo.ContentSHA1 = Sha1(json);
+				if (ApplicationController.Instance.ActivePrinters.Any(p => p.Settings == this))
+				{
+					printerInfo.IsDirty = true;
+					profiles.Save();
+					ApplicationController.Instance.ActiveProfileModified.CallEvents(this, EventArgs.Empty);
+				}
 			}
 		}
 

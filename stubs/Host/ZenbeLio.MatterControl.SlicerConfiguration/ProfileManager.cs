@@ -1,6 +1,8 @@
-// Plain stand-in for the host application's ProfileManager: a user's printer profile store (profiles.json and one .printer file a printer) in the user data folder.
+// Plain stand-in for the host application's ProfileManager: a user's printer profile store (profiles.json and one .printer file a printer) in the user data folder;
+// the store is written whenever its list of printers changes.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -31,7 +33,7 @@ namespace ZenbeLio.MatterControl.SlicerConfiguration
 
 		public bool PrintersImported { get; set; }
 
-		public List<PrinterInfo> Profiles { get; set; } = new List<PrinterInfo>();
+		public ObservableCollection<PrinterInfo> Profiles { get; } = new ObservableCollection<PrinterInfo>();
 
 		[JsonIgnore]
 		public bool IsGuestProfile => UserName == "guest";
@@ -50,6 +52,7 @@ namespace ZenbeLio.MatterControl.SlicerConfiguration
 			string path = Path.Combine(ApplicationDataStorage.ApplicationUserDataPath, "Profiles", userName, "profiles.json");
 			var manager = File.Exists(path) ? JsonConvert.DeserializeObject<ProfileManager>(File.ReadAllText(path)) : new ProfileManager();
 			manager.UserName = userName;
+			manager.Profiles.CollectionChanged += (s, e) => manager.Save();
 			return manager;
 		}
 

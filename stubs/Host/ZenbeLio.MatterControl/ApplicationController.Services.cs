@@ -72,10 +72,18 @@ namespace ZenbeLio.MatterControl
 		/// <summary>The top bar the host built last.</summary>
 		public Agg.UI.GuiWidget TopBar { get; private set; }
 
-		/// <summary>Raises ApplicationTopBarCreated, as the host does each time it builds its top bar.</summary>
+		/// <summary>
+		/// Puts the services status widget a plug-in offers in the top bar and raises
+		/// ApplicationTopBarCreated, as the host does each time it builds its top bar.
+		/// </summary>
 		public void OnApplicationTopBarCreated(Agg.UI.GuiWidget topBar)
 		{
 			TopBar = topBar;
+			if (ServicesStatusType != null)
+			{
+				topBar.AddChild((Agg.UI.GuiWidget)Activator.CreateInstance(ServicesStatusType));
+			}
+
 			ApplicationTopBarCreated?.Invoke(this, new ApplicationTopBarCreatedEventArgs(topBar));
 		}
 
@@ -92,7 +100,11 @@ namespace ZenbeLio.MatterControl
 			{
 				Agg.UI.UiThread.RunOnIdle(() =>
 				{
-					TopBar.RemoveChildren();
+					foreach (var child in TopBar.Children.ToArray())
+					{
+						child.Close();
+					}
+
 					OnApplicationTopBarCreated(TopBar);
 				});
 			}

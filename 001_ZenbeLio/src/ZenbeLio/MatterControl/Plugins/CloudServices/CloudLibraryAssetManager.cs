@@ -45,9 +45,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				// miss from success here.
 				if (response.IsSuccessStatusCode && response.Content != null)
 				{
-					// OpenWrite does not truncate, so an existing longer file would keep trailing
-					// bytes past the new content.
-					using (var fileStream = File.OpenWrite(Path.Combine(ApplicationDataStorage.Instance.LibraryAssetsPath, sha1PlusExtension)))
+					using (var fileStream = File.Create(Path.Combine(ApplicationDataStorage.Instance.LibraryAssetsPath, sha1PlusExtension)))
 					{
 						await HttpProgress.ProcessContentStream(response.Content.Headers.ContentLength, readData, fileStream, progress);
 					}
