@@ -141,11 +141,16 @@ namespace S3GLib.Tests
 				Assert.Equal(400, BitConverter.ToInt32(packets[2].Args, 4));   // Y5
 				Assert.Equal(250, BitConverter.ToInt32(packets[6].Args, 0));
 
-				// each file stands alone: another file in between, then the same lines again, give the first file's bytes
-				Convert(machine, new[] { "G1 X20 E3 F1200", "M101" }, second);
+				// each file stands alone: another file in between, then each file again, give the same bytes
+				string[] extruding = { "G1 X20 Y20 F3000", "G1 X30 Y25 E2.006 F1500", "G1 X40 Y25 F3000", "M101" };   // E2.006: 192.576 steps
+				Convert(machine, extruding, second);
+				byte[] extruded = File.ReadAllBytes(second);
 				Convert(machine, lines, second);
 				Assert.Equal(File.ReadAllBytes(first), File.ReadAllBytes(second));
+				Convert(machine, extruding, second);
+				Assert.Equal(extruded, File.ReadAllBytes(second));
 				Assert.Equal(new[] { MachineState.State.BUILDING_OFFLINE, MachineState.State.NOT_ATTACHED,
+					MachineState.State.BUILDING_OFFLINE, MachineState.State.NOT_ATTACHED,
 					MachineState.State.BUILDING_OFFLINE, MachineState.State.NOT_ATTACHED,
 					MachineState.State.BUILDING_OFFLINE, MachineState.State.NOT_ATTACHED },
 					states.SkipWhile(s => s != MachineState.State.BUILDING_OFFLINE));

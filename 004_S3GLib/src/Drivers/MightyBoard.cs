@@ -3748,8 +3748,10 @@ namespace S3GLib.Drivers
         {
             fs = new FileStream(path, FileMode.Create);
             fileCaptureOstream = new BinaryWriter(fs);
-            // a file stands alone: it starts from an unknown position with the extruder motor off
+            // a file stands alone: it starts from an unknown position, with no step remainder and the extruder motor off
             invalidatePosition();
+            stepExcess = new Point5d();
+            pastExcess = new Point5d();
             stepperExtruderFanEnabled = false;
         }
 
