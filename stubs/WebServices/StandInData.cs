@@ -95,6 +95,9 @@ namespace WebServices
 		public Dictionary<string, object> PublicProfiles = new Dictionary<string, object>();
 		public Dictionary<string, string> PublicProfileContents = new Dictionary<string, string>();
 
+		// Routes as mapped (like "/api/1/client/share/create-code") that answer this HTTP status with no body.
+		public Dictionary<string, int> FailingRoutes = new Dictionary<string, int>();
+
 		private int nextId = 1000;
 
 		public string NewKey(string prefix) => prefix + (nextId++) + Guid.NewGuid().ToString("N").Substring(0, 8);

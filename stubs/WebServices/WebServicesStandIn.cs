@@ -9,7 +9,7 @@
 //   lock (server.Data) { server.Data.Permissions["alice"] = new() { "permission-key" }; }
 //   ... run the code; read server.Data under lock (Sessions, LastResetCode, Devices,
 //   DeviceStatusUpdates, PrintHistory, Items, SharedWith ...); removing a token from
-//   Data.Sessions expires that session (error 32) ...
+//   Data.Sessions expires that session (error 32); Data.FailingRoutes[path] = 500 fails a route ...
 //   server.StartSocket(3000); server.PushDeviceEvent("alice", null, type, key, text);  // socket push
 //   server.Dispose() stops it (and the socket server).
 // As a program: dotnet run --project stubs/WebServices -- --port 5100 [--socket-port 3000]
@@ -141,7 +141,7 @@ namespace WebServices
 				object result;
 				lock (Data)
 				{
-					result = handler(values, file, context);
+					result = Data.FailingRoutes.TryGetValue(path, out int status) ? Results.StatusCode(status) : handler(values, file, context);
 				}
 
 				switch (result)
