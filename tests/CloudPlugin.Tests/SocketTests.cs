@@ -4,7 +4,6 @@ using System.Threading;
 using WebServices;
 using Xunit;
 using ZenbeLio.MatterControl;
-using ZenbeLio.MatterControl.DesignTools;
 using ZenbeLio.MatterControl.Library;
 using ZenbeLio.Agg.UI;
 using static CloudPlugin.Tests.CloudHost;
@@ -21,12 +20,9 @@ namespace CloudPlugin.Tests
 		{
 			var user = Start();
 			// another user's printer is open too; the user's own printer gets its device token from the sign-in's sync
+			// (no bed holds an Autopilot: a transfer needs none)
 			var other = PrinterStatusTests.AddPrinter("other-" + user.Name, "other-" + user.Name);
 			var printer = PrinterStatusTests.AddUnregisteredPrinter(user.Name);
-			foreach (var p in new[] { other, printer })
-			{
-				p.Bed.Scene.Children.Add(AutopilotMulti.Create().Result);
-			}
 
 			SignIn(user.Name, user.Password);
 			Pump(() => printer.Settings.GetValue("device_token") is string t && t != "", "the sync to register the printer");

@@ -176,12 +176,12 @@ namespace CloudServices.Socketeer
 				text = jToken["TransferEvent"]["TransferKey"].Value<string>();
 				if (text != null)
 				{
-					_ = printer.Bed.Scene.Descendants().Where((IObject3D i) => i is AutopilotMulti).First();
+					_ = printer.Bed.Scene.Descendants().Where((IObject3D i) => i is AutopilotMulti).FirstOrDefault();
 					foreach (string item in jToken["TransferEvent"]["RemotePackages"].Values<string>())
 					{
 						string text2 = Path.GetDirectoryName(Path.GetTempFileName());
 						Directory.CreateDirectory(text2);
-						WebResponse response = WebRequest.Create(apiBaseUrl + $"events/file/{text}/{item}").GetResponse();
+						using WebResponse response = WebRequest.Create(apiBaseUrl + $"events/file/{text}/{item}").GetResponse();
 						ContentDisposition contentDisposition = new ContentDisposition(response.Headers["Content-Disposition"]);
 						string path = Path.GetFileName(contentDisposition.FileName.Replace("\"", ""));
 						string text3 = Path.Combine(text2, path);
@@ -297,7 +297,7 @@ namespace CloudServices.Socketeer
 				activeSocket.On("DeviceEvent", LibraryNoticeEvent);
 				activeSocket.On("DeviceChannelConnectConfirm", delegate(JToken[] Data)
 				{
-					ChannelConnectConfirm channelConnectConfirm = Unwrap<ChannelConnectConfirm>(Data[0].Type == JTokenType.Bytes ? System.BitConverter.ToString(Data[0].ToObject<byte[]>()) : Data[0]);
+					ChannelConnectConfirm channelConnectConfirm = Unwrap<ChannelConnectConfirm>(Data[0].Type == JTokenType.Bytes ? JToken.Parse(System.Text.Encoding.UTF8.GetString(Data[0].ToObject<byte[]>())) : Data[0]);
 					if (channelConnectConfirm.Status == "success")
 					{
 						Console.WriteLine("Connected to device channel: {0}", channelConnectConfirm.Token ?? "");
@@ -309,7 +309,7 @@ namespace CloudServices.Socketeer
 				});
 				activeSocket.On("UserChannelConnectConfirm", delegate(JToken[] Data)
 				{
-					ChannelConnectConfirm channelConnectConfirm = Unwrap<ChannelConnectConfirm>((Data[0].Type == JTokenType.Bytes) ? System.BitConverter.ToString(Data[0].ToObject<byte[]>()) : Data[0]);
+					ChannelConnectConfirm channelConnectConfirm = Unwrap<ChannelConnectConfirm>((Data[0].Type == JTokenType.Bytes) ? JToken.Parse(System.Text.Encoding.UTF8.GetString(Data[0].ToObject<byte[]>())) : Data[0]);
 					if (channelConnectConfirm.Status == "success")
 					{
 						Console.WriteLine("Connected to user channel: {0}", channelConnectConfirm.Token ?? "");
