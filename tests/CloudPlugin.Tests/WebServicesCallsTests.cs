@@ -46,6 +46,24 @@ namespace CloudPlugin.Tests
 				Assert.Equal("Ready", Server.Data.Devices[version.DeviceToken].Description);
 			}
 
+			// a failed post: no answer
+			lock (Server.Data)
+			{
+				Server.Data.FailingRoutes["/api/1/device/update-device-status"] = 500;
+			}
+
+			try
+			{
+				Assert.Null(devices.UpdateDeviceStatusAsync(printer, "Connected", "Ready", false).Result);
+			}
+			finally
+			{
+				lock (Server.Data)
+				{
+					Server.Data.FailingRoutes.Clear();
+				}
+			}
+
 			// an expired session: no answer, and the cloud sync shows why
 			ApplicationController.Instance.ChangeCloudSyncStatus(true);
 			lock (Server.Data)

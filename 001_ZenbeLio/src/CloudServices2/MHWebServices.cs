@@ -162,7 +162,7 @@ namespace CloudServices2
         /// </summary>
         public static async Task<T> PostMultipartFileAsync<T>(string postToUrl, HttpContent content, string fileName, MultipartFormDataContent formData, Action<double, string> progress)
         {
-            var webClient = new WebClient();
+            using var webClient = new WebClient();
 
             // The name and file name are written with their own quotes, and FileNameStar is
             // cleared so the header carries only the plain filename parameter.
@@ -255,8 +255,7 @@ namespace CloudServices2
             }
 
             /// <summary>
-            /// Returns the server's reply as a flat string map. If the post fails the body is null,
-            /// which JsonConvert rejects with an exception rather than returning null.
+            /// Returns the server's reply as a flat string map, or null if the post fails.
             /// </summary>
             public async Task<Dictionary<string, string>> UpdateDeviceStatusAsync(PrinterConfig printer, string status, string description, bool printIsActive, string printImageToken = null)
             {
@@ -288,10 +287,10 @@ namespace CloudServices2
                     postValues["PrintPercent"] = "{0:0}".FormatWith(printer.Connection.PercentComplete);
                 }
 
-                return JsonConvert.DeserializeObject<Dictionary<string, string>>(
-                    await MHWebServices.Instance.PostJsonAsync(
-                        ServiceUrls.Appspot + "device/update-device-status",
-                            postValues));
+                string response = await MHWebServices.Instance.PostJsonAsync(
+                    ServiceUrls.Appspot + "device/update-device-status",
+                        postValues);
+                return response == null ? null : JsonConvert.DeserializeObject<Dictionary<string, string>>(response);
             }
 
             public async Task<Dictionary<string, string>> PushPrintTaskToServer(PrintTask printTask)
