@@ -134,6 +134,37 @@ namespace CloudPlugin.Tests
 		}
 
 		[Fact]
+		public void AFormWhoseClientTokenCantBeHadSaysTheServerIsNotReached()
+		{
+			var user = Start();
+			Press(OpenSignIn(), "Forgot Password");
+			var forgot = Page<ForgotPasswordForm>();
+			Type(forgot, "Enter your email address", user.Email);
+			string clientToken = ApplicationSettings.Instance.GetClientToken();
+			ApplicationSettings.Instance.SetClientToken(null);
+			lock (Server.Data)
+			{
+				Server.Data.FailingRoutes["/api/1/get-client-consumer-token"] = 500;
+			}
+
+			try
+			{
+				Press(forgot, "Reset Password");
+				Pump(() => ErrorText(forgot) == "Sorry! Unable to connect to server. Please try again later.", "the no-server message");
+				Assert.True(All(forgot).Single(w => w.Text == "Reset Password" && !(w is TextWidget)).Visible);
+			}
+			finally
+			{
+				lock (Server.Data)
+				{
+					Server.Data.FailingRoutes.Clear();
+				}
+
+				ApplicationSettings.Instance.SetClientToken(clientToken);
+			}
+		}
+
+		[Fact]
 		public void C5_SignOut()
 		{
 			var user = Start();

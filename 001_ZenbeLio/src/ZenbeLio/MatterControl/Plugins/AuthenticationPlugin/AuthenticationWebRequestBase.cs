@@ -23,6 +23,9 @@ namespace ZenbeLio.MatterControl.Plugins.AuthenticationPlugin
 				clientTokenRequest.RequestSucceeded += (s, e) => {
 					onClientTokenReady();
 				};
+				clientTokenRequest.RequestFailed += (s, e) => {
+					onClientTokenReady();
+				};
 				clientTokenRequest.Request();
 			}
 			else
@@ -39,6 +42,13 @@ namespace ZenbeLio.MatterControl.Plugins.AuthenticationPlugin
 			if (clientToken != null)
 			{
 				base.Request();
+			}
+			else
+			{
+				// Without a client token the request can't be sent: it fails as a server not reached
+				var responseValues = new JsonResponseDictionary { ["Status"] = "error", ["ErrorCode"] = "00" };
+				ProcessErrorResponse(responseValues);
+				OnRequestFailed(responseValues);
 			}
 		}
 

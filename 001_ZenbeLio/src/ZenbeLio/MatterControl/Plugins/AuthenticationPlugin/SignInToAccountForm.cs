@@ -212,18 +212,18 @@ namespace ZenbeLio.MatterControl.Plugins.AuthenticationPlugin
 					request.RequestSucceeded += (s, e) =>
 					{
 						// The result is marshalled onto the UI thread, where the session is set
-						// and workspaces cleared before the error code is checked.
+						// before the error code is checked.
 						UiThread.RunOnIdle(async () =>
 						{
-							// The session is set even when an error code is present; only a null
-							// code goes on to reload and close or advance.
+							// Setting the session fails with an error code when the reply lacks its values;
+							// only a null code goes on to clear workspaces, reload and close or advance.
 							request.SetActiveSession();
-
-							ApplicationController.Instance.Workspaces.Clear();
 
 							// If request succeeded
 							if (request.ErrorCode == null)
 							{
+								ApplicationController.Instance.Workspaces.Clear();
+
 								// Reload all printers for the new user - this will load cloud settings
 								await ApplicationController.Instance.ReloadAll();
 
