@@ -119,6 +119,47 @@ namespace CloudPlugin.Tests
 		}
 
 		[Fact]
+		public void ShareInviteAndRedeemWithNoReplyShowTheConnectionMessage()
+		{
+			const string noServer = "Sorry! Unable to connect to server. Please try again later.";
+			lock (Server.Data)
+			{
+				foreach (string route in new[] { "create-code", "create-invite", "redeem-code" })
+				{
+					Server.Data.FailingRoutes["/api/1/client/share/" + route] = 500;
+				}
+			}
+
+			try
+			{
+				var page = ShareAnItem().Page;
+				Press(page, "Share Code");
+				Press(page, "Continue");
+				Pump(() => Texts(page).Contains(noServer), "the code request's message");
+
+				page = ShareAnItem().Page;
+				Press(page, "Share with someone");
+				Type(page, "Email address", "friend@mail.example");
+				Press(page, "Continue");
+				Pump(() => Texts(page).Contains(noServer), "the invite's message");
+
+				DialogWindow.OpenWindows.Last().Close();
+				ApplicationController.Instance.EnterShareCode();
+				var redeem = Page<CloudShareRedeemPage>();
+				Type(redeem, "Share Code TextWidget", "ANYCODE");
+				Click(Find<GuiWidget>(redeem, "Continue Button"));
+				Pump(() => Texts(redeem).Contains(noServer), "the redeem's message");
+			}
+			finally
+			{
+				lock (Server.Data)
+				{
+					Server.Data.FailingRoutes.Clear();
+				}
+			}
+		}
+
+		[Fact]
 		public void C16_PermissionCheckAsksTheServiceAndCachesAGrant()
 		{
 			var user = Start();

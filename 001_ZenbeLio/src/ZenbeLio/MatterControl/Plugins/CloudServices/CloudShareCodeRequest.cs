@@ -39,8 +39,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		}
 
 		/// <summary>
-		/// Runs on the background worker. A null response becomes error "00" and unparseable JSON
-		/// becomes error "01", so ProcessResponse always gets a result with a Status.
+		/// Runs on the background worker. A null response becomes error "00" and unparseable JSON,
+		/// an empty body or "null" becomes error "01", so ProcessResponse always gets a result with a Status.
 		/// </summary>
 		protected override void SendRequest(object sender, DoWorkEventArgs e)
 		{
@@ -62,7 +62,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			{
 				try
 				{
-					packageTokenResponse = JsonConvert.DeserializeObject<ShareCodeResponse>(r.LastResponse);
+					packageTokenResponse = JsonConvert.DeserializeObject<ShareCodeResponse>(r.LastResponse) ?? throw new JsonException();
 				}
 				catch
 				{

@@ -43,7 +43,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 		/// <summary>
 		/// The local variable shadows the field; the field is only set later in ProcessResponse.
-		/// Error "00" means no response, "01" means unparseable JSON.
+		/// Error "00" means no response, "01" means unparseable JSON, an empty body or "null".
 		/// </summary>
 		protected override void SendRequest(object sender, DoWorkEventArgs e)
 		{
@@ -65,7 +65,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			{
 				try
 				{
-					packageTokenResponse = JsonConvert.DeserializeObject<ShareInviteResponse>(r.LastResponse);
+					packageTokenResponse = JsonConvert.DeserializeObject<ShareInviteResponse>(r.LastResponse) ?? throw new JsonException();
 				}
 				catch
 				{

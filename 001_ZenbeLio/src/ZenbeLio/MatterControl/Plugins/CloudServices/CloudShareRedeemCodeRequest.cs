@@ -38,7 +38,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		}
 
 		/// <summary>
-		/// Error "00" marks no response and "01" an unparseable reply; the redeem page maps "00" to
+		/// Error "00" marks no response and "01" an unparseable, empty or "null" reply; the redeem page maps "00" to
 		/// a connection message.
 		/// </summary>
 		protected override void SendRequest(object sender, DoWorkEventArgs e)
@@ -61,7 +61,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			{
 				try
 				{
-					packageTokenResponse = JsonConvert.DeserializeObject<RedeemCodeResponse>(r.LastResponse);
+					packageTokenResponse = JsonConvert.DeserializeObject<RedeemCodeResponse>(r.LastResponse) ?? throw new JsonException();
 				}
 				catch
 				{
