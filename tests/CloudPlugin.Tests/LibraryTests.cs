@@ -8,6 +8,7 @@ using ZenbeLio.DataConverters3D;
 using ZenbeLio.MatterControl;
 using ZenbeLio.MatterControl.DataStorage;
 using ZenbeLio.MatterControl.Library;
+using ZenbeLio.MatterControl.Library.Widgets;
 using ZenbeLio.PolygonMesh;
 using ZenbeLio.VectorMath;
 using static CloudPlugin.Tests.CloudHost;
@@ -89,6 +90,31 @@ namespace CloudPlugin.Tests
 			Pump(() => !Server.Data.Collections[folder.ID].ItemKeys.Contains(item.ID), "the removed item");
 			library.Remove(new[] { folder });
 			Pump(() => !Server.Data.Collections.ContainsKey(folder.ID) || Server.Data.Collections[folder.ID].ParentKey == null, "the removed collection");
+		}
+
+		[Fact]
+		public void AnUploadTheServerRefusesFailsAndChangesNothing()
+		{
+			var user = Start();
+			SignIn(user.Name, user.Password);
+			var library = Open(Root("My Library"));
+			string model = Path.Combine(ApplicationDataStorage.ApplicationUserDataPath, "refused.stl");
+			File.WriteAllText(model, "solid part\nendsolid part\n");
+			bool changed = false;
+			library.ItemContentChanged += (s, e) => changed = true;
+
+			// the upload URL answers an error: no content change, nothing cached
+			var answer = new FileUploadResponse { Status = "success", UploadUrl = Server.BaseUrl + "upload/file/unknown", TargetFileKey = "refused-" + user.Name, DigitalItemKey = "refused" };
+			library.UploadPrintItem(new FileSystemFileItem(model), answer, false).Wait();
+			Assert.False(changed);
+			Assert.False(File.Exists(CloudLibraryItem.GetLibraryPath(answer.TargetFileKey, "stl")));
+
+			// an error status: the upload fails
+			bool failed = false;
+			var upload = new WebFileUpload(new MemoryStream(new byte[] { 1 }), "a.stl", Server.BaseUrl + "no/such/route", new string[0]);
+			upload.RequestFailed += (s, e) => failed = true;
+			upload.Request();
+			Pump(() => failed, "the failure");
 		}
 
 		[Fact]

@@ -39,6 +39,9 @@ namespace ZenbeLio.MatterControl.Library
 				await this.SaveAsAsset(object3D, cloudItem)
 					.ContinueWith(task =>
 					{
+						// A failed save throws here, so its exception reaches the caller and nothing is uploaded
+						task.GetAwaiter().GetResult();
+
 						// Request an upload URL for the new asset path
 						RequestPrintItemUpload(cloudItem);
 					});
@@ -301,7 +304,9 @@ namespace ZenbeLio.MatterControl.Library
 				fileUpload.RequestSucceeded += async (sender, e) =>
 				{
 					if (response != null
-						&& response.Status != "error")
+						&& response.Status != "error"
+						&& e != null
+						&& e.get("Status") != "error")
 					{
 						// Update the asset cache with the library item's content
 						using (var outputStream = File.OpenWrite(CloudLibraryItem.GetLibraryPath(response.TargetFileKey, Path.GetExtension(ApplicationController.Instance.SanitizeFileName(item.FileName, "_")).TrimStart('.'))))
@@ -489,6 +494,7 @@ namespace ZenbeLio.MatterControl.Library.Widgets
 			{
 				ClientTokenRequest tokenRequest = new ClientTokenRequest();
 				tokenRequest.RequestSucceeded += OnClientTokenRequestSucceeded;
+				tokenRequest.RequestFailed += (s, e) => OnClientTokenReady();
 				tokenRequest.Request();
 			}
 			else
@@ -507,11 +513,14 @@ namespace ZenbeLio.MatterControl.Library.Widgets
 			var clientToken = ApplicationSettings.Instance.GetClientToken();
 			requestValues["ClientToken"] = clientToken;
 
-			// If the token is still null after fetching, no upload is made and neither success nor
-			// failure is raised.
+			// If the token is still null after fetching, no upload is made and failure is raised.
 			if (clientToken != null)
 			{
 				this.MultiPartRequest();
+			}
+			else
+			{
+				base.OnRequestFailed(new JsonResponseDictionary());
 			}
 		}
 
@@ -553,7 +562,7 @@ namespace ZenbeLio.MatterControl.Library.Widgets
 		/// <param name="paramName">The name to post the file as.</param>
 		/// <param name="contentType">The content type of the file eg "application/vnd.ms-excel".</param>
 		/// <param name="nvc">Any name value pairs to include.</param>
-		/// <returns>If there is an error it returns an empty string.</returns>
+		/// <returns>If there is an error it returns null.</returns>
 		private string HttpUploadFile(string url, string fileName, string paramName, Stream fileStream, string contentType, System.Collections.Specialized.NameValueCollection nvc)
 		{
 			// The boundary comes from the current clock ticks in hex. Every field and the file
@@ -629,7 +638,7 @@ namespace ZenbeLio.MatterControl.Library.Widgets
 				webRequest = null;
 			}
 
-			return "";
+			return null;
 		}
 	}
 }
