@@ -38,7 +38,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				FileHash = Path.GetFileNameWithoutExtension(sha1PlusExtension).ToLower()
 			}), Encoding.UTF8, "application/json");
 
-			using(var response = await client.SendAsync(request))
+			using(var response = await client.SendAsync(request, cancellationToken))
 			using (var readData = await response.Content.ReadAsStreamAsync())
 			{
 				// A failed request writes no file and raises no error, so callers cannot tell a
@@ -83,7 +83,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				var response = JsonConvert.DeserializeObject<UploadUrlResponse>(await uploadUrl.Content.ReadAsStringAsync());
 
 				// Skips the upload when the service reports it already holds this hash.
-				if (response.Status == "success"
+				if (response?.Status == "success"
 					&& !response.AssetExists)
 				{
 					var queryString = new MultipartFormDataContent();

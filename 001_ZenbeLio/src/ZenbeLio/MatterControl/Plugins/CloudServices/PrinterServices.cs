@@ -53,6 +53,9 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			printer.Connection.CommunicationStateChanged -= SendPrintEvent;
 			printer.Connection.DetailedPrintingStateChanged -= SendPrintEvent;
 			UiThread.ClearInterval(runningInterval);
+			AppContext.Platform.PictureTaken -= UploadImage;
+			uploadUrlRequest?.RequestSucceeded -= onImageUploadUrlReceived;
+			uploadRequest?.RequestSucceeded -= onImageUploadComplete;
 			this.uploadRequest = null;
 			this.uploadUrlRequest = null;
 			this.runningInterval = null;
