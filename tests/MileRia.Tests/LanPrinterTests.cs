@@ -86,7 +86,7 @@ namespace MileRia.Tests
                 WaitFor(() => printer.GcodeLines.Count == 1);
                 client.JogX(10);
                 WaitFor(() => printer.GcodeLines.Count == 3);
-                client.JogZ(-2.5f);
+                InCulture("de-DE", () => client.JogZ(-2.5f));
                 WaitFor(() => printer.GcodeLines.Count == 5);
                 Assert.Equal((10f, 0f, -2.5f), printer.Position);
                 // The axis is zeroed before each move.
@@ -142,12 +142,61 @@ namespace MileRia.Tests
             {
                 client.Disconnect();
             }
+            Assert.Equal(WNetStatus.Disconnected, client.Connected);
             Assert.Equal("LAN_UP~1.GCO", client.LastShortName);
             Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(folder, "LAN_UP~1.GCO")));
             var percentages = events.Where(e => e.state == FileSendingState.Process).Select(e => e.percentage).ToList();
             Assert.Equal(FileSendingState.Start, events[0].state);
             Assert.True(percentages.Count > 2 && percentages.SequenceEqual(percentages.Order()) && percentages.Last() < 100, string.Join(" ", percentages));
             Assert.Equal((FileSendingState.End, 100.0), events.Last());
+        }
+
+        [Fact]
+        public void M10_UploadWithAcknowledgementsSplitAcrossSegments()
+        {
+            // A printer whose 10-byte acknowledgements each arrive in two TCP segments.
+            var listener = new TcpListener(IPAddress.Loopback, LanPrinterStandIn.UploadPort);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using var link = listener.AcceptTcpClient();
+                    link.NoDelay = true;
+                    var stream = link.GetStream();
+                    while (true)
+                    {
+                        var header = new byte[3];
+                        stream.ReadExactly(header);
+                        stream.ReadExactly(new byte[(header[0] << 8 | header[1]) + 2]);
+                        var sum = header[2] + '0';
+                        var ack = new byte[] { 0, 5, header[2], (byte)'0', 0, 0, 0, 0, (byte)(sum >> 8), (byte)sum };
+                        stream.Write(ack, 0, 2);
+                        Thread.Sleep(50);
+                        stream.Write(ack, 2, 8);
+                    }
+                }
+                catch (Exception)
+                {
+                    // The client closed the link.
+                }
+            }) { IsBackground = true }.Start();
+            var client = new WTcpClient();
+            var events = new List<FileSendingState>();
+            client.FileSendingChanged += (s, e) => { lock (events) events.Add(e.status); };
+            client.Connect("127.0.0.1");
+            try
+            {
+                WaitFor(() => client.Connected == WNetStatus.Connected);
+                client.SendFile(new List<string> { "G28", "G1 X10" }, "split.gcode");
+                WaitFor(() => { lock (events) return events.Contains(FileSendingState.End); }, 10);
+            }
+            finally
+            {
+                client.Disconnect();
+                listener.Stop();
+            }
+            Assert.Equal(new[] { FileSendingState.Start, FileSendingState.Process, FileSendingState.End }, events);
         }
     }
 }

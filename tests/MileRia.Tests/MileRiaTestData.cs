@@ -68,6 +68,21 @@ namespace MileRia.Tests
             return path;
         }
 
+        /// <summary>Runs the action in the named culture, e.g. "de-DE", which writes 2.5 as 2,5.</summary>
+        public static void InCulture(string name, Action action)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo(name);
+                action();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         /// <summary>Pumps the host's idle queue until the condition holds.</summary>
         public static void WaitFor(Func<bool> condition, int seconds = 20)
         {

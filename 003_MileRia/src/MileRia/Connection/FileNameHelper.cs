@@ -36,10 +36,10 @@ namespace MileRia.Connection
 
         /// <summary>
         /// Builds an 8.3-style name. Empty input or any non-ASCII character gives the fixed
-        /// fallback. Names of 8 characters or fewer keep their stem. Longer names take 6 characters, with
-        /// spaces and dots turned into underscores, plus "~n", where n counts earlier stems with
-        /// the same text, capped at 9. Example: "my print.gcode" becomes "MY_PRI~1.GCO". A long
-        /// name keeps its short name for the process lifetime.
+        /// fallback. Names of 8 characters or fewer keep their stem. Longer names take 6 characters of
+        /// the stem, with spaces and dots turned into underscores, plus "~n", where n counts earlier
+        /// stems with the same text in any case, capped at 9. Example: "my print.gcode" becomes
+        /// "MY_PRI~1.GCO". A long name keeps its short name for the process lifetime.
         /// </summary>
         public static string Get83GcodeName(string longName)
         {
@@ -61,7 +61,7 @@ namespace MileRia.Connection
             {
                 name = "";
                 int shortNameCount = 0;
-                foreach (var c in longName)
+                foreach (var c in Path.GetFileNameWithoutExtension(longName))
                 {
                     var t = name + c;
                     shortNameCount++;
@@ -80,7 +80,7 @@ namespace MileRia.Connection
                 else
                 {
                     // 同名文件处理
-                    int samePostfixIndex = fileNameHistory.Count(s => s.Value.Split('~')[0] == name) + 1;
+                    int samePostfixIndex = fileNameHistory.Count(s => s.Value.Split('~')[0].ToUpper() == name.ToUpper()) + 1;
                     int postfixIndex = samePostfixIndex > 9 ? 9 : samePostfixIndex;
                     name = name + '~' + postfixIndex;
 

@@ -59,14 +59,15 @@ namespace MileRia.Connection
         private bool abortRead;
 
         /// <summary>
-        /// The read flag is set and the queue emptied before the socket closes. Clearing writeThread
-        /// ends the writer, and the read flag ends the reader.
+        /// The read flag is set and the queue emptied before the socket closes, and the state becomes
+        /// Disconnected. Clearing writeThread ends the writer, and the read flag ends the reader.
         /// </summary>
         public override void Disconnect()
         {
             abortRead = true;
             InjectCommands.Clear();
             TcpDisconnect();
+            Connected = WNetStatus.Disconnected;
             try
             {
                 writeThread = null;
@@ -108,7 +109,10 @@ namespace MileRia.Connection
 
         public void ResetFileSendStatus()
         {
-            InjectCommands.Clear();
+            lock (InjectCommands)
+            {
+                InjectCommands.Clear();
+            }
             FileSendingChanged?.Invoke(this, (FileSendingState.Cancel, 0.0));
         }
 
@@ -164,8 +168,8 @@ namespace MileRia.Connection
             {
                 while (!abortRead)
                 {
-                    // Polls every 2 ms. ReadTcpClientSteam returns at once when no data has
-                    // arrived.
+                    // Polls every 2 ms. ReadTcpClientSteam returns at once when no whole reply
+                    // has arrived.
                     System.Threading.Thread.Sleep(2);
                     if (stream.CanRead)
                     {
@@ -194,11 +198,11 @@ namespace MileRia.Connection
         // 读取Steam中的数据
         public void ReadTcpClientSteam()
         {
-            if (!stream.DataAvailable)
+            if (tcpClient.Available < 10)
                 return;
 
-            // Replies are read in 10-byte blocks. Byte 2 holds the acknowledged command and byte 3
-            // its status.
+            // Replies are read in 10-byte blocks, each once it has arrived whole. Byte 2 holds the
+            // acknowledged command and byte 3 its status.
             int size = 10;
             byte[] buffer = new byte[size];
             stream.Read(buffer, 0, size);

@@ -162,6 +162,13 @@ namespace MileRia.Connection
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                // A failed receive or reply ends this reader only. Unless Disconnect cleared it, a
+                // new reader takes over.
+                if (readThread == Thread.CurrentThread)
+                {
+                    readThread = new Thread(ReadLoop) { IsBackground = true };
+                    readThread.Start();
+                }
             }
         }
 
@@ -316,23 +323,23 @@ namespace MileRia.Connection
         public void JogX(float dis)
         {
             // G92 zeroes the axis first, so G1 moves by dis from the current position at feed rate
-            // 1000.
+            // 1000. The distance is written with a dot, whatever the culture.
             PayloadStruct reset = new PayloadStruct('G', $"G92 X0");
-            PayloadStruct move = new PayloadStruct('G', $"G1 X{dis * xReverse} F1000");
+            PayloadStruct move = new PayloadStruct('G', FormattableString.Invariant($"G1 X{dis * xReverse} F1000"));
             InjectImmediateCommands(new List<PayloadStruct>() { reset, move });
         }
 
         public void JogY(float dis)
         {
             PayloadStruct reset = new PayloadStruct('G', $"G92 Y0");
-            PayloadStruct move = new PayloadStruct('G', $"G1 Y{dis * yReverse} F1000");
+            PayloadStruct move = new PayloadStruct('G', FormattableString.Invariant($"G1 Y{dis * yReverse} F1000"));
             InjectImmediateCommands(new List<PayloadStruct>() { reset, move });
         }
 
         public void JogZ(float dis)
         {
             PayloadStruct reset = new PayloadStruct('G', $"G92 Z0");
-            PayloadStruct move = new PayloadStruct('G', $"G1 Z{dis * zReverse} F1000");
+            PayloadStruct move = new PayloadStruct('G', FormattableString.Invariant($"G1 Z{dis * zReverse} F1000"));
             InjectImmediateCommands(new List<PayloadStruct>() { reset, move });
         }
     }
