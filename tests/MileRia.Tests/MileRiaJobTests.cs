@@ -150,14 +150,24 @@ namespace MileRia.Tests
             File.WriteAllLines(path, new[] { ";MachineType:Belraren Duo", ";Extruder0Temperature:210", ";BedTemperature:60", ";InfillDensity:20",
                 ";TIME:3600", ";FilamentUsed:1.5,2.5", "T0", "G1 X10 Y0 F600", "T1", "G1 X20", "T0" });
             var info = new InfoFromSlicer();
-            foreach (var line in File.ReadLines(path))
+            var belraren = new Belraren.Slicing.InfoFromSlicer();
+            // The slicer writes dot decimals whatever the culture.
+            InCulture("de-DE", () =>
             {
-                info.Parse(line);
-            }
+                foreach (var line in File.ReadLines(path))
+                {
+                    info.Parse(line);
+                    belraren.Parse(line);
+                }
+            });
 
             Assert.Equal((";MachineType:Belraren Duo", ";Extruder0Temperature:210", ";BedTemperature:60"), (info.MachineType, info.Extruder0Temperature, info.BedTemperature));
             Assert.Equal((3600.0, 4.0), (info.TimeD, info.TotalFilament));
             Assert.Equal(";TIME:3624", info.GetTimeWithDelay(24));
+            Assert.Equal((3600.0, 4.0), (belraren.TimeD, belraren.TotalFilament));
+            var times = new string[2];
+            InCulture("de-DE", () => times = new[] { info.GetTimeWithDelay(24.5), belraren.GetTimeWithDelay(24.5) });
+            Assert.Equal(new[] { ";TIME:3624.5", ";TIME:3624.5" }, times);
 
             var slicer = ApplicationController.Instance.Slicer;
             slicer.Current = EngineType.CuraEngine;
@@ -189,7 +199,12 @@ namespace MileRia.Tests
             bool Arranged() => scene.Children.Count == 2 && scene.Children.All(c => c.Mesh != null)
                 && !scene.Children[0].GetAxisAlignedBoundingBox().IntersectsXY(scene.Children[1].GetAxisAlignedBoundingBox())
                 && Math.Abs(scene.GetAxisAlignedBoundingBox().Center.X - 110) < 1e-6;
-            WaitFor(Arranged);
+            // The items go on the plate arranged, before this thread, holding the scene, does anything else.
+            lock (scene)
+            {
+                WaitFor(() => scene.Children.Count == 2 && scene.Children.All(c => c.Mesh != null));
+                Assert.True(Arranged());
+            }
             Assert.Null(printer.Bed.LoadedGCode);
 
             var item = scene.Children[0];

@@ -38,7 +38,7 @@ namespace MileRia.Tests
                 "<machine><name id='b'>B</name><bedShape>circular</bedShape><driver name='WMarlin6'/></machine>"), "Unknown");
             var a = helper.CurrentPrinterSettings;
             Assert.Equal("A", a.PrinterName);
-            Assert.Equal(("RepRap", "57600,115200", "1", 0), (a.GetValue("driver_type"), a.GetValue("baud_rate_options"), a.GetValue("send_with_checksum"), a.ExtruderCount));
+            Assert.Equal(("RepRap", "57600,115200", "1", 1), (a.GetValue("driver_type"), a.GetValue("baud_rate_options"), a.GetValue("send_with_checksum"), a.ExtruderCount));
             var b = helper.Printers["b"];
             Assert.Equal(("WMarlin", "0", "circular", "0,0"), (b.GetValue("driver_type"), b.GetValue("send_with_checksum"), b.GetValue("bed_shape"), b.GetValue("print_center")));
             helper.SwapActivatePrinterSetting("Nobody");

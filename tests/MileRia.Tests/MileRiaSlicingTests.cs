@@ -107,6 +107,37 @@ namespace MileRia.Tests
         }
 
         [Fact]
+        public async Task M6_CuraEngineSlicesBeforeAPrinterIsChosenAndAfterItFailedToStart()
+        {
+            ApplicationController.Instance.Copydata(false);
+            var machine = ApplicationController.Instance.WMachine.GetPrinter("Belraren One");
+            // An engine that no printer change has reached yet.
+            var engine = new CuraEngineExcutor();
+            engine.JsonFile.ReadAllSettingJsonFile(machine.Name, machine.Profiles[0], machine.Materials[0], null, null);
+            var events = new ConcurrentQueue<ProgressAction>();
+            engine.SliceProgress += (s, e) => events.Enqueue(e.Action);
+            var printer = PrinterWithTwoBoxes("Belraren One");
+            var gcodePath = Path.Combine(Folder, "no-printer.gcode");
+
+            var enginePath = engine.GetEnginePath();
+            File.Move(enginePath, enginePath + ".away");
+            try
+            {
+                await engine.RunSlicing(gcodePath, printer);
+            }
+            finally
+            {
+                File.Move(enginePath + ".away", enginePath);
+            }
+
+            Assert.Equal(new[] { ProgressAction.StartSlicing, ProgressAction.Error }, events);
+            events.Clear();
+            await engine.RunSlicing(gcodePath, printer);
+            WaitFor(() => events.Contains(ProgressAction.Exit));
+            Assert.Contains(";LAYER:10", File.ReadAllText(gcodePath));
+        }
+
+        [Fact]
         public async Task M7_PrusaSlicerSlicesWithTheChosenProfilesAndCancels()
         {
             var slicer = ApplicationController.Instance.Slicer;

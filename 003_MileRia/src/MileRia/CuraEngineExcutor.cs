@@ -262,7 +262,9 @@ namespace MileRia
             }
             catch (Exception)
             {
+				this.procConvert = null;
 				this.SliceProgress?.Invoke(null, new WProgress(ProgressAction.Error, 0, ""));
+				return false;
 			}
 			
 			return true;
@@ -445,7 +447,7 @@ namespace MileRia
         private void UpdateDefaultDualSetting()
         {
 
-            if (machine.ExtruderCount > 1)
+            if (machine?.ExtruderCount > 1)
             {
                 JsonFile.UpdateExtruderNrFromUI();
             }
@@ -454,7 +456,7 @@ namespace MileRia
 		bool GetUseDualInSetting()
 		{
 			this.UpdateDefaultDualSetting();
-			if (this.machine.ExtruderCount < 2)
+			if (this.machine == null || this.machine.ExtruderCount < 2)
 				return false;
 			var isHasSupport = Scene.GetMeshChildrenWithMaterial(0).ContainsKey(-2);
 			//支撑使能
@@ -582,7 +584,7 @@ namespace MileRia
 
 				var (isSingle, extrudeNum) = this.IsSingleMaterialModels();
 
-				if (this.machine.ExtruderCount > 1)
+				if (this.machine?.ExtruderCount > 1)
 				{
 					if (isSingle)
 					{

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace MileRia
 {
@@ -45,12 +46,12 @@ namespace MileRia
 			{
 				InfillDensity = text;
 			}
-			else if (text.StartsWith(";TIME"))
+			else if (text.StartsWith(";TIME:"))
 			{
 				double time;
 				// Substring(6) skips the 6-character ";TIME:" prefix. If the rest does not parse,
 				// TimeD keeps its previous value, but Time is still replaced.
-				if (double.TryParse(text.Substring(6).Trim(), out time))
+				if (double.TryParse(text.Substring(6).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out time))
 				{
 					TimeD = time;
 				}
@@ -66,7 +67,7 @@ namespace MileRia
 				foreach(string value in values)
 				{
 					double total;
-					if(double.TryParse(value, out total))
+					if(double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out total))
 					{
 						TotalFilament += total;
 					}
@@ -79,7 +80,7 @@ namespace MileRia
 			// With no parsed positive time, the raw line is returned unchanged, and may be null.
 			if(TimeD > 0)
 			{
-				return string.Format(";TIME:{0}", TimeD + totalDelay);
+				return string.Format(CultureInfo.InvariantCulture, ";TIME:{0}", TimeD + totalDelay);
 			}
 
 			return Time;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Belraren.Slicing
 {
@@ -36,10 +37,10 @@ namespace Belraren.Slicing
             {
                 InfillDensity = text;
             }
-            else if (text.StartsWith(";TIME"))
+            else if (text.StartsWith(";TIME:"))
             {
                 double d;
-                if (double.TryParse(text.Substring(";TIME:".Length).Trim(), out d))
+                if (double.TryParse(text.Substring(";TIME:".Length).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                 {
                     this.TimeD = d;
                 }
@@ -51,7 +52,7 @@ namespace Belraren.Slicing
                 foreach(var part in parts)
                 {
                     double filament;
-                    if (double.TryParse(part, out filament))
+                    if (double.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out filament))
                     {
                         TotalFilament += filament;
                     }
@@ -63,7 +64,7 @@ namespace Belraren.Slicing
         {
             if (TimeD > 0)
             {
-                return string.Format(";TIME:{0}", TimeD + totalDelay);
+                return string.Format(CultureInfo.InvariantCulture, ";TIME:{0}", TimeD + totalDelay);
             }
             return Time;
         }

@@ -62,7 +62,7 @@ namespace MileRia.Setting
                 ShowAsOverride = false,
                 DefaultValue = Angle.ToString(),
                 HelpText = "",
-                Units = "℃",
+                Units = "°",
                 DataEditType = SliceSettingData.DataEditTypes.FLOAT,
             };
 

@@ -123,12 +123,11 @@ namespace MileRia.Setting
 
                         if (tryNode.Name == "tools")
                         {
-                            // Stored as raw text; the integer below is 0 when the text does not
-                            // parse, because TryParse overwrites the initial 1.
+                            // Stored as raw text; the integer below is 1 when the text does not
+                            // parse.
                             printerSettings.SetValue("extruder_count", tryNode["extruderCount"].InnerText);
                             var count = 1;
-                            int.TryParse(tryNode["extruderCount"].InnerText, out count);
-                            printerSettings.ExtruderCount = count;
+                            printerSettings.ExtruderCount = int.TryParse(tryNode["extruderCount"].InnerText, out count) ? count : 1;
                         }
 
                         if (tryNode.Name == "bedShape")

@@ -35,12 +35,9 @@ namespace MileRia.Util
                 {
                     if (autoArrange)
                     {
-                        // The arrange is started on a worker thread and not awaited, so it may
-                        // finish after this returns.
-                        Task.Run(() =>
-                        {
-                            SceneActions.AutoArrangeChildrenSync(scene, new Vector3(printer.Bed.BedCenter, 0));
-                        });
+                        // The arrange runs here, on the thread that places the items, so it is done
+                        // before this returns.
+                        SceneActions.AutoArrangeChildrenSync(scene, new Vector3(printer.Bed.BedCenter, 0));
                     }
                     else
                     {
