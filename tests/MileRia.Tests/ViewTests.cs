@@ -82,6 +82,13 @@ namespace MileRia.Tests
             printer.ViewState.ViewMode = PartViewMode.Model;
             Assert.True(bar.ModelViewButton.Checked);
             Assert.False(bar.Layers3DButton.Checked);
+            printer.ViewState.ViewMode = PartViewMode.Layers2D;
+            Assert.True(bar.Layers2DButton.Checked);
+            printer.ViewState.ViewMode = PartViewMode.Model;
+            Assert.True(bar.ModelViewButton.Checked);
+
+            // A bar without a printer shows the model view and follows nothing.
+            new ViewModelOptionBar(Theme, null).Layers3DButton.InvokeClick();
         }
 
         [Fact]
@@ -126,6 +133,9 @@ namespace MileRia.Tests
             slicer.RunSlicing(gcodePath, printer, null, default).Wait();
             WaitFor(() => exited);
             Assert.Contains(";Layer height: 0.3", File.ReadAllText(gcodePath));
+
+            view.SetValueAction("wall_thickness", "0.8", SliceSettingData.DataEditTypes.POSITIVE_DOUBLE);
+            Assert.Equal(0.8, slicer.JsonFile.GetUISettingNumberValue("wall_thickness"));
         }
 
         [Fact]
@@ -155,6 +165,14 @@ namespace MileRia.Tests
             var print = saved.GetCurrentPrintSettings();
             Assert.Equal(("0.20mm NORMAL", 0.25f, "everywhere"), (saved.CurrentPrintKey, print.GetFloat("layer_height"), print.GetSupportStr()));
             Assert.Equal("99.99", print.GetPercentStr("fill_density"));
+
+            // A text setting hands on whatever the user types.
+            var index = 0;
+            var notes = new MileRia.View.Slicing.SettingRowView(Theme, printer, new Belraren.Slicing.UiRowSetting { Name = "notes", Type = "string", DefaultValue = "" }, ref index);
+            object typed = null;
+            notes.ValueChanged = (row, value) => typed = value;
+            ((TextEditWidget)notes.UIField.Content).Type("slow first layer");
+            Assert.Equal("slow first layer", typed);
         }
 
         [Fact]
@@ -182,6 +200,13 @@ namespace MileRia.Tests
             Assert.Equal(steps + 1, scene.UndoBuffer.UndoCount);
             scene.UndoBuffer.Undo();
             Assert.Equal(Matrix4X4.Identity, box.Matrix);
+
+            // In percentage mode 200 doubles the size.
+            Find<RoundedToggleSwitch>(panel).InvokeClick();
+            Type("Scale", "X", "200");
+            Find<TextButton>(panel, "OK").InvokeClick();
+            Assert.Equal(20, Math.Round(box.GetAxisAlignedBoundingBox().XSize, 6));
+            scene.UndoBuffer.Undo();
 
             Choose(Find<WDropDownList>(panel), "Left");
             Assert.Equal((panel.LeftExtruder, ZenbeLio.RenderOpenGl.RenderTypes.Materials), (box.MaterialIndex, printer.Bed.ViewState.RenderType));
@@ -293,6 +318,11 @@ namespace MileRia.Tests
             Assert.Equal((false, true), (first.TabContent.Visible, second.TabContent.Visible));
             tabs.SelectedTabKey = "a";
             Assert.True(first.TabContent.Visible);
+
+            // A tab added at position 0 comes first in the list and in the bar.
+            tabs.AddTab(new ToolTab("c", "C", null, new GuiWidget(), Theme), 0);
+            Assert.Equal(new[] { "c", "a", "b" }, tabs.AllTabs.Select(t => t.Key));
+            Assert.Equal(tabs.AllTabs, tabs.TabBar.ActionArea.Children.Cast<ITab>());
         }
 
         static ThreeItemRow Row(string name, string status)
@@ -340,6 +370,11 @@ namespace MileRia.Tests
             var high = row.AddChild(new GuiWidget { Position = new Vector2(100, 400), Height = 20 });
             Assert.Equal(new Vector2(100, 350), new RelativeWindow(200, 100, high, Theme).Position);
             Assert.Equal(new Vector2(100, 70), new RelativeWindow(200, 100, low, Theme).Position);
+
+            // Opening downward with too little room but more than 50 pixels, the window is shortened to fit.
+            var middle = row.AddChild(new GuiWidget { Position = new Vector2(100, 150), Height = 20 });
+            var shortened = new RelativeWindow(200, 300, middle, Theme);
+            Assert.Equal((new Vector2(100, 5), 195.0), (shortened.Position, shortened.Height));
         }
     }
 

@@ -160,9 +160,9 @@ namespace MileRia.View
                 scaleColumn.SetUnitText(percentCheckbox.Checked ? "%": "mm");
                 if (percentCheckbox.Checked)
                 {
-                    // Switching to percent resets the factors to 1, which leaves the model
+                    // Switching to percent resets the fields to 100 %, which leaves the model
                     // unscaled until the user edits them.
-                    this.scaleColumn.V3Field.Vector3 = new ZenbeLio.VectorMath.Vector3(1, 1, 1);
+                    this.scaleColumn.V3Field.Vector3 = new ZenbeLio.VectorMath.Vector3(100, 100, 100);
                 }
                 else
                 {
@@ -313,8 +313,8 @@ namespace MileRia.View
         }
          
         /// <summary>
-        /// Shows the model's current size, rounded to 0.01 mm, but only in millimetre mode; percent
-        /// factors are left as they are.
+        /// Shows the model's current size, rounded to 0.01 mm, but only in millimetre mode;
+        /// percentages are left as they are.
         /// </summary>
         private void UpdateObjectText(object s, EventArgs e)
         {
@@ -334,7 +334,7 @@ namespace MileRia.View
         }
 
         /// <summary>
-        /// Rotation and translation always return to zero. Scale goes back to 1 in percent mode, or
+        /// Rotation and translation always return to zero. Scale goes back to 100 in percent mode, or
         /// is cleared to zero in millimetre mode when keepSize is false.
         /// </summary>
         private void ResetEditorText(bool keepSize = true)
@@ -343,7 +343,7 @@ namespace MileRia.View
             this.tranlateColumn.V3Field.Vector3 = new Vector3(0, 0, 0);
             if (this.percentCheckbox.Checked)
             {
-                this.scaleColumn.V3Field.Vector3 = new ZenbeLio.VectorMath.Vector3(1, 1, 1);
+                this.scaleColumn.V3Field.Vector3 = new ZenbeLio.VectorMath.Vector3(100, 100, 100);
             }
             else if (!keepSize)
             {
@@ -368,11 +368,11 @@ namespace MileRia.View
         {
             var scale = Vector3.One;
             Vector3 currentsize = originalSelectedBounds.Size;
-            // In percent mode the field values are factors, so dividing by one makes 1.5 mean a
-            // scale of 1.5 on that axis.
+            // In percent mode the field values are percentages, so dividing by a hundred makes 150
+            // mean a scale of 1.5 on that axis.
             if (this.percentCheckbox.Checked)
             {
-                currentsize = Vector3.One;
+                currentsize = new Vector3(100, 100, 100);
             }
             if (this.maintainP)
             {

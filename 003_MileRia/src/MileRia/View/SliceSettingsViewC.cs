@@ -209,12 +209,15 @@ namespace MileRia.View
                     }
                     break;
                 case DataEditTypes.POSITIVE_INT:
-                    jsonFile.SetSettingValue(key, value);
+                    if (int.TryParse(value, out int positiveIntValue))
+                    {
+                        jsonFile.SetSettingValue(key, positiveIntValue);
+                    }
                     break;
                 case DataEditTypes.POSITIVE_DOUBLE:
-                    if (int.TryParse(value, out int int2Value))
+                    if (double.TryParse(value, out double double2Value))
                     {
-                        jsonFile.SetSettingValue(key, int2Value);
+                        jsonFile.SetSettingValue(key, double2Value);
                     }
                     break;
                 default:

@@ -72,13 +72,16 @@ namespace MileRia.View
 				Margin = theme.ButtonSpacing,
 			};
 			this.Layers2DButton.Click += this.SwitchModesClick;
-			// The 2D button joins the radio group but is not added as a child or to ViewModes, so
-			// it is never shown and has no entry to look up.
+			// The 2D button joins the radio group and ViewModes but is not added as a child, so
+			// it is never shown; it is checked while the view is in 2D layer mode.
 			ButtonGroupB.Add(this.Layers2DButton);
+			ViewModes.Add(PartPreviewWindow.PartViewMode.Layers2D, Layers2DButton);
 
-			// Dereferences printer, so a null printer throws here even though the checks above
-			// allow it.
-			printer.ViewState.ViewModeChanged += OnViewModelChanged;
+			// Without a printer there is no view mode to follow.
+			if (printer != null)
+			{
+				printer.ViewState.ViewModeChanged += OnViewModelChanged;
+			}
 		}
 		public ObservableCollection<GuiWidget> ButtonGroupB { get; private set; }
 
@@ -103,7 +106,7 @@ namespace MileRia.View
 			buttonIsBeingClicked = true;
 
 			GuiWidget clickedButton = sender as GuiWidget;
-			if (clickedButton != null)
+			if (clickedButton != null && printer != null)
 			{
 				// Dispatch goes by the Name strings set above; renaming a button sends its clicks
 				// to the model-view branch.
@@ -133,8 +136,7 @@ namespace MileRia.View
 		/// </summary>
 		private void OnViewModelChanged(object s, PartPreviewWindow.ViewModeChangedEventArgs e)
 		{
-			// The indexer throws KeyNotFoundException for a mode with no entry, such as Layers2D,
-			// before the null checks run.
+			// Each of the three view modes has its button in ViewModes.
 			var button = ViewModes[e.ViewMode];
 			if (button != null && ViewModes[e.PreviousMode] != null && !buttonIsBeingClicked)
 			{

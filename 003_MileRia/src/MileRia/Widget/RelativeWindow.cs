@@ -98,6 +98,8 @@ namespace MileRia.Widget
             TitleBar.AddChild(TitleText);
 
             TitleBar.AddChild(closeButton);
+            scrollingWindow = new ScrollableWidget(true) { HAnchor = HAnchor.Stretch, VAnchor = VAnchor.Stretch };
+            ClientArea.AddChild(scrollingWindow);
             RecalculatePosition(null, null);
         }
 
@@ -106,7 +108,7 @@ namespace MileRia.Widget
             if (this.TitleBar != null
                 && this.ClientArea != null)
             {
-                return ClientArea.AddChild(childToAdd, indexInChildrenList);
+                return scrollingWindow.AddChild(childToAdd, indexInChildrenList);
             }
             return AddChild(childToAdd, indexInChildrenList);
         }
@@ -220,7 +222,7 @@ namespace MileRia.Widget
 
         internal void MakeMenuHaveScroll(double maxHeight)
         {
-            // Without a scrolling container, the size is left unchanged.
+            // Before the scrolling container is made, the size is left unchanged.
             if (scrollingWindow == null)
             {
                 return;

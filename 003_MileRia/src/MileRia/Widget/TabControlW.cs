@@ -70,7 +70,7 @@ namespace MileRia.Widget
             }
             else
             {
-                _allTabs.Insert(position-1, tab);
+                _allTabs.Insert(position, tab);
             }
 
             tabWidget.Click += TabWidget_Click;

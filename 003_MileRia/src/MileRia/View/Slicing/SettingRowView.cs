@@ -85,10 +85,7 @@ namespace MileRia.View.Slicing
 
                         break;
                     case SliceSettingData.DataEditTypes.MULTI_LINE_TEXT:
-                        if (int.TryParse(value, out int result))
-                        {
-                            ValueChanged?.Invoke(this, value);
-                        }
+                        ValueChanged?.Invoke(this, value);
 
                         break;
                     default:
