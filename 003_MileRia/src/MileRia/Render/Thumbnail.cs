@@ -149,7 +149,7 @@ namespace MileRia.Render
             for (int i = 0; i < blockNum; i++)
             {
                 var blIdx = i;
-                SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32> img = bitmap.Clone(x =>
+                using SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32> img = bitmap.Clone(x =>
                 {
                     x.Crop(new SixLabors.ImageSharp.Rectangle(0, blIdx * blockHeight, width, blockHeight));
                 });

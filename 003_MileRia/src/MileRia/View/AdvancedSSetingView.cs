@@ -131,9 +131,9 @@ namespace MileRia.View
                             Title = settingPanel.Label,
                         };
 
-                        // Each tab stays subscribed to the language selector for its lifetime;
-                        // nothing here unsubscribes.
+                        // Each tab stays subscribed to the language selector until it closes.
                         Setting.LanguageWSelector.Instance.LanguageChanged += toolTab.ChangeLanguage;
+                        toolTab.Closed += (s, e) => Setting.LanguageWSelector.Instance.LanguageChanged -= toolTab.ChangeLanguage;
 
                         belongTabs.AddTab(toolTab);
 

@@ -199,6 +199,7 @@ namespace MileRia.View
 			UpdateObjectSelected(false);
 
 			LanguageWSelector.Instance.LanguageChanged += Translate;
+			Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= Translate;
 
 			// Sets the tooltips once now; later calls come from language changes.
 			Translate();

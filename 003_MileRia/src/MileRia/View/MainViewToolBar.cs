@@ -42,9 +42,10 @@ namespace MileRia.View
             // button property.
             this.AddToolButton();
 
-			// The handler is attached to a shared instance and never detached, so the toolbar
-			// stays referenced by it after removal.
+			// The handler is attached to a shared instance, so it is detached when the toolbar
+			// closes.
 			LanguageWSelector.Instance.LanguageChanged += Translate;
+			Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= Translate;
 			this.Translate();
 		}
 

@@ -25,11 +25,14 @@ namespace MileRia.View
             AddChild(sizeYRow);
             AddChild(angleRow);
 
-            // These casts throw if CreateItemRow returns anything other than a SettingsRowW; the
-            // subscriptions are never removed.
+            // These casts throw if CreateItemRow returns anything other than a SettingsRowW; each
+            // subscription is removed when its row closes.
             Setting.LanguageWSelector.Instance.LanguageChanged += ((SettingsRowW)sizeXRow).ChangeLanguage;
             Setting.LanguageWSelector.Instance.LanguageChanged += ((SettingsRowW)sizeYRow).ChangeLanguage;
             Setting.LanguageWSelector.Instance.LanguageChanged += ((SettingsRowW)angleRow).ChangeLanguage;
+            sizeXRow.Closed += (s, e) => Setting.LanguageWSelector.Instance.LanguageChanged -= ((SettingsRowW)sizeXRow).ChangeLanguage;
+            sizeYRow.Closed += (s, e) => Setting.LanguageWSelector.Instance.LanguageChanged -= ((SettingsRowW)sizeYRow).ChangeLanguage;
+            angleRow.Closed += (s, e) => Setting.LanguageWSelector.Instance.LanguageChanged -= ((SettingsRowW)angleRow).ChangeLanguage;
         }
     }
 }

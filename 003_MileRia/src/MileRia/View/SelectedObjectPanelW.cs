@@ -112,6 +112,15 @@ namespace MileRia.View
 
         }
 
+        public override void OnClosed(EventArgs e)
+        {
+            // The scene, its undo buffer and the language selector outlive the panel.
+            printer.Bed.Scene.SelectionChanged -= this.OnSceneSelectionChanged;
+            printer.Bed.Scene.UndoBuffer.Changed -= this.UpdateObjectText;
+            Setting.LanguageWSelector.Instance.LanguageChanged -= this.Translate;
+            base.OnClosed(e);
+        }
+
 
         public void Translate()
         {

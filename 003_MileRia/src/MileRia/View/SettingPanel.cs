@@ -122,6 +122,7 @@ namespace MileRia.View
                     {
                         settingsRowW.SetTextColor(titleColor);
                         Setting.LanguageWSelector.Instance.LanguageChanged += settingsRowW.ChangeLanguage;
+                        settingsRowW.Closed += (s, e) => Setting.LanguageWSelector.Instance.LanguageChanged -= settingsRowW.ChangeLanguage;
                     }
                     if (i < mid)
                     {

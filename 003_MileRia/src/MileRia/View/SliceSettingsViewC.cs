@@ -115,6 +115,7 @@ namespace MileRia.View
             AddTab(this.advance);
 
             LanguageWSelector.Instance.LanguageChanged += Translate;
+            Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= Translate;
             Translate();
 
             base.SelectedTabIndex = 0;
@@ -178,6 +179,7 @@ namespace MileRia.View
                     if (slicingItem is SettingsRowW settingsRowW)
                     {
                         LanguageWSelector.Instance.LanguageChanged += settingsRowW.ChangeLanguage;
+                        settingsRowW.Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= settingsRowW.ChangeLanguage;
                     }
 
                 }

@@ -47,6 +47,7 @@ namespace MileRia.View
             AddBasicTab();
             AddAllAdvancedTabs(SettingsManager.UiLayoutSetting, this.AllSettingRows, printer);
             LanguageWSelector.Instance.LanguageChanged += OnLanguageChanged;
+            Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= OnLanguageChanged;
             OnLanguageChanged();
             this.SelectedTabIndex = 0;
         }
@@ -233,6 +234,8 @@ namespace MileRia.View
                 if (rowView.Content is SettingsRowW settingRow)
                 {
                     LanguageWSelector.Instance.LanguageChanged += settingRow.ChangeLanguage;
+                    // A row on a page not shown at the time is not closed with the view.
+                    Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= settingRow.ChangeLanguage;
                 }
             }
         }

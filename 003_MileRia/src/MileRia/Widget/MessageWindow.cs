@@ -48,10 +48,13 @@ namespace MileRia.Widget
             TitleBar.AddChild(closeButton);
 
             this.centerPostition = centerPostition;
-            parent.SizeChanged += (s, e) =>
+            EventHandler parentSizeChanged = (s, e) =>
             {
                 UpdatePosition(parent);
             };
+            parent.SizeChanged += parentSizeChanged;
+            // A closed window no longer follows its parent.
+            Closed += (s, e) => parent.SizeChanged -= parentSizeChanged;
             UpdatePosition(parent);
         }
 

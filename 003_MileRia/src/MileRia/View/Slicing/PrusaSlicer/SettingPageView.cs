@@ -43,6 +43,7 @@ namespace MileRia.View.Slicing.PrusaSlicer
             theme.ApplyBoxStyle(GroupSection);
 
             LanguageWSelector.Instance.LanguageChanged += OnLanguageChanged;
+            GroupSection.Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= OnLanguageChanged;
             OnLanguageChanged();
         }
 

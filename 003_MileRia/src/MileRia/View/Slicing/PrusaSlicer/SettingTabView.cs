@@ -61,6 +61,15 @@ namespace MileRia.View.Slicing.PrusaSlicer
             libraryTreeView.AddChild(rootColumn);
 
             LanguageWSelector.Instance.LanguageChanged += OnLanguageChanged;
+            Closed += (s, e) =>
+            {
+                LanguageWSelector.Instance.LanguageChanged -= OnLanguageChanged;
+                // Pages not shown at the time are not children, so they are closed here.
+                foreach (var page in pages.Values)
+                {
+                    page.Close();
+                }
+            };
         }
 
         public void AddPages(UiTabSetting uiTabSetting, Dictionary<string, SettingRowView> allSettingRows)
