@@ -115,6 +115,7 @@ namespace MileRia.View
             AddTab(this.advance);
 
             LanguageWSelector.Instance.LanguageChanged += Translate;
+            Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= Translate;
             Translate();
 
             base.SelectedTabIndex = 0;
@@ -178,6 +179,7 @@ namespace MileRia.View
                     if (slicingItem is SettingsRowW settingsRowW)
                     {
                         LanguageWSelector.Instance.LanguageChanged += settingsRowW.ChangeLanguage;
+                        settingsRowW.Closed += (s, e) => LanguageWSelector.Instance.LanguageChanged -= settingsRowW.ChangeLanguage;
                     }
 
                 }
@@ -209,12 +211,15 @@ namespace MileRia.View
                     }
                     break;
                 case DataEditTypes.POSITIVE_INT:
-                    jsonFile.SetSettingValue(key, value);
+                    if (int.TryParse(value, out int positiveIntValue))
+                    {
+                        jsonFile.SetSettingValue(key, positiveIntValue);
+                    }
                     break;
                 case DataEditTypes.POSITIVE_DOUBLE:
-                    if (int.TryParse(value, out int int2Value))
+                    if (double.TryParse(value, out double double2Value))
                     {
-                        jsonFile.SetSettingValue(key, int2Value);
+                        jsonFile.SetSettingValue(key, double2Value);
                     }
                     break;
                 default:
