@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -83,6 +84,45 @@ namespace S3GLib.Tests
 			}
 			finally
 			{
+				machine.dispose();
+			}
+		}
+
+		[Fact]
+		public void S1_DescriptorAttributesStandAloneAndReadTheSameUnderAnyCulture()
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(@"<machine><name>Wedo Sparse</name><geometry>
+    <axis id=""x"" length=""200.5"" maxfeedrate=""6000.5"" scale=""80.25""/>
+    <axis id=""y"" length="""" maxfeedrate=""5000"" stepspermm=""94.5"" endstops=""min""/>
+    <axis id=""z"" length=""120"" maxfeedrate=""600"" stepspermm=""400"" endstops=""max"" maxstepz=""0.5""/>
+  </geometry><tools><tool name=""Right"" index=""1"" type=""extruder"" motor=""true"" motor_steps=""3200.5"" default_rpm=""1.5""/></tools></machine>");
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			var machine = new S3GLib.Machine.Machine();
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				machine.LoadMachineModel(doc.DocumentElement);
+				MachineModel model = machine.getModel();
+				// x: no stepspermm takes scale; no endstops still stores the axis
+				Assert.Equal((200.5, 6000.5, 6000.5, 80.25, 20.0), (model.getAxisLengths().x(), model.getMaximumFeedrates().x(),
+					model.getHomingFeedrates().x(), model.getStepsPerMM().x(), model.getTimeOut().x()));
+				// y: an empty length leaves the max feedrate, and the homing feedrate that copies it
+				Assert.Equal((0.0, 5000.0, 5000.0, 94.5), (model.getAxisLengths().y(), model.getMaximumFeedrates().y(),
+					model.getHomingFeedrates().y(), model.getStepsPerMM().y()));
+				Assert.Equal(0.5, model.MaxStepZ);
+				// tools from index 1: the list and the current tool
+				Assert.Equal("Right", model.GetCurrentTool().Name);
+				Assert.Equal(new[] { "Right" }, model.getTools().Select(t => t.Name));
+				Assert.Equal((3200.5, 1.5), (model.getTool(1).MotorSteps, model.getTool(1).MotorSpeedRPM));
+				// tools without an index take their place in the list
+				doc.LoadXml(@"<machine><name>Wedo Duo</name><tools><tool name=""Left""/><tool name=""Right""/></tools></machine>");
+				machine.LoadMachineModel(doc.DocumentElement);
+				Assert.Equal(new[] { "Left", "Right" }, machine.getModel().getTools().Select(t => t.Name));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
 				machine.dispose();
 			}
 		}

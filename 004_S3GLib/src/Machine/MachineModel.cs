@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 using S3GLib.Point;
@@ -162,7 +163,7 @@ namespace S3GLib.Machine
                             if (node.Attributes["maxstepz"] != null)
                             { 
                                 double maxStepZ;
-                                if (double.TryParse(node.Attributes["maxstepz"].Value, out maxStepZ))
+                                if (double.TryParse(node.Attributes["maxstepz"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out maxStepZ))
                                 {
                                     this.MaxStepZ = maxStepZ;
                                 }
@@ -189,15 +190,21 @@ namespace S3GLib.Machine
                                 double timeout = 0.0D;
                                 try
                                 {
-                                    len = Convert.ToDouble(node.Attributes["length"].Value);
-                                    majorFR = Convert.ToDouble(node.Attributes["maxfeedrate"].Value);
+                                    len = Convert.ToDouble(node.Attributes["length"].Value, CultureInfo.InvariantCulture);
                                 }
                                 catch (Exception)
                                 {
                                 }
                                 try
                                 {
-                                    homeFR = Convert.ToDouble(node.Attributes["homingfeedrate"].Value);
+                                    majorFR = Convert.ToDouble(node.Attributes["maxfeedrate"].Value, CultureInfo.InvariantCulture);
+                                }
+                                catch (Exception)
+                                {
+                                }
+                                try
+                                {
+                                    homeFR = Convert.ToDouble(node.Attributes["homingfeedrate"].Value, CultureInfo.InvariantCulture);
                                 }
                                 catch (Exception)
                                 {
@@ -205,25 +212,25 @@ namespace S3GLib.Machine
                                 }
                                 try
                                 {
-                                    string scaleValue = node.Attributes["stepspermm"].Value;
+                                    string scaleValue = node.Attributes["stepspermm"]?.Value ?? "";
                                     if (scaleValue == "")
                                     {
                                          scaleValue = node.Attributes["scale"].Value;
                                     }
-                                    steps = Convert.ToDouble(scaleValue);
+                                    steps = Convert.ToDouble(scaleValue, CultureInfo.InvariantCulture);
                                 }
                                 catch (Exception)
                                 {
                                 }
                                 try
                                 {
-                                    timeout = Convert.ToDouble(node.Attributes["timeout"].Value);
+                                    timeout = Convert.ToDouble(node.Attributes["timeout"].Value, CultureInfo.InvariantCulture);
                                 }
                                 catch (Exception)
                                 {
                                     timeout = defaultTimeout;
                                 }
-                                string es = node.Attributes["endstops"].Value;
+                                string es = node.Attributes["endstops"]?.Value ?? "";
                                 if (es != "")
                                 {
                                     try
@@ -273,6 +280,10 @@ namespace S3GLib.Machine
                                 tool.Index = this.tools.Count;
                             }
                             this.tools.Add(tool.Index, tool);
+                            if (this.tools.Count == 1 || tool.Index < this.mCurrentTool)
+                            {
+                                this.mCurrentTool = tool.Index;
+                            }
                         }
                     }
                 }
@@ -489,7 +500,7 @@ namespace S3GLib.Machine
         public List<ToolModel> getTools()
         {
             List<ToolModel> list = new List<ToolModel>();
-            for (int i = 0; i < this.tools.Count; i++)
+            foreach (int i in new SortedSet<int>(this.tools.Keys))
             {
                 list.Add(this.tools[i]);
             }
@@ -527,7 +538,7 @@ namespace S3GLib.Machine
         {
             if (this.mCurrentTool >= 0)
             {
-                return this.tools[this.mCurrentTool];
+                return this.getTool(this.mCurrentTool);
             }
             return null;
         }

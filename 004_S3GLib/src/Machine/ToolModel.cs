@@ -1,5 +1,6 @@
 using S3GLib.Enum;
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace S3GLib.Machine
@@ -91,7 +92,7 @@ namespace S3GLib.Machine
 			name = "Generic Tool";
 			toolClass = "tool";
 			material = "unknown";
-			index = 0;
+			index = -1;
 			MotorDirection = MOTOR_CLOCKWISE;
 			disableMotor();
 			SpindleDirection = MOTOR_CLOCKWISE;
@@ -147,10 +148,10 @@ namespace S3GLib.Machine
 						try
 						{
 							tmp = xml.Attributes[ "motor_steps" ].Value;
-							if ( tmp != null && Convert.ToDouble( tmp ) > 0 )
+							if ( tmp != null && Convert.ToDouble( tmp, CultureInfo.InvariantCulture ) > 0 )
 							{
 								motorIsStepper = true;
-								motorSteps = Convert.ToDouble( tmp );
+								motorSteps = Convert.ToDouble( tmp, CultureInfo.InvariantCulture );
 							}
 						}
 						catch ( Exception )
@@ -170,9 +171,9 @@ namespace S3GLib.Machine
 						try
 						{
 							tmp = xml.Attributes[ "default_rpm" ]?.Value;
-							if ( tmp != null && Convert.ToDouble( tmp ) > 0 )
+							if ( tmp != null && Convert.ToDouble( tmp, CultureInfo.InvariantCulture ) > 0 )
 							{
-								motorSpeedRPM = Convert.ToDouble( tmp );
+								motorSpeedRPM = Convert.ToDouble( tmp, CultureInfo.InvariantCulture );
 							}
 						}
 						catch ( Exception )
