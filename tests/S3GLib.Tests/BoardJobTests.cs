@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
+using S3GLib.Command;
 using S3GLib.Drivers;
 using S3GLib.Enum;
+using S3GLib.Except;
 using S3GLib.GCode;
 using S3GLib.Machine;
 using S3GLib.Point;
@@ -59,6 +61,12 @@ namespace S3GLib.Tests
 				Machine.dispose();
 				if (!unplugged) Board.Dispose();
 			}
+		}
+
+		/// <summary>A caller's command that asks to stop here.</summary>
+		sealed class StopHere : DriverCommand
+		{
+			public void run(Driver driver) { throw new StopException("stop here"); }
 		}
 
 		static GCodeSource Square(int repeats)
@@ -175,6 +183,7 @@ namespace S3GLib.Tests
 			AssertAt(driver, 0, 0, 0);
 			driver.queuePoint(new Point5d(12, 8, 2, 0, 0), 1200);
 			AssertAt(driver, 12, 8, 2);
+			c.Machine.runCommand(new StopHere());          // ends its run; the next command still runs
 			c.Machine.runCommand(new S3GLib.Command.QueuePoint(new Point5d(3, 4, 2, 0, 0), 1200));
 			for (int i = 0; i < 50 && Math.Abs(driver.getCurrentPosition(true).x() - 3) > 0.1; i++) Thread.Sleep(100);
 			AssertAt(driver, 3, 4, 2);
@@ -186,6 +195,8 @@ namespace S3GLib.Tests
 			driver.readTemperature(0);
 			Assert.InRange(driver.getMachine().getTool(0).CurrentTemperature, 1, 215);
 
+			driver.setSpindleRPM(100, 0);
+			Assert.Equal(100, driver.getSpindleSpeedRPM(0), 1);
 			driver.setMotorSpeedPWM(180, 0);
 			Assert.Equal(180, driver.getMotorSpeedPWM(0));
 			driver.openValve(0);
@@ -227,6 +238,10 @@ namespace S3GLib.Tests
 			Assert.Equal((100000, 25, 4067), (driver.getR0(0, 0), driver.getT0(0, 0), driver.getBeta(0, 0)));
 			driver.setToolCountOnboard(2);
 			Assert.Equal(2, driver.toolCountOnboard());
+			driver.setHbpSetting(false);
+			Assert.False(driver.hasHbp());
+			driver.setHbpSetting(true);
+			Assert.True(driver.hasHbp());
 			driver.setCoolingFanParameters(true, 45, 0);
 			Assert.True(driver.getCoolingFanEnabled(0));
 			Assert.Equal(45, driver.getCoolingFanSetpoint(0));

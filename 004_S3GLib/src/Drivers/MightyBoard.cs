@@ -2100,10 +2100,8 @@ namespace S3GLib.Drivers
                 }
             }
 
-            PacketBuilder pb = new PacketBuilder((byte)HostCommands.TOOL_QUERY);
-            pb.add8((byte)toolIndex);
-            pb.add8((byte)SlaveCommands.WRITE_TO_EEPROM);
-            pb.add16(offset);
+            PacketBuilder pb = new PacketBuilder((byte)HostCommands.WRITE_TO_EEPROM);
+            pb.add16((toolIndex == 1 ? MightyBoard5XEEPROM.T1_DATA_BASE : MightyBoard5XEEPROM.T0_DATA_BASE) + offset);
             pb.add8(data.Length); //length of input data (up to ~11 bytes)
 
             foreach (byte datum in data)
@@ -2622,7 +2620,7 @@ namespace S3GLib.Drivers
         public bool hasHbp()
         {
             Byte presetVal = readFromEEPROM(MightyBoard6X2EEPROM.HBP_PRESENT, 1)[0];
-            if (presetVal >= 0)
+            if (presetVal > 0)
             {
                 return true;
             }
@@ -3071,7 +3069,7 @@ namespace S3GLib.Drivers
              }
 
              long usPerStep = (int)Math.Round(60000000 / rpm);
-             usPerStep = Math.Min(usPerStep, 29);
+             usPerStep = Math.Max(usPerStep, 29);
 
              Base.logger.fine("Setting motor 2 speed to " + rpm + " RPM (" + usPerStep + " microseconds)");
 

@@ -378,7 +378,7 @@ namespace S3GLib.Machine
 									finished = true;
 								}
 								catch ( RetryException ) { /*pass*/ }
-								catch ( StopException ) { /*pass*/ }
+								catch ( StopException ) { finished = true; }
 							}
 						}
 
