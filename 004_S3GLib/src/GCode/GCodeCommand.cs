@@ -117,7 +117,7 @@ namespace S3GLib.GCode
 		public String getCodeCommand( Char searchCode )
 		{
 			if ( parameters.ContainsKey( searchCode ) )
-				return searchCode + parameters[ searchCode ].ToString();
+				return searchCode + parameters[ searchCode ].ToString( CultureInfo.InvariantCulture );
 			else
 				return "";
 		}

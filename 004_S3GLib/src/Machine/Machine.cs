@@ -90,10 +90,12 @@ namespace S3GLib.Machine
         public void estimate(GCodeSource source)
         {
             //Use en-US culture for number strings to be parsed by estimation driver
+            CultureInfo callerCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
 
             if (source == null)
             {
+                Thread.CurrentThread.CurrentCulture = callerCulture;
                 return;
             }
             EstimationDriver driver = new EstimationDriver();
@@ -124,6 +126,7 @@ namespace S3GLib.Machine
             }
             this.machineThread.setEstimatedBuildTime(driver.getBuildTime());
             Base.logger.info("Estimated build time is: " + EstimationDriver.getBuildTimestring(driver.getBuildTime()));
+            Thread.CurrentThread.CurrentCulture = callerCulture;
             source.Reset();
         }
 

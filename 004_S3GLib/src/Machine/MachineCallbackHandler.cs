@@ -21,9 +21,10 @@ namespace S3GLib.Machine
         {
             while (this.machineStateChangeEventQueue.Count>0)
             {
+                MachineStateChangeEvent e = this.machineStateChangeEventQueue.Dequeue();
                 foreach (MachineListener listener in this.listeners)
                 {
-                    listener.machineStateChanged(this.machineStateChangeEventQueue.Dequeue());
+                    listener.machineStateChanged(e);
                 }
             }
         }

@@ -13,7 +13,7 @@ namespace S3GLib.Machine
 		{
 			this.source = source;
 			this.tool = tool;
-			date = new DateTime();
+			date = DateTime.Now;
 		}
 
 		public string getDateString()
