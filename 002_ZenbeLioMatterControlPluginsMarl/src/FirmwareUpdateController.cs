@@ -151,7 +151,7 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 
 				// get the firmware
 				AddOutputMessage("Downloading firmware update...".Localize());
-				await Task.Run(() =>
+				bool downloaded = await Task.Run(() =>
 				{
 					// download the firmware
 					try
@@ -159,14 +159,21 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 						Directory.CreateDirectory(FirmwareDirectory);
 						System.Net.WebClient client = new System.Net.WebClient();
 						client.DownloadFile(firmwareUpdateInfo.Get("CurrentFirmwareUrl"), firmwarePath);
+						return true;
 					}
 					catch (Exception ex)
 					{
 						AddOutputMessage("Firmware download failed".Localize() + ": " + ex.Message);
+						return false;
 					}
 				});
 
 				downloadingFirmware = false;
+				if (!downloaded)
+				{
+					SetAvrDudeError();
+					return;
+				}
 			}
 
 			if (resetBoard())
@@ -322,7 +329,15 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 			};
 
 			printerConnection.TerminalLog.WriteLine("Starting AVRDude:");
-			avrdude.Start();
+			try
+			{
+				avrdude.Start();
+			}
+			catch (Exception ex)
+			{
+				printerConnection.TerminalLog.WriteLine(ex.Message);
+				return false;
+			}
 
 			avrdude.BeginOutputReadLine();
 			avrdude.BeginErrorReadLine();

@@ -92,7 +92,14 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 			};
 			restoreButton.Click += async (s, e) =>
 			{
-				await firmwareUpdateInfo.FirmwareUpdater.RestoreAsync();
+				try
+				{
+					await firmwareUpdateInfo.FirmwareUpdater.RestoreAsync();
+				}
+				catch (System.Exception ex)
+				{
+					printer.Connection.TerminalLog.WriteLine("Error restoring firmware: " + ex.Message);
+				}
 			};
 
 			buttonFooter.AddChild(restoreButton);

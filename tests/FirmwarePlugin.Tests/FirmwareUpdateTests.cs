@@ -125,5 +125,49 @@ namespace FirmwarePlugin.Tests
 			Click(portlessControls, "Change", "Update In Progress: Oops! Unable to initialize device.");
 			Assert.Equal(OldFirmware, host.Board(4));
 		}
+
+		[Fact]
+		public void F7_FailedDownloadStopsTheUpdate()
+		{
+			var firmware = host.Server.Data.AddFirmware("Acme", "Mk1", "1.3.0", NewFirmwareHex);
+			var (printer, controls) = host.AddPrinter("f7", false, "1.0.0");
+			PumpUntil(() => Status(controls) == "1.0.0 (Update Available)", () => "the check");
+			host.Server.Data.Firmware.Remove(firmware);
+
+			Click(controls, "Update", "Update In Progress: Oops! Could not complete update.");
+
+			Assert.DoesNotContain(printer.Connection.TerminalLog.Lines, line => line.Contains("-Uflash:w:"));
+			Assert.True(Button(controls, "Change").Visible);
+		}
+
+		[Fact]
+		public void F8_MissingAvrdudeIsReportedAndTheButtonsComeBack()
+		{
+			var (printer, controls) = host.AddPrinter("f8", false);
+			Directory.CreateDirectory(Path.Combine(host.Root, "user", "firmware"));
+			File.WriteAllText(Path.Combine(host.Root, "user", "firmware", "backup_f8.hex"), FirmwareHost.NewFirmwareHex);
+			PickFile("picked.hex", ":0400000005060708E2\n:00000001FF\n");
+			string avrdude = Path.Combine(host.Root, "app", "avrdude");
+			File.Move(avrdude, avrdude + ".off");
+			try
+			{
+				int runs = 0;
+				foreach (string button in new[] { "Revert", "Change" })
+				{
+					PumpUntil(() => Button(controls, button).Visible, () => button);
+					Button(controls, button).InvokeClick();
+					runs++;
+					PumpUntil(() => printer.Connection.TerminalLog.Lines.Count(line => line == "Starting AVRDude:") == runs, () => "avrdude's start");
+					PumpUntil(() => Status(controls) == "Update In Progress: Oops! Could not complete update."
+						&& Button(controls, "Revert").Visible && Button(controls, "Change").Visible, () => "the error and the buttons, not " + Status(controls));
+				}
+			}
+			finally
+			{
+				File.Move(avrdude + ".off", avrdude);
+			}
+
+			Assert.Equal(OldFirmware, host.Board(4));
+		}
 	}
 }
