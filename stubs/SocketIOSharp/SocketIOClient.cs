@@ -47,13 +47,13 @@ namespace SocketIOSharp.Client
 			}
 		}
 
-		/// <summary>The handler gets the event's arguments as JSON tokens.</summary>
+		/// <summary>The handler gets the event's arguments as JSON tokens, a binary one as its bytes.</summary>
 		public void On(string eventName, Action<JToken[]> handler)
 		{
 			socket.On(eventName, context =>
 			{
 				var message = JArray.Parse(context.RawText);
-				handler(message.Skip(1).ToArray());
+				handler(message.Skip(1).Select((data, i) => data is JObject placeholder && placeholder["_placeholder"] != null ? new JValue(context.GetValue<byte[]>(i)) : data).ToArray());
 				return System.Threading.Tasks.Task.CompletedTask;
 			});
 		}

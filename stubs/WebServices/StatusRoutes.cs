@@ -4,7 +4,7 @@
 // The socket push is npm's socket.io in socket/server.js (run `npm ci` in stubs/WebServices/socket
 // once): server.StartSocket(3000) starts it on 127.0.0.1, where the socket client connects (it
 // takes port 3000 from its own code). It confirms the user and device channels against this
-// store and relays what server.PushDeviceEvent(...) sends.
+// store and relays what server.PushDeviceEvent(...) and server.PushBinary(...) send.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -129,6 +129,15 @@ namespace WebServices
 			lock (this)
 			{
 				socketProcess?.StandardInput.WriteLine(JsonSerializer.Serialize(message));
+			}
+		}
+
+		/// <summary>Sends an event to a room ("user:" + user or "device:" + token) as the bytes of its data's JSON.</summary>
+		public void PushBinary(string room, string eventName, object data)
+		{
+			lock (this)
+			{
+				socketProcess?.StandardInput.WriteLine(JsonSerializer.Serialize(new Dictionary<string, object> { ["room"] = room, ["event"] = eventName, ["data"] = data, ["binary"] = true }));
 			}
 		}
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -43,6 +44,22 @@ namespace CloudPlugin.Tests
 
 			Server.PushDeviceEvent(user.Name, null, "LibraryNotice", library.ID, null);
 			Pump(() => library.Items.Any(i => i.Name == "pushed.stl"), "the library to reload");
+
+			// channel confirmations sent as binary are read as their JSON
+			var console = Console.Out;
+			var output = new StringWriter();
+			Console.SetOut(TextWriter.Synchronized(output));
+			try
+			{
+				Server.PushBinary("user:" + user.Name, "UserChannelConnectConfirm", new { Token = "binary-" + user.Name, Status = "success" });
+				Pump(() => output.ToString().Contains("Connected to user channel: binary-" + user.Name), "the binary confirmation");
+				Server.PushBinary("device:" + printer.Settings.GetValue("device_token"), "DeviceChannelConnectConfirm", new { Token = "binary-device", Status = "success" });
+				Pump(() => output.ToString().Contains("Connected to device channel: binary-device"), "the binary device confirmation");
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
 
 			// files sent to the printer the sync registered: an event on its device channel names the transfer
 			string token = printer.Settings.GetValue("device_token"), package = "sent-" + user.Name + ".gcode";

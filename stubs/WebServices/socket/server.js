@@ -1,7 +1,8 @@
 // Stand-in for the product's web services (a server that can't be had): the socket.io push.
 // node server.js PORT BASE_URL - listens on 127.0.0.1:PORT; asks BASE_URL + "socket/channel"
 // whether a user or device channel may be joined; emits "time" on connect and every 5 s; each
-// line on stdin, {"room", "event", "data"}, is emitted to that room.
+// line on stdin, {"room", "event", "data"}, is emitted to that room (with "binary": true, as the
+// bytes of data's JSON).
 const { Server } = require('socket.io');
 const readline = require('readline');
 
@@ -40,7 +41,7 @@ setInterval(() => io.emit('time', new Date().toISOString()), 5000);
 
 readline.createInterface({ input: process.stdin }).on('line', (line) => {
   const message = JSON.parse(line);
-  io.to(message.room).emit(message.event, message.data);
+  io.to(message.room).emit(message.event, message.binary ? Buffer.from(JSON.stringify(message.data)) : message.data);
 }).on('close', () => process.exit(0));
 
 httpServer.listen(Number(port), '127.0.0.1', () => console.log(`socket.io listening on 127.0.0.1:${port}`));
