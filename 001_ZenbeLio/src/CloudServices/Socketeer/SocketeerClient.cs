@@ -165,39 +165,38 @@ namespace CloudServices.Socketeer
 		{
 			try
 			{
-				JToken jToken = JToken.Parse(ExecuteRequest("events/get-file-transfer", new
+				JToken transferReply = JToken.Parse(ExecuteRequest("events/get-file-transfer", new
 				{
 					TransferToken = transferToken,
 					ActiveSessionKey = AuthenticationData.Instance.ActiveSessionKey,
 					ClientToken = ApplicationSettings.Instance.GetClientToken(),
 					device_token = printer.Settings.GetValue("device_token")
 				}));
-				string text = null;
-				text = jToken["TransferEvent"]["TransferKey"].Value<string>();
-				if (text != null)
+				string transferKey = transferReply["TransferEvent"]["TransferKey"].Value<string>();
+				if (transferKey != null)
 				{
 					_ = printer.Bed.Scene.Descendants().Where((IObject3D i) => i is AutopilotMulti).FirstOrDefault();
-					foreach (string item in jToken["TransferEvent"]["RemotePackages"].Values<string>())
+					foreach (string remotePackage in transferReply["TransferEvent"]["RemotePackages"].Values<string>())
 					{
-						string text2 = Path.GetDirectoryName(Path.GetTempFileName());
-						Directory.CreateDirectory(text2);
-						using WebResponse response = WebRequest.Create(apiBaseUrl + $"events/file/{text}/{item}").GetResponse();
+						string downloadFolder = Path.GetDirectoryName(Path.GetTempFileName());
+						Directory.CreateDirectory(downloadFolder);
+						using WebResponse response = WebRequest.Create(apiBaseUrl + $"events/file/{transferKey}/{remotePackage}").GetResponse();
 						ContentDisposition contentDisposition = new ContentDisposition(response.Headers["Content-Disposition"]);
-						string path = Path.GetFileName(contentDisposition.FileName.Replace("\"", ""));
-						string text3 = Path.Combine(text2, path);
-						string folderRoot = Path.GetFullPath(text2).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-						if (string.IsNullOrEmpty(path) || !Path.GetFullPath(text3).StartsWith(folderRoot, StringComparison.OrdinalIgnoreCase))
+						string fileName = Path.GetFileName(contentDisposition.FileName.Replace("\"", ""));
+						string filePath = Path.Combine(downloadFolder, fileName);
+						string folderRoot = Path.GetFullPath(downloadFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+						if (string.IsNullOrEmpty(fileName) || !Path.GetFullPath(filePath).StartsWith(folderRoot, StringComparison.OrdinalIgnoreCase))
 						{
 							continue;
 						}
 						using (Stream stream = response.GetResponseStream())
 						{
-							using (Stream destination = File.Create(text3))
+							using (Stream destination = File.Create(filePath))
 							{
 								stream.CopyTo(destination);
 							}
 						}
-						QueueData.Instance.AddItem(text3);
+						QueueData.Instance.AddItem(filePath);
 					}
 				}
 			}
