@@ -8,9 +8,7 @@ using System.Net.Mime;
 using System.Threading.Tasks;
 using ZenbeLio.Agg;
 using ZenbeLio.Agg.UI;
-using ZenbeLio.DataConverters3D;
 using ZenbeLio.MatterControl;
-using ZenbeLio.MatterControl.DesignTools;
 using ZenbeLio.MatterControl.Plugins.CloudServices;
 using Newtonsoft.Json.Linq;
 using SocketIOSharp.Client;
@@ -175,7 +173,6 @@ namespace CloudServices.Socketeer
 				string transferKey = transferReply["TransferEvent"]["TransferKey"].Value<string>();
 				if (transferKey != null)
 				{
-					_ = printer.Bed.Scene.Descendants().Where((IObject3D i) => i is AutopilotMulti).FirstOrDefault();
 					foreach (string remotePackage in transferReply["TransferEvent"]["RemotePackages"].Values<string>())
 					{
 						string downloadFolder = Path.GetDirectoryName(Path.GetTempFileName());
