@@ -184,8 +184,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 				popupMenu.CreateSeparator();
 
-				var sitecorePanel = popupMenu.CreateMenuItem("Sign Out".Localize());
-				sitecorePanel.Click += (s, e) =>
+				var signOutMenuItem = popupMenu.CreateMenuItem("Sign Out".Localize());
+				signOutMenuItem.Click += (s, e) =>
 				{
 					// Deferred to idle so the print check and the dialogs run outside the menu
 					// click.
@@ -220,7 +220,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 					});
 				};
 
-				signInOutWidget = sitecorePanel;
+				signInOutWidget = signOutMenuItem;
 			}
 
 			source.AddChild(signInOutButton);
