@@ -138,13 +138,13 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			sendingInviteResultsContainer.AddChild(processingMessage);
 			contentRow.AddChild(sendingInviteResultsContainer);
 
-			var bottomToTopFlowContainer = new WrappedTextWidget(
+			var shareHintMessage = new WrappedTextWidget(
 				"You can also share items with friends, navigate to your Cloud Library Folder and select 'Share' on items you have added.".Localize(),
 				pointSize: 11)
 			{
 				TextColor = theme.TextColor,
 			};
-			contentRow.AddChild(bottomToTopFlowContainer);
+			contentRow.AddChild(shareHintMessage);
 
 			contentRow.AddChild(new VerticalSpacer());
 
