@@ -181,8 +181,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			this.processingMessage.Text = "Please wait. Redeeming code...".Localize();
 
 			redeemRequest = new CloudShareRedeemCodeRequest(codeInput.Text);
-			redeemRequest.RequestSucceeded += Request_InviteRequestSucceeded;
-			redeemRequest.RequestFailed += Request_InviteRequestFailed;
+			redeemRequest.RequestSucceeded += Request_RedeemRequestSucceeded;
+			redeemRequest.RequestFailed += Request_RedeemRequestFailed;
 			redeemRequest.Request();
 		}
 
@@ -190,7 +190,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// Request events can arrive off the UI thread, so every widget change below is queued with
 		/// RunOnIdle.
 		/// </summary>
-		void Request_InviteRequestSucceeded(object sender, System.EventArgs e)
+		void Request_RedeemRequestSucceeded(object sender, System.EventArgs e)
 		{
 			// A success event with a non-null error code is shown as a connection failure rather
 			// than a redeemed code.
@@ -220,7 +220,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// Error codes "00" and "01" are set locally by the request when there is no response or it
 		/// cannot be parsed; any other code comes from the server reply.
 		/// </summary>
-		void Request_InviteRequestFailed(object sender, System.EventArgs e)
+		void Request_RedeemRequestFailed(object sender, System.EventArgs e)
 		{
 			UiThread.RunOnIdle(() =>
 			{
