@@ -64,7 +64,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			var fileHash = Path.GetFileNameWithoutExtension(assetName).ToLower();
 			if (File.Exists(assetPath) && !File.Exists(path))
 			{
-				var uploadUrl = await client.PostAsync(
+				var uploadUrlReply = await client.PostAsync(
 					$"{ServiceUrls.DfsRootUrl}api/1/client/asset/get-upload-url",
 					new StringContent(JsonConvert.SerializeObject(new
 					{
@@ -73,25 +73,25 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 						FileHash = fileHash
 					}), Encoding.UTF8, "application/json"));
 
-				if (!uploadUrl.IsSuccessStatusCode)
+				if (!uploadUrlReply.IsSuccessStatusCode)
 				{
 					// A failed status is only logged; the body is still parsed below and the
 					// Status check decides whether to upload.
-					System.Console.WriteLine("Error Code" + uploadUrl.StatusCode + " : Message - " + uploadUrl.ReasonPhrase);
+					System.Console.WriteLine("Error Code" + uploadUrlReply.StatusCode + " : Message - " + uploadUrlReply.ReasonPhrase);
 				}
 
-				var response = JsonConvert.DeserializeObject<UploadUrlResponse>(await uploadUrl.Content.ReadAsStringAsync());
+				var response = JsonConvert.DeserializeObject<UploadUrlResponse>(await uploadUrlReply.Content.ReadAsStringAsync());
 
 				// Skips the upload when the service reports it already holds this hash.
 				if (response?.Status == "success"
 					&& !response.AssetExists)
 				{
-					var queryString = new MultipartFormDataContent();
+					var formData = new MultipartFormDataContent();
 					// Form field names are sent quoted, as the multipart names carry literal quote
 					// characters.
-					queryString.Add(new StringContent(AuthenticationData.Instance.ActiveSessionKey), "\"SessionToken\"");
-					queryString.Add(new StringContent(ApplicationSettings.Instance.GetClientToken()), "\"ClientToken\"");
-					queryString.Add(new StringContent(fileHash), "\"FileHash\"");
+					formData.Add(new StringContent(AuthenticationData.Instance.ActiveSessionKey), "\"SessionToken\"");
+					formData.Add(new StringContent(ApplicationSettings.Instance.GetClientToken()), "\"ClientToken\"");
+					formData.Add(new StringContent(fileHash), "\"FileHash\"");
 
 					using (var instream = File.OpenRead(assetPath))
 					{
@@ -99,7 +99,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 						response.AssetUploadUrl,
 						new StreamContent(instream),
 						assetName,
-						queryString,
+						formData,
 						progress);
 					}
 				}
