@@ -44,7 +44,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// </summary>
 		protected override void SendRequest(object sender, DoWorkEventArgs e)
 		{
-			ShareCodeResponse packageTokenResponse;
+			ShareCodeResponse shareCodeResponse;
 			RequestManager r = new RequestManager();
 
 			string jsonToSend = getJsonToSend();
@@ -53,27 +53,27 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 			if (r.LastResponse == null)
 			{
-				packageTokenResponse = new ShareCodeResponse();
-				packageTokenResponse.Status = "error";
-				packageTokenResponse.ErrorMessage = "Unable to connect to server".Localize();
-				packageTokenResponse.ErrorCode = "00";
+				shareCodeResponse = new ShareCodeResponse();
+				shareCodeResponse.Status = "error";
+				shareCodeResponse.ErrorMessage = "Unable to connect to server".Localize();
+				shareCodeResponse.ErrorCode = "00";
 			}
 			else
 			{
 				try
 				{
-					packageTokenResponse = JsonConvert.DeserializeObject<ShareCodeResponse>(r.LastResponse) ?? throw new JsonException();
+					shareCodeResponse = JsonConvert.DeserializeObject<ShareCodeResponse>(r.LastResponse) ?? throw new JsonException();
 				}
 				catch
 				{
-					packageTokenResponse = new ShareCodeResponse();
-					packageTokenResponse.Status = "error";
-					packageTokenResponse.ErrorMessage = "Unexpected response".Localize();
-					packageTokenResponse.ErrorCode = "01";
+					shareCodeResponse = new ShareCodeResponse();
+					shareCodeResponse.Status = "error";
+					shareCodeResponse.ErrorMessage = "Unexpected response".Localize();
+					shareCodeResponse.ErrorCode = "01";
 				}
 			}
 
-			e.Result = packageTokenResponse;
+			e.Result = shareCodeResponse;
 		}
 
 		/// <summary>

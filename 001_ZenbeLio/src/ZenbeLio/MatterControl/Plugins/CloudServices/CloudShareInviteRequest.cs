@@ -21,14 +21,14 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 	/// </summary>
 	public class CloudShareInviteRequest : CloudShareWebRequestBase
 	{
-		public ShareInviteResponse packageTokenResponse;
+		public ShareInviteResponse inviteResponse;
 
 		/// <summary>
 		/// Throws if read before a reply has been stored.
 		/// </summary>
 		public override string ErrorCode
 		{
-			get { return packageTokenResponse.ErrorCode; }
+			get { return inviteResponse.ErrorCode; }
 		}
 
 		public CloudShareInviteRequest(string digitalItemKey, string emailAddress)
@@ -47,7 +47,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// </summary>
 		protected override void SendRequest(object sender, DoWorkEventArgs e)
 		{
-			ShareInviteResponse packageTokenResponse;
+			ShareInviteResponse inviteResponse;
 			RequestManager r = new RequestManager();
 
 			string jsonToSend = getJsonToSend();
@@ -56,27 +56,27 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 			if (r.LastResponse == null)
 			{
-				packageTokenResponse = new ShareInviteResponse();
-				packageTokenResponse.Status = "error";
-				packageTokenResponse.ErrorMessage = "Unable to connect to server".Localize();
-				packageTokenResponse.ErrorCode = "00";
+				inviteResponse = new ShareInviteResponse();
+				inviteResponse.Status = "error";
+				inviteResponse.ErrorMessage = "Unable to connect to server".Localize();
+				inviteResponse.ErrorCode = "00";
 			}
 			else
 			{
 				try
 				{
-					packageTokenResponse = JsonConvert.DeserializeObject<ShareInviteResponse>(r.LastResponse) ?? throw new JsonException();
+					inviteResponse = JsonConvert.DeserializeObject<ShareInviteResponse>(r.LastResponse) ?? throw new JsonException();
 				}
 				catch
 				{
-					packageTokenResponse = new ShareInviteResponse();
-					packageTokenResponse.Status = "error";
-					packageTokenResponse.ErrorMessage = "Unexpected response".Localize();
-					packageTokenResponse.ErrorCode = "01";
+					inviteResponse = new ShareInviteResponse();
+					inviteResponse.Status = "error";
+					inviteResponse.ErrorMessage = "Unexpected response".Localize();
+					inviteResponse.ErrorCode = "01";
 				}
 			}
 
-			e.Result = packageTokenResponse;
+			e.Result = inviteResponse;
 		}
 
 		/// <summary>
@@ -88,7 +88,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			try
 			{
 				string to_json = base.SerializeObject(responseValues);
-				this.packageTokenResponse = JsonConvert.DeserializeObject<ShareInviteResponse>(to_json);
+				this.inviteResponse = JsonConvert.DeserializeObject<ShareInviteResponse>(to_json);
 			}
 			catch
 			{
@@ -98,10 +98,10 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 		protected override void ProcessResponse(object sender, RunWorkerCompletedEventArgs e)
 		{
-			this.packageTokenResponse = e.Result as ShareInviteResponse;
+			this.inviteResponse = e.Result as ShareInviteResponse;
 
 			// Anything but "success", including a null result, goes down the failure path.
-			switch (this.packageTokenResponse?.Status)
+			switch (this.inviteResponse?.Status)
 			{
 				case "success":
 					this.ProcessSuccessResponse(new JsonResponseDictionary());

@@ -21,11 +21,11 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 	/// </summary>
 	public class CloudShareRedeemCodeRequest : CloudShareWebRequestBase
 	{
-		public RedeemCodeResponse packageTokenResponse;
+		public RedeemCodeResponse redeemResponse;
 
 		public override string ErrorCode
 		{
-			get { return packageTokenResponse.ErrorCode; }
+			get { return redeemResponse.ErrorCode; }
 		}
 
 		public CloudShareRedeemCodeRequest(string shareCode)
@@ -43,7 +43,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// </summary>
 		protected override void SendRequest(object sender, DoWorkEventArgs e)
 		{
-			RedeemCodeResponse packageTokenResponse;
+			RedeemCodeResponse redeemResponse;
 			RequestManager r = new RequestManager();
 
 			string jsonToSend = getJsonToSend();
@@ -52,27 +52,27 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 			if (r.LastResponse == null)
 			{
-				packageTokenResponse = new RedeemCodeResponse();
-				packageTokenResponse.Status = "error";
-				packageTokenResponse.ErrorMessage = "Unable to connect to server".Localize();
-				packageTokenResponse.ErrorCode = "00";
+				redeemResponse = new RedeemCodeResponse();
+				redeemResponse.Status = "error";
+				redeemResponse.ErrorMessage = "Unable to connect to server".Localize();
+				redeemResponse.ErrorCode = "00";
 			}
 			else
 			{
 				try
 				{
-					packageTokenResponse = JsonConvert.DeserializeObject<RedeemCodeResponse>(r.LastResponse) ?? throw new JsonException();
+					redeemResponse = JsonConvert.DeserializeObject<RedeemCodeResponse>(r.LastResponse) ?? throw new JsonException();
 				}
 				catch
 				{
-					packageTokenResponse = new RedeemCodeResponse();
-					packageTokenResponse.Status = "error";
-					packageTokenResponse.ErrorMessage = "Unexpected response".Localize();
-					packageTokenResponse.ErrorCode = "01";
+					redeemResponse = new RedeemCodeResponse();
+					redeemResponse.Status = "error";
+					redeemResponse.ErrorMessage = "Unexpected response".Localize();
+					redeemResponse.ErrorCode = "01";
 				}
 			}
 
-			e.Result = packageTokenResponse;
+			e.Result = redeemResponse;
 		}
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			try
 			{
 				string to_json = base.SerializeObject(responseValues);
-				this.packageTokenResponse = JsonConvert.DeserializeObject<RedeemCodeResponse>(to_json);
+				this.redeemResponse = JsonConvert.DeserializeObject<RedeemCodeResponse>(to_json);
 			}
 			catch
 			{
@@ -94,10 +94,10 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 		protected override void ProcessResponse(object sender, RunWorkerCompletedEventArgs e)
 		{
-			this.packageTokenResponse = e.Result as RedeemCodeResponse;
+			this.redeemResponse = e.Result as RedeemCodeResponse;
 
 			// A null result or any status except "success" raises RequestFailed.
-			switch (this.packageTokenResponse?.Status)
+			switch (this.redeemResponse?.Status)
 			{
 				case "success":
 					this.ProcessSuccessResponse(new JsonResponseDictionary());
