@@ -155,8 +155,7 @@ namespace CloudServices.Socketeer
 
 		private static T Unwrap<T>(object data)
 		{
-			JObject jObject = data as JObject;
-			return jObject.ToObject<T>();
+			return (data as JObject).ToObject<T>();
 		}
 
 		private void AcquireTransferItems(PrinterConfig printer, string transferToken)
