@@ -19,7 +19,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		private ValidationMethods validationMethods;
 		private List<FormField> formFields;
 		private TextButton continueButton;
-		private FlowLayoutWidget deviceListContainer;
+		private FlowLayoutWidget shareOptionsContainer;
 		private FlowLayoutWidget shareResultsContainer;
 		private MHTextEditWidget emailInput;
 		private MHTextEditWidget codeReturnedInput;
@@ -95,9 +95,9 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 			contentRow.AddChild(shareResultsContainer);
 
-			//Device container
-			this.deviceListContainer = new FlowLayoutWidget(FlowDirection.TopToBottom);
-			this.deviceListContainer.HAnchor = HAnchor.Stretch;
+			//Share options container
+			this.shareOptionsContainer = new FlowLayoutWidget(FlowDirection.TopToBottom);
+			this.shareOptionsContainer.HAnchor = HAnchor.Stretch;
 
 			//Invite Someone by Email section begin
 			this.shareEmailButton = new RadioButton("Share with someone".Localize(), theme.TextColor, theme.DefaultFontSize)
@@ -113,14 +113,14 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				// skip the email checks in share-code mode.
 				this.emailInput.Enabled = this.shareEmailButton.Checked;
 			});
-			deviceListContainer.AddChild(shareEmailButton);
+			shareOptionsContainer.AddChild(shareEmailButton);
 			this.emailInput = new MHTextEditWidget("", theme, messageWhenEmpty: "Email address")
 			{
 				Width = this.Width * 0.5f,
 				Margin = new BorderDouble(21, 0, 0, 4),
 				HAnchor = HAnchor.Stretch
 			};
-			this.deviceListContainer.AddChild(emailInput);
+			this.shareOptionsContainer.AddChild(emailInput);
 			// Invite Someone by Email section end
 
 			// Invite Someone by Share Code section begin
@@ -134,26 +134,26 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			{
 				this.codeMessageWidget.Enabled = this.shareCodeButton.Checked;
 			});
-			deviceListContainer.AddChild(shareCodeButton);
+			shareOptionsContainer.AddChild(shareCodeButton);
 			this.codeMessageWidget = new TextWidget("Anyone with this code will have access".Localize(), pointSize: 11, textColor: theme.TextColor)
 			{
 				HAnchor = HAnchor.Left,
 				Margin = new BorderDouble(21, 0, 0, 4),
 				Enabled = false
 			};
-			deviceListContainer.AddChild(codeMessageWidget);
+			shareOptionsContainer.AddChild(codeMessageWidget);
 			// Invite Someone by Share Code section end
-			contentRow.AddChild(this.deviceListContainer);
+			contentRow.AddChild(this.shareOptionsContainer);
 
-			FlowLayoutWidget homePageMessage = new FlowLayoutWidget(FlowDirection.LeftToRight)
+			FlowLayoutWidget processingMessageRow = new FlowLayoutWidget(FlowDirection.LeftToRight)
 			{
 				HAnchor = HAnchor.Stretch,
 				Margin = new BorderDouble(0, 0, 0, 6)
 			};
 			processingMessage = new WrappedTextWidget("", pointSize: theme.DefaultFontSize, textColor: theme.TextColor);
 
-			homePageMessage.AddChild(processingMessage);
-			contentRow.AddChild(homePageMessage);
+			processingMessageRow.AddChild(processingMessage);
+			contentRow.AddChild(processingMessageRow);
 			contentRow.AddChild(new VerticalSpacer());
 		}
 
@@ -161,7 +161,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		{
 			// Hides the choices and Continue so a request cannot be sent twice; nothing shown here
 			// makes them visible again, so each dialog sends at most one request.
-			this.deviceListContainer.Visible = false;
+			this.shareOptionsContainer.Visible = false;
 			this.continueButton.Visible = false;
 			this.processingMessage.Text = "Please wait. Retrieving share code...".Localize();
 			this.codeRequest = new CloudShareCodeRequest(digitalItemKey);
@@ -231,7 +231,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 
 		protected void SendShareInvite(string digitalItemKey)
 		{
-			this.deviceListContainer.Visible = false;
+			this.shareOptionsContainer.Visible = false;
 			this.continueButton.Visible = false;
 			this.processingMessage.Text = "Please wait. Sending invite...".Localize();
 			// The email text is read at send time, after validation has passed.
