@@ -31,8 +31,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		List<KeyedRadioButton> ShareOptionList = new List<KeyedRadioButton>();
 
 		MHTextEditWidget codeInput;
-		TextWidget codeReturnedWidget;
-		FlowLayoutWidget shareResultsContainer;
+		TextWidget codeInputLabel;
+		FlowLayoutWidget codeInputContainer;
 
 		CloudShareRedeemCodeRequest redeemRequest;
 
@@ -89,14 +89,14 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			doneButton.Name = "Done Button";
 			doneButton.Visible = false;
 
-			this.shareResultsContainer = new FlowLayoutWidget(FlowDirection.TopToBottom);
-			this.shareResultsContainer.HAnchor = HAnchor.Stretch;
+			this.codeInputContainer = new FlowLayoutWidget(FlowDirection.TopToBottom);
+			this.codeInputContainer.HAnchor = HAnchor.Stretch;
 
-			codeReturnedWidget = new TextWidget("Enter Share Code".Localize() + ":", pointSize: 12);
-			codeReturnedWidget.TextColor = theme.TextColor;
-			codeReturnedWidget.HAnchor = HAnchor.Left;
+			codeInputLabel = new TextWidget("Enter Share Code".Localize() + ":", pointSize: 12);
+			codeInputLabel.TextColor = theme.TextColor;
+			codeInputLabel.HAnchor = HAnchor.Left;
 
-			shareResultsContainer.AddChild(codeReturnedWidget);
+			codeInputContainer.AddChild(codeInputLabel);
 
 			codeInput = new MHTextEditWidget("", theme: this.theme)
 			{
@@ -111,7 +111,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				this.continueButton.InvokeClick();
 			};
 
-			shareResultsContainer.AddChild(codeInput);
+			codeInputContainer.AddChild(codeInput);
 
 			
 			var infoToReadOnlyMsg = new TextWidget("This code to will provide read-only access.".Localize(), pointSize: 11)
@@ -121,11 +121,11 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				TextColor = theme.PrimaryAccentColor
 			};
 			
-			shareResultsContainer.AddChild(infoToReadOnlyMsg);
+			codeInputContainer.AddChild(infoToReadOnlyMsg);
 			
-			contentRow.AddChild(shareResultsContainer);
+			contentRow.AddChild(codeInputContainer);
 
-			var sendingInviteResultsContainer = new FlowLayoutWidget(FlowDirection.LeftToRight)
+			var processingMessageRow = new FlowLayoutWidget(FlowDirection.LeftToRight)
 			{
 				HAnchor = HAnchor.Stretch,
 				Margin = new BorderDouble(0, 0, 0, 6),
@@ -135,8 +135,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			{
 				TextColor = theme.PrimaryAccentColor
 			};
-			sendingInviteResultsContainer.AddChild(processingMessage);
-			contentRow.AddChild(sendingInviteResultsContainer);
+			processingMessageRow.AddChild(processingMessage);
+			contentRow.AddChild(processingMessageRow);
 
 			var shareHintMessage = new WrappedTextWidget(
 				"You can also share items with friends, navigate to your Cloud Library Folder and select 'Share' on items you have added.".Localize(),
@@ -175,7 +175,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// </summary>
 		void RedeemShareCode()
 		{
-			this.shareResultsContainer.Visible = false;
+			this.codeInputContainer.Visible = false;
 			this.continueButton.Visible = false;
 			this.doneButton.Visible = false;
 			this.processingMessage.Text = "Please wait. Redeeming code...".Localize();
