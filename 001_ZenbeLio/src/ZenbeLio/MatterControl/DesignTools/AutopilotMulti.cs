@@ -591,8 +591,8 @@ namespace ZenbeLio.MatterControl.DesignTools
 									// The part and the ring are wrapped in one parent so that they
 									// go onto the bed and get auto-arranged together as a single
 									// item.
-									var library = new Object3D();
-									library.Children.Add(itemToPrint);
+									var primedItem = new Object3D();
+									primedItem.Children.Add(itemToPrint);
 
 									// get position of object
 									var bounds = itemToPrint.GetAxisAlignedBoundingBox();
@@ -605,9 +605,9 @@ namespace ZenbeLio.MatterControl.DesignTools
 									// sets it diagonally off the part's low corner.
 									ringObject.Translate(bounds.MinXYZ.X - ringBounds.MaxXYZ.X, bounds.MinXYZ.Y - ringBounds.MaxXYZ.Y, -ringBounds.MinXYZ.Z);
 
-									library.Children.Add(ringObject);
+									primedItem.Children.Add(ringObject);
 
-									itemToPrint = library;
+									itemToPrint = primedItem;
 								}
 
 								scene.Children.Modify(list =>
