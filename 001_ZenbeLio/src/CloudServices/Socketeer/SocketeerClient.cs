@@ -8,9 +8,7 @@ using System.Net.Mime;
 using System.Threading.Tasks;
 using ZenbeLio.Agg;
 using ZenbeLio.Agg.UI;
-using ZenbeLio.DataConverters3D;
 using ZenbeLio.MatterControl;
-using ZenbeLio.MatterControl.DesignTools;
 using ZenbeLio.MatterControl.Plugins.CloudServices;
 using Newtonsoft.Json.Linq;
 using SocketIOSharp.Client;
@@ -157,47 +155,44 @@ namespace CloudServices.Socketeer
 
 		private static T Unwrap<T>(object data)
 		{
-			JObject jObject = data as JObject;
-			return jObject.ToObject<T>();
+			return (data as JObject).ToObject<T>();
 		}
 
 		private void AcquireTransferItems(PrinterConfig printer, string transferToken)
 		{
 			try
 			{
-				JToken jToken = JToken.Parse(ExecuteRequest("events/get-file-transfer", new
+				JToken transferReply = JToken.Parse(ExecuteRequest("events/get-file-transfer", new
 				{
 					TransferToken = transferToken,
 					ActiveSessionKey = AuthenticationData.Instance.ActiveSessionKey,
 					ClientToken = ApplicationSettings.Instance.GetClientToken(),
 					device_token = printer.Settings.GetValue("device_token")
 				}));
-				string text = null;
-				text = jToken["TransferEvent"]["TransferKey"].Value<string>();
-				if (text != null)
+				string transferKey = transferReply["TransferEvent"]["TransferKey"].Value<string>();
+				if (transferKey != null)
 				{
-					_ = printer.Bed.Scene.Descendants().Where((IObject3D i) => i is AutopilotMulti).FirstOrDefault();
-					foreach (string item in jToken["TransferEvent"]["RemotePackages"].Values<string>())
+					foreach (string remotePackage in transferReply["TransferEvent"]["RemotePackages"].Values<string>())
 					{
-						string text2 = Path.GetDirectoryName(Path.GetTempFileName());
-						Directory.CreateDirectory(text2);
-						using WebResponse response = WebRequest.Create(apiBaseUrl + $"events/file/{text}/{item}").GetResponse();
+						string downloadFolder = Path.GetDirectoryName(Path.GetTempFileName());
+						Directory.CreateDirectory(downloadFolder);
+						using WebResponse response = WebRequest.Create(apiBaseUrl + $"events/file/{transferKey}/{remotePackage}").GetResponse();
 						ContentDisposition contentDisposition = new ContentDisposition(response.Headers["Content-Disposition"]);
-						string path = Path.GetFileName(contentDisposition.FileName.Replace("\"", ""));
-						string text3 = Path.Combine(text2, path);
-						string folderRoot = Path.GetFullPath(text2).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-						if (string.IsNullOrEmpty(path) || !Path.GetFullPath(text3).StartsWith(folderRoot, StringComparison.OrdinalIgnoreCase))
+						string fileName = Path.GetFileName(contentDisposition.FileName.Replace("\"", ""));
+						string filePath = Path.Combine(downloadFolder, fileName);
+						string folderRoot = Path.GetFullPath(downloadFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+						if (string.IsNullOrEmpty(fileName) || !Path.GetFullPath(filePath).StartsWith(folderRoot, StringComparison.OrdinalIgnoreCase))
 						{
 							continue;
 						}
 						using (Stream stream = response.GetResponseStream())
 						{
-							using (Stream destination = File.Create(text3))
+							using (Stream destination = File.Create(filePath))
 							{
 								stream.CopyTo(destination);
 							}
 						}
-						QueueData.Instance.AddItem(text3);
+						QueueData.Instance.AddItem(filePath);
 					}
 				}
 			}

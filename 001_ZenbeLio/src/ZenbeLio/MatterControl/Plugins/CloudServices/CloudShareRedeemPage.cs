@@ -31,8 +31,8 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		List<KeyedRadioButton> ShareOptionList = new List<KeyedRadioButton>();
 
 		MHTextEditWidget codeInput;
-		TextWidget codeReturnedWidget;
-		FlowLayoutWidget shareResultsContainer;
+		TextWidget codeInputLabel;
+		FlowLayoutWidget codeInputContainer;
 
 		CloudShareRedeemCodeRequest redeemRequest;
 
@@ -89,14 +89,14 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			doneButton.Name = "Done Button";
 			doneButton.Visible = false;
 
-			this.shareResultsContainer = new FlowLayoutWidget(FlowDirection.TopToBottom);
-			this.shareResultsContainer.HAnchor = HAnchor.Stretch;
+			this.codeInputContainer = new FlowLayoutWidget(FlowDirection.TopToBottom);
+			this.codeInputContainer.HAnchor = HAnchor.Stretch;
 
-			codeReturnedWidget = new TextWidget("Enter Share Code".Localize() + ":", pointSize: 12);
-			codeReturnedWidget.TextColor = theme.TextColor;
-			codeReturnedWidget.HAnchor = HAnchor.Left;
+			codeInputLabel = new TextWidget("Enter Share Code".Localize() + ":", pointSize: 12);
+			codeInputLabel.TextColor = theme.TextColor;
+			codeInputLabel.HAnchor = HAnchor.Left;
 
-			shareResultsContainer.AddChild(codeReturnedWidget);
+			codeInputContainer.AddChild(codeInputLabel);
 
 			codeInput = new MHTextEditWidget("", theme: this.theme)
 			{
@@ -111,7 +111,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				this.continueButton.InvokeClick();
 			};
 
-			shareResultsContainer.AddChild(codeInput);
+			codeInputContainer.AddChild(codeInput);
 
 			
 			var infoToReadOnlyMsg = new TextWidget("This code to will provide read-only access.".Localize(), pointSize: 11)
@@ -121,11 +121,11 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 				TextColor = theme.PrimaryAccentColor
 			};
 			
-			shareResultsContainer.AddChild(infoToReadOnlyMsg);
+			codeInputContainer.AddChild(infoToReadOnlyMsg);
 			
-			contentRow.AddChild(shareResultsContainer);
+			contentRow.AddChild(codeInputContainer);
 
-			var sendingInviteResultsContainer = new FlowLayoutWidget(FlowDirection.LeftToRight)
+			var processingMessageRow = new FlowLayoutWidget(FlowDirection.LeftToRight)
 			{
 				HAnchor = HAnchor.Stretch,
 				Margin = new BorderDouble(0, 0, 0, 6),
@@ -135,16 +135,16 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 			{
 				TextColor = theme.PrimaryAccentColor
 			};
-			sendingInviteResultsContainer.AddChild(processingMessage);
-			contentRow.AddChild(sendingInviteResultsContainer);
+			processingMessageRow.AddChild(processingMessage);
+			contentRow.AddChild(processingMessageRow);
 
-			var bottomToTopFlowContainer = new WrappedTextWidget(
+			var shareHintMessage = new WrappedTextWidget(
 				"You can also share items with friends, navigate to your Cloud Library Folder and select 'Share' on items you have added.".Localize(),
 				pointSize: 11)
 			{
 				TextColor = theme.TextColor,
 			};
-			contentRow.AddChild(bottomToTopFlowContainer);
+			contentRow.AddChild(shareHintMessage);
 
 			contentRow.AddChild(new VerticalSpacer());
 
@@ -175,14 +175,14 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// </summary>
 		void RedeemShareCode()
 		{
-			this.shareResultsContainer.Visible = false;
+			this.codeInputContainer.Visible = false;
 			this.continueButton.Visible = false;
 			this.doneButton.Visible = false;
 			this.processingMessage.Text = "Please wait. Redeeming code...".Localize();
 
 			redeemRequest = new CloudShareRedeemCodeRequest(codeInput.Text);
-			redeemRequest.RequestSucceeded += Request_InviteRequestSucceeded;
-			redeemRequest.RequestFailed += Request_InviteRequestFailed;
+			redeemRequest.RequestSucceeded += Request_RedeemRequestSucceeded;
+			redeemRequest.RequestFailed += Request_RedeemRequestFailed;
 			redeemRequest.Request();
 		}
 
@@ -190,7 +190,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// Request events can arrive off the UI thread, so every widget change below is queued with
 		/// RunOnIdle.
 		/// </summary>
-		void Request_InviteRequestSucceeded(object sender, System.EventArgs e)
+		void Request_RedeemRequestSucceeded(object sender, System.EventArgs e)
 		{
 			// A success event with a non-null error code is shown as a connection failure rather
 			// than a redeemed code.
@@ -220,7 +220,7 @@ namespace ZenbeLio.MatterControl.Plugins.CloudServices
 		/// Error codes "00" and "01" are set locally by the request when there is no response or it
 		/// cannot be parsed; any other code comes from the server reply.
 		/// </summary>
-		void Request_InviteRequestFailed(object sender, System.EventArgs e)
+		void Request_RedeemRequestFailed(object sender, System.EventArgs e)
 		{
 			UiThread.RunOnIdle(() =>
 			{
