@@ -250,13 +250,10 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 			string config_file_path = GetAvrConfigPath();
 			string friendlyComPort = GetAvrFriendlyComPort(printerConnection.ComPort);
 
-			string processArguments =
-				$"{$"{$"{$"-C \"{Path.GetFullPath(config_file_path)}\""} -v"} -patmega2560"} -cwiring" +
-				$"{$" -P{friendlyComPort}"} -b115200" +
-				$"{$" -D"}" +
+			return $"-C \"{Path.GetFullPath(config_file_path)}\" -v -patmega2560 -cwiring" +
+				$" -P{friendlyComPort} -b115200" +
+				" -D" +
 				$" -Uflash:{transferType}:\"{Path.GetFullPath(filePath)}\":i";
-
-			return processArguments;
 		}
 
 		private static string GetAvrConfigPath()
