@@ -274,19 +274,19 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 
 		private static bool RunAvrDude(PrinterConnection printerConnection, string processArguments)
 		{
-			string restore_exe_path;
+			string avrdude_exe_path;
 
 			if (AggContext.OperatingSystem == OSType.Windows)
 			{
-				restore_exe_path = Path.Combine("..", "avrdude_files", "avrdude.exe");
-				if (!File.Exists(restore_exe_path))
+				avrdude_exe_path = Path.Combine("..", "avrdude_files", "avrdude.exe");
+				if (!File.Exists(avrdude_exe_path))
 				{
-					restore_exe_path = Path.Combine(".", "avrdude_files", "avrdude.exe");
+					avrdude_exe_path = Path.Combine(".", "avrdude_files", "avrdude.exe");
 				}
 			}
 			else
 			{
-				restore_exe_path = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, "avrdude");
+				avrdude_exe_path = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, "avrdude");
 			}
 
 			printerConnection.TerminalLog.WriteLine("Arguments: " + processArguments);
@@ -298,7 +298,7 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 					CreateNoWindow = true,
 					RedirectStandardError = true,
 					RedirectStandardOutput = true,
-					FileName = restore_exe_path,
+					FileName = avrdude_exe_path,
 					UseShellExecute = false
 				}
 			};
