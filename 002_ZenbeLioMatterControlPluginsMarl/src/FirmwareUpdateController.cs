@@ -250,13 +250,10 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 			string config_file_path = GetAvrConfigPath();
 			string friendlyComPort = GetAvrFriendlyComPort(printerConnection.ComPort);
 
-			string processArguments =
-				$"{$"{$"{$"-C \"{Path.GetFullPath(config_file_path)}\""} -v"} -patmega2560"} -cwiring" +
-				$"{$" -P{friendlyComPort}"} -b115200" +
-				$"{$" -D"}" +
+			return $"-C \"{Path.GetFullPath(config_file_path)}\" -v -patmega2560 -cwiring" +
+				$" -P{friendlyComPort} -b115200" +
+				" -D" +
 				$" -Uflash:{transferType}:\"{Path.GetFullPath(filePath)}\":i";
-
-			return processArguments;
 		}
 
 		private static string GetAvrConfigPath()
@@ -277,19 +274,19 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 
 		private static bool RunAvrDude(PrinterConnection printerConnection, string processArguments)
 		{
-			string restore_exe_path;
+			string avrdude_exe_path;
 
 			if (AggContext.OperatingSystem == OSType.Windows)
 			{
-				restore_exe_path = Path.Combine("..", "avrdude_files", "avrdude.exe");
-				if (!File.Exists(restore_exe_path))
+				avrdude_exe_path = Path.Combine("..", "avrdude_files", "avrdude.exe");
+				if (!File.Exists(avrdude_exe_path))
 				{
-					restore_exe_path = Path.Combine(".", "avrdude_files", "avrdude.exe");
+					avrdude_exe_path = Path.Combine(".", "avrdude_files", "avrdude.exe");
 				}
 			}
 			else
 			{
-				restore_exe_path = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, "avrdude");
+				avrdude_exe_path = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, "avrdude");
 			}
 
 			printerConnection.TerminalLog.WriteLine("Arguments: " + processArguments);
@@ -301,7 +298,7 @@ namespace ZenbeLio.MatterControl.Plugins.MarlinFirmwareUpdatePlugin
 					CreateNoWindow = true,
 					RedirectStandardError = true,
 					RedirectStandardOutput = true,
-					FileName = restore_exe_path,
+					FileName = avrdude_exe_path,
 					UseShellExecute = false
 				}
 			};
