@@ -16,7 +16,6 @@ namespace MileRia
     using System.Globalization;
     using System.IO;
     using System.Linq;
-    using System.Runtime.InteropServices;
     using System.Text;
     using System.Threading.Tasks;
 
@@ -192,7 +191,6 @@ namespace MileRia
 		public bool Slice(List<IObject3D> object3Ds, string gcodePath,PrinterConfig printer)
 		{
 			this.Scene = printer.Bed.Scene;
-			var ci = CultureInfo.CurrentCulture;
 			this.InfoFromSlicer = new InfoFromSlicer();
 
 			var useDualInSetting = GetUseDualInSetting();
@@ -295,7 +293,7 @@ namespace MileRia
 		{
 			if (!string.IsNullOrEmpty(outLine.Data) && outLine.Data.Contains("%")&& outLine.Data.Contains("Progress"))
 			{
-				var strValue = outLine.Data.ToString();
+				var strValue = outLine.Data;
 
 				double.TryParse(strValue.Substring(strValue.Length - 9, 8), NumberStyles.Float, CultureInfo.InvariantCulture, out var progress);
 				this.SliceProgress?.Invoke(null, new WProgress(ProgressAction.Processing, progress, ""));
@@ -304,8 +302,6 @@ namespace MileRia
 
 		public string GetEnginePath()
 		{
-			var osx = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
-			var version = RuntimeEnvironment.GetSystemVersion();
 			var enginePath = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, "CuraEngine");
 			string converterPath = null;
 			switch (AggContext.OperatingSystem)
