@@ -402,7 +402,7 @@ namespace MileRia
 
 			if (extruderCount > 1&& isSingle)
 			{
-				var nozeen = extrudeNum == 1 ? 0 : 1;
+				var idleExtruder = extrudeNum == 1 ? 0 : 1;
 				if (this.UseDualInSetting)
 				{
 					command.Append(@" -e1");
@@ -414,12 +414,12 @@ namespace MileRia
 				}
 				else
                 {
-                    command.Append($" -e{nozeen} -s material_print_temperature=0");
+                    command.Append($" -e{idleExtruder} -s material_print_temperature=0");
                     command.Append(@" -s material_initial_print_temperature=0");
                     command.Append(@" -s material_final_print_temperature=0");
                     command.Append(@" -s material_print_temperature_layer_0=0");
 
-					if (!CurrentIsMixMachine()|| nozeen != 0)
+					if (!CurrentIsMixMachine()|| idleExtruder != 0)
 					{
                         command.Append(@" -s switch_extruder_retraction_amount=0");
                     }
@@ -530,14 +530,14 @@ namespace MileRia
 
 		string ReplaceStringInStartCode( string startCode)
 		{
-			var temp = this.JsonFile.GetDefaultSettingNumberValue("material_print_temperature_layer_0");
-			var bedtemp = this.JsonFile.GetDefaultSettingNumberValue("material_bed_temperature_layer_0");
+			var printTemperature = this.JsonFile.GetDefaultSettingNumberValue("material_print_temperature_layer_0");
+			var bedTemperature = this.JsonFile.GetDefaultSettingNumberValue("material_bed_temperature_layer_0");
 
-			startCode = startCode.Replace("{material_print_temperature_layer_0}", temp.ToString(CultureInfo.InvariantCulture));
+			startCode = startCode.Replace("{material_print_temperature_layer_0}", printTemperature.ToString(CultureInfo.InvariantCulture));
 
 			if (this.JsonFile.GetDefaultSettingBoolValue("machine_heated_bed"))
 			{
-				startCode = startCode.Replace("{material_bed_temperature_layer_0}", bedtemp.ToString(CultureInfo.InvariantCulture));
+				startCode = startCode.Replace("{material_bed_temperature_layer_0}", bedTemperature.ToString(CultureInfo.InvariantCulture));
 			}
 			else
 				startCode = startCode.Replace("M140 S{material_bed_temperature_layer_0}", "").Replace("M190 S{material_bed_temperature_layer_0}", "");
