@@ -162,14 +162,14 @@ namespace MileRia.View
                         continue;
                     }
 
-                    SliceSettingData setttingData = SettingHelper.UiSettingToSettingData(jproperty);
+                    SliceSettingData settingData = SettingHelper.UiSettingToSettingData(jproperty);
 
-                    if (setttingData == null)
+                    if (settingData == null)
                     {
                         continue;
                     }
 
-                    GuiWidget slicingItem = SettingsRowW.CreateItemRow(setttingData, printer, theme, ref rowItemIndex, false, AllUIField, null, SetValueAction);
+                    GuiWidget slicingItem = SettingsRowW.CreateItemRow(settingData, printer, theme, ref rowItemIndex, false, AllUIField, null, SetValueAction);
 
                     parent.AddChild(slicingItem);
                     if (SettingJsonFile.SpecialKeys.Contains(jproperty.Name))
@@ -217,9 +217,9 @@ namespace MileRia.View
                     }
                     break;
                 case DataEditTypes.POSITIVE_DOUBLE:
-                    if (double.TryParse(value, out double double2Value))
+                    if (double.TryParse(value, out double positiveDoubleValue))
                     {
-                        jsonFile.SetSettingValue(key, double2Value);
+                        jsonFile.SetSettingValue(key, positiveDoubleValue);
                     }
                     break;
                 default:
@@ -228,11 +228,11 @@ namespace MileRia.View
             }
         }
 
-        private static string GetNameFromList(List<string> li, int index)
+        private static string GetNameFromList(List<string> names, int index)
         {
-            if (index >= 0 && index < li.Count)
+            if (index >= 0 && index < names.Count)
             {
-                return li[index];
+                return names[index];
             }
             else
             {
@@ -255,21 +255,21 @@ namespace MileRia.View
         {
             this.defaultIsLeft = rightExtruder == 1;
 
-            var key1 = "Filament Temperature";
-            var key2 = "Left Filament Temperature";
-            var key3 = "Right Filament Temperature";
+            var firstLabel = "Filament Temperature";
+            var leftLabel = "Left Filament Temperature";
+            var rightLabel = "Right Filament Temperature";
             if (ApplicationController.Instance.WMachine.CurrentPrinter.ExtruderCount > 1)
             {
-                key1 = this.defaultIsLeft ? key2 : key3;
+                firstLabel = this.defaultIsLeft ? leftLabel : rightLabel;
             }
-            var subkey = this.defaultIsLeft ? key3 : key2;
-            if (this.SpecialRow["default_material_print_temperature"] is SettingsRowW matp0)
+            var secondLabel = this.defaultIsLeft ? rightLabel : leftLabel;
+            if (this.SpecialRow["default_material_print_temperature"] is SettingsRowW firstTemperatureRow)
             {
-                matp0.SetLabelText(key1);
+                firstTemperatureRow.SetLabelText(firstLabel);
             }
-            if (this.SpecialRow["default_material_print_temperature_1"] is SettingsRowW matp1)
+            if (this.SpecialRow["default_material_print_temperature_1"] is SettingsRowW secondTemperatureRow)
             {
-                matp1.SetLabelText(subkey);
+                secondTemperatureRow.SetLabelText(secondLabel);
             }
         }
 
@@ -467,22 +467,22 @@ namespace MileRia.View
                 case "z_seam_type":
                     {
                         var value = jsonFile.GetDefaultSettingStringValue(key);
-                        var p2 = value == "back";
+                        var seamAtBack = value == "back";
                         if (this.SpecialRow.TryGetValue("z_seam_x", out var x))
                         {
-                            x.Enabled = p2;
+                            x.Enabled = seamAtBack;
                         }
                         if (this.SpecialRow.TryGetValue("z_seam_y", out var y))
                         {
-                            y.Enabled = p2;
+                            y.Enabled = seamAtBack;
                         }
                         if (this.SpecialRow.TryGetValue("z_seam_corner", out var corner))
                         {
                             corner.Enabled = value == "sharpest_corner";
                         }
-                        if (this.SpecialRow.TryGetValue("z_seam_relative", out var sotp))
+                        if (this.SpecialRow.TryGetValue("z_seam_relative", out var relative))
                         {
-                            sotp.Enabled = p2;
+                            relative.Enabled = seamAtBack;
                         }
                     }
                     break;
@@ -493,22 +493,22 @@ namespace MileRia.View
 
                 case "start_layers_at_same_position":
                     {
-                        var n = jsonFile.GetDefaultSettingBoolValue(key);
+                        var sameStart = jsonFile.GetDefaultSettingBoolValue(key);
                         if (this.SpecialRow.TryGetValue("layer_start_x", out var xx))
                         {
-                            xx.Enabled = n;
+                            xx.Enabled = sameStart;
                         }
                         if (this.SpecialRow.TryGetValue("layer_start_y", out var yy))
                         {
-                            yy.Enabled = n;
+                            yy.Enabled = sameStart;
                         }
                     }
                     break;
 
                 case "draft_shield_enabled":
-                    if(this.SpecialRow.TryGetValue("draft_shield_dist", out var s))
+                    if(this.SpecialRow.TryGetValue("draft_shield_dist", out var distance))
                     {
-                        s.Enabled = jsonFile.GetDefaultSettingBoolValue(key);
+                        distance.Enabled = jsonFile.GetDefaultSettingBoolValue(key);
                     }
 
                     break;
