@@ -488,7 +488,7 @@ namespace MileRia.View
                     break;
                 case "material_standby_enable":
                     if (this.SpecialRow.ContainsKey("material_standby_temperature"))
-                        this.SpecialRow["material_standby_temperature"].Enabled = jsonFile.GetDefaultSettingBoolValue(key);;
+                        this.SpecialRow["material_standby_temperature"].Enabled = jsonFile.GetDefaultSettingBoolValue(key);
                     break;
 
                 case "start_layers_at_same_position":
