@@ -140,7 +140,7 @@ namespace MileRia.View
             };
             basicWidget.AddChild(supportRow.Content);
 
-            UiRowSetting fillDensity = new UiRowSetting()
+            UiRowSetting fillDensitySetting = new UiRowSetting()
             {
                 Name = "fill_density",
                 Label = "Infill",
@@ -148,12 +148,12 @@ namespace MileRia.View
                 Unit = "%",
                 DefaultValue = 15
             };
-            SettingRowView fillDenstity = new SettingRowView(theme, printer, fillDensity, ref index)
+            SettingRowView fillDensityRow = new SettingRowView(theme, printer, fillDensitySetting, ref index)
             {
                 TabParent = SettingsManager.UiLayoutSetting.Print.Name
             };
-            AllSettingRows[fillDenstity.Name] = fillDenstity;
-            basicWidget.AddChild(fillDenstity.Content);
+            AllSettingRows[fillDensityRow.Name] = fillDensityRow;
+            basicWidget.AddChild(fillDensityRow.Content);
 
             UiRowSetting brimSetting = new UiRowSetting()
             {
@@ -210,12 +210,12 @@ namespace MileRia.View
             materialRow.dropDown.CodeSetSelectedValue(SettingsManager.CurrentFilamentKey);
         }
 
-        private void InitTabSelectionCombobox(WDropDownList com, IEnumerable<string> Keys)
+        private void InitTabSelectionCombobox(WDropDownList dropDown, IEnumerable<string> keys)
         {
-            com.ClearItems();
-            foreach (var key in Keys)
+            dropDown.ClearItems();
+            foreach (var key in keys)
             {
-                com.AddItemT(key, key, null);
+                dropDown.AddItemT(key, key, null);
             }
         }
 
@@ -338,13 +338,13 @@ namespace MileRia.View
             printerModeRow.ChangeLanguage();
             profileRow.ChangeLanguage();
             materialRow.ChangeLanguage();
-            if (supportRow.Content is SettingsRowW settingRow1)
+            if (supportRow.Content is SettingsRowW supportSettingsRow)
             {
-                settingRow1.ChangeLanguage();
+                supportSettingsRow.ChangeLanguage();
             }
-            if (brimRow.Content is SettingsRowW settingRow)
+            if (brimRow.Content is SettingsRowW brimSettingsRow)
             {
-                settingRow.ChangeLanguage();
+                brimSettingsRow.ChangeLanguage();
             }
             foreach (var tab in AllTabs)
             {
