@@ -91,27 +91,27 @@ namespace MileRia.View
             AddChild(downContainer);
             if (uiJson?["advanced"] != null)
             {
-                IEnumerable<JToken> arr = (uiJson["advanced"]["children"]).Children();
+                IEnumerable<JToken> groups = (uiJson["advanced"]["children"]).Children();
                 // Split point rounds up, so with an odd count the upper strip gets the extra
                 // group: 5 groups give mid 3, so groups 0-2 go up and 3-4 go down.
-                var mid = (int)System.Math.Ceiling(arr.Count() / 2d);
+                var mid = (int)System.Math.Ceiling(groups.Count() / 2d);
                 int i = 0;
-                foreach (JToken tJson in arr)
+                foreach (JToken child in groups)
                 {
                     // Entries that are not properties are skipped but still counted by i, matching
                     // the count used for mid.
-                    if (tJson is JProperty Json)
+                    if (child is JProperty groupJson)
                     {
-                        var dataArray = Json.Value["children"];
+                        var groupChildren = groupJson.Value["children"];
                         // Groups with no children produce no tab, yet i is not advanced for them,
                         // so later groups shift toward the upper strip.
-                        if (dataArray == null || dataArray.Children().Count() == 0) continue;
+                        if (groupChildren == null || groupChildren.Children().Count() == 0) continue;
 
                         var settingPanel = new SettingPanel(
                             theme,
                             printer,
                             parentSize,
-                            Json,
+                            groupJson,
                             allUIField,
                             specialRow,
                             setValue

@@ -85,14 +85,14 @@ namespace MileRia.View
             int rowIndex = 0;
             // The same rounding-up split as the tabs: 7 settings give mid 4, so four go left and
             // three right.
-            IEnumerable<JToken> arr = (panelUiJson.Value["children"]).Children();
-            var mid = (int)System.Math.Ceiling(arr.Count() / 2d);
+            IEnumerable<JToken> settings = (panelUiJson.Value["children"]).Children();
+            var mid = (int)System.Math.Ceiling(settings.Count() / 2d);
             int i = 0;
-            foreach (JToken tJson in arr)
+            foreach (JToken child in settings)
             {
-                if (tJson is JProperty Json)
+                if (child is JProperty settingJson)
                 {
-                    var settingData = Util.SettingHelper.UiSettingToSettingData(Json);
+                    var settingData = Util.SettingHelper.UiSettingToSettingData(settingJson);
                     // Settings that cannot be converted are skipped without advancing i, so the
                     // column split may end unbalanced.
                     if (settingData == null) continue;
