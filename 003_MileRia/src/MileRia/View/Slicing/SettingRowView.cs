@@ -26,9 +26,9 @@ namespace MileRia.View.Slicing
             RowSetting = rowSetting;
 
 
-            var settingDta = SettingHelper.UiSettingToSettingData(rowSetting);
+            var settingData = SettingHelper.UiSettingToSettingData(rowSetting);
             var settingFields = new Dictionary<string, UIField>();
-            Content = SettingsRowW.CreateItemRow(settingDta, printer, theme, ref index, false, settingFields, null, this.SetValueAction);
+            Content = SettingsRowW.CreateItemRow(settingData, printer, theme, ref index, false, settingFields, null, this.SetValueAction);
             UIField = settingFields.Values.First();
         }
 

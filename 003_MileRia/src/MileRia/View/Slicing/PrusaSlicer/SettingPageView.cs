@@ -97,11 +97,11 @@ namespace MileRia.View.Slicing.PrusaSlicer
         {
             foreach (var uiGroupSetting in pageSetting.GroupSettings)
             {
-                var scrollableWidget = new SettingGroupView(settingsColumn,uiGroupSetting,theme)
+                var groupView = new SettingGroupView(settingsColumn,uiGroupSetting,theme)
                 {
                     TabParent = TabParent,
                 };
-                scrollableWidget.AddRows(uiGroupSetting, printer, allSettingRows);
+                groupView.AddRows(uiGroupSetting, printer, allSettingRows);
             }
         }
 	}

@@ -13,7 +13,7 @@ namespace MileRia.View.Slicing.PrusaSlicer
     {
         private ThemeConfig theme;
         private PrinterConfig printer;
-        private readonly TreeView libraryTreeView;
+        private readonly TreeView pageTreeView;
         private Splitter horizontalSplitter;
         private FlowLayoutWidget rootColumn;
 
@@ -40,16 +40,16 @@ namespace MileRia.View.Slicing.PrusaSlicer
             horizontalSplitter.AnchorAll();
 
             // Nav Tree View
-            libraryTreeView = new TreeView(theme)
+            pageTreeView = new TreeView(theme)
             {
                 HAnchor = HAnchor.Stretch,
                 VAnchor = VAnchor.Stretch,
                 Margin = 0
             };
 
-            libraryTreeView.AfterSelect += this.TreeViewAfterSelect;
+            pageTreeView.AfterSelect += this.TreeViewAfterSelect;
 
-            horizontalSplitter.Panel1.AddChild(libraryTreeView);
+            horizontalSplitter.Panel1.AddChild(pageTreeView);
             AddChild(horizontalSplitter);
 
             rootColumn = new FlowLayoutWidget(ZenbeLio.Agg.UI.FlowDirection.TopToBottom)
@@ -58,7 +58,7 @@ namespace MileRia.View.Slicing.PrusaSlicer
                 VAnchor = VAnchor.Fit,
                 Margin = new BorderDouble(0)
             };
-            libraryTreeView.AddChild(rootColumn);
+            pageTreeView.AddChild(rootColumn);
 
             LanguageWSelector.Instance.LanguageChanged += OnLanguageChanged;
             Closed += (s, e) =>
@@ -74,7 +74,7 @@ namespace MileRia.View.Slicing.PrusaSlicer
 
         public void AddPages(UiTabSetting uiTabSetting, Dictionary<string, SettingRowView> allSettingRows)
         {
-            LoadRootLibraryNodes(uiTabSetting);
+            LoadPageNodes(uiTabSetting);
 
             foreach (var pageSetting in uiTabSetting.PageSettings)
             {
@@ -92,12 +92,12 @@ namespace MileRia.View.Slicing.PrusaSlicer
             OnLanguageChanged();
         }
 
-        void LoadRootLibraryNodes(UiTabSetting uiTabSetting)
+        void LoadPageNodes(UiTabSetting uiTabSetting)
         {
             foreach (var pageSetting in uiTabSetting.PageSettings)
             {
                 var rootNode = CreateTreeNode(pageSetting);
-                rootNode.TreeView = libraryTreeView;
+                rootNode.TreeView = pageTreeView;
                 rootColumn.AddChild(rootNode);
             }
         }
@@ -122,22 +122,22 @@ namespace MileRia.View.Slicing.PrusaSlicer
                 page.ClearRemovedFlag();
             }
 
-            if (libraryTreeView.SelectedNode != null)
+            if (pageTreeView.SelectedNode != null)
             {
-                var selectedNode = libraryTreeView.SelectedNode.Tag as UiPageSetting;
-                if (selectedNode != null)
+                var selectedPage = pageTreeView.SelectedNode.Tag as UiPageSetting;
+                if (selectedPage != null)
                 {
-                    var selectedPageSetting = pages[selectedNode.Name];
-                    horizontalSplitter.Panel2.AddChild(selectedPageSetting);
+                    var pageView = pages[selectedPage.Name];
+                    horizontalSplitter.Panel2.AddChild(pageView);
                 }
             }
         }
 
         public void OnLanguageChanged()
         {
-            foreach (GuiWidget uiSection in rootColumn.Children)
+            foreach (GuiWidget child in rootColumn.Children)
             {
-                if (uiSection is TreeNode node
+                if (child is TreeNode node
                     && node.Tag is UiPageSetting setting)
                 {
                     node.Text = setting.Label.Localize();
