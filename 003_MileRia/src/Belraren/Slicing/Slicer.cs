@@ -225,9 +225,8 @@ namespace Belraren.Slicing
             {
                 printTime = ZenbeLio.MatterControl.PartPreviewWindow.GCodeDetails.SecondsToTime(infoFromSlicer.TimeD + GCodeDetails.GetTotalDelayTime(gCodeMemoryFile, currentPrinter.ToolSwitchDelay));
             }
-            else if (gCodeMemoryFile is GCodeMemoryFile)
+            else if (gCodeMemoryFile is GCodeMemoryFile memoryFile)
             {
-                var memoryFile = gCodeMemoryFile as GCodeMemoryFile;
                 if (!string.IsNullOrEmpty(memoryFile.ReadablePrintTimeFromSlicer))
                 {
                     printTime = memoryFile.ReadablePrintTimeFromSlicer;

@@ -47,7 +47,7 @@ namespace MileRia.View.Slicing
             else if (UIField is DoubleOrPercentField doubleOrPercent)
             {
                 string percentStr = prusaSlicingSettings.GetPercentStr(RowSetting.Name);
-                doubleOrPercent.SetValue(percentStr.ToString(), userInitiated: false);
+                doubleOrPercent.SetValue(percentStr, userInitiated: false);
             }
             else
             {
