@@ -153,9 +153,7 @@ namespace Belraren.Slicing
                 {
                     continue;
                 }
-                Setting tempSetting = new Setting(setting.Name, setting.RawValue);
-
-                ss.Add(tempSetting);
+                ss.Add(new Setting(setting.Name, setting.RawValue));
             }
         }
 

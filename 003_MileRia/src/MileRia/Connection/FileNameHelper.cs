@@ -29,9 +29,7 @@ namespace MileRia.Connection
             {
                 fileName = fileName.Substring(0, 14);
             }
-            fileName = fileName + ".gcode";
-
-            return fileName;
+            return fileName + ".gcode";
         }
 
         /// <summary>
@@ -88,9 +86,7 @@ namespace MileRia.Connection
                 }
             }
 
-            name = name.ToUpper() + ".GCO";
-
-            return name;
+            return name.ToUpper() + ".GCO";
         }
 
     }

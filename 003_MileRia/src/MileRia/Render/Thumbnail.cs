@@ -89,8 +89,7 @@ namespace MileRia.Render
                 retCodeLs.Add("W221");
                 foreach (byte b in bytes)
                 {
-                    string hex = b.ToString("x2");
-                    hexSb.Append(hex);
+                    hexSb.Append(b.ToString("x2"));
                     index++;
                     // Flushes every 40 bytes and at the last byte, so 95 bytes give lines of 40,
                     // 40 and 15 bytes. Zero bytes give no W220 line.
@@ -172,20 +171,15 @@ namespace MileRia.Render
             retBytes.Add(0x00);
             // BitConverter uses host byte order, which is little-endian on the usual .NET
             // platforms.
-            byte[] w = BitConverter.GetBytes(width);
-            retBytes.AddRange(w);
-            byte[] h= BitConverter.GetBytes(height);
-            retBytes.AddRange(h);
-            byte[] b = BitConverter.GetBytes(blockNum);
-            retBytes.AddRange(b);
-            byte[] bh = BitConverter.GetBytes(blockHeight);
-            retBytes.AddRange(bh);
+            retBytes.AddRange(BitConverter.GetBytes(width));
+            retBytes.AddRange(BitConverter.GetBytes(height));
+            retBytes.AddRange(BitConverter.GetBytes(blockNum));
+            retBytes.AddRange(BitConverter.GetBytes(blockHeight));
             // Lengths follow block order, so block k starts after the sum of the earlier lengths.
             // For size 200 the block data begins at byte 42.
             foreach (var blockLen in blockLengths)
             {
-                byte[] bk = BitConverter.GetBytes(blockLen);
-                retBytes.AddRange(bk);
+                retBytes.AddRange(BitConverter.GetBytes(blockLen));
             }
             retBytes.AddRange(blocksByte);
             return retBytes.ToArray();

@@ -105,7 +105,7 @@ namespace MileRia.View
         /// </summary>
         FlowLayoutWidget CreatRow(int top = 2, int bottom = 0)
         {
-            var row = new FlowLayoutWidget(FlowDirection.LeftToRight)
+            return new FlowLayoutWidget(FlowDirection.LeftToRight)
             {
                 Height = 40,
                 MinimumSize = new Vector2(10, 40),
@@ -114,7 +114,6 @@ namespace MileRia.View
                 Margin = new BorderDouble(0, bottom, 0, top),
                 BackgroundColor = RowBackColor,
             };
-            return row;
         }
 
         private TextWidget CreatLabel(string title, BorderDouble labelMargin, int width = 0)

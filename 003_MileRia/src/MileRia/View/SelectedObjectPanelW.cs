@@ -523,8 +523,7 @@ namespace MileRia.View
 
         public void SetMaterialPanelColor(object sender, EventArgs e)
         {
-            ZenbeLio.Agg.Color color = ApplicationController.Instance.MaterialRenderColors.GetColorFromCombo(materialDropdown.SelectedIndex);
-            this.colorShowWidget.BackgroundColor = color;
+            this.colorShowWidget.BackgroundColor = ApplicationController.Instance.MaterialRenderColors.GetColorFromCombo(materialDropdown.SelectedIndex);
         }
     }
 }
