@@ -39,7 +39,7 @@ namespace MileRia.View
         Vector3 transV, scaleV, rotateV;
         private ImageBuffer lock_image, unlock_image;
 
-        private bool maintainP = true;
+        private bool maintainProportions = true;
 
         public UndoBuffer UndoBuffer;
         private PrinterConfig printer;
@@ -58,8 +58,8 @@ namespace MileRia.View
         public int LeftExtruder { get; private set; } = 1;
         public int RightExtruder { get; private set; }
 
-        readonly string materialStr0 = "Right";
-        readonly string materialStr1 = "Left";
+        readonly string rightMaterialText = "Right";
+        readonly string leftMaterialText = "Left";
         public SelectedObjectPanelW(ThemeConfig theme, PrinterConfig printer) : base(FlowDirection.LeftToRight)
         {
             this.HAnchor = HAnchor.Stretch;
@@ -188,8 +188,8 @@ namespace MileRia.View
             IconButton lockButton = new IconButton(lock_image, theme);
             lockButton.Click += (object s, MouseEventArgs e) =>
             {
-                maintainP = !maintainP;
-                lockButton.SetIcon(maintainP ? lock_image : unlock_image);
+                maintainProportions = !maintainProportions;
+                lockButton.SetIcon(maintainProportions ? lock_image : unlock_image);
                 this.SetScaleEnable();
             };
 
@@ -268,8 +268,8 @@ namespace MileRia.View
         {
             // In percent mode with proportions locked, only the first scale box is enabled, since
             // one factor sets all three axes.
-            var isPercentage = !this.maintainP || !percentCheckbox.Checked;
-            scaleColumn.V3Field.SetSubEnable(true, isPercentage, isPercentage);
+            var otherAxesEnabled = !this.maintainProportions || !percentCheckbox.Checked;
+            scaleColumn.V3Field.SetSubEnable(true, otherAxesEnabled, otherAxesEnabled);
          }
 
         private void OnSceneSelectionChanged(object s, EventArgs e)
@@ -360,12 +360,12 @@ namespace MileRia.View
             }
         }
 
-        private Vector3 DegreesToRadians(Vector3 degress)
+        private Vector3 DegreesToRadians(Vector3 degrees)
         {
             Vector3 radians = Vector3.Zero;
-            radians.X = MathHelper.DegreesToRadians(degress.X);
-            radians.Y = MathHelper.DegreesToRadians(degress.Y);
-            radians.Z = MathHelper.DegreesToRadians(degress.Z);
+            radians.X = MathHelper.DegreesToRadians(degrees.X);
+            radians.Y = MathHelper.DegreesToRadians(degrees.Y);
+            radians.Z = MathHelper.DegreesToRadians(degrees.Z);
             return radians;
         }
 
@@ -383,19 +383,19 @@ namespace MileRia.View
             {
                 currentsize = new Vector3(100, 100, 100);
             }
-            if (this.maintainP)
+            if (this.maintainProportions)
             {
                 // Proportional scaling applies only when all three sizes are positive; otherwise
                 // the scale stays at one and the model keeps its size.
                 if (newSize.X > 0 & newSize.Y > 0 && newSize.Z > 0)
                 {
                     try{
-                        var axies = new List<double> { newSize.X / currentsize.X, newSize.Y / currentsize.Y, newSize.Z / currentsize.Z };
+                        var ratios = new List<double> { newSize.X / currentsize.X, newSize.Y / currentsize.Y, newSize.Z / currentsize.Z };
                         // Ranks each axis ratio by how far it moves from 1 either way, so a shrink
                         // to 0.5 outranks a grow to 1.5. The ratio itself, not the ranked value,
                         // becomes the uniform scale; for ratios 0.5, 1.2 and 1.0 the scale is 0.5
                         // on every axis.
-                        var max = axies.OrderByDescending((axis) => axis < 1 ? 1 / axis : axis).First();
+                        var max = ratios.OrderByDescending((axis) => axis < 1 ? 1 / axis : axis).First();
                         scale.X = scale.Y = scale.Z = max;
                     }
                     catch( Exception)
@@ -435,8 +435,8 @@ namespace MileRia.View
             }
             else if (this.extruderCount == 2)
             {
-                this.materialDropdown.AddItem(materialStr0.Localize());
-                this.materialDropdown.AddItem(materialStr1.Localize());
+                this.materialDropdown.AddItem(rightMaterialText.Localize());
+                this.materialDropdown.AddItem(leftMaterialText.Localize());
             }
             else
             {
