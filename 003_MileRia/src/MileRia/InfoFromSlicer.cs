@@ -66,10 +66,10 @@ namespace MileRia
 				string [] values = text.Substring(14).Trim().Split(new char[] { ',' });
 				foreach(string value in values)
 				{
-					double total;
-					if(double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out total))
+					double filament;
+					if(double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out filament))
 					{
-						TotalFilament += total;
+						TotalFilament += filament;
 					}
 				}
 			}

@@ -145,7 +145,7 @@ namespace Belraren.Slicing
             }
         }
 
-        private void AddNewTempSetting(List<Setting> ss, Section srcSection)
+        private void AddNewTempSetting(List<Setting> settings, Section srcSection)
         {
             foreach (Setting setting in srcSection)
             {
@@ -153,7 +153,7 @@ namespace Belraren.Slicing
                 {
                     continue;
                 }
-                ss.Add(new Setting(setting.Name, setting.RawValue));
+                settings.Add(new Setting(setting.Name, setting.RawValue));
             }
         }
 

@@ -150,7 +150,7 @@ namespace Belraren.Slicing
             }
         }
 
-        public async static Task ExportSlicingStl2Async(string path0, string path1, string pathSupport, Dictionary<int, List<IObject3D>> keyValuePairs, System.Threading.CancellationToken cancellationToken)
+        public async static Task ExportSlicingStl2Async(string path0, string path1, string pathSupport, Dictionary<int, List<IObject3D>> meshesByExtruder, System.Threading.CancellationToken cancellationToken)
         {
             await Task.Run(async () =>
             {
@@ -161,7 +161,7 @@ namespace Belraren.Slicing
                 itemCollection1.Name = "compositionDual";
                 GroupObject3D itemCollectionSupport = new GroupObject3D();
                 itemCollectionSupport.Name = "composition_support";
-                foreach (var item in keyValuePairs)
+                foreach (var item in meshesByExtruder)
                 {
                     if (item.Key == -2)
                     {

@@ -106,18 +106,18 @@ namespace MileRia.Util
             return setting;
         }
 
-        static void SetSettingOptions(SliceSettingData setting, JProperty jp,string defaulValue) 
+        static void SetSettingOptions(SliceSettingData setting, JProperty jp,string fallbackValue) 
         {
             // options must be a JSON object; each property becomes a (name, display text) entry.
             foreach (var item in jp.Value["options"])
             {
-                var p = (JProperty)item;
-                setting.DropDownListValue.Add((p.Name, (string)p.Value));
+                var option = (JProperty)item;
+                setting.DropDownListValue.Add((option.Name, (string)option.Value));
             }
             // The default is the matched option's value, not its name: options {"a":"A"} with
             // default "a" gives "A".
-            var defaul = setting.DropDownListValue.Find(v => v.Name == (string)jp.Value["default_value"]).Value;
-            setting.DefaultValue = defaul ?? defaulValue;
+            var defaultOption = setting.DropDownListValue.Find(v => v.Name == (string)jp.Value["default_value"]).Value;
+            setting.DefaultValue = defaultOption ?? fallbackValue;
 
         }
     }
