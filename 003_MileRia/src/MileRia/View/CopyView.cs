@@ -32,7 +32,7 @@ namespace MileRia.View
 			this.TitleBar.BackgroundColor = new Color(200, 200, 200, (int)(240.0 * mul));
 			this.ClientArea.BackgroundColor = new Color(20, 20, 20, (int)(250.0 * mul));
 
-			var bf = Color.White;
+			var lightColor = Color.White;
 			this.closeButton.BackgroundColor = new Color(255, 255, 255, 240);
 
 			var allWindow = new FlowLayoutWidget(FlowDirection.TopToBottom)
@@ -47,7 +47,7 @@ namespace MileRia.View
 			this.numberLabel = new TextWidget("Number of copies".Localize(), 0, 0, 12, Justification.Left, new Color(), true, false, new Color(), (TypeFace)null, false)
 			{
 				AutoExpandBoundsToText = true,
-				TextColor = bf,
+				TextColor = lightColor,
 				VAnchor = VAnchor.Center,
 				Margin = new BorderDouble(5, 0),
 			};
@@ -64,7 +64,7 @@ namespace MileRia.View
 
 			this.autoArrangeLabel = new TextWidget("Auto arrange after copying".Localize(), 0, 0, 12, Justification.Left, new Color(), true, false, new Color(), (TypeFace)null, false)
 			{
-				TextColor = bf,
+				TextColor = lightColor,
 				VAnchor = VAnchor.Center,
 				Margin = new BorderDouble(5, 0),
 			};
@@ -85,7 +85,7 @@ namespace MileRia.View
 				HAnchor = HAnchor.Center,
 				Width = 150,
 				Margin = new BorderDouble(0, 4),
-				BackgroundColor = bf,
+				BackgroundColor = lightColor,
 				HoverColor = new Color(230, 230, 250, 240),
 				MouseDownColor = new Color(230, 230, 250, 190),
 			};

@@ -35,7 +35,7 @@ namespace MileRia.View
         /// </summary>
         public TextWidget unitText { get; set; }
         public TextWidget titleWidget { get; set; }
-        public EditorSetttingColumn(string title, Vector3 tran, ThemeConfig theme, string unit = null) : base(FlowDirection.LeftToRight)
+        public EditorSetttingColumn(string title, Vector3 value, ThemeConfig theme, string unit = null) : base(FlowDirection.LeftToRight)
         {
             // The base is built left to right, but the direction is changed here so the title sits
             // above the values.
@@ -45,7 +45,7 @@ namespace MileRia.View
             this.theme = theme;
 
             //Value column
-            this.V3Field = CreateV3Field(tran);
+            this.V3Field = CreateV3Field(value);
             FlowLayoutWidget valueColumn = new FlowLayoutWidget(FlowDirection.LeftToRight)
             {
                 HAnchor = HAnchor.Stretch,

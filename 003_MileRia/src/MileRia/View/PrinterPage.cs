@@ -134,7 +134,7 @@ namespace MileRia.View
 
         private TextWidget CreatLabel(string title, int width = 0)
         {
-            var errorPanel = new TextWidget(title, pointSize: 12)
+            var label = new TextWidget(title, pointSize: 12)
             {
                 VAnchor = VAnchor.Center,
             };
@@ -143,15 +143,15 @@ namespace MileRia.View
             // size.
             if (width == -1)
             {
-                errorPanel.HAnchor = HAnchor.Stretch;
+                label.HAnchor = HAnchor.Stretch;
             }
             else if (width > 0)
             {
-                errorPanel.HAnchor = HAnchor.Absolute;
-                errorPanel.Width = width;
-                errorPanel.MinimumSize = new Vector2(width, 0);
+                label.HAnchor = HAnchor.Absolute;
+                label.Width = width;
+                label.MinimumSize = new Vector2(width, 0);
             }
-            return errorPanel;
+            return label;
         }
 
         public override void OnClosed(EventArgs e)

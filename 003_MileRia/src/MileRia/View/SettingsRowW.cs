@@ -92,9 +92,9 @@ namespace MileRia.View
         public void ChangeLanguage()
         {
             label.Text = labelText.Localize();
-            foreach (var dropDown in Children)
+            foreach (var child in Children)
             {
-                (dropDown as WDropDownList)?.LanguageChange();
+                (child as WDropDownList)?.LanguageChange();
             }
         }
 
