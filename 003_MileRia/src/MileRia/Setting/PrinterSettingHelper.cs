@@ -235,11 +235,8 @@ namespace MileRia.Setting
                     AddPrinter(CreatEmptyPrinter());
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = "Printer configure error:" + ex.ToString();
-                // The message is built but only the original exception is rethrown, keeping its
-                // stack trace.
                 throw;
             }
         }
@@ -425,9 +422,8 @@ namespace MileRia.Setting
                 return printerSettings;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = "Printer configure error:" + ex.ToString();
                 throw;
             }
         }
