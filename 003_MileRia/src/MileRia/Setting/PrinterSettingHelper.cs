@@ -46,7 +46,7 @@ namespace MileRia.Setting
         /// Nothing in this class adds to this list, so the retry in RandomID only takes effect if
         /// other code fills it.
         /// </summary>
-        private static List<string> exitsID = new List<string>();
+        private static List<string> existingIDs = new List<string>();
 
         private void CreatPrinterSettingsFromXml(Dictionary<string, XmlNode> machines)
         {
@@ -211,13 +211,13 @@ namespace MileRia.Setting
                         }
                         if (tryNode.Name == "appendGcode")
                         {
-                            foreach (XmlNode tryNodes in tryNode)
+                            foreach (XmlNode gcodeNode in tryNode)
                             {
                                 // Only homeZGcode is read; other children of appendGcode are
                                 // ignored.
-                                if (tryNodes.Name == "homeZGcode")
+                                if (gcodeNode.Name == "homeZGcode")
                                 {
-                                    printerSettings.SetValue("home_z_gcode", tryNodes.InnerText);
+                                    printerSettings.SetValue("home_z_gcode", gcodeNode.InnerText);
                                 }
                             }
                         }
@@ -259,9 +259,9 @@ namespace MileRia.Setting
 
         public static string RandomID()
         {
-            // Recursion repeats until the ID is not in exitsID.
+            // Recursion repeats until the ID is not in existingIDs.
             string id = randomID.Next().ToString();
-            if (exitsID.Contains(id))
+            if (existingIDs.Contains(id))
             {
                 id = RandomID();
             }
@@ -408,11 +408,11 @@ namespace MileRia.Setting
                     }
                     if (tryNode.Name == "appendGcode")
                     {
-                        foreach (XmlNode tryNodes in tryNode)
+                        foreach (XmlNode gcodeNode in tryNode)
                         {
-                            if (tryNodes.Name == "homeZGcode")
+                            if (gcodeNode.Name == "homeZGcode")
                             {
-                                printerSettings.SetValue("home_z_gcode", tryNodes.InnerText);
+                                printerSettings.SetValue("home_z_gcode", gcodeNode.InnerText);
                             }
                         }
                     }
