@@ -463,7 +463,7 @@ namespace MileRia
 			//是否填充
 			bool isNeedFill = JsonFile.GetUISettingNumberValue("infill_sparse_density") > 0;
 			var rightIsRight = this.JsonFile.DefaultExtruder == this.JsonFile.RightExtruder;
-			var rightNum = rightIsRight ? 2 : 1;
+			var rightNum = rightIsRight ? UiLeftIndex : UiRightIndex;
 			if (isNeedSupport)
 			{
 				if (isInterfaceSet)
