@@ -114,17 +114,17 @@ namespace MileRia.Widget
             {
                 // Uses the first tab when no key matches, and the last match when several do.
                 // Needs at least one tab.
-                ITab firstTab = _allTabs[0];
+                ITab selectedTab = _allTabs[0];
 
                 foreach (ITab tab in _allTabs)
                 {
                     if (tab.Key == value)
                     {
-                        firstTab = tab;
+                        selectedTab = tab;
                     }
                 }
 
-                this.ActiveTab = firstTab;
+                this.ActiveTab = selectedTab;
             }
         }
 
