@@ -395,8 +395,8 @@ namespace MileRia.View
                         // to 0.5 outranks a grow to 1.5. The ratio itself, not the ranked value,
                         // becomes the uniform scale; for ratios 0.5, 1.2 and 1.0 the scale is 0.5
                         // on every axis.
-                        var max = ratios.OrderByDescending((axis) => axis < 1 ? 1 / axis : axis).First();
-                        scale.X = scale.Y = scale.Z = max;
+                        var uniformScale = ratios.OrderByDescending((axis) => axis < 1 ? 1 / axis : axis).First();
+                        scale.X = scale.Y = scale.Z = uniformScale;
                     }
                     catch( Exception)
                     {

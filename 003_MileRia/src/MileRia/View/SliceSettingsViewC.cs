@@ -421,18 +421,18 @@ namespace MileRia.View
                 }
                 else if (uiField is NumberField)
                 {
-                    var v = jsonFile.GetUISettingNumberValue(item.Key);
-                    uiField.SetValue(v.ToString(), treatAsOriginalValue: false);
+                    var value = jsonFile.GetUISettingNumberValue(item.Key);
+                    uiField.SetValue(value.ToString(), treatAsOriginalValue: false);
                 }
                 else if (item.Key.Contains("extruder_nr"))
                 {
-                    var v = jsonFile.GetUIExtruderNrValue(item.Key);
-                    uiField.SetValue(v, treatAsOriginalValue: false);
+                    var value = jsonFile.GetUIExtruderNrValue(item.Key);
+                    uiField.SetValue(value, treatAsOriginalValue: false);
                 }
                 else
                 {
-                    var v = jsonFile.GetUISettingStringValue(item.Key);
-                    uiField.SetValue(v, treatAsOriginalValue: false);
+                    var value = jsonFile.GetUISettingStringValue(item.Key);
+                    uiField.SetValue(value, treatAsOriginalValue: false);
                 }
 
             }
