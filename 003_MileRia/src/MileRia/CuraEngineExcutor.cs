@@ -16,7 +16,6 @@ namespace MileRia
     using System.Globalization;
     using System.IO;
     using System.Linq;
-    using System.Runtime.InteropServices;
     using System.Text;
     using System.Threading.Tasks;
 
@@ -192,7 +191,6 @@ namespace MileRia
 		public bool Slice(List<IObject3D> object3Ds, string gcodePath,PrinterConfig printer)
 		{
 			this.Scene = printer.Bed.Scene;
-			var ci = CultureInfo.CurrentCulture;
 			this.InfoFromSlicer = new InfoFromSlicer();
 
 			var useDualInSetting = GetUseDualInSetting();
@@ -295,7 +293,7 @@ namespace MileRia
 		{
 			if (!string.IsNullOrEmpty(outLine.Data) && outLine.Data.Contains("%")&& outLine.Data.Contains("Progress"))
 			{
-				var strValue = outLine.Data.ToString();
+				var strValue = outLine.Data;
 
 				double.TryParse(strValue.Substring(strValue.Length - 9, 8), NumberStyles.Float, CultureInfo.InvariantCulture, out var progress);
 				this.SliceProgress?.Invoke(null, new WProgress(ProgressAction.Processing, progress, ""));
@@ -304,8 +302,6 @@ namespace MileRia
 
 		public string GetEnginePath()
 		{
-			var osx = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
-			var version = RuntimeEnvironment.GetSystemVersion();
 			var enginePath = Path.Combine(ApplicationDataStorage.Instance.ApplicationPath, "CuraEngine");
 			string converterPath = null;
 			switch (AggContext.OperatingSystem)
@@ -406,7 +402,7 @@ namespace MileRia
 
 			if (extruderCount > 1&& isSingle)
 			{
-				var nozeen = extrudeNum == 1 ? 0 : 1;
+				var idleExtruder = extrudeNum == 1 ? 0 : 1;
 				if (this.UseDualInSetting)
 				{
 					command.Append(@" -e1");
@@ -418,12 +414,12 @@ namespace MileRia
 				}
 				else
                 {
-                    command.Append($" -e{nozeen} -s material_print_temperature=0");
+                    command.Append($" -e{idleExtruder} -s material_print_temperature=0");
                     command.Append(@" -s material_initial_print_temperature=0");
                     command.Append(@" -s material_final_print_temperature=0");
                     command.Append(@" -s material_print_temperature_layer_0=0");
 
-					if (!CurrentIsMixMachine()|| nozeen != 0)
+					if (!CurrentIsMixMachine()|| idleExtruder != 0)
 					{
                         command.Append(@" -s switch_extruder_retraction_amount=0");
                     }
@@ -467,7 +463,7 @@ namespace MileRia
 			//是否填充
 			bool isNeedFill = JsonFile.GetUISettingNumberValue("infill_sparse_density") > 0;
 			var rightIsRight = this.JsonFile.DefaultExtruder == this.JsonFile.RightExtruder;
-			var rightNum = rightIsRight ? 2 : 1;
+			var rightNum = rightIsRight ? UiLeftIndex : UiRightIndex;
 			if (isNeedSupport)
 			{
 				if (isInterfaceSet)
@@ -534,14 +530,14 @@ namespace MileRia
 
 		string ReplaceStringInStartCode( string startCode)
 		{
-			var temp = this.JsonFile.GetDefaultSettingNumberValue("material_print_temperature_layer_0");
-			var bedtemp = this.JsonFile.GetDefaultSettingNumberValue("material_bed_temperature_layer_0");
+			var printTemperature = this.JsonFile.GetDefaultSettingNumberValue("material_print_temperature_layer_0");
+			var bedTemperature = this.JsonFile.GetDefaultSettingNumberValue("material_bed_temperature_layer_0");
 
-			startCode = startCode.Replace("{material_print_temperature_layer_0}", temp.ToString(CultureInfo.InvariantCulture));
+			startCode = startCode.Replace("{material_print_temperature_layer_0}", printTemperature.ToString(CultureInfo.InvariantCulture));
 
 			if (this.JsonFile.GetDefaultSettingBoolValue("machine_heated_bed"))
 			{
-				startCode = startCode.Replace("{material_bed_temperature_layer_0}", bedtemp.ToString(CultureInfo.InvariantCulture));
+				startCode = startCode.Replace("{material_bed_temperature_layer_0}", bedTemperature.ToString(CultureInfo.InvariantCulture));
 			}
 			else
 				startCode = startCode.Replace("M140 S{material_bed_temperature_layer_0}", "").Replace("M190 S{material_bed_temperature_layer_0}", "");

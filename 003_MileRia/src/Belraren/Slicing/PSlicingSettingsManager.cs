@@ -145,7 +145,7 @@ namespace Belraren.Slicing
             }
         }
 
-        private void AddNewTempSetting(List<Setting> ss, Section srcSection)
+        private void AddNewTempSetting(List<Setting> settings, Section srcSection)
         {
             foreach (Setting setting in srcSection)
             {
@@ -153,9 +153,7 @@ namespace Belraren.Slicing
                 {
                     continue;
                 }
-                Setting tempSetting = new Setting(setting.Name, setting.RawValue);
-
-                ss.Add(tempSetting);
+                settings.Add(new Setting(setting.Name, setting.RawValue));
             }
         }
 

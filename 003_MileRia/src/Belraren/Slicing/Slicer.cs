@@ -150,7 +150,7 @@ namespace Belraren.Slicing
             }
         }
 
-        public async static Task ExportSlicingStl2Async(string path0, string path1, string pathSupport, Dictionary<int, List<IObject3D>> keyValuePairs, System.Threading.CancellationToken cancellationToken)
+        public async static Task ExportSlicingStl2Async(string path0, string path1, string pathSupport, Dictionary<int, List<IObject3D>> meshesByExtruder, System.Threading.CancellationToken cancellationToken)
         {
             await Task.Run(async () =>
             {
@@ -161,7 +161,7 @@ namespace Belraren.Slicing
                 itemCollection1.Name = "compositionDual";
                 GroupObject3D itemCollectionSupport = new GroupObject3D();
                 itemCollectionSupport.Name = "composition_support";
-                foreach (var item in keyValuePairs)
+                foreach (var item in meshesByExtruder)
                 {
                     if (item.Key == -2)
                     {
@@ -225,9 +225,8 @@ namespace Belraren.Slicing
             {
                 printTime = ZenbeLio.MatterControl.PartPreviewWindow.GCodeDetails.SecondsToTime(infoFromSlicer.TimeD + GCodeDetails.GetTotalDelayTime(gCodeMemoryFile, currentPrinter.ToolSwitchDelay));
             }
-            else if (gCodeMemoryFile is GCodeMemoryFile)
+            else if (gCodeMemoryFile is GCodeMemoryFile memoryFile)
             {
-                var memoryFile = gCodeMemoryFile as GCodeMemoryFile;
                 if (!string.IsNullOrEmpty(memoryFile.ReadablePrintTimeFromSlicer))
                 {
                     printTime = memoryFile.ReadablePrintTimeFromSlicer;

@@ -26,9 +26,9 @@ namespace MileRia.View.Slicing
             RowSetting = rowSetting;
 
 
-            var settingDta = SettingHelper.UiSettingToSettingData(rowSetting);
+            var settingData = SettingHelper.UiSettingToSettingData(rowSetting);
             var settingFields = new Dictionary<string, UIField>();
-            Content = SettingsRowW.CreateItemRow(settingDta, printer, theme, ref index, false, settingFields, null, this.SetValueAction);
+            Content = SettingsRowW.CreateItemRow(settingData, printer, theme, ref index, false, settingFields, null, this.SetValueAction);
             UIField = settingFields.Values.First();
         }
 
@@ -47,7 +47,7 @@ namespace MileRia.View.Slicing
             else if (UIField is DoubleOrPercentField doubleOrPercent)
             {
                 string percentStr = prusaSlicingSettings.GetPercentStr(RowSetting.Name);
-                doubleOrPercent.SetValue(percentStr.ToString(), userInitiated: false);
+                doubleOrPercent.SetValue(percentStr, userInitiated: false);
             }
             else
             {
