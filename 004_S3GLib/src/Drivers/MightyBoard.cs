@@ -969,38 +969,38 @@ namespace S3GLib.Drivers
             {
                 return false;
             }
-            Point5d SPMothreMachineXml = getMachine().getStepsPerMM();
-            int degal = 5;
+            Point5d xmlStepsPerMM = getMachine().getStepsPerMM();
+            int axisCount = 5;
             bool needsMachineToBiosWrite = false;
-            for (int i = 0; i < degal; i++)
+            for (int i = 0; i < axisCount; i++)
             {
                 double stepsPerMMEEPROM = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_STEPS_PER_MM + (i * 4));
-                double mmSPXMLREP = 0;
+                double xmlValue = 0;
                 switch (i)
                 {
                     case (0):
-                        mmSPXMLREP = SPMothreMachineXml.x();
+                        xmlValue = xmlStepsPerMM.x();
                         break;
                     case (1):
-                        mmSPXMLREP = SPMothreMachineXml.y();
+                        xmlValue = xmlStepsPerMM.y();
                         break;
                     case (2):
-                        mmSPXMLREP = SPMothreMachineXml.z();
+                        xmlValue = xmlStepsPerMM.z();
                         break;
                     case (3):
-                        mmSPXMLREP = SPMothreMachineXml.a();
+                        xmlValue = xmlStepsPerMM.a();
                         break;
                     case (4):
-                        mmSPXMLREP = SPMothreMachineXml.b();
+                        xmlValue = xmlStepsPerMM.b();
                         break;
                 }
-                mmSPXMLREP *= 1000000;
-                mmSPXMLREP = (int)mmSPXMLREP;
+                xmlValue *= 1000000;
+                xmlValue = (int)xmlValue;
 
-                if (stepsPerMMEEPROM != (int)mmSPXMLREP)
+                if (stepsPerMMEEPROM != (int)xmlValue)
                 {
-                    Base.logger.info("Bot StepsPerMM Axis " + i + ": " + stepsPerMMEEPROM / 1000000 + " machine xml has: " + mmSPXMLREP / 1000000 + ", updating bot");
-                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_STEPS_PER_MM + (i * 4), (Int32)mmSPXMLREP);
+                    Base.logger.info("Bot StepsPerMM Axis " + i + ": " + stepsPerMMEEPROM / 1000000 + " machine xml has: " + xmlValue / 1000000 + ", updating bot");
+                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_STEPS_PER_MM + (i * 4), (Int32)xmlValue);
                     needsMachineToBiosWrite = true;
                 }
 
@@ -1014,36 +1014,36 @@ namespace S3GLib.Drivers
             {
                 return false;
             }
-            Point5d SPMothreMachineXml = getMachine().getMaximumFeedrates();
-            int degal = 5;
+            Point5d xmlFeedrates = getMachine().getMaximumFeedrates();
+            int axisCount = 5;
             bool needsMachineToBiosWrite = false;
-            for (int i = 0; i < degal; i++)
+            for (int i = 0; i < axisCount; i++)
             {
-                double stepsPerMMEEPROM = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4));
-                double mmSPXMLREP = 0;
+                double eepromFeedrate = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4));
+                double xmlValue = 0;
                 switch (i)
                 {
                     case (0):
-                        mmSPXMLREP = SPMothreMachineXml.x();
+                        xmlValue = xmlFeedrates.x();
                         break;
                     case (1):
-                        mmSPXMLREP = SPMothreMachineXml.y();
+                        xmlValue = xmlFeedrates.y();
                         break;
                     case (2):
-                        mmSPXMLREP = SPMothreMachineXml.z();
+                        xmlValue = xmlFeedrates.z();
                         break;
                     case (3):
-                        mmSPXMLREP = SPMothreMachineXml.a();
+                        xmlValue = xmlFeedrates.a();
                         break;
                     case (4):
-                        mmSPXMLREP = SPMothreMachineXml.b();
+                        xmlValue = xmlFeedrates.b();
                         break;
                 }
 
-                if (stepsPerMMEEPROM != mmSPXMLREP)
+                if (eepromFeedrate != xmlValue)
                 {
-                    Base.logger.info("Bot Maximum Feed Rate Axis " + i + ": " + stepsPerMMEEPROM + " machine xml has: " + mmSPXMLREP + ", updating bot");
-                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4), (Int32)mmSPXMLREP);
+                    Base.logger.info("Bot Maximum Feed Rate Axis " + i + ": " + eepromFeedrate + " machine xml has: " + xmlValue + ", updating bot");
+                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4), (Int32)xmlValue);
                     needsMachineToBiosWrite = true;
                 }
 
@@ -1062,37 +1062,36 @@ namespace S3GLib.Drivers
             {
                 return false;
             }
-            Point5d SPMothreMachineXml = getMachine().getAxisLengths();
-            Point5d axisSThepMM = getMachine().getStepsPerMM();
-            int degal = 5;
+            Point5d xmlLengths = getMachine().getAxisLengths();
+            int axisCount = 5;
             bool needsMachineToBiosWrite = false;
-            for (int i = 0; i < degal; i++)
+            for (int i = 0; i < axisCount; i++)
             {
-                int stepsPerMMEEPROM = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4));
-                int mmSPXMLREP = 0;
+                int eepromLength = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4));
+                int xmlValue = 0;
                 switch (i)
                 {
                     case (0):
-                        mmSPXMLREP = (int)SPMothreMachineXml.x();
+                        xmlValue = (int)xmlLengths.x();
                         break;
                     case (1):
-                        mmSPXMLREP = (int)SPMothreMachineXml.y();
+                        xmlValue = (int)xmlLengths.y();
                         break;
                     case (2):
-                        mmSPXMLREP = (int)SPMothreMachineXml.z();
+                        xmlValue = (int)xmlLengths.z();
                         break;
                     case (3):
-                        mmSPXMLREP = (int)SPMothreMachineXml.a();
+                        xmlValue = (int)xmlLengths.a();
                         break;
                     case (4):
-                        mmSPXMLREP = (int)SPMothreMachineXml.b();
+                        xmlValue = (int)xmlLengths.b();
                         break;
                 }
 
-                if (stepsPerMMEEPROM != mmSPXMLREP)
+                if (eepromLength != xmlValue)
                 {
-                    Base.logger.info("Bot Length Axis " + i + ": " + stepsPerMMEEPROM + " machine xml has: " + mmSPXMLREP + ", updating bot");
-                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4), mmSPXMLREP);
+                    Base.logger.info("Bot Length Axis " + i + ": " + eepromLength + " machine xml has: " + xmlValue + ", updating bot");
+                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4), xmlValue);
                     needsMachineToBiosWrite = true;
                 }
 
