@@ -115,12 +115,12 @@ namespace S3GLib.Drivers
             Base.logger.fine("MightyBoard initial Sync");
             for (int i = 0; i < numSteppers; i++)
             {
-                int val = getStoredStepperVoltage(i);
+                int vRef = getStoredStepperVoltage(i);
                 Base.logger.fine("Caching inital Stepper vRef from bot");
-                Base.logger.finer("Stepper i = " + i + " vRef =" + val);
+                Base.logger.finer("Stepper i = " + i + " vRef =" + vRef);
                 if (!stepperValues.ContainsKey(i))
                 {
-                    stepperValues.Add(i, val);
+                    stepperValues.Add(i, vRef);
                 }
             }
 
@@ -1298,13 +1298,13 @@ namespace S3GLib.Drivers
         public Int32 getStoredStepperVoltage(Int32 stepperId)
         {
             Base.logger.fine("Getting stored stepperVoltage: " + stepperId);
-            int n = (int)MightyBoard5XEEPROM.DIGI_POT_SETTINGS + (int)stepperId;
-            Base.logger.finer("Getting stored stepperVoltage from eeprom addr: " + n);
-            byte[] vals = this.readFromEEPROM(n, 1);
+            int address = (int)MightyBoard5XEEPROM.DIGI_POT_SETTINGS + (int)stepperId;
+            Base.logger.finer("Getting stored stepperVoltage from eeprom addr: " + address);
+            byte[] vals = this.readFromEEPROM(address, 1);
 
             if (vals == null)
             {
-                Base.logger.severe("null response to EEPROM read at " + n);
+                Base.logger.severe("null response to EEPROM read at " + address);
                 return 0;
             }
             if (vals[0] > 127)
@@ -1336,10 +1336,10 @@ namespace S3GLib.Drivers
                 Point5d stepsPerMM = machine.getStepsPerMM();
                 foreach (AxisId axis in machine.getAvailableAxes())
                 {
-                    long tmp = (long)((60000000) / (speeds.axis(axis) * stepsPerMM.axis(axis)));
-                    if (tmp > micros)
+                    long axisMicros = (long)((60000000) / (speeds.axis(axis) * stepsPerMM.axis(axis)));
+                    if (axisMicros > micros)
                     {
-                        micros = tmp;
+                        micros = axisMicros;
                     }
                 }
 
@@ -1412,9 +1412,9 @@ namespace S3GLib.Drivers
 
                     currentPos.setA(0);//save time. happens after displacement calcs.
                     currentPos.setB(0);//we don't need accuracy here?
-                    Point5d cspm = getAbsDeltaSteps(currentPos, destination);
+                    Point5d deltaSteps = getAbsDeltaSteps(currentPos, destination);
 
-                    double minDDA = microSeconds / cspm.absolute_maximum();
+                    double minDDA = microSeconds / deltaSteps.absolute_maximum();
                     double rate = 1000000 / minDDA;
                     int relative = 24;// b000011000
 
@@ -1923,9 +1923,9 @@ namespace S3GLib.Drivers
         public double getAxisJerk(int axis)
         {
             checkEEPROM();
-            Byte[] jArr = readFromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.AxisJerk + (axis * 2), 2);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.AxisJerk + (axis * 2), 2);
 
-            return byte16LEToFloat(jArr);
+            return byte16LEToFloat(bytes);
         }
 
         public void setAxisJerk(int axis, double jerk)
@@ -1965,11 +1965,11 @@ namespace S3GLib.Drivers
         public int getBeta(int which, int toolIndex)
         {
             Base.logger.severe("beta for " + toolIndex);
-            Byte[] i = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.beta(which), 4);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.beta(which), 4);
             int beta = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                beta = beta + ((((int)i[addr]) & (int)0xFF) << (8 * addr));
+                beta = beta + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
             }
             return beta;
         }
@@ -1977,12 +1977,12 @@ namespace S3GLib.Drivers
         public EndstopType getInvertedEndstops()
         {
             checkEEPROM();
-            Byte vals = readFromEEPROM(MightyBoard5XEEPROM.ENDSTOP_INVERSION, 1)[0];
-            if ((vals & (Byte)EndstopInvertedFlags.PRESENT) == 0)
+            Byte flags = readFromEEPROM(MightyBoard5XEEPROM.ENDSTOP_INVERSION, 1)[0];
+            if ((flags & (Byte)EndstopInvertedFlags.PRESENT) == 0)
             {
                 return EndstopType.NOT_PRESENT;
             }
-            else if ((vals & (Byte)EndstopInvertedFlags.INVERTED) != 0)
+            else if ((flags & (Byte)EndstopInvertedFlags.INVERTED) != 0)
             {
                 return EndstopType.ALL_INVERTED;
             }
@@ -2011,16 +2011,16 @@ namespace S3GLib.Drivers
 
         public void setExtraFeatures(ExtraFeatures features)
         {
-            int val = 16384;
+            int bits = 16384;
             if (features.swapMotorController)
             {
-                val |= 1;
+                bits |= 1;
             }
-            val |= (features.heaterChannel << 2);
-            val |= (features.hbpChannel << 4);
-            val |= (features.abpChannel << 6);
+            bits |= (features.heaterChannel << 2);
+            bits |= (features.hbpChannel << 4);
+            bits |= (features.abpChannel << 6);
 
-            writeToToolEEPROM(ToolheadEEPROM.FEATURES, intToLE(val, 2));
+            writeToToolEEPROM(ToolheadEEPROM.FEATURES, intToLE(bits, 2));
         }
 
         public EstopType getEstopConfig()
@@ -2133,9 +2133,9 @@ namespace S3GLib.Drivers
             if (pr.isOK())
             {
                 int min = Math.Min(pr.getPayload().Length - 1, len);
-                byte[] shad = new byte[min];
-                Array.Copy(pr.getPayload(), 1, shad, 0, min);
-                return shad;
+                byte[] data = new byte[min];
+                Array.Copy(pr.getPayload(), 1, data, 0, min);
+                return data;
             }
 
             return null;
@@ -2174,11 +2174,11 @@ namespace S3GLib.Drivers
         public int getR0(int which, int toolIndex)
         {
             Base.logger.severe("getR0: " + toolIndex);
-            Byte[] i = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.r0(which), 4);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.r0(which), 4);
             int r0 = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                r0 = r0 + ((((int)i[addr]) & (int)0xFF) << (8 * addr));
+                r0 = r0 + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
             }
 
             return r0;
@@ -2187,11 +2187,11 @@ namespace S3GLib.Drivers
         public int getT0(int which, int toolIndex)
         {
             Base.logger.severe("getT0: " + toolIndex);
-            Byte[] i = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.t0(which), 4);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.t0(which), 4);
             int t0 = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                t0 = t0 + ((((int)i[addr]) & (int)0xFF) << (8 * addr));
+                t0 = t0 + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
             }
 
             return t0;
@@ -2204,17 +2204,17 @@ namespace S3GLib.Drivers
 
         protected int read16FromToolEEPROM(int offset, int defaultValue, int toolIndex)
         {
-            byte[] jArr = readFromToolEEPROM(offset, 2, toolIndex);
-            int val = (((int)jArr[0]) & 0xff);
-            Base.logger.severe("val " + val + " & " + (((int)jArr[1]) & 0xff));
-            val += (((int)jArr[1]) & 0xff) << 8;
-            if (val == 0xffff)
+            byte[] bytes = readFromToolEEPROM(offset, 2, toolIndex);
+            int value = (((int)bytes[0]) & 0xff);
+            Base.logger.severe("val " + value + " & " + (((int)bytes[1]) & 0xff));
+            value += (((int)bytes[1]) & 0xff) << 8;
+            if (value == 0xffff)
             {
                 Base.logger.fine("ERROR: Eeprom val at " + offset + " is 0xFFFF");
                 return defaultValue;
             }
 
-            return val;
+            return value;
         }
 
         public BackoffParameters getBackoffParameters(int toolIndex)
@@ -2248,14 +2248,14 @@ namespace S3GLib.Drivers
                 extruderBase = MightyBoard5XEEPROM.T1_DATA_BASE;
             }
             Base.logger.finest("pid p: " + toolIndex);
-            Byte[] ut = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.P_TERM_OFFSET, 2);
-            pp.p = byte16LEToFloat(ut);
+            Byte[] bytes = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.P_TERM_OFFSET, 2);
+            pp.p = byte16LEToFloat(bytes);
             Base.logger.finest("pid i: " + toolIndex);
-            ut = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.I_TERM_OFFSET, 2);
-            pp.i = byte16LEToFloat(ut);
+            bytes = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.I_TERM_OFFSET, 2);
+            pp.i = byte16LEToFloat(bytes);
             Base.logger.finest("pid d: " + toolIndex);
-            ut = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.D_TERM_OFFSET, 2);
-            pp.d = byte16LEToFloat(ut);
+            bytes = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.D_TERM_OFFSET, 2);
+            pp.d = byte16LEToFloat(bytes);
 
             return pp;
         }
@@ -2275,16 +2275,16 @@ namespace S3GLib.Drivers
 
         private float readFloat16FromToolEEPROM(int offset, float defaultValue, int toolIndex)
         {
-            byte[] jArr = readFromToolEEPROM(offset, 2, toolIndex);
-            Base.logger.finest("val " + (((int)jArr[0]) & 0xff) + " & " + (((int)jArr[1]) & 0xff));
+            byte[] bytes = readFromToolEEPROM(offset, 2, toolIndex);
+            Base.logger.finest("val " + (((int)bytes[0]) & 0xff) + " & " + (((int)bytes[1]) & 0xff));
 
-            if (jArr[0] == (byte)0xff && jArr[1] == (byte)0xff)
+            if (bytes[0] == (byte)0xff && bytes[1] == (byte)0xff)
             {
                 Base.logger.fine("ERROR: Eeprom  float 16 val at " + offset + " is 0xFFFF");
                 return defaultValue;
             }
 
-            return (Single)(byteToInt(jArr[0]) + byteToInt(jArr[1]) / 256.0f);
+            return (Single)(byteToInt(bytes[0]) + byteToInt(bytes[1]) / 256.0f);
         }
 
         private int byteToInt(byte b)
@@ -2379,16 +2379,16 @@ namespace S3GLib.Drivers
 
         public void setExtraFeatures(ExtraFeatures features, int toolIndex)
         {
-            int val = 16384;
+            int bits = 16384;
             if (features.swapMotorController)
             {
-                val |= 1;
+                bits |= 1;
             }
-            val |= (features.heaterChannel << 2);
-            val |= (features.hbpChannel << 4);
-            val |= (features.abpChannel << 6);
+            bits |= (features.heaterChannel << 2);
+            bits |= (features.hbpChannel << 4);
+            bits |= (features.abpChannel << 6);
 
-            writeToToolEEPROM(ToolheadEEPROM.EXTRA_FEATURES, intToLE(val, 2), toolIndex);
+            writeToToolEEPROM(ToolheadEEPROM.EXTRA_FEATURES, intToLE(bits, 2), toolIndex);
         }
 
         public double getPlatformTemperatureSetting(int toolhead)
@@ -3554,9 +3554,9 @@ namespace S3GLib.Drivers
             if (pr.isOK())
             {
                 int min = Math.Min(pr.getPayload().Length - 1, len);
-                byte[] shad = new byte[min];
-                Array.Copy(pr.getPayload(), 1, shad, 0, min);
-                return shad;
+                byte[] data = new byte[min];
+                Array.Copy(pr.getPayload(), 1, data, 0, min);
+                return data;
             }
             else
             {
@@ -3651,25 +3651,25 @@ namespace S3GLib.Drivers
 
         protected Byte[] intToLE(int s, int sz)
         {
-            byte[] fResp = new byte[sz];
+            byte[] bytes = new byte[sz];
             for (int i = 0; i < sz; i++)
             {
-                fResp[i] = (byte)(s & 0xff);
+                bytes[i] = (byte)(s & 0xff);
                 s = s >> 8;
             }
 
-            return fResp;
+            return bytes;
         }
 
         protected Byte[] floatToLE(float f)
         {
-            Byte[] fResp = new Byte[2];
+            Byte[] bytes = new Byte[2];
             double d = f;
-            double floord = Math.Floor(d);
-            double floordre = Math.Floor((d - floord) * 256);
-            fResp[0] = (Byte)floord;
-            fResp[1] = (Byte)floordre;
-            return fResp;
+            double whole = Math.Floor(d);
+            double fraction = Math.Floor((d - whole) * 256);
+            bytes[0] = (Byte)whole;
+            bytes[1] = (Byte)fraction;
+            return bytes;
         }
 
         protected Byte[] intToLE(int s)
