@@ -163,12 +163,11 @@ namespace S3GLib.Drivers
 
         public override int getStepperVoltage(int stepperId)
         {
-            int keyInt = (int)stepperId;
             //Trust the cached value, a command can came a long hw not reply with data if not succ
 
-            if (stepperValues.ContainsKey(keyInt))
+            if (stepperValues.ContainsKey(stepperId))
             {
-                return (int)stepperValues[keyInt];
+                return (int)stepperValues[stepperId];
             }
             else
             {
@@ -576,7 +575,7 @@ namespace S3GLib.Drivers
                     }
                 }
 
-                response = (PacketResponse)processor.getResponse();
+                response = processor.getResponse();
                 if (response.isOK())
                 {
                     return response;
@@ -957,9 +956,7 @@ namespace S3GLib.Drivers
                 return null;
             }
 
-            Point5d mmPosition = machine.stepsToMM(position);
-
-            return mmPosition;
+            return machine.stepsToMM(position);
         }
 
         #region OnBoardParameters
@@ -1298,7 +1295,7 @@ namespace S3GLib.Drivers
         public Int32 getStoredStepperVoltage(Int32 stepperId)
         {
             Base.logger.fine("Getting stored stepperVoltage: " + stepperId);
-            int address = (int)MightyBoard5XEEPROM.DIGI_POT_SETTINGS + (int)stepperId;
+            int address = MightyBoard5XEEPROM.DIGI_POT_SETTINGS + stepperId;
             Base.logger.finer("Getting stored stepperVoltage from eeprom addr: " + address);
             byte[] vals = this.readFromEEPROM(address, 1);
 
@@ -1309,13 +1306,13 @@ namespace S3GLib.Drivers
             }
             if (vals[0] > 127)
             {
-                vals[0] = (byte)127;
+                vals[0] = 127;
             }
             else if (vals[0] < 0)
             {
                 vals[0] = 0;
             }
-            return (Int32)vals[0];
+            return vals[0];
         }
 
         override public  void queuePoint(Point5d p, double specifiedFeedrate)
@@ -1517,7 +1514,7 @@ namespace S3GLib.Drivers
             r = r >> 6;
             g = g >> 6;
             b = b >> 6;
-            retval = (byte)((byte)(((((byte)retval | (byte)(((byte)b) << 4)) | (byte)(((byte)g) << 2)) | (byte)(((byte)r)))));
+            retval = (byte)(retval | (b << 4) | (g << 2) | r);
             return (Byte)retval;
         }
 
@@ -1528,11 +1525,11 @@ namespace S3GLib.Drivers
             PacketBuilder pb = new PacketBuilder((byte)HostCommands.SET_RGB_LED);
             Int32 blink = 0;
             Byte cbits = getColorBits(color);
-            pb.add8((Int32)color.R);
-            pb.add8((Int32)color.G);
-            pb.add8((Int32)color.B);
-            pb.add8((Int32)blink);
-            pb.add8((Int32)0);
+            pb.add8(color.R);
+            pb.add8(color.G);
+            pb.add8(color.B);
+            pb.add8(blink);
+            pb.add8(0);
 
 
             if (runCommand(pb.getPacket()).isOK())
@@ -1880,8 +1877,7 @@ namespace S3GLib.Drivers
         {
             Base.logger.finest("MightyBoard getAccelerationRate");
             checkEEPROM();
-            int accelRate = read16FromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.Rate);
-            return accelRate;
+            return read16FromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.Rate);
         }
 
         public void setAccelerationRate(int rate)
@@ -1969,7 +1965,7 @@ namespace S3GLib.Drivers
             int beta = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                beta = beta + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
+                beta = beta + ((bytes[addr] & 0xFF) << (8 * addr));
             }
             return beta;
         }
@@ -2178,7 +2174,7 @@ namespace S3GLib.Drivers
             int r0 = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                r0 = r0 + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
+                r0 = r0 + ((bytes[addr] & 0xFF) << (8 * addr));
             }
 
             return r0;
@@ -2191,7 +2187,7 @@ namespace S3GLib.Drivers
             int t0 = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                t0 = t0 + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
+                t0 = t0 + ((bytes[addr] & 0xFF) << (8 * addr));
             }
 
             return t0;
@@ -2205,9 +2201,9 @@ namespace S3GLib.Drivers
         protected int read16FromToolEEPROM(int offset, int defaultValue, int toolIndex)
         {
             byte[] bytes = readFromToolEEPROM(offset, 2, toolIndex);
-            int value = (((int)bytes[0]) & 0xff);
-            Base.logger.severe("val " + value + " & " + (((int)bytes[1]) & 0xff));
-            value += (((int)bytes[1]) & 0xff) << 8;
+            int value = bytes[0] & 0xff;
+            Base.logger.severe("val " + value + " & " + (bytes[1] & 0xff));
+            value += (bytes[1] & 0xff) << 8;
             if (value == 0xffff)
             {
                 Base.logger.fine("ERROR: Eeprom val at " + offset + " is 0xFFFF");
@@ -2276,20 +2272,20 @@ namespace S3GLib.Drivers
         private float readFloat16FromToolEEPROM(int offset, float defaultValue, int toolIndex)
         {
             byte[] bytes = readFromToolEEPROM(offset, 2, toolIndex);
-            Base.logger.finest("val " + (((int)bytes[0]) & 0xff) + " & " + (((int)bytes[1]) & 0xff));
+            Base.logger.finest("val " + (bytes[0] & 0xff) + " & " + (bytes[1] & 0xff));
 
-            if (bytes[0] == (byte)0xff && bytes[1] == (byte)0xff)
+            if (bytes[0] == 0xff && bytes[1] == 0xff)
             {
                 Base.logger.fine("ERROR: Eeprom  float 16 val at " + offset + " is 0xFFFF");
                 return defaultValue;
             }
 
-            return (Single)(byteToInt(bytes[0]) + byteToInt(bytes[1]) / 256.0f);
+            return byteToInt(bytes[0]) + byteToInt(bytes[1]) / 256.0f;
         }
 
         private int byteToInt(byte b)
         {
-            return ((int)b) & (int)0xFF;
+            return b & 0xFF;
         }
 
         private int read32FromEEPROM(int offset)
@@ -2303,19 +2299,18 @@ namespace S3GLib.Drivers
             }
             for (int addr = 0; addr < 4; addr++)
             {
-                v = v + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
+                v = v + ((bytes[addr] & 0xFF) << (8 * addr));
             }
             return v;
         }
 
         private void write32ToEEPROM32(int offset, int value)
         {
-            int valck = value;
             byte[] data = new byte[4];
             for (int addr = 0; addr < 4; addr++)
             {
-                data[addr] = ((byte)(valck & 0xFF));
-                valck = valck >> 8;
+                data[addr] = ((byte)(value & 0xFF));
+                value = value >> 8;
             }
             writeToEEPROM(offset, data);
         }
@@ -2331,19 +2326,18 @@ namespace S3GLib.Drivers
             }
             for (int addr = 0; addr < 2; addr++)
             {
-                v = v + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
+                v = v + ((bytes[addr] & 0xFF) << (8 * addr));
             }
             return v;
         }
 
         private void write16ToEEPROM(int offset, int value)
         {
-            int valck = value;
             byte[] data = new byte[2];
             for (int addr = 0; addr < 2; addr++)
             {
-                data[addr] = ((byte)(valck & 0xFF));
-                valck = valck >> 8;
+                data[addr] = ((byte)(value & 0xFF));
+                value = value >> 8;
             }
             writeToEEPROM(offset, data);
         }
@@ -2525,8 +2519,8 @@ namespace S3GLib.Drivers
 
                 PacketBuilder pb = new PacketBuilder((byte)HostCommands.WAIT_FOR_TOOL);
                 pb.add8((byte)toolhead);
-                pb.add16((int)100);
-                pb.add16((int)timeout);
+                pb.add16(100);
+                pb.add16(timeout);
                 runCommand(pb.getPacket());
             }
             bool hasOtherPlatform = false;
@@ -2548,8 +2542,8 @@ namespace S3GLib.Drivers
                 //wait for platform
                 PacketBuilder pbPlat = new PacketBuilder((byte)HostCommands.PLATFORM_RESET);
                 pbPlat.add8((byte)activePlatform);
-                pbPlat.add16((int)100);
-                pbPlat.add16((int)timeout);
+                pbPlat.add16(100);
+                pbPlat.add16(timeout);
                 runCommand(pbPlat.getPacket());
             }
         }
@@ -2738,13 +2732,13 @@ namespace S3GLib.Drivers
                     return read16FromEEPROM(MightyBoard6X2EEPROM.MAX_SPEED_CHANGE + 4);
 
                 case EEPROMParams.ACCEL_SLOWDOWN_FLAG:
-                    return getUInt8EEPROM((int)MightyBoard6X2EEPROM.SLOWDOWN_FLAG);
+                    return getUInt8EEPROM(MightyBoard6X2EEPROM.SLOWDOWN_FLAG);
 
                 case EEPROMParams.PREHEAT_DURING_PAUSE:
-                    return getUInt8EEPROM((int)MightyBoard6X2EEPROM.HEAT_DURING_PAUSE);
+                    return getUInt8EEPROM(MightyBoard6X2EEPROM.HEAT_DURING_PAUSE);
 
                 case EEPROMParams.OVERRIDE_GCODE_TEMP:
-                    return getUInt8EEPROM((int)MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP);
+                    return getUInt8EEPROM(MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP);
             }
 
             return 0;
@@ -2821,7 +2815,7 @@ namespace S3GLib.Drivers
                     break;
 
                 case EEPROMParams.ACCEL_SLOWDOWN_FLAG:
-                    int oPA = (int)MightyBoard6X2EEPROM.SLOWDOWN_FLAG;
+                    int oPA = MightyBoard6X2EEPROM.SLOWDOWN_FLAG;
                     int vPA;
                     if (val == 0)
                     {
@@ -2835,7 +2829,7 @@ namespace S3GLib.Drivers
                     break;
 
                 case EEPROMParams.PREHEAT_DURING_PAUSE:
-                    int oPDP = (int)MightyBoard6X2EEPROM.HEAT_DURING_PAUSE;
+                    int oPDP = MightyBoard6X2EEPROM.HEAT_DURING_PAUSE;
                     int vPDP;
                     if (val == 0)
                     {
@@ -2849,7 +2843,7 @@ namespace S3GLib.Drivers
                     break;
 
                 case EEPROMParams.OVERRIDE_GCODE_TEMP:
-                    int oGCOT = (int)MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP;
+                    int oGCOT = MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP;
                     int vGCOT;
                     if (val == 0)
                     {
@@ -3284,8 +3278,7 @@ namespace S3GLib.Drivers
 
         public override void setPlatformTemperature(double temperature)
         {
-            double setPoint = temperature;
-            setAllPlatformTemperatures(setPoint);
+            setAllPlatformTemperatures(temperature);
         }
 
         public override void setPlatformTemperature(double temperature, int toolhead)

@@ -622,7 +622,7 @@ namespace S3GLib.Machine
 		{
 			enabled = true;
 			intervalMs = interval;
-			lastEventTime = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+			lastEventTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 		}
 
 		public void stop()
@@ -635,7 +635,7 @@ namespace S3GLib.Machine
 			if ( !enabled )
 				return false;
 
-			long currentTime = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+			long currentTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 			if ( ( lastEventTime + intervalMs ) <= currentTime )
 			{
 				lastEventTime = currentTime;
