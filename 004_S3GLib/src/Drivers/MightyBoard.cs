@@ -625,7 +625,7 @@ namespace S3GLib.Drivers
                     Base.logger.severe("Printer has overheated, build cancelled");
                     return response;
                 }
-                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)(0x0B))) //0eB is IsFinsished
+                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)HostCommands.IS_FINISHED))
                 {
                     if (isNotifiedFinishedFeature)
                     {
@@ -827,7 +827,7 @@ namespace S3GLib.Drivers
                     Base.logger.severe("Printer has overheated, build cancelled");
                     return response;
                 }
-                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)(0x0B))) //0eB is IsFinsished
+                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)HostCommands.IS_FINISHED))
                 {
                     if (isNotifiedFinishedFeature)
                     {
