@@ -158,7 +158,7 @@ namespace S3GLib.Drivers
 		public virtual int getStepperVoltage(int stepperId) { return 0; }
 		public virtual void setAccelerationToggle(bool on) { }
 		public virtual void pauseAtZPos(double zpos) { }
-		public virtual void x3GVersion(double machineName) { }
+		public virtual void x3GVersion(double versionNumber) { }
 		public virtual void RestoreOffset(List<AxisId> axes) { }
 
 		public virtual Point3d getOffset(int i) { return offsets[i]; }

@@ -3850,10 +3850,10 @@ namespace S3GLib.Drivers
             runCommand(pb.getPacket());
         }
 
-        public override void x3GVersion(double machineName)
+        public override void x3GVersion(double versionNumber)
         {
             PacketBuilder pb = new PacketBuilder((byte)HostCommands.ADVANCED_VERSION_INFO);
-            pb.add8((int)machineName);
+            pb.add8((int)versionNumber);
             pb.add8((byte)0);
             pb.add8((byte)0);
             pb.add32(0L);

@@ -20,7 +20,7 @@ namespace S3GLib.Machine
         public double MaxStepZ { get; private set; } = 60d;
 
         private Point5d maximum;	 // travel maxima in mm
-        private Point5d maximumFeedrateSteps;
+        private Point5d maximumFeedrates;
         private Point5d homingFeedrates;
         private Point5d stepsPerMM;           // steps/mm
         private Point5d timeOut;              // action time out in seconds
@@ -52,7 +52,7 @@ namespace S3GLib.Machine
             this.buildVolume = new BuildVolume(100, 100, 100);
             this.toolheadsOfffsets = new ToolheadsOffset(0, 0, 0);
             this.maximum = new Point5d();
-            this.maximumFeedrateSteps = new Point5d();
+            this.maximumFeedrates = new Point5d();
             this.homingFeedrates = new Point5d();
             this.timeOut = new Point5d();
             this.stepsPerMM = new Point5d(1, 1, 1, 1, 1);
@@ -79,7 +79,7 @@ namespace S3GLib.Machine
             id = AxisId.X;
             this.axes.Add(id);
             this.maximum.setAxis(id, 250d);
-            this.maximumFeedrateSteps.setAxis(id, 18000d);
+            this.maximumFeedrates.setAxis(id, 18000d);
             this.homingFeedrates.setAxis(id, 2500d);
             this.stepsPerMM.setAxis(id, 94.139704);
             this.timeOut.setAxis(id, 20d);
@@ -88,7 +88,7 @@ namespace S3GLib.Machine
             id = AxisId.Y;
             this.axes.Add(id);
             this.maximum.setAxis(id, 250d);
-            this.maximumFeedrateSteps.setAxis(id, 18000d);
+            this.maximumFeedrates.setAxis(id, 18000d);
             this.homingFeedrates.setAxis(id, 2500d);
             this.stepsPerMM.setAxis(id, 94.139704);
             this.timeOut.setAxis(id, 20d);
@@ -97,7 +97,7 @@ namespace S3GLib.Machine
             id = AxisId.Z;
             this.axes.Add(id);
             this.maximum.setAxis(id, 200);
-            this.maximumFeedrateSteps.setAxis(id, 1170d);
+            this.maximumFeedrates.setAxis(id, 1170d);
             this.homingFeedrates.setAxis(id, 1100d);
             this.stepsPerMM.setAxis(id, 400d);
             this.timeOut.setAxis(id, 20d);
@@ -182,7 +182,7 @@ namespace S3GLib.Machine
                                     this.toolaxes.Add(axis);
                                 }
                                 double len = 0.0D;
-                                double majorFR = 0.0D;
+                                double maxFR = 0.0D;
                                 double homeFR = 0.0D;
                                 double steps = 1.0D;
                                 Endstops endstopState = new Endstops(false, false);
@@ -197,7 +197,7 @@ namespace S3GLib.Machine
                                 }
                                 try
                                 {
-                                    majorFR = Convert.ToDouble(node.Attributes["maxfeedrate"].Value, CultureInfo.InvariantCulture);
+                                    maxFR = Convert.ToDouble(node.Attributes["maxfeedrate"].Value, CultureInfo.InvariantCulture);
                                 }
                                 catch (Exception)
                                 {
@@ -208,7 +208,7 @@ namespace S3GLib.Machine
                                 }
                                 catch (Exception)
                                 {
-                                    homeFR = majorFR;
+                                    homeFR = maxFR;
                                 }
                                 try
                                 {
@@ -244,12 +244,12 @@ namespace S3GLib.Machine
                                     }
                                 }
                                 this.maximum.setAxis(axis, len);
-                                this.maximumFeedrateSteps.setAxis(axis, majorFR);
+                                this.maximumFeedrates.setAxis(axis, maxFR);
                                 this.homingFeedrates.setAxis(axis, homeFR);
                                 this.stepsPerMM.setAxis(axis, steps);
                                 this.timeOut.setAxis(axis, timeout);
                                 this.endstops.Add(axis, endstopState);
-                                this.mAxisInfo += "Axis " + axis + ": Length = " + len + "mm, max feedrate = " + majorFR + " mm/min, homing feedrate = " + homeFR + " mm/min, scale = " + steps + " steps/mm, endstop = " + es + "\r\n";
+                                this.mAxisInfo += "Axis " + axis + ": Length = " + len + "mm, max feedrate = " + maxFR + " mm/min, homing feedrate = " + homeFR + " mm/min, scale = " + steps + " steps/mm, endstop = " + es + "\r\n";
                             }
                             catch (Exception)
                             {
@@ -512,7 +512,7 @@ namespace S3GLib.Machine
         /// </summary>
         public Point5d getMaximumFeedrates()
         {
-            return this.maximumFeedrateSteps;
+            return this.maximumFeedrates;
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace S3GLib.Machine
 		public bool x3gFinished = false;
 		public Action<string> FileSaveFinished;
 
-		private double startTimeMillis = -1;
+		private double startTicks = -1;
 
 		public MJSerialObj MJSerial
 		{
@@ -225,7 +225,7 @@ namespace S3GLib.Machine
 					{
 						if ( state.canPrint() )
 						{
-							startTimeMillis = DateTime.Now.Ticks;
+							startTicks = DateTime.Now.Ticks;
 
 							//update the current position
 							driver.getCurrentPosition( false );
@@ -248,7 +248,7 @@ namespace S3GLib.Machine
 					{
 						if ( state.canPrint() || state.getState()==MachineState.State.NOT_ATTACHED)
 						{
-							startTimeMillis = DateTime.Now.Ticks;
+							startTicks = DateTime.Now.Ticks;
 
 							GCodeSource newSource = buildGCodeJob( command.source );
 
@@ -279,7 +279,7 @@ namespace S3GLib.Machine
 					{
 						if ( state.canPrint() )
 						{
-							startTimeMillis = DateTime.Now.Ticks;
+							startTicks = DateTime.Now.Ticks;
 							ToRemoteFile toCard = new ToRemoteFile( driver, buildGCodeJob( command.source ), command.remoteName );
 							if ( toCard.setupFailed )
 							{
@@ -300,7 +300,7 @@ namespace S3GLib.Machine
 					{
 						if ( state.canPrint() )
 						{
-							startTimeMillis = DateTime.Now.Ticks;
+							startTicks = DateTime.Now.Ticks;
 							SDResponseCode code = ( (SDCardCapture)driver ).playback( command.remoteName );
 							if ( code == SDResponseCode.SUCCESS )
 							{
@@ -426,7 +426,7 @@ namespace S3GLib.Machine
 				{
 					machineBuilder.runNext();
 
-					MachineProgressEvent progress = new MachineProgressEvent( ( DateTime.Now.Ticks - startTimeMillis ) / TimeSpan.TicksPerSecond, estimatedBuildTime, machineBuilder.getLinesProcessed(), machineBuilder.getLinesTotal() );
+					MachineProgressEvent progress = new MachineProgressEvent( ( DateTime.Now.Ticks - startTicks ) / TimeSpan.TicksPerSecond, estimatedBuildTime, machineBuilder.getLinesProcessed(), machineBuilder.getLinesTotal() );
 					controller.emitProgress( progress );
 
 					if ( machineBuilder.finished() )
