@@ -35,20 +35,20 @@ namespace S3GLib.GCode
 		/// </summary>
 		private void parseComments()
 		{
-			MatchCollection matches = parenPattern.Matches( command );
-			MatchCollection matches2 = semiPattern.Matches( command );
+			MatchCollection parenMatches = parenPattern.Matches( command );
+			MatchCollection semiMatches = semiPattern.Matches( command );
 
-			if ( matches.Count > 0 )
-				comment = matches[ 0 ].ToString();
+			if ( parenMatches.Count > 0 )
+				comment = parenMatches[ 0 ].ToString();
 
-			if ( matches2.Count > 0 )
-				comment = matches2[ 0 ].ToString();
+			if ( semiMatches.Count > 0 )
+				comment = semiMatches[ 0 ].ToString();
 
 			comment = comment.Trim();
 			comment = comment.Replace( '|', '\n' );
 			command = parenPattern.Replace( command, "" );
 
-			matches2 = semiPattern.Matches( command );
+			semiMatches = semiPattern.Matches( command );
 			command = semiPattern.Replace( command, "" );
 		}
 
