@@ -2612,8 +2612,8 @@ namespace S3GLib.Drivers
 
         public bool hasHbp()
         {
-            Byte presetVal = readFromEEPROM(MightyBoard6X2EEPROM.HBP_PRESENT, 1)[0];
-            if (presetVal > 0)
+            Byte hbpPresent = readFromEEPROM(MightyBoard6X2EEPROM.HBP_PRESENT, 1)[0];
+            if (hbpPresent > 0)
             {
                 return true;
             }
@@ -2815,45 +2815,45 @@ namespace S3GLib.Drivers
                     break;
 
                 case EEPROMParams.ACCEL_SLOWDOWN_FLAG:
-                    int oPA = MightyBoard6X2EEPROM.SLOWDOWN_FLAG;
-                    int vPA;
+                    int slowdownOffset = MightyBoard6X2EEPROM.SLOWDOWN_FLAG;
+                    int slowdownFlag;
                     if (val == 0)
                     {
-                        vPA = 0;
+                        slowdownFlag = 0;
                     }
                     else
                     {
-                        vPA = 1;
+                        slowdownFlag = 1;
                     }
-                    setUInt8EEPROM(oPA, vPA);
+                    setUInt8EEPROM(slowdownOffset, slowdownFlag);
                     break;
 
                 case EEPROMParams.PREHEAT_DURING_PAUSE:
-                    int oPDP = MightyBoard6X2EEPROM.HEAT_DURING_PAUSE;
-                    int vPDP;
+                    int preheatOffset = MightyBoard6X2EEPROM.HEAT_DURING_PAUSE;
+                    int preheatFlag;
                     if (val == 0)
                     {
-                        vPDP = 0;
+                        preheatFlag = 0;
                     }
                     else
                     {
-                        vPDP = 1;
+                        preheatFlag = 1;
                     }
-                    setUInt8EEPROM(oPDP, vPDP);
+                    setUInt8EEPROM(preheatOffset, preheatFlag);
                     break;
 
                 case EEPROMParams.OVERRIDE_GCODE_TEMP:
-                    int oGCOT = MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP;
-                    int vGCOT;
+                    int overrideOffset = MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP;
+                    int overrideFlag;
                     if (val == 0)
                     {
-                        vGCOT = 0;
+                        overrideFlag = 0;
                     }
                     else
                     {
-                        vGCOT = 1;
+                        overrideFlag = 1;
                     }
-                    setUInt8EEPROM(oGCOT, vGCOT);
+                    setUInt8EEPROM(overrideOffset, overrideFlag);
                     break;
 
 
