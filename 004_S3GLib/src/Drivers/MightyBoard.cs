@@ -115,12 +115,12 @@ namespace S3GLib.Drivers
             Base.logger.fine("MightyBoard initial Sync");
             for (int i = 0; i < numSteppers; i++)
             {
-                int val = getStoredStepperVoltage(i);
+                int vRef = getStoredStepperVoltage(i);
                 Base.logger.fine("Caching inital Stepper vRef from bot");
-                Base.logger.finer("Stepper i = " + i + " vRef =" + val);
+                Base.logger.finer("Stepper i = " + i + " vRef =" + vRef);
                 if (!stepperValues.ContainsKey(i))
                 {
-                    stepperValues.Add(i, val);
+                    stepperValues.Add(i, vRef);
                 }
             }
 
@@ -163,12 +163,11 @@ namespace S3GLib.Drivers
 
         public override int getStepperVoltage(int stepperId)
         {
-            int keyInt = (int)stepperId;
             //Trust the cached value, a command can came a long hw not reply with data if not succ
 
-            if (stepperValues.ContainsKey(keyInt))
+            if (stepperValues.ContainsKey(stepperId))
             {
-                return (int)stepperValues[keyInt];
+                return (int)stepperValues[stepperId];
             }
             else
             {
@@ -576,7 +575,7 @@ namespace S3GLib.Drivers
                     }
                 }
 
-                response = (PacketResponse)processor.getResponse();
+                response = processor.getResponse();
                 if (response.isOK())
                 {
                     return response;
@@ -626,7 +625,7 @@ namespace S3GLib.Drivers
                     Base.logger.severe("Printer has overheated, build cancelled");
                     return response;
                 }
-                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)(0x0B))) //0eB is IsFinsished
+                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)HostCommands.IS_FINISHED))
                 {
                     if (isNotifiedFinishedFeature)
                     {
@@ -828,7 +827,7 @@ namespace S3GLib.Drivers
                     Base.logger.severe("Printer has overheated, build cancelled");
                     return response;
                 }
-                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)(0x0B))) //0eB is IsFinsished
+                else if ((response.getResponseCode() == ResponseCode.UNSUPPORTED) && (packet[2] == (byte)HostCommands.IS_FINISHED))
                 {
                     if (isNotifiedFinishedFeature)
                     {
@@ -957,9 +956,7 @@ namespace S3GLib.Drivers
                 return null;
             }
 
-            Point5d mmPosition = machine.stepsToMM(position);
-
-            return mmPosition;
+            return machine.stepsToMM(position);
         }
 
         #region OnBoardParameters
@@ -969,38 +966,38 @@ namespace S3GLib.Drivers
             {
                 return false;
             }
-            Point5d SPMothreMachineXml = getMachine().getStepsPerMM();
-            int degal = 5;
+            Point5d xmlStepsPerMM = getMachine().getStepsPerMM();
+            int axisCount = 5;
             bool needsMachineToBiosWrite = false;
-            for (int i = 0; i < degal; i++)
+            for (int i = 0; i < axisCount; i++)
             {
                 double stepsPerMMEEPROM = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_STEPS_PER_MM + (i * 4));
-                double mmSPXMLREP = 0;
+                double xmlValue = 0;
                 switch (i)
                 {
                     case (0):
-                        mmSPXMLREP = SPMothreMachineXml.x();
+                        xmlValue = xmlStepsPerMM.x();
                         break;
                     case (1):
-                        mmSPXMLREP = SPMothreMachineXml.y();
+                        xmlValue = xmlStepsPerMM.y();
                         break;
                     case (2):
-                        mmSPXMLREP = SPMothreMachineXml.z();
+                        xmlValue = xmlStepsPerMM.z();
                         break;
                     case (3):
-                        mmSPXMLREP = SPMothreMachineXml.a();
+                        xmlValue = xmlStepsPerMM.a();
                         break;
                     case (4):
-                        mmSPXMLREP = SPMothreMachineXml.b();
+                        xmlValue = xmlStepsPerMM.b();
                         break;
                 }
-                mmSPXMLREP *= 1000000;
-                mmSPXMLREP = (int)mmSPXMLREP;
+                xmlValue *= 1000000;
+                xmlValue = (int)xmlValue;
 
-                if (stepsPerMMEEPROM != (int)mmSPXMLREP)
+                if (stepsPerMMEEPROM != (int)xmlValue)
                 {
-                    Base.logger.info("Bot StepsPerMM Axis " + i + ": " + stepsPerMMEEPROM / 1000000 + " machine xml has: " + mmSPXMLREP / 1000000 + ", updating bot");
-                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_STEPS_PER_MM + (i * 4), (Int32)mmSPXMLREP);
+                    Base.logger.info("Bot StepsPerMM Axis " + i + ": " + stepsPerMMEEPROM / 1000000 + " machine xml has: " + xmlValue / 1000000 + ", updating bot");
+                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_STEPS_PER_MM + (i * 4), (Int32)xmlValue);
                     needsMachineToBiosWrite = true;
                 }
 
@@ -1014,36 +1011,36 @@ namespace S3GLib.Drivers
             {
                 return false;
             }
-            Point5d SPMothreMachineXml = getMachine().getMaximumFeedrates();
-            int degal = 5;
+            Point5d xmlFeedrates = getMachine().getMaximumFeedrates();
+            int axisCount = 5;
             bool needsMachineToBiosWrite = false;
-            for (int i = 0; i < degal; i++)
+            for (int i = 0; i < axisCount; i++)
             {
-                double stepsPerMMEEPROM = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4));
-                double mmSPXMLREP = 0;
+                double eepromFeedrate = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4));
+                double xmlValue = 0;
                 switch (i)
                 {
                     case (0):
-                        mmSPXMLREP = SPMothreMachineXml.x();
+                        xmlValue = xmlFeedrates.x();
                         break;
                     case (1):
-                        mmSPXMLREP = SPMothreMachineXml.y();
+                        xmlValue = xmlFeedrates.y();
                         break;
                     case (2):
-                        mmSPXMLREP = SPMothreMachineXml.z();
+                        xmlValue = xmlFeedrates.z();
                         break;
                     case (3):
-                        mmSPXMLREP = SPMothreMachineXml.a();
+                        xmlValue = xmlFeedrates.a();
                         break;
                     case (4):
-                        mmSPXMLREP = SPMothreMachineXml.b();
+                        xmlValue = xmlFeedrates.b();
                         break;
                 }
 
-                if (stepsPerMMEEPROM != mmSPXMLREP)
+                if (eepromFeedrate != xmlValue)
                 {
-                    Base.logger.info("Bot Maximum Feed Rate Axis " + i + ": " + stepsPerMMEEPROM + " machine xml has: " + mmSPXMLREP + ", updating bot");
-                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4), (Int32)mmSPXMLREP);
+                    Base.logger.info("Bot Maximum Feed Rate Axis " + i + ": " + eepromFeedrate + " machine xml has: " + xmlValue + ", updating bot");
+                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_MAX_FEEDRATES + (i * 4), (Int32)xmlValue);
                     needsMachineToBiosWrite = true;
                 }
 
@@ -1062,37 +1059,36 @@ namespace S3GLib.Drivers
             {
                 return false;
             }
-            Point5d SPMothreMachineXml = getMachine().getAxisLengths();
-            Point5d axisSThepMM = getMachine().getStepsPerMM();
-            int degal = 5;
+            Point5d xmlLengths = getMachine().getAxisLengths();
+            int axisCount = 5;
             bool needsMachineToBiosWrite = false;
-            for (int i = 0; i < degal; i++)
+            for (int i = 0; i < axisCount; i++)
             {
-                int stepsPerMMEEPROM = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4));
-                int mmSPXMLREP = 0;
+                int eepromLength = read32FromEEPROM(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4));
+                int xmlValue = 0;
                 switch (i)
                 {
                     case (0):
-                        mmSPXMLREP = (int)SPMothreMachineXml.x();
+                        xmlValue = (int)xmlLengths.x();
                         break;
                     case (1):
-                        mmSPXMLREP = (int)SPMothreMachineXml.y();
+                        xmlValue = (int)xmlLengths.y();
                         break;
                     case (2):
-                        mmSPXMLREP = (int)SPMothreMachineXml.z();
+                        xmlValue = (int)xmlLengths.z();
                         break;
                     case (3):
-                        mmSPXMLREP = (int)SPMothreMachineXml.a();
+                        xmlValue = (int)xmlLengths.a();
                         break;
                     case (4):
-                        mmSPXMLREP = (int)SPMothreMachineXml.b();
+                        xmlValue = (int)xmlLengths.b();
                         break;
                 }
 
-                if (stepsPerMMEEPROM != mmSPXMLREP)
+                if (eepromLength != xmlValue)
                 {
-                    Base.logger.info("Bot Length Axis " + i + ": " + stepsPerMMEEPROM + " machine xml has: " + mmSPXMLREP + ", updating bot");
-                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4), mmSPXMLREP);
+                    Base.logger.info("Bot Length Axis " + i + ": " + eepromLength + " machine xml has: " + xmlValue + ", updating bot");
+                    write32ToEEPROM32(MightyBoard6X2EEPROM.AXIS_LENGTHS + (i * 4), xmlValue);
                     needsMachineToBiosWrite = true;
                 }
 
@@ -1299,24 +1295,24 @@ namespace S3GLib.Drivers
         public Int32 getStoredStepperVoltage(Int32 stepperId)
         {
             Base.logger.fine("Getting stored stepperVoltage: " + stepperId);
-            int n = (int)MightyBoard5XEEPROM.DIGI_POT_SETTINGS + (int)stepperId;
-            Base.logger.finer("Getting stored stepperVoltage from eeprom addr: " + n);
-            byte[] vals = this.readFromEEPROM(n, 1);
+            int address = MightyBoard5XEEPROM.DIGI_POT_SETTINGS + stepperId;
+            Base.logger.finer("Getting stored stepperVoltage from eeprom addr: " + address);
+            byte[] vals = this.readFromEEPROM(address, 1);
 
             if (vals == null)
             {
-                Base.logger.severe("null response to EEPROM read at " + n);
+                Base.logger.severe("null response to EEPROM read at " + address);
                 return 0;
             }
             if (vals[0] > 127)
             {
-                vals[0] = (byte)127;
+                vals[0] = 127;
             }
             else if (vals[0] < 0)
             {
                 vals[0] = 0;
             }
-            return (Int32)vals[0];
+            return vals[0];
         }
 
         override public  void queuePoint(Point5d p, double specifiedFeedrate)
@@ -1337,10 +1333,10 @@ namespace S3GLib.Drivers
                 Point5d stepsPerMM = machine.getStepsPerMM();
                 foreach (AxisId axis in machine.getAvailableAxes())
                 {
-                    long tmp = (long)((60000000) / (speeds.axis(axis) * stepsPerMM.axis(axis)));
-                    if (tmp > micros)
+                    long axisMicros = (long)((60000000) / (speeds.axis(axis) * stepsPerMM.axis(axis)));
+                    if (axisMicros > micros)
                     {
-                        micros = tmp;
+                        micros = axisMicros;
                     }
                 }
 
@@ -1413,9 +1409,9 @@ namespace S3GLib.Drivers
 
                     currentPos.setA(0);//save time. happens after displacement calcs.
                     currentPos.setB(0);//we don't need accuracy here?
-                    Point5d cspm = getAbsDeltaSteps(currentPos, destination);
+                    Point5d deltaSteps = getAbsDeltaSteps(currentPos, destination);
 
-                    double minDDA = microSeconds / cspm.absolute_maximum();
+                    double minDDA = microSeconds / deltaSteps.absolute_maximum();
                     double rate = 1000000 / minDDA;
                     int relative = 24;// b000011000
 
@@ -1518,7 +1514,7 @@ namespace S3GLib.Drivers
             r = r >> 6;
             g = g >> 6;
             b = b >> 6;
-            retval = (byte)((byte)(((((byte)retval | (byte)(((byte)b) << 4)) | (byte)(((byte)g) << 2)) | (byte)(((byte)r)))));
+            retval = (byte)(retval | (b << 4) | (g << 2) | r);
             return (Byte)retval;
         }
 
@@ -1529,11 +1525,11 @@ namespace S3GLib.Drivers
             PacketBuilder pb = new PacketBuilder((byte)HostCommands.SET_RGB_LED);
             Int32 blink = 0;
             Byte cbits = getColorBits(color);
-            pb.add8((Int32)color.R);
-            pb.add8((Int32)color.G);
-            pb.add8((Int32)color.B);
-            pb.add8((Int32)blink);
-            pb.add8((Int32)0);
+            pb.add8(color.R);
+            pb.add8(color.G);
+            pb.add8(color.B);
+            pb.add8(blink);
+            pb.add8(0);
 
 
             if (runCommand(pb.getPacket()).isOK())
@@ -1881,8 +1877,7 @@ namespace S3GLib.Drivers
         {
             Base.logger.finest("MightyBoard getAccelerationRate");
             checkEEPROM();
-            int accelRate = read16FromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.Rate);
-            return accelRate;
+            return read16FromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.Rate);
         }
 
         public void setAccelerationRate(int rate)
@@ -1924,9 +1919,9 @@ namespace S3GLib.Drivers
         public double getAxisJerk(int axis)
         {
             checkEEPROM();
-            Byte[] jArr = readFromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.AxisJerk + (axis * 2), 2);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ACCELERATION_SETTINGS + (int)MightyBoard5XEEPROM.AccelerationOffsets.AxisJerk + (axis * 2), 2);
 
-            return byte16LEToFloat(jArr);
+            return byte16LEToFloat(bytes);
         }
 
         public void setAxisJerk(int axis, double jerk)
@@ -1966,11 +1961,11 @@ namespace S3GLib.Drivers
         public int getBeta(int which, int toolIndex)
         {
             Base.logger.severe("beta for " + toolIndex);
-            Byte[] i = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.beta(which), 4);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.beta(which), 4);
             int beta = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                beta = beta + ((((int)i[addr]) & (int)0xFF) << (8 * addr));
+                beta = beta + ((bytes[addr] & 0xFF) << (8 * addr));
             }
             return beta;
         }
@@ -1978,12 +1973,12 @@ namespace S3GLib.Drivers
         public EndstopType getInvertedEndstops()
         {
             checkEEPROM();
-            Byte vals = readFromEEPROM(MightyBoard5XEEPROM.ENDSTOP_INVERSION, 1)[0];
-            if ((vals & (Byte)EndstopInvertedFlags.PRESENT) == 0)
+            Byte flags = readFromEEPROM(MightyBoard5XEEPROM.ENDSTOP_INVERSION, 1)[0];
+            if ((flags & (Byte)EndstopInvertedFlags.PRESENT) == 0)
             {
                 return EndstopType.NOT_PRESENT;
             }
-            else if ((vals & (Byte)EndstopInvertedFlags.INVERTED) != 0)
+            else if ((flags & (Byte)EndstopInvertedFlags.INVERTED) != 0)
             {
                 return EndstopType.ALL_INVERTED;
             }
@@ -2012,16 +2007,16 @@ namespace S3GLib.Drivers
 
         public void setExtraFeatures(ExtraFeatures features)
         {
-            int val = 16384;
+            int bits = 16384;
             if (features.swapMotorController)
             {
-                val |= 1;
+                bits |= 1;
             }
-            val |= (features.heaterChannel << 2);
-            val |= (features.hbpChannel << 4);
-            val |= (features.abpChannel << 6);
+            bits |= (features.heaterChannel << 2);
+            bits |= (features.hbpChannel << 4);
+            bits |= (features.abpChannel << 6);
 
-            writeToToolEEPROM(ToolheadEEPROM.FEATURES, intToLE(val, 2));
+            writeToToolEEPROM(ToolheadEEPROM.FEATURES, intToLE(bits, 2));
         }
 
         public EstopType getEstopConfig()
@@ -2134,9 +2129,9 @@ namespace S3GLib.Drivers
             if (pr.isOK())
             {
                 int min = Math.Min(pr.getPayload().Length - 1, len);
-                byte[] shad = new byte[min];
-                Array.Copy(pr.getPayload(), 1, shad, 0, min);
-                return shad;
+                byte[] data = new byte[min];
+                Array.Copy(pr.getPayload(), 1, data, 0, min);
+                return data;
             }
 
             return null;
@@ -2175,11 +2170,11 @@ namespace S3GLib.Drivers
         public int getR0(int which, int toolIndex)
         {
             Base.logger.severe("getR0: " + toolIndex);
-            Byte[] i = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.r0(which), 4);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.r0(which), 4);
             int r0 = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                r0 = r0 + ((((int)i[addr]) & (int)0xFF) << (8 * addr));
+                r0 = r0 + ((bytes[addr] & 0xFF) << (8 * addr));
             }
 
             return r0;
@@ -2188,11 +2183,11 @@ namespace S3GLib.Drivers
         public int getT0(int which, int toolIndex)
         {
             Base.logger.severe("getT0: " + toolIndex);
-            Byte[] i = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.t0(which), 4);
+            Byte[] bytes = readFromEEPROM(MightyBoard5XEEPROM.ECThermistorOffsets.t0(which), 4);
             int t0 = 0;
             for (int addr = 0; addr < 4; addr++)
             {
-                t0 = t0 + ((((int)i[addr]) & (int)0xFF) << (8 * addr));
+                t0 = t0 + ((bytes[addr] & 0xFF) << (8 * addr));
             }
 
             return t0;
@@ -2205,17 +2200,17 @@ namespace S3GLib.Drivers
 
         protected int read16FromToolEEPROM(int offset, int defaultValue, int toolIndex)
         {
-            byte[] jArr = readFromToolEEPROM(offset, 2, toolIndex);
-            int val = (((int)jArr[0]) & 0xff);
-            Base.logger.severe("val " + val + " & " + (((int)jArr[1]) & 0xff));
-            val += (((int)jArr[1]) & 0xff) << 8;
-            if (val == 0xffff)
+            byte[] bytes = readFromToolEEPROM(offset, 2, toolIndex);
+            int value = bytes[0] & 0xff;
+            Base.logger.severe("val " + value + " & " + (bytes[1] & 0xff));
+            value += (bytes[1] & 0xff) << 8;
+            if (value == 0xffff)
             {
                 Base.logger.fine("ERROR: Eeprom val at " + offset + " is 0xFFFF");
                 return defaultValue;
             }
 
-            return val;
+            return value;
         }
 
         public BackoffParameters getBackoffParameters(int toolIndex)
@@ -2249,14 +2244,14 @@ namespace S3GLib.Drivers
                 extruderBase = MightyBoard5XEEPROM.T1_DATA_BASE;
             }
             Base.logger.finest("pid p: " + toolIndex);
-            Byte[] ut = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.P_TERM_OFFSET, 2);
-            pp.p = byte16LEToFloat(ut);
+            Byte[] bytes = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.P_TERM_OFFSET, 2);
+            pp.p = byte16LEToFloat(bytes);
             Base.logger.finest("pid i: " + toolIndex);
-            ut = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.I_TERM_OFFSET, 2);
-            pp.i = byte16LEToFloat(ut);
+            bytes = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.I_TERM_OFFSET, 2);
+            pp.i = byte16LEToFloat(bytes);
             Base.logger.finest("pid d: " + toolIndex);
-            ut = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.D_TERM_OFFSET, 2);
-            pp.d = byte16LEToFloat(ut);
+            bytes = readFromEEPROM(extruderBase + (int)ExtruderPIDTermOffsets.D_TERM_OFFSET, 2);
+            pp.d = byte16LEToFloat(bytes);
 
             return pp;
         }
@@ -2276,21 +2271,21 @@ namespace S3GLib.Drivers
 
         private float readFloat16FromToolEEPROM(int offset, float defaultValue, int toolIndex)
         {
-            byte[] jArr = readFromToolEEPROM(offset, 2, toolIndex);
-            Base.logger.finest("val " + (((int)jArr[0]) & 0xff) + " & " + (((int)jArr[1]) & 0xff));
+            byte[] bytes = readFromToolEEPROM(offset, 2, toolIndex);
+            Base.logger.finest("val " + (bytes[0] & 0xff) + " & " + (bytes[1] & 0xff));
 
-            if (jArr[0] == (byte)0xff && jArr[1] == (byte)0xff)
+            if (bytes[0] == 0xff && bytes[1] == 0xff)
             {
                 Base.logger.fine("ERROR: Eeprom  float 16 val at " + offset + " is 0xFFFF");
                 return defaultValue;
             }
 
-            return (Single)(byteToInt(jArr[0]) + byteToInt(jArr[1]) / 256.0f);
+            return byteToInt(bytes[0]) + byteToInt(bytes[1]) / 256.0f;
         }
 
         private int byteToInt(byte b)
         {
-            return ((int)b) & (int)0xFF;
+            return b & 0xFF;
         }
 
         private int read32FromEEPROM(int offset)
@@ -2304,19 +2299,18 @@ namespace S3GLib.Drivers
             }
             for (int addr = 0; addr < 4; addr++)
             {
-                v = v + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
+                v = v + ((bytes[addr] & 0xFF) << (8 * addr));
             }
             return v;
         }
 
         private void write32ToEEPROM32(int offset, int value)
         {
-            int valck = value;
             byte[] data = new byte[4];
             for (int addr = 0; addr < 4; addr++)
             {
-                data[addr] = ((byte)(valck & 0xFF));
-                valck = valck >> 8;
+                data[addr] = ((byte)(value & 0xFF));
+                value = value >> 8;
             }
             writeToEEPROM(offset, data);
         }
@@ -2332,19 +2326,18 @@ namespace S3GLib.Drivers
             }
             for (int addr = 0; addr < 2; addr++)
             {
-                v = v + ((((int)bytes[addr]) & (int)0xFF) << (8 * addr));
+                v = v + ((bytes[addr] & 0xFF) << (8 * addr));
             }
             return v;
         }
 
         private void write16ToEEPROM(int offset, int value)
         {
-            int valck = value;
             byte[] data = new byte[2];
             for (int addr = 0; addr < 2; addr++)
             {
-                data[addr] = ((byte)(valck & 0xFF));
-                valck = valck >> 8;
+                data[addr] = ((byte)(value & 0xFF));
+                value = value >> 8;
             }
             writeToEEPROM(offset, data);
         }
@@ -2380,16 +2373,16 @@ namespace S3GLib.Drivers
 
         public void setExtraFeatures(ExtraFeatures features, int toolIndex)
         {
-            int val = 16384;
+            int bits = 16384;
             if (features.swapMotorController)
             {
-                val |= 1;
+                bits |= 1;
             }
-            val |= (features.heaterChannel << 2);
-            val |= (features.hbpChannel << 4);
-            val |= (features.abpChannel << 6);
+            bits |= (features.heaterChannel << 2);
+            bits |= (features.hbpChannel << 4);
+            bits |= (features.abpChannel << 6);
 
-            writeToToolEEPROM(ToolheadEEPROM.EXTRA_FEATURES, intToLE(val, 2), toolIndex);
+            writeToToolEEPROM(ToolheadEEPROM.EXTRA_FEATURES, intToLE(bits, 2), toolIndex);
         }
 
         public double getPlatformTemperatureSetting(int toolhead)
@@ -2526,8 +2519,8 @@ namespace S3GLib.Drivers
 
                 PacketBuilder pb = new PacketBuilder((byte)HostCommands.WAIT_FOR_TOOL);
                 pb.add8((byte)toolhead);
-                pb.add16((int)100);
-                pb.add16((int)timeout);
+                pb.add16(100);
+                pb.add16(timeout);
                 runCommand(pb.getPacket());
             }
             bool hasOtherPlatform = false;
@@ -2549,8 +2542,8 @@ namespace S3GLib.Drivers
                 //wait for platform
                 PacketBuilder pbPlat = new PacketBuilder((byte)HostCommands.PLATFORM_RESET);
                 pbPlat.add8((byte)activePlatform);
-                pbPlat.add16((int)100);
-                pbPlat.add16((int)timeout);
+                pbPlat.add16(100);
+                pbPlat.add16(timeout);
                 runCommand(pbPlat.getPacket());
             }
         }
@@ -2619,8 +2612,8 @@ namespace S3GLib.Drivers
 
         public bool hasHbp()
         {
-            Byte presetVal = readFromEEPROM(MightyBoard6X2EEPROM.HBP_PRESENT, 1)[0];
-            if (presetVal > 0)
+            Byte hbpPresent = readFromEEPROM(MightyBoard6X2EEPROM.HBP_PRESENT, 1)[0];
+            if (hbpPresent > 0)
             {
                 return true;
             }
@@ -2739,13 +2732,13 @@ namespace S3GLib.Drivers
                     return read16FromEEPROM(MightyBoard6X2EEPROM.MAX_SPEED_CHANGE + 4);
 
                 case EEPROMParams.ACCEL_SLOWDOWN_FLAG:
-                    return getUInt8EEPROM((int)MightyBoard6X2EEPROM.SLOWDOWN_FLAG);
+                    return getUInt8EEPROM(MightyBoard6X2EEPROM.SLOWDOWN_FLAG);
 
                 case EEPROMParams.PREHEAT_DURING_PAUSE:
-                    return getUInt8EEPROM((int)MightyBoard6X2EEPROM.HEAT_DURING_PAUSE);
+                    return getUInt8EEPROM(MightyBoard6X2EEPROM.HEAT_DURING_PAUSE);
 
                 case EEPROMParams.OVERRIDE_GCODE_TEMP:
-                    return getUInt8EEPROM((int)MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP);
+                    return getUInt8EEPROM(MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP);
             }
 
             return 0;
@@ -2822,45 +2815,45 @@ namespace S3GLib.Drivers
                     break;
 
                 case EEPROMParams.ACCEL_SLOWDOWN_FLAG:
-                    int oPA = (int)MightyBoard6X2EEPROM.SLOWDOWN_FLAG;
-                    int vPA;
+                    int slowdownOffset = MightyBoard6X2EEPROM.SLOWDOWN_FLAG;
+                    int slowdownFlag;
                     if (val == 0)
                     {
-                        vPA = 0;
+                        slowdownFlag = 0;
                     }
                     else
                     {
-                        vPA = 1;
+                        slowdownFlag = 1;
                     }
-                    setUInt8EEPROM(oPA, vPA);
+                    setUInt8EEPROM(slowdownOffset, slowdownFlag);
                     break;
 
                 case EEPROMParams.PREHEAT_DURING_PAUSE:
-                    int oPDP = (int)MightyBoard6X2EEPROM.HEAT_DURING_PAUSE;
-                    int vPDP;
+                    int preheatOffset = MightyBoard6X2EEPROM.HEAT_DURING_PAUSE;
+                    int preheatFlag;
                     if (val == 0)
                     {
-                        vPDP = 0;
+                        preheatFlag = 0;
                     }
                     else
                     {
-                        vPDP = 1;
+                        preheatFlag = 1;
                     }
-                    setUInt8EEPROM(oPDP, vPDP);
+                    setUInt8EEPROM(preheatOffset, preheatFlag);
                     break;
 
                 case EEPROMParams.OVERRIDE_GCODE_TEMP:
-                    int oGCOT = (int)MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP;
-                    int vGCOT;
+                    int overrideOffset = MightyBoard6X2EEPROM.OVERRIDE_GCODE_TEMP;
+                    int overrideFlag;
                     if (val == 0)
                     {
-                        vGCOT = 0;
+                        overrideFlag = 0;
                     }
                     else
                     {
-                        vGCOT = 1;
+                        overrideFlag = 1;
                     }
-                    setUInt8EEPROM(oGCOT, vGCOT);
+                    setUInt8EEPROM(overrideOffset, overrideFlag);
                     break;
 
 
@@ -3285,8 +3278,7 @@ namespace S3GLib.Drivers
 
         public override void setPlatformTemperature(double temperature)
         {
-            double setPoint = temperature;
-            setAllPlatformTemperatures(setPoint);
+            setAllPlatformTemperatures(temperature);
         }
 
         public override void setPlatformTemperature(double temperature, int toolhead)
@@ -3555,9 +3547,9 @@ namespace S3GLib.Drivers
             if (pr.isOK())
             {
                 int min = Math.Min(pr.getPayload().Length - 1, len);
-                byte[] shad = new byte[min];
-                Array.Copy(pr.getPayload(), 1, shad, 0, min);
-                return shad;
+                byte[] data = new byte[min];
+                Array.Copy(pr.getPayload(), 1, data, 0, min);
+                return data;
             }
             else
             {
@@ -3652,25 +3644,25 @@ namespace S3GLib.Drivers
 
         protected Byte[] intToLE(int s, int sz)
         {
-            byte[] fResp = new byte[sz];
+            byte[] bytes = new byte[sz];
             for (int i = 0; i < sz; i++)
             {
-                fResp[i] = (byte)(s & 0xff);
+                bytes[i] = (byte)(s & 0xff);
                 s = s >> 8;
             }
 
-            return fResp;
+            return bytes;
         }
 
         protected Byte[] floatToLE(float f)
         {
-            Byte[] fResp = new Byte[2];
+            Byte[] bytes = new Byte[2];
             double d = f;
-            double floord = Math.Floor(d);
-            double floordre = Math.Floor((d - floord) * 256);
-            fResp[0] = (Byte)floord;
-            fResp[1] = (Byte)floordre;
-            return fResp;
+            double whole = Math.Floor(d);
+            double fraction = Math.Floor((d - whole) * 256);
+            bytes[0] = (Byte)whole;
+            bytes[1] = (Byte)fraction;
+            return bytes;
         }
 
         protected Byte[] intToLE(int s)
@@ -3858,10 +3850,10 @@ namespace S3GLib.Drivers
             runCommand(pb.getPacket());
         }
 
-        public override void x3GVersion(double machineName)
+        public override void x3GVersion(double versionNumber)
         {
             PacketBuilder pb = new PacketBuilder((byte)HostCommands.ADVANCED_VERSION_INFO);
-            pb.add8((int)machineName);
+            pb.add8((int)versionNumber);
             pb.add8((byte)0);
             pb.add8((byte)0);
             pb.add32(0L);
